@@ -1,0 +1,11 @@
+namespace MideRel.SocialGameServices
+{
+    public class SocialGameServiceEditor : SocialGameServiceAbstract
+    {
+
+        public override void SetupPlatform()
+        {
+            Active = UnityEngine.Social.Active;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace MideRel.SocialGameServices
+{
+    public class SocialGameServiceiOS : SocialGameServiceAbstract
+    {
+        
+        public override void SetupPlatform()
+        {
+            Active = UnityEngine.Social.Active;
+        }
+    }
+}

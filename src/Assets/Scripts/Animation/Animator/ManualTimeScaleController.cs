@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Assets.Scripts.AnimatorScripts {
+	public class ManualTimeScaleController : MonoBehaviour {
+		public float ManualTimeScale = 1f;
+	}
+}

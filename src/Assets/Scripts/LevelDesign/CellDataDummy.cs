@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Assets.Scripts.LevelDesign
+{
+  [ExecuteInEditMode]
+  [SelectionBase]
+  public class CellDataDummy : MonoBehaviour
+  {
+  }
+}

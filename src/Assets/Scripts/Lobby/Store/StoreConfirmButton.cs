@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Assets.Scripts.Lobby.Store
+{
+    public class StoreConfirmButton : BaseConfirmButton
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+
+public class SecondaryImageButton : MonoBehaviour
+{
+	void Start ()
+	{
+
+	}
+	
+	void Update ()
+	{
+	
+	}
+}

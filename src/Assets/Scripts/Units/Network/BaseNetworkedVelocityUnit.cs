@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Units.Network {
+	public class BaseNetworkedVelocityUnit : BaseNetworkedUnit {
+		protected override void InternalUpdate () { }
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Assets.Scripts.UI
+{
+    public class AbilityButtonClickMask : MonoBehaviour
+    {
+
+    }
+}

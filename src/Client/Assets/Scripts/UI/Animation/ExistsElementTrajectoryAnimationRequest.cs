@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Cobra.Script.UI.Animation
+{
+    public class ExistsElementTrajectoryAnimationRequest : BaseTrajectoryAnimationRequest
+    {
+        public Transform ElementToAnimate { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using Beebyte.Obfuscator;
+using Obfuscator;
+
+namespace Assets.Scripts.Analytics.Events.Meta
+{
+    [Skip]
+    public class PreloaderFlowEvent : BasePreloaderEvent 
+    {
+        public PreloaderFlowEvent()
+        {
+        }
+
+        public override string EventName
+        {
+            get { return "Preloader_Flow"; }
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using Assets.Scripts.Analytics.Events.Base;
+using Beebyte.Obfuscator;
+using Obfuscator;
+
+namespace Assets.Scripts.Analytics.Events.Round
+{
+    [Skip]
+    public class EnterMountableUnitEvent : BaseUnitRoundEvent
+    {
+        public EnterMountableUnitEvent(string distinctId) : base(distinctId)
+        {
+        }
+
+        public override string EventName
+        {
+            get { return "Enter_Mountable_Unit"; }
+        }
+
+        public float MountableUnitHealthPercentage
+        {
+            get; set;
+        }
+
+        public float UnitHealthPercentage
+        {
+            get; set;
+        }
+
+        public int MainAbilityDamageDone
+        {
+            get; set;
+        }
+
+        public int SecondaryAbilityDamageDone
+        {
+            get; set;
+        }
+    }
+}

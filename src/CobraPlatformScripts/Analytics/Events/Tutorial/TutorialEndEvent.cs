@@ -1,0 +1,19 @@
+using Assets.Scripts.Analytics.Events.Base;
+using Beebyte.Obfuscator;
+using Obfuscator;
+
+namespace Analytics.Events.Tutorial
+{
+    [Skip]
+    public class TutorialEndEvent : CobraAbstractPlayerEvent
+    {
+        public TutorialEndEvent(string distinctId) : base(distinctId)
+        {
+        }
+
+        public override string EventName
+        {
+            get { return "Tutorial_End"; }
+        }
+    }
+}

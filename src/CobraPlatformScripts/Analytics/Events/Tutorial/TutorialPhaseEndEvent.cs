@@ -1,0 +1,30 @@
+using Assets.Scripts.Analytics.Events.Base;
+using System;
+using Beebyte.Obfuscator;
+using Obfuscator;
+
+namespace Analytics.Events.Tutorial
+{
+    [Skip]
+    public class TutorialPhaseEndEvent : CobraAbstractPlayerEvent
+    {
+        public TutorialPhaseEndEvent(string distinctId) : base(distinctId)
+        {
+        }
+
+        public string Type
+        {
+            get; set;
+        }
+
+        public string Phase
+        {
+            get; set;
+        }
+
+        public override string EventName
+        {
+            get { return "Tutorial_Phase_End"; }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace MideRel.Configuration.Attributes
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ConfigurationIgnoreAttribute : Attribute
+    {
+      
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace MideRel.Configuration.Attributes
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ConfigurationInjectAttribute : Attribute
+    {
+    }
+}

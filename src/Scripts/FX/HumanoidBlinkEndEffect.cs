@@ -1,0 +1,8 @@
+using Assets.Scripts.FX;
+
+namespace Cobra.Scripts.FX
+{
+    public class HumanoidBlinkEndEffect : BaseEffect
+    {
+    }
+}

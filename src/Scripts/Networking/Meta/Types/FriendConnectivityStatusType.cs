@@ -1,0 +1,13 @@
+using Beebyte.Obfuscator;
+
+namespace Assets.Scripts.Networking.Meta.Types
+{
+  [Skip]
+  public enum FriendConnectivityStatusType
+  {
+    Offline,
+    InSquad,
+    InGame,
+    Online
+  }
+}

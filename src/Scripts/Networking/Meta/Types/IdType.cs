@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Networking.Meta.Types
+{
+  public enum IdType : byte
+  {
+    UDID,
+    GDID,
+    FBID,
+  }
+}

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Networking.Meta.Types
+{
+  public enum PackageType
+  {
+    None,
+    Gems,
+    Coins,
+    Chest,
+    Ability
+  }
+}

@@ -1,0 +1,11 @@
+using Beebyte.Obfuscator;
+
+namespace Assets.Scripts.Networking.Meta.Types
+{
+  [Skip]
+  public enum PlatformType
+  {
+    Android,
+    iOS,
+  }
+}

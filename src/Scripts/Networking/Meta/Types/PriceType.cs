@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Networking.Meta.Types
+{
+  public enum PriceType
+  {
+    Gems,
+    Coins
+  }
+}

@@ -1,0 +1,12 @@
+using Beebyte.Obfuscator;
+
+namespace Assets.Scripts.Networking.Meta.Types
+{
+  [Skip]
+  public enum SocialStateType
+  {
+    None,
+    Squad,
+    JoinFriend
+  }
+}

@@ -1,0 +1,13 @@
+using Beebyte.Obfuscator;
+
+namespace Assets.Scripts.Spectating
+{
+  [NoNeedToSkip]
+  public enum SpectatingType
+  {
+    Monster,
+    Army,
+    MonsterTarget,
+    ArmyTarget,
+  }
+}

@@ -1,0 +1,10 @@
+using Assets.Scripts.StateMachine.Base;
+
+namespace Assets.Scripts.StateMachine.Interfaces
+{
+  public interface INetworkedStateMachine
+  {
+    void SetState(BaseNetworkedGameState gameState);
+    BaseNetworkedGameState CurrentGameState { get; }
+  }
+}

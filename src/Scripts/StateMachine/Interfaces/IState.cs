@@ -1,0 +1,8 @@
+namespace Assets.Scripts.StateMachine.Interfaces
+{
+  public interface IState
+  {
+    void OnEnter();
+    void OnExit();
+  }
+}

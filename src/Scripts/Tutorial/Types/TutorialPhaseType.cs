@@ -1,0 +1,12 @@
+namespace Assets.Scripts.Tutorial.Types
+{
+
+  public enum TutorialPhaseType
+  {
+    GamePhaseIntroduceAbilitiesAndKillMonster,
+    LobbyPhaseUnlockChest,
+    LobbyPhaseOpenChest,
+    LobbyPhaseUpgradeAbility,
+  }
+
+}

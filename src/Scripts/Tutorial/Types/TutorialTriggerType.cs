@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Tutorial.Types
+{
+
+  public enum TutorialTriggerType
+  {
+    Advance,
+    Fail,
+    Stop
+  }
+
+}

@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Types
+{
+  public enum AchievementType
+  {
+    MostDamage,
+    NearestMonster,
+    HighestAccuracy,
+    TopMonster
+  }
+}

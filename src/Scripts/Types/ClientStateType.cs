@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Types
+{
+  public enum ClientStateType
+  {
+    Regular,
+    Tutorial,
+    UnitPreview
+  }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Types
+{
+  public enum FireType
+  {
+    Fire1,
+    Fire2,
+    Fire3
+  }
+}

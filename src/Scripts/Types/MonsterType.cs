@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Types
+{
+  public enum MonsterType
+  {
+    Bruiser,
+    Crawler,
+    MechaZilla
+  }
+}

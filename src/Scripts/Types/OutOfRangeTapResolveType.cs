@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Types
+{
+  public enum OutOfRangeTapResolveType
+  {
+    Cancel,
+    SelectedNearestTarget,
+  }
+}

@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Types
+{
+  public enum PhysicsCastType
+  {
+    Box,
+    Cone,
+    Sphere,
+    Capsule
+  }
+}

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Types
+{
+  public enum PopupTerminationType
+  {
+    ConfirmClicked,
+    CloseClicked,
+    BackgroundClicked,
+    Timeout,
+    ForcefullyClosed
+  }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Types
+{
+  public enum SpawnAuthorityType
+  {
+    ServerOnly,
+    ServerAndClient,
+    ClientOnly
+  }
+}

@@ -1,0 +1,11 @@
+using Beebyte.Obfuscator;
+
+namespace Assets.Scripts.Types
+{
+  [Skip]
+  public enum UnitMetaType
+  {
+    Army,
+    Monster
+  }
+}

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Types
+{
+  public enum UnitStateType
+  {
+    Airborne,
+    Stunned,
+    Shielded,
+    ShieldedBy,
+    Buffed
+  }
+}

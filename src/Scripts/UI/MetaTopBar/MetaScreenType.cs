@@ -1,0 +1,11 @@
+namespace Assets.Scripts.UI.MetaTopBar
+{
+  public enum MetaScreenType
+  {
+    Store,
+    Monstery,
+    Lobby,
+    Armory,
+    LeaderBoard
+  }
+}

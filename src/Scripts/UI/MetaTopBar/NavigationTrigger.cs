@@ -1,0 +1,10 @@
+namespace Assets.Scripts.UI.MetaTopBar
+{
+  public enum NavigationTrigger
+  {
+    TopBarButton,
+    PromoPopup,
+    CurrencyButton,
+    OpenArmyChestButton
+  }
+}

@@ -1,0 +1,16 @@
+using Beebyte.Obfuscator;
+
+namespace Assets.Scripts.UI.PromotionalPopup
+{
+  [Skip]
+  public enum InGameRedirectionType
+  {
+    SpecialOffersStore,
+    GemsStore,
+    CoinStore,
+    Leaderboards,
+    MonsterArmory,
+    ArmyArmory,
+    Settings
+  }
+}

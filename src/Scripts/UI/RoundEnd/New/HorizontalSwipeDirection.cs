@@ -1,0 +1,10 @@
+namespace Assets.Scripts.UI.RoundEnd.New
+{
+  public enum HorizontalSwipeDirection
+  {
+    None,
+    RightToLeft,
+    LeftToRight
+  }
+
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.UI.RoundEnd.New
+{
+  public enum VerticalSwipeDirection
+  {
+    None,
+    BottomToTop,
+    TopToBottom
+  }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.UI.RoundEnd
+{
+  public enum RoundWinnerType
+  {
+    Army,
+    Monster
+  }
+}

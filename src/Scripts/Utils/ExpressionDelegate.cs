@@ -1,0 +1,4 @@
+namespace Assets.Scripts.Utils
+{
+  public delegate float ExpressionDelegate(params float[] aParams);
+}

@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Utils
+{
+  public interface IValue
+  {
+    float Value { get; }
+  }
+}

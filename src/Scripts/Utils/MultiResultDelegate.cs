@@ -1,0 +1,4 @@
+namespace Assets.Scripts.Utils
+{
+  public delegate float[] MultiResultDelegate(params float[] aParams);
+}

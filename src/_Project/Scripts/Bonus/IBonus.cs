@@ -1,0 +1,15 @@
+namespace Assets.Scripts.Bonus
+{
+  public enum BonusType
+  {
+    Health,
+    Score,
+    Speed
+  }
+
+  public interface IBonus
+  {
+    BonusType Type { get; }
+    float Amount { get; }
+  }
+}

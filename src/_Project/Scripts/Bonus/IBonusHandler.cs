@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Bonus
+{
+  public interface IBonusHandler
+  {
+    void ActivateBonus(IBonus bonus);
+  }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Interfaces
+{
+  public interface IResource<TType>
+  {
+    TType Type { get; }
+  }
+}

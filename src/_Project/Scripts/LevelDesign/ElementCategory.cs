@@ -1,0 +1,13 @@
+namespace Assets.Scripts.LevelDesign
+{
+  public enum ElementCategory
+  {
+    Buildings,
+    Terrains,
+    General,
+    Props,
+    Rifts,
+    Tutorial,
+    UnitPreview
+  }
+}

@@ -1,0 +1,12 @@
+namespace Assets.Scripts.Server.Types
+{
+  public enum ServerRewardType
+  {
+    None,
+    Tiny,
+    Small,
+    Medium,
+    Large,
+    Jackpot
+  }
+}

@@ -1,0 +1,13 @@
+using Beebyte.Obfuscator;
+
+namespace Assets.Scripts.Types
+{
+  [Skip]
+  public enum AbilityRarityType
+  {
+    Common,
+    Rare,
+    Legendary,
+    Epic,
+  }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.UI.ScoreIndication
+{
+  public enum ScoreIndicationType
+  {
+    Score,
+    Kill,
+    Destroy
+  }
+}

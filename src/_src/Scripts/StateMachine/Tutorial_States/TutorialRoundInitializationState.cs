@@ -1,0 +1,61 @@
+using Assets.Scripts.StateMachine.Base;
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace Assets.Scripts.StateMachine.Tutorial_States
+{
+	public class TutorialRoundInitializationState : BaseRoundInitializationState
+	{
+		[Server]
+		protected override void OnServerEnter()
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogWarning("[Server] function 'System.Void Assets.Scripts.StateMachine.Tutorial_States.TutorialRoundInitializationState::OnServerEnter()' called on client");
+			}
+		}
+
+		[Server]
+		protected override void OnServerExit()
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogWarning("[Server] function 'System.Void Assets.Scripts.StateMachine.Tutorial_States.TutorialRoundInitializationState::OnServerExit()' called on client");
+			}
+		}
+
+		[Client]
+		protected override void OnClientEnter()
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogWarning("[Client] function 'System.Void Assets.Scripts.StateMachine.Tutorial_States.TutorialRoundInitializationState::OnClientEnter()' called on server");
+			}
+		}
+
+		[Client]
+		protected override void OnClientExit()
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogWarning("[Client] function 'System.Void Assets.Scripts.StateMachine.Tutorial_States.TutorialRoundInitializationState::OnClientExit()' called on server");
+			}
+		}
+
+		private void UNetVersion()
+		{
+		}
+
+		public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+		{
+			bool result = default(bool);
+			bool flag = base.OnSerialize(writer, forceAll);
+			return result || flag;
+		}
+
+		public override void OnDeserialize(NetworkReader reader, bool initialState)
+		{
+			base.OnDeserialize(reader, initialState);
+		}
+	}
+}
