@@ -7,7 +7,6 @@ using Assets.Scripts.Units.Behaviours.Abilities;
 using Assets.Scripts.Units.BaseUnits;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
-using Cinemachine;
 using CobraNewtonsoft.Json;
 using UI.HealthBar;
 using UnityEngine;

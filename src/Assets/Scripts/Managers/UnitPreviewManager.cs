@@ -6,7 +6,6 @@ using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
 using MideRel.Utils;
-using Promises;
 using Themes;
 using UnityEngine;
 using UnityEngine.Networking;

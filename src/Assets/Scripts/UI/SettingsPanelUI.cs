@@ -7,7 +7,6 @@ using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.UI;
 using Assets.Scripts.Utils;
-using cloudnull.io;
 using Types;
 using UnityEngine;
 using UnityEngine.SceneManagement;

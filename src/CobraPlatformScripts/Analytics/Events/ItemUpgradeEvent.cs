@@ -1,6 +1,5 @@
 using Assets.Scripts.Analytics.Events.Base;
 using Beebyte.Obfuscator;
-using Obfuscator;
 
 namespace Assets.Scripts.Analytics.Events
 {

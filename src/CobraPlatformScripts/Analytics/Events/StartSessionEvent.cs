@@ -1,7 +1,6 @@
 using Assets.Scripts.Analytics.Events.Base;
 using System;
 using Beebyte.Obfuscator;
-using Obfuscator;
 
 namespace Assets.Scripts.Analytics.Events
 {

@@ -1,6 +1,5 @@
 using System.Text;
 using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Security;
 
 namespace MideRel.Billing.ProductObject
 {

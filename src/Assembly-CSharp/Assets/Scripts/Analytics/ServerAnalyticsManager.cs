@@ -30,7 +30,6 @@ using Assets.Scripts.Utils;
 using MideRel;
 using MideRel.Analytics;
 using MideRel.Extensions;
-using Prime31;
 using RSG;
 using UnityEngine;
 

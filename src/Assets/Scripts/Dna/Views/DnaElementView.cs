@@ -1,5 +1,4 @@
 using Cobra.Scripts.Dna.Mediators;
-using EnhancedUI.Controllers;
 using TMPro;
 using Types;
 using UnityEngine;

@@ -5,7 +5,6 @@ using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
-using Pathfinding.Serialization.JsonFx;
 using RSG;
 using SRF;
 using System.Collections;

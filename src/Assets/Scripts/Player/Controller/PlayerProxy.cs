@@ -15,8 +15,6 @@ using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.Network;
 using MideRel.ServerComms.GameServerComms;
-using JT.Extras.UI;
-using LidgrenNetworking.ServerSide;
 using RSG;
 using Types;
 using UnityEngine;

@@ -2,7 +2,6 @@ using Analytics.Events.Base;
 using System;
 using Assets.Scripts.Managers;
 using Beebyte.Obfuscator;
-using Obfuscator;
 using Assets.Scripts.Utils;
 
 namespace Assets.Scripts.Analytics.Events.Meta

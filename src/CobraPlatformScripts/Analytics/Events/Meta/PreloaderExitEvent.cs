@@ -1,5 +1,4 @@
 using Beebyte.Obfuscator;
-using Obfuscator;
 
 namespace Assets.Scripts.Analytics.Events.Meta
 {

@@ -1,6 +1,5 @@
 using Analytics.Events.Base;
 using Beebyte.Obfuscator;
-using Obfuscator;
 
 namespace Analytics.Events.Meta
 {

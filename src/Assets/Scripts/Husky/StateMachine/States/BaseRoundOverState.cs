@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.Types;
-using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Networking;
 using Assets.Scripts.Networking.Meta.Objects;

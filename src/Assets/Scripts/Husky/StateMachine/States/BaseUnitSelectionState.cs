@@ -1,6 +1,5 @@
 using Assets.Scripts.Data;
 using Assets.Scripts.Types;
-using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Networking;
 using EventType = Assets.Scripts.Types.EventType;

@@ -6,8 +6,6 @@ using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.Types;
-using Sirenix.OdinInspector;
-using TypeReferences;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using Assets.Scripts.Networking;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.Types;
 using RSG;
-using Sirenix.Serialization;
 using UnityEngine;
 using UnityEngine.Networking;
 using EventType = Assets.Scripts.Types.EventType;

@@ -1,5 +1,4 @@
 using Assets.Scripts.StateMachine.Interfaces;
-using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Networking;
 

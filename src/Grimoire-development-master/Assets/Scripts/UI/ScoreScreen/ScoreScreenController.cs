@@ -3,7 +3,6 @@ using Assets.Scripts.UI.RoundEnd;
 using Assets.Scripts.UI.RoundEnd.New;
 using UnityEngine;
 using Assets.Scripts.UI.ScoreScreen;
-using Pathfinding.Util;
 using UnityEngine.Events;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Managers;

@@ -1,0 +1,102 @@
+// Stand-in for Behavior Designer's tasks (BehaviorDesigner.Runtime.Tasks; the asset is not rebuilt): the task
+// base with its owner, gameObject/transform and lifecycle (OnAwake once, OnStart when it becomes active, OnUpdate
+// each tick, OnEnd when it finishes, OnPause), the Action/Conditional kinds, decorators over one child, and the
+// task attributes. Behavior (Behavior.cs) drives them.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace BehaviorDesigner.Runtime.Tasks
+{
+    public enum TaskStatus { Inactive, Failure, Success, Running }
+
+    public abstract class Task
+    {
+        protected GameObject gameObject;
+        protected Transform transform;
+        [NonSerialized] internal bool m_active;
+        public Behavior Owner { get; internal set; }
+
+        public virtual void OnAwake() { }
+        public virtual void OnStart() { }
+        public virtual TaskStatus OnUpdate() => TaskStatus.Success;
+        public virtual void OnEnd() { }
+        public virtual void OnPause(bool paused) { }
+        public virtual void OnDrawGizmos() { }
+
+        protected T GetComponent<T>() => gameObject.GetComponent<T>();
+        protected Component GetComponent(Type type) => gameObject.GetComponent(type);
+        protected static T[] FindObjectsOfType<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>();
+
+        internal void Bind(Behavior owner)
+        {
+            Owner = owner;
+            gameObject = owner.gameObject;
+            transform = owner.transform;
+        }
+
+        internal Task CloneTask() => (Task)MemberwiseClone();
+
+        // Runs one tick of this task: activates it (OnStart) if needed, updates it and ends it (OnEnd) once it is done.
+        internal TaskStatus Tick()
+        {
+            if (!m_active) { m_active = true; OnStart(); }
+            var status = Execute();
+            if (status != TaskStatus.Running) { m_active = false; OnEnd(); }
+            return status;
+        }
+
+        internal virtual TaskStatus Execute() => OnUpdate();
+
+        internal virtual void Visit(System.Action<Task> action) => action(this);
+    }
+
+    public abstract class Action : Task { }
+
+    public abstract class Conditional : Task { }
+
+    public abstract class ParentTask : Task
+    {
+        public List<Task> Children = new List<Task>();
+
+        internal override void Visit(System.Action<Task> action)
+        {
+            action(this);
+            foreach (var child in Children) child.Visit(action);
+        }
+    }
+
+    // Runs its one child; while CanExecute() answers false the child is held and the decorator keeps running.
+    public abstract class Decorator : ParentTask
+    {
+        public virtual bool CanExecute() => true;
+
+        internal override TaskStatus Execute()
+        {
+            if (Children.Count == 0) return TaskStatus.Success;
+            if (!CanExecute()) return TaskStatus.Running;
+            return Children[0].Tick();
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class TaskDescriptionAttribute : Attribute
+    {
+        public TaskDescriptionAttribute(string description) { Description = description; }
+        public string Description { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class TaskIconAttribute : Attribute
+    {
+        public TaskIconAttribute(string iconPath) { IconPath = iconPath; }
+        public string IconPath { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public class TooltipAttribute : Attribute
+    {
+        public TooltipAttribute(string tooltip) { Tooltip = tooltip; }
+        public string Tooltip { get; }
+    }
+}

@@ -1,0 +1,38 @@
+// Stand-in for Unity's UnityEngine.Events (UnityAction, UnityEvent, UnityEvent<T0>): runtime listeners kept in
+// order and called by Invoke, so a test or the Player example can press a button or flip a toggle. They are
+// held beside the event object, so Instantiate's field copy does not carry them to the clone (as in Unity).
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        static readonly ConditionalWeakTable<UnityEventBase, List<Delegate>> s_Calls = new ConditionalWeakTable<UnityEventBase, List<Delegate>>();
+
+        protected void Add(Delegate call) { if (call != null) s_Calls.GetOrCreateValue(this).Add(call); }
+        protected void Remove(Delegate call) { var calls = s_Calls.GetOrCreateValue(this); int i = calls.LastIndexOf(call); if (i >= 0) calls.RemoveAt(i); }
+        protected Delegate[] Calls => s_Calls.GetOrCreateValue(this).ToArray();
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => Add(call);
+        public void RemoveListener(UnityAction call) => Remove(call);
+        public void Invoke() { foreach (UnityAction call in Calls) call(); }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => Add(call);
+        public void RemoveListener(UnityAction<T0> call) => Remove(call);
+        public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in Calls) call(arg0); }
+    }
+}

@@ -1,0 +1,232 @@
+// Stand-in for UNet's NetworkBehaviour and SyncList<T>/SyncListStruct<T>: the base of the game's networked
+// scripts, running the UNet weaver's output that the game's files hold. The weaver's static constructors
+// register a delegate per command/RPC/SyncList hash; CallCmd*/CallRpc*/CallTarget* write a message into a
+// NetworkWriter and hand it to Send*Internal, which carries the bytes to the other side, where the delegate
+// registered for that hash reads them back on the right copy of the object. SetSyncVar marks dirty bits that
+// the server sends through OnSerialize; a SyncList's changes go to clients as SyncList messages.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine.Networking
+{
+    public class NetworkBehaviour : MonoBehaviour
+    {
+        uint m_SyncVarDirtyBits;
+        float m_LastSendTime = float.NegativeInfinity;
+        NetworkIdentity m_MyView;
+
+        NetworkIdentity myView => m_MyView != null ? m_MyView : (m_MyView = GetComponent<NetworkIdentity>());
+
+        public bool isServer => myView != null && myView.isServer;
+        public bool isClient => myView != null && myView.isClient;
+        public bool isLocalPlayer => myView != null && myView.isLocalPlayer;
+        public bool hasAuthority => myView != null && myView.hasAuthority;
+        public NetworkInstanceId netId => myView != null ? myView.netId : default;
+        public NetworkConnection connectionToServer => myView != null ? myView.connectionToServer : null;
+        public NetworkConnection connectionToClient => myView != null ? myView.connectionToClient : null;
+
+        protected uint syncVarDirtyBits => m_SyncVarDirtyBits;
+        protected bool syncVarHookGuard { get; set; }
+
+        // ---- the weaver's registrations ----
+        public delegate void CmdDelegate(NetworkBehaviour obj, NetworkReader reader);
+        internal enum DelegateKind { Command, Rpc, SyncList }
+        sealed class Invoker { public DelegateKind kind; public Type invokeClass; public CmdDelegate func; }
+        static readonly Dictionary<int, List<Invoker>> s_Invokers = new Dictionary<int, List<Invoker>>();
+
+        static void Register(DelegateKind kind, Type invokeClass, int hash, CmdDelegate func)
+        {
+            lock (s_Invokers)
+            {
+                if (!s_Invokers.TryGetValue(hash, out var list)) s_Invokers[hash] = list = new List<Invoker>();
+                list.RemoveAll(i => i.kind == kind && i.invokeClass == invokeClass);
+                list.Add(new Invoker { kind = kind, invokeClass = invokeClass, func = func });
+            }
+        }
+
+        protected static void RegisterCommandDelegate(Type invokeClass, int cmdHash, CmdDelegate func) => Register(DelegateKind.Command, invokeClass, cmdHash, func);
+        protected static void RegisterRpcDelegate(Type invokeClass, int cmdHash, CmdDelegate func) => Register(DelegateKind.Rpc, invokeClass, cmdHash, func);
+        protected static void RegisterSyncListDelegate(Type invokeClass, int cmdHash, CmdDelegate func) => Register(DelegateKind.SyncList, invokeClass, cmdHash, func);
+
+        internal static bool Invoke(NetworkIdentity id, int hash, NetworkReader reader, DelegateKind kind)
+        {
+            List<Invoker> list;
+            lock (s_Invokers) if (!s_Invokers.TryGetValue(hash, out list)) return false;
+            foreach (var behaviour in id.Behaviours)
+                foreach (var inv in list.ToArray())
+                    if (inv.kind == kind && inv.invokeClass.IsInstanceOfType(behaviour))
+                    {
+                        inv.func(behaviour, reader);
+                        return true;
+                    }
+            return false;
+        }
+
+        // ---- sending what the weaver's Call* methods wrote ----
+        protected void SendCommandInternal(NetworkWriter writer, int channelId, string cmdName)
+        {
+            if (!isLocalPlayer && !hasAuthority)
+            {
+                Debug.LogWarning("Trying to send command for object without authority.");
+                return;
+            }
+            var conn = myView.client != null && myView.client.m_ReadyConnection != null ? myView.client.m_ReadyConnection : connectionToServer;
+            if (conn == null)
+            {
+                Debug.LogError("Send command attempted with no client running [client=" + connectionToServer + "].");
+                return;
+            }
+            writer.FinishMessage();
+            conn.SendWriter(writer, channelId);
+        }
+
+        protected void SendRPCInternal(NetworkWriter writer, int channelId, string rpcName)
+        {
+            if (!isServer)
+            {
+                Debug.LogWarning("ClientRpc call on un-spawned object");
+                return;
+            }
+            NetworkServer.SendToObservers(myView, writer, channelId, true);
+        }
+
+        protected void SendTargetRPCInternal(NetworkConnection conn, NetworkWriter writer, int channelId, string rpcName)
+        {
+            if (!isServer)
+            {
+                Debug.LogWarning("TargetRpc call on un-spawned object");
+                return;
+            }
+            if (conn == null) return;
+            writer.FinishMessage();
+            conn.SendWriter(writer, channelId);
+        }
+
+        // ---- SyncVars ----
+        protected void SetSyncVar<T>(T value, ref T fieldValue, uint dirtyBit)
+        {
+            if (EqualityComparer<T>.Default.Equals(fieldValue, value)) return;
+            m_SyncVarDirtyBits |= dirtyBit;
+            fieldValue = value;
+        }
+
+        internal void ClearAllDirtyBits() => m_SyncVarDirtyBits = 0;
+        internal bool DueToSend() => m_SyncVarDirtyBits != 0 && Time.time - m_LastSendTime >= GetNetworkSendInterval();
+        internal void MarkSent()
+        {
+            if (m_SyncVarDirtyBits == 0) return;
+            m_SyncVarDirtyBits = 0;
+            m_LastSendTime = Time.time;
+        }
+
+        public virtual bool OnSerialize(NetworkWriter writer, bool initialState) => false;
+        public virtual void OnDeserialize(NetworkReader reader, bool initialState) { }
+
+        public virtual int GetNetworkChannel() => GetType().GetCustomAttribute<NetworkSettingsAttribute>(true)?.channel ?? Channels.DefaultReliable;
+        public virtual float GetNetworkSendInterval() => GetType().GetCustomAttribute<NetworkSettingsAttribute>(true)?.sendInterval ?? 0.1f;
+
+        // ---- callbacks ----
+        public virtual void OnStartServer() { }
+        public virtual void OnStartClient() { }
+        public virtual void OnStartLocalPlayer() { }
+        public virtual void OnNetworkDestroy() { }
+        public virtual bool OnRebuildObservers(HashSet<NetworkConnection> observers, bool initialize) => false;
+        public virtual bool OnCheckObserver(NetworkConnection conn) => true;
+        public virtual void OnSetLocalVisibility(bool vis) { }
+    }
+
+    public abstract class SyncList<T> : IList<T>
+    {
+        public delegate void SyncListChanged(Operation op, int itemIndex);
+        public enum Operation { OP_ADD, OP_CLEAR, OP_INSERT, OP_REMOVE, OP_REMOVEAT, OP_SET, OP_DIRTY }
+
+        readonly List<T> m_Objects = new List<T>();
+        NetworkBehaviour m_Behaviour;
+        int m_CmdHash;
+
+        public SyncListChanged Callback { get; set; }
+        public int Count => m_Objects.Count;
+        public T GetItem(int i) => m_Objects[i];
+        public bool IsReadOnly => false;
+
+        public abstract void SerializeItem(NetworkWriter writer, T item);
+        public abstract T DeserializeItem(NetworkReader reader);
+
+        public void InitializeBehaviour(NetworkBehaviour beh, int cmdHash)
+        {
+            m_Behaviour = beh;
+            m_CmdHash = cmdHash;
+        }
+
+        static bool HasItem(Operation op) => op != Operation.OP_CLEAR && op != Operation.OP_REMOVEAT;
+
+        // On the server each change goes to the remote observers; on the host the local client's callback runs.
+        void Changed(Operation op, int index, T item)
+        {
+            var view = m_Behaviour != null ? m_Behaviour.GetComponent<NetworkIdentity>() : null;
+            if (view == null || !view.isServer) return;
+            var writer = new NetworkWriter();
+            writer.StartMessage(MsgType.SyncList);
+            writer.WritePackedUInt32((uint)m_CmdHash);
+            writer.Write(view.netId);
+            writer.Write((byte)op);
+            writer.WritePackedUInt32((uint)index);
+            if (HasItem(op)) SerializeItem(writer, item);
+            NetworkServer.SendToObservers(view, writer, m_Behaviour.GetNetworkChannel(), false);
+            if (view.isClient) Callback?.Invoke(op, index);
+        }
+
+        public void HandleMsg(NetworkReader reader)
+        {
+            if (m_Behaviour != null && m_Behaviour.isServer) return;
+            var op = (Operation)reader.ReadByte();
+            int index = (int)reader.ReadPackedUInt32();
+            T item = HasItem(op) ? DeserializeItem(reader) : default;
+            switch (op)
+            {
+                case Operation.OP_ADD: m_Objects.Add(item); break;
+                case Operation.OP_CLEAR: m_Objects.Clear(); break;
+                case Operation.OP_INSERT: m_Objects.Insert(index, item); break;
+                case Operation.OP_REMOVE: m_Objects.Remove(item); break;
+                case Operation.OP_REMOVEAT: m_Objects.RemoveAt(index); break;
+                case Operation.OP_SET: case Operation.OP_DIRTY: m_Objects[index] = item; break;
+            }
+            Callback?.Invoke(op, index);
+        }
+
+        public void Add(T item) { m_Objects.Add(item); Changed(Operation.OP_ADD, m_Objects.Count - 1, item); }
+        public void Clear() { m_Objects.Clear(); Changed(Operation.OP_CLEAR, 0, default); }
+        public bool Contains(T item) => m_Objects.Contains(item);
+        public void CopyTo(T[] array, int index) => m_Objects.CopyTo(array, index);
+        public int IndexOf(T item) => m_Objects.IndexOf(item);
+        public void Insert(int index, T item) { m_Objects.Insert(index, item); Changed(Operation.OP_INSERT, index, item); }
+        public void RemoveAt(int index) { m_Objects.RemoveAt(index); Changed(Operation.OP_REMOVEAT, index, default); }
+
+        public bool Remove(T item)
+        {
+            int index = m_Objects.IndexOf(item);
+            if (index < 0) return false;
+            m_Objects.RemoveAt(index);
+            Changed(Operation.OP_REMOVE, index, item);
+            return true;
+        }
+
+        public T this[int i]
+        {
+            get => m_Objects[i];
+            set
+            {
+                bool changed = !EqualityComparer<T>.Default.Equals(m_Objects[i], value);
+                m_Objects[i] = value;
+                if (changed) Changed(Operation.OP_SET, i, value);
+            }
+        }
+
+        public IEnumerator<T> GetEnumerator() => m_Objects.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public abstract class SyncListStruct<T> : SyncList<T> where T : struct { }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Cobra.Tests
+{
+    // Base of the tests: a fresh engine for each test, and a way to build scene objects as a scene file would
+    // (serialized fields set before Awake).
+    public abstract class EngineTest
+    {
+        protected EngineTest()
+        {
+            EngineLoop.Reset();
+            EngineLoop.LogToConsole = false;
+        }
+
+        // Adds T to an inactive object, sets its serialized fields by name, then wakes it.
+        protected static T SceneObject<T>(string name, params (string field, object value)[] fields) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var component = go.AddComponent<T>();
+            foreach (var (field, value) in fields)
+                SetField(component, field, value);
+            go.SetActive(true);
+            return component;
+        }
+
+        protected static void SetField(object target, string field, object value)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info == null) continue;
+                info.SetValue(target, value);
+                return;
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}
