@@ -5,7 +5,6 @@
 // registered for that hash reads them back on the right copy of the object. SetSyncVar marks dirty bits that
 // the server sends through OnSerialize; a SyncList's changes go to clients as SyncList messages.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -137,10 +136,10 @@ namespace UnityEngine.Networking
         public virtual void OnSetLocalVisibility(bool vis) { }
     }
 
-    public abstract class SyncList<T> : IList<T>
+    public abstract class SyncList<T>
     {
         public delegate void SyncListChanged(Operation op, int itemIndex);
-        public enum Operation { OP_ADD, OP_CLEAR, OP_INSERT, OP_REMOVE, OP_REMOVEAT, OP_SET, OP_DIRTY }
+        public enum Operation { OP_ADD = 0, OP_CLEAR = 1 }
 
         readonly List<T> m_Objects = new List<T>();
         NetworkBehaviour m_Behaviour;
@@ -149,7 +148,6 @@ namespace UnityEngine.Networking
         public SyncListChanged Callback { get; set; }
         public int Count => m_Objects.Count;
         public T GetItem(int i) => m_Objects[i];
-        public bool IsReadOnly => false;
 
         public abstract void SerializeItem(NetworkWriter writer, T item);
         public abstract T DeserializeItem(NetworkReader reader);
@@ -160,7 +158,8 @@ namespace UnityEngine.Networking
             m_CmdHash = cmdHash;
         }
 
-        static bool HasItem(Operation op) => op != Operation.OP_CLEAR && op != Operation.OP_REMOVEAT;
+        public void Add(T item) { m_Objects.Add(item); Changed(Operation.OP_ADD, m_Objects.Count - 1, item); }
+        public void Clear() { m_Objects.Clear(); Changed(Operation.OP_CLEAR, 0, default); }
 
         // On the server each change goes to the remote observers; on the host the local client's callback runs.
         void Changed(Operation op, int index, T item)
@@ -172,8 +171,7 @@ namespace UnityEngine.Networking
             writer.WritePackedUInt32((uint)m_CmdHash);
             writer.Write(view.netId);
             writer.Write((byte)op);
-            writer.WritePackedUInt32((uint)index);
-            if (HasItem(op)) SerializeItem(writer, item);
+            if (op == Operation.OP_ADD) SerializeItem(writer, item);
             NetworkServer.SendToObservers(view, writer, m_Behaviour.GetNetworkChannel(), false);
             if (view.isClient) Callback?.Invoke(op, index);
         }
@@ -182,50 +180,10 @@ namespace UnityEngine.Networking
         {
             if (m_Behaviour != null && m_Behaviour.isServer) return;
             var op = (Operation)reader.ReadByte();
-            int index = (int)reader.ReadPackedUInt32();
-            T item = HasItem(op) ? DeserializeItem(reader) : default;
-            switch (op)
-            {
-                case Operation.OP_ADD: m_Objects.Add(item); break;
-                case Operation.OP_CLEAR: m_Objects.Clear(); break;
-                case Operation.OP_INSERT: m_Objects.Insert(index, item); break;
-                case Operation.OP_REMOVE: m_Objects.Remove(item); break;
-                case Operation.OP_REMOVEAT: m_Objects.RemoveAt(index); break;
-                case Operation.OP_SET: case Operation.OP_DIRTY: m_Objects[index] = item; break;
-            }
-            Callback?.Invoke(op, index);
+            if (op == Operation.OP_ADD) m_Objects.Add(DeserializeItem(reader));
+            else m_Objects.Clear();
+            Callback?.Invoke(op, op == Operation.OP_ADD ? m_Objects.Count - 1 : 0);
         }
-
-        public void Add(T item) { m_Objects.Add(item); Changed(Operation.OP_ADD, m_Objects.Count - 1, item); }
-        public void Clear() { m_Objects.Clear(); Changed(Operation.OP_CLEAR, 0, default); }
-        public bool Contains(T item) => m_Objects.Contains(item);
-        public void CopyTo(T[] array, int index) => m_Objects.CopyTo(array, index);
-        public int IndexOf(T item) => m_Objects.IndexOf(item);
-        public void Insert(int index, T item) { m_Objects.Insert(index, item); Changed(Operation.OP_INSERT, index, item); }
-        public void RemoveAt(int index) { m_Objects.RemoveAt(index); Changed(Operation.OP_REMOVEAT, index, default); }
-
-        public bool Remove(T item)
-        {
-            int index = m_Objects.IndexOf(item);
-            if (index < 0) return false;
-            m_Objects.RemoveAt(index);
-            Changed(Operation.OP_REMOVE, index, item);
-            return true;
-        }
-
-        public T this[int i]
-        {
-            get => m_Objects[i];
-            set
-            {
-                bool changed = !EqualityComparer<T>.Default.Equals(m_Objects[i], value);
-                m_Objects[i] = value;
-                if (changed) Changed(Operation.OP_SET, i, value);
-            }
-        }
-
-        public IEnumerator<T> GetEnumerator() => m_Objects.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public abstract class SyncListStruct<T> : SyncList<T> where T : struct { }

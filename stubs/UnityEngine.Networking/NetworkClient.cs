@@ -17,37 +17,36 @@ namespace UnityEngine.Networking
 
         internal readonly Dictionary<short, NetworkMessageDelegate> m_Handlers = new Dictionary<short, NetworkMessageDelegate>();
         internal readonly Dictionary<NetworkInstanceId, NetworkIdentity> m_Objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
-        readonly Dictionary<NetworkInstanceId, short> m_PendingOwners = new Dictionary<NetworkInstanceId, short>();
+        readonly HashSet<NetworkInstanceId> m_PendingOwners = new HashSet<NetworkInstanceId>();
         internal NetworkConnection m_ReadyConnection;
         internal bool m_IsLocal;
         NetworkConnection m_Connection;
 
-        public static List<NetworkClient> allClients => s_Clients;
+        internal static List<NetworkClient> allClients => s_Clients;
         public static bool active => s_Clients.Count > 0 && !(NetContext.s_Server && !NetworkServer.localClientActive);
         internal static NetworkClient Current => NetContext.s_Client ?? s_LocalClient ?? s_Clients.LastOrDefault();
 
         public NetworkConnection connection => m_Connection;
         public bool isConnected => m_Connection != null && m_Connection.m_Connected;
 
-        public NetworkClient()
+        internal NetworkClient()
         {
             s_Clients.Add(this);
             m_Handlers[MsgType.ObjectSpawn] = m => OnSpawn(m, false);
             m_Handlers[MsgType.ObjectSpawnScene] = m => OnSpawn(m, true);
             m_Handlers[MsgType.Owner] = OnOwner;
-            m_Handlers[MsgType.ObjectDestroy] = m => Find(m.reader.ReadNetworkId())?.ClientDestroy(!m_IsLocal);
-            m_Handlers[MsgType.ObjectHide] = m => Find(m.reader.ReadNetworkId())?.ClientDestroy(!m_IsLocal);
+            m_Handlers[MsgType.ObjectDestroy] = m_Handlers[MsgType.ObjectHide] = m => Find(m.reader.ReadNetworkId())?.ClientDestroy(true);
             m_Handlers[MsgType.UpdateVars] = m => { var id = Find(m.reader.ReadNetworkId()); id?.Deserialize(m.reader.ReadBytesAndSize(), false); };
             m_Handlers[MsgType.Rpc] = m => OnBehaviourMessage(m, NetworkBehaviour.DelegateKind.Rpc);
             m_Handlers[MsgType.SyncList] = m => OnBehaviourMessage(m, NetworkBehaviour.DelegateKind.SyncList);
-            m_Handlers[MsgType.NotReady] = m => { if (m_ReadyConnection != null) m_ReadyConnection.isReady = false; m_ReadyConnection = null; };
+            m_Handlers[MsgType.NotReady] = m => { if (m_ReadyConnection != null) m_ReadyConnection.isReady = false; };
         }
 
-        public void RegisterHandler(short msgType, NetworkMessageDelegate handler) => m_Handlers[msgType] = handler;
+        internal void RegisterHandler(short msgType, NetworkMessageDelegate handler) => m_Handlers[msgType] = handler;
 
-        public void Connect(string serverIp, int serverPort)
+        internal void Connect(string serverIp, int serverPort)
         {
-            m_Connection = new NetworkConnection { address = serverIp, m_Client = this, m_Handlers = m_Handlers };
+            m_Connection = new NetworkConnection { m_Client = this, m_Handlers = m_Handlers };
             var conn = m_Connection;
             string host = (serverIp ?? "").Trim().ToLowerInvariant();
             bool loopback = host == "localhost" || host == "::1" || host.StartsWith("127.") || host == Environment.MachineName.ToLowerInvariant();
@@ -59,14 +58,15 @@ namespace UnityEngine.Networking
         {
             m_IsLocal = true;
             s_LocalClient = this;
-            m_Connection = new NetworkConnection { address = "localServer", m_Client = this, m_Handlers = m_Handlers, m_IsLocal = true };
+            NetworkServer.s_LocalClientActive = true;
+            m_Connection = new NetworkConnection { m_Client = this, m_Handlers = m_Handlers, m_IsLocal = true };
             var conn = m_Connection;
             NetTransport.Post(() => NetworkServer.Accept(conn, 0, true));
         }
 
         internal void OnConnected(NetworkConnection conn)
         {
-            if (conn != m_Connection || !conn.m_Connected) return;
+            if (conn != m_Connection || !conn.m_Connected || !s_Clients.Contains(this)) return;
             if (m_Handlers.ContainsKey(MsgType.Connect)) conn.InvokeHandler(MsgType.Connect, null);
         }
 
@@ -75,7 +75,7 @@ namespace UnityEngine.Networking
             if (conn != m_Connection) return;
             conn.m_Connected = false;
             if (m_ReadyConnection == conn) m_ReadyConnection = null;
-            if (m_Handlers.ContainsKey(MsgType.Disconnect)) conn.InvokeHandler(MsgType.Disconnect, null);
+            if (s_Clients.Contains(this) && m_Handlers.ContainsKey(MsgType.Disconnect)) conn.InvokeHandler(MsgType.Disconnect, null);
         }
 
         public void Disconnect()
@@ -130,20 +130,15 @@ namespace UnityEngine.Networking
                 id.Deserialize(state, true);
             }
             id.StartClient(this, netId);
-            if (m_PendingOwners.TryGetValue(netId, out short playerControllerId))
-            {
-                m_PendingOwners.Remove(netId);
-                id.SetLocalPlayer(playerControllerId, msg.conn);
-            }
+            if (m_PendingOwners.Remove(netId)) id.SetLocalPlayer(msg.conn);
         }
 
         void OnOwner(NetworkMessage msg)
         {
             var netId = msg.reader.ReadNetworkId();
-            short playerControllerId = msg.reader.ReadInt16();
             var id = Find(netId);
-            if (id != null) id.SetLocalPlayer(playerControllerId, msg.conn);
-            else m_PendingOwners[netId] = playerControllerId;
+            if (id != null) id.SetLocalPlayer(msg.conn);
+            else m_PendingOwners.Add(netId);
         }
 
         void OnBehaviourMessage(NetworkMessage msg, NetworkBehaviour.DelegateKind kind)
@@ -162,8 +157,7 @@ namespace UnityEngine.Networking
             {
                 if (!id) continue;
                 id.ClientDestroy(false);
-                if (m_IsLocal && !id.m_SceneId.IsEmpty()) id.gameObject.SetActive(false);
-                else Object.Destroy(id.gameObject);
+                if (!m_IsLocal || id.m_SceneId.IsEmpty()) Object.Destroy(id.gameObject);
             }
             m_Objects.Clear();
             m_PendingOwners.Clear();
@@ -182,11 +176,11 @@ namespace UnityEngine.Networking
             return client != null && client.m_Objects.TryGetValue(netId, out var id) && id ? id.gameObject : null;
         }
 
-        public static bool Ready(NetworkConnection conn)
+        internal static bool Ready(NetworkConnection conn)
         {
             var client = conn?.m_Client;
             if (client == null) { Debug.LogError("Ready() called with invalid connection object: conn=null"); return false; }
-            if (client.m_ReadyConnection != null) { Debug.LogError("A connection has already been set as ready. There can only be one."); return false; }
+            if (client.m_ReadyConnection != null && client.m_ReadyConnection.isReady) { Debug.LogError("A connection has already been set as ready. There can only be one."); return false; }
             client.m_ReadyConnection = conn;
             conn.isReady = true;
             var writer = new NetworkWriter();
@@ -195,7 +189,7 @@ namespace UnityEngine.Networking
             return conn.SendWriter(writer, Channels.DefaultReliable);
         }
 
-        public static bool AddPlayer(short playerControllerId)
+        internal static bool AddPlayer(short playerControllerId)
         {
             var conn = readyConnection;
             if (conn == null) { Debug.LogError("Must call AddPlayer() with a connection the first time to become ready."); return false; }
@@ -206,8 +200,9 @@ namespace UnityEngine.Networking
             return conn.SendWriter(writer, Channels.DefaultReliable);
         }
 
-        // Prefabs made outside the editor have no asset id yet: one is made from the prefab's name.
-        public static void RegisterPrefab(GameObject prefab)
+        // Prefabs made outside the editor have no asset id yet: one is made from the prefab's name (NetworkServer.Spawn
+        // gives an instance without one the id of its prefab's name too).
+        internal static void RegisterPrefab(GameObject prefab)
         {
             var id = prefab ? prefab.GetComponent<NetworkIdentity>() : null;
             if (id == null) { Debug.LogError("Could not register '" + (prefab ? prefab.name : "null") + "' since it contains no NetworkIdentity component"); return; }

@@ -8,7 +8,6 @@ namespace UnityEngine.Networking
 {
     public class PlayerController
     {
-        public short playerControllerId = -1;
         public GameObject gameObject;
         internal NetworkIdentity unetView;
     }
@@ -17,8 +16,6 @@ namespace UnityEngine.Networking
     {
         public int connectionId = -1;
         public bool isReady;
-        public string address;
-        public float lastMessageTime;
         public NetworkError lastError;
 
         readonly List<PlayerController> m_PlayerControllers = new List<PlayerController>();
@@ -80,14 +77,13 @@ namespace UnityEngine.Networking
 
         internal void InvokeHandler(short msgType, NetworkReader reader)
         {
-            lastMessageTime = Time.time;
             if (!m_Handlers.TryGetValue(msgType, out var handler) || handler == null)
             {
                 Debug.LogError("Unknown message ID " + msgType + " connId:" + connectionId);
                 return;
             }
             using (NetContext.For(this))
-                handler(new NetworkMessage { msgType = msgType, conn = this, reader = reader });
+                handler(new NetworkMessage { conn = this, reader = reader });
         }
 
         public override string ToString() =>

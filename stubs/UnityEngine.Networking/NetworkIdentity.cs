@@ -21,7 +21,6 @@ namespace UnityEngine.Networking
             public NetworkInstanceId netId;
             public bool isServer, isClient, isLocalPlayer, hasAuthority, destroyed, hiddenLocally;
             public NetworkConnection connectionToClient, connectionToServer;
-            public short playerControllerId = -1;
             public NetworkClient client;
             public NetworkBehaviour[] behaviours;
             public readonly List<NetworkConnection> observers = new List<NetworkConnection>();
@@ -32,16 +31,15 @@ namespace UnityEngine.Networking
 
         public NetworkInstanceId netId => R.netId;
         public bool isServer => R.isServer && NetworkServer.s_IsActive;
-        public bool isClient => R.isClient;
-        public bool isLocalPlayer => R.isLocalPlayer;
-        public bool hasAuthority => R.hasAuthority;
-        public NetworkConnection connectionToClient => R.connectionToClient;
-        public NetworkConnection connectionToServer => R.connectionToServer;
-        public NetworkHash128 assetId => m_AssetId;
+        internal bool isClient => R.isClient;
+        internal bool isLocalPlayer => R.isLocalPlayer;
+        internal bool hasAuthority => R.hasAuthority;
+        internal NetworkConnection connectionToClient => R.connectionToClient;
+        internal NetworkConnection connectionToServer => R.connectionToServer;
+        internal NetworkHash128 assetId => m_AssetId;
         public bool localPlayerAuthority { get => m_LocalPlayerAuthority; set => m_LocalPlayerAuthority = value; }
         public ReadOnlyCollection<NetworkConnection> observers => R.observersRO ??= R.observers.AsReadOnly();
 
-        internal short playerControllerId => R.playerControllerId;
         internal NetworkClient client => R.client;
         internal List<NetworkConnection> ObserverList => R.observers;
         internal void SetAssetId(NetworkHash128 id) => m_AssetId = id;
@@ -67,11 +65,7 @@ namespace UnityEngine.Networking
         }
 
         // ---- server side ----
-        internal void SetConnectionToClient(NetworkConnection conn, short playerControllerId)
-        {
-            R.connectionToClient = conn;
-            R.playerControllerId = playerControllerId;
-        }
+        internal void SetConnectionToClient(NetworkConnection conn) => R.connectionToClient = conn;
 
         internal void StartServer()
         {
@@ -201,12 +195,13 @@ namespace UnityEngine.Networking
             r.isServer = false;
         }
 
+        // The server stopped: a scene object starts afresh (a new server spawns it again), others stay as they are.
         internal void ForgetServer()
         {
             var r = R;
             foreach (var conn in r.observers.ToArray()) RemoveObserver(conn, false);
             r.isServer = false;
-            if (!r.isClient) r.netId = default;
+            if (!m_SceneId.IsEmpty()) m_Runtime = null;
         }
 
         // ---- client side ----
@@ -221,11 +216,10 @@ namespace UnityEngine.Networking
             Each(b => b.OnStartClient(), "OnStartClient");
         }
 
-        internal void SetLocalPlayer(short playerControllerId, NetworkConnection toServer)
+        internal void SetLocalPlayer(NetworkConnection toServer)
         {
             var r = R;
             r.isLocalPlayer = true;
-            r.playerControllerId = playerControllerId;
             r.connectionToServer = toServer;
             if (m_LocalPlayerAuthority) r.hasAuthority = true;
             Each(b => b.OnStartLocalPlayer(), "OnStartLocalPlayer");

@@ -18,7 +18,7 @@ namespace UnityEngine.Networking
         public bool autoCreatePlayer = true;
         public bool runInBackground = true;
         public float maxDelay = 0.01f;
-        public NetworkClient client;
+        internal NetworkClient client;
 
         ConnectionConfig m_ConnectionConfig;
         public ConnectionConfig connectionConfig => m_ConnectionConfig ??= new ConnectionConfig();
@@ -30,7 +30,7 @@ namespace UnityEngine.Networking
 
         public bool StartServer()
         {
-            if (singleton == null) singleton = this;
+            RegisterPrefabs();
             if (!NetworkServer.Listen(networkPort)) return false;
             NetworkServer.RegisterHandler(MsgType.Connect, m => OnServerConnect(m.conn));
             NetworkServer.RegisterHandler(MsgType.Disconnect, m => OnServerDisconnect(m.conn));
@@ -58,12 +58,17 @@ namespace UnityEngine.Networking
             return c;
         }
 
-        NetworkClient MakeClient()
+        void RegisterPrefabs()
         {
             if (singleton == null) singleton = this;
             if (playerPrefab != null) ClientScene.RegisterPrefab(playerPrefab);
             foreach (var prefab in spawnPrefabs)
                 if (prefab != null) ClientScene.RegisterPrefab(prefab);
+        }
+
+        NetworkClient MakeClient()
+        {
+            RegisterPrefabs();
             client = new NetworkClient();
             client.RegisterHandler(MsgType.Connect, m => OnClientConnect(m.conn));
             client.RegisterHandler(MsgType.Disconnect, m => OnClientDisconnect(m.conn));
@@ -109,7 +114,7 @@ namespace UnityEngine.Networking
 
         public virtual void OnServerReady(NetworkConnection conn) => NetworkServer.SetClientReady(conn);
 
-        public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
+        void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
         {
             if (playerPrefab == null) { Debug.LogError("The PlayerPrefab is empty on the NetworkManager. Please setup a PlayerPrefab object."); return; }
             var player = Instantiate(playerPrefab, Vector3.zero, Quaternion.identity);

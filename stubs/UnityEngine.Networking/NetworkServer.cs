@@ -14,7 +14,8 @@ namespace UnityEngine.Networking
 {
     public sealed class NetworkServer
     {
-        static bool s_Active, s_LocalClientActive;
+        static bool s_Active;
+        internal static bool s_LocalClientActive;
         static int s_ListenPort = -1;
         static uint s_NextNetId = 1, s_NextSceneId = 1;
         static readonly List<NetworkConnection> s_Connections = new List<NetworkConnection>();
@@ -37,6 +38,7 @@ namespace UnityEngine.Networking
             s_Handlers.TryAdd(MsgType.Command, OnCommandMessage);
             s_ListenPort = serverPort;
             s_Active = true;
+            NetTransport.EnsurePump();
             return true;
         }
 
@@ -48,6 +50,7 @@ namespace UnityEngine.Networking
             var client = clientEnd.m_Client;
             if (!s_Active || (!local && (dontListen || port != s_ListenPort)) || (local && s_LocalConnection != null))
             {
+                if (local && s_LocalConnection == null) s_LocalClientActive = false;
                 clientEnd.lastError = NetworkError.Timeout;
                 client.OnDisconnected(clientEnd);
                 return;
@@ -57,8 +60,7 @@ namespace UnityEngine.Networking
             while (s_Connections.Count <= id) s_Connections.Add(null);
             var serverEnd = new NetworkConnection
             {
-                connectionId = id, address = local ? "localClient" : "127.0.0.1", m_Connected = true,
-                m_Peer = clientEnd, m_Handlers = s_Handlers, m_IsLocal = local, lastMessageTime = Time.time
+                connectionId = id, m_Connected = true, m_Peer = clientEnd, m_Handlers = s_Handlers, m_IsLocal = local
             };
             s_Connections[id] = serverEnd;
             if (local) { s_LocalConnection = serverEnd; s_LocalClientActive = true; }
@@ -106,10 +108,11 @@ namespace UnityEngine.Networking
         // ---- objects ----
         public static void Spawn(GameObject obj)
         {
-            if (!s_Active) { Debug.LogError("SpawnObject for " + obj + ", NetworkServer is not active. Cannot spawn objects without an active server."); return; }
+            if (!active) { Debug.LogError("SpawnObject for " + obj + ", NetworkServer is not active. Cannot spawn objects without an active server."); return; }
             var id = obj ? obj.GetComponent<NetworkIdentity>() : null;
             if (id == null) { Debug.LogError("SpawnObject " + obj + " has no NetworkIdentity. Please add a NetworkIdentity to " + obj); return; }
             if (!id.netId.IsEmpty() && s_Objects.ContainsKey(id.netId)) return;
+            if (id.m_SceneId.IsEmpty() && !id.assetId.IsValid()) id.SetAssetId(NetworkHash128.FromName(obj.name.Replace("(Clone)", "").Trim()));
             id.SetNetId(new NetworkInstanceId(s_NextNetId++));
             s_Objects[id.netId] = id;
             id.StartServer();
@@ -151,21 +154,20 @@ namespace UnityEngine.Networking
                 return false;
             }
             while (pcs.Count <= playerControllerId) pcs.Add(new PlayerController());
-            pcs[playerControllerId] = new PlayerController { playerControllerId = playerControllerId, gameObject = player, unetView = id };
-            id.SetConnectionToClient(conn, playerControllerId);
+            pcs[playerControllerId] = new PlayerController { gameObject = player, unetView = id };
+            id.SetConnectionToClient(conn);
             Spawn(player);
             if (id.netId.IsEmpty()) return false;
             conn.AddOwnedObject(id.netId);
             var writer = new NetworkWriter();
             writer.StartMessage(MsgType.Owner);
             writer.Write(id.netId);
-            writer.Write(playerControllerId);
             writer.FinishMessage();
             conn.SendWriter(writer, Channels.DefaultReliable);
             return true;
         }
 
-        public static void DestroyPlayersForConnection(NetworkConnection conn)
+        internal static void DestroyPlayersForConnection(NetworkConnection conn)
         {
             if (conn == null) return;
             foreach (var netId in conn.clientOwnedObjects?.ToArray() ?? Array.Empty<NetworkInstanceId>())
@@ -213,7 +215,7 @@ namespace UnityEngine.Networking
         }
 
         // ---- shutdown ----
-        public static void Shutdown()
+        internal static void Shutdown()
         {
             foreach (var conn in s_Connections.ToArray())
                 if (conn != null) { conn.m_Connected = false; conn.m_Peer?.Close(true); RemoveObservers(conn); }
@@ -263,6 +265,7 @@ namespace UnityEngine.Networking
         struct Packet { public NetworkConnection to; public byte[] data; public Action action; }
         static readonly Queue<Packet> s_Queue = new Queue<Packet>();
         static NetPump s_Pump;
+        static int s_PumpCheckedFrame = -1;
 
         internal static void Post(NetworkConnection to, byte[] data) => Enqueue(new Packet { to = to, data = data });
         internal static void Post(Action action) => Enqueue(new Packet { action = action });
@@ -270,7 +273,15 @@ namespace UnityEngine.Networking
         static void Enqueue(Packet packet)
         {
             s_Queue.Enqueue(packet);
-            if (s_Pump == null)
+            EnsurePump();
+        }
+
+        // The pump is a hidden script object; it is made again if the engine loop was reset.
+        internal static void EnsurePump()
+        {
+            if (s_PumpCheckedFrame == Time.frameCount && s_Pump != null) return;
+            s_PumpCheckedFrame = Time.frameCount;
+            if (s_Pump == null || !EngineLoop.s_behaviours.Contains(s_Pump))
             {
                 var go = new GameObject("UNet transport") { hideFlags = HideFlags.HideAndDontSave };
                 Object.DontDestroyOnLoad(go);
@@ -307,6 +318,7 @@ namespace UnityEngine.Networking
         internal static void Clear() => s_Queue.Clear();
     }
 
+    // Runs the pump once a frame, after the scripts' Update (the engine loop calls it like any script).
     internal sealed class NetPump : MonoBehaviour
     {
         void LateUpdate() => NetTransport.Pump();

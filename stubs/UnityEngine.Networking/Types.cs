@@ -13,7 +13,7 @@ namespace UnityEngine.Networking
         readonly uint m_Value;
         public NetworkInstanceId(uint value) { m_Value = value; }
         public uint Value => m_Value;
-        public bool IsEmpty() => m_Value == 0;
+        internal bool IsEmpty() => m_Value == 0;
         public bool Equals(NetworkInstanceId other) => m_Value == other.m_Value;
         public override bool Equals(object obj) => obj is NetworkInstanceId other && Equals(other);
         public override int GetHashCode() => (int)m_Value;
@@ -22,7 +22,7 @@ namespace UnityEngine.Networking
         public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) => a.m_Value != b.m_Value;
     }
 
-    public struct NetworkHash128 : IEquatable<NetworkHash128>
+    internal struct NetworkHash128 : IEquatable<NetworkHash128>
     {
         internal readonly ulong m_Lo, m_Hi;
         internal NetworkHash128(ulong lo, ulong hi) { m_Lo = lo; m_Hi = hi; }
@@ -41,7 +41,7 @@ namespace UnityEngine.Networking
         }
     }
 
-    public struct NetworkSceneId : IEquatable<NetworkSceneId>
+    internal struct NetworkSceneId : IEquatable<NetworkSceneId>
     {
         readonly uint m_Value;
         internal NetworkSceneId(uint value) { m_Value = value; }
@@ -65,18 +65,9 @@ namespace UnityEngine.Networking
         public static int GetNetworkTimestamp() => (int)s_Clock.ElapsedMilliseconds;
     }
 
-    public enum NetworkError
-    {
-        Ok = 0, WrongHost = 1, WrongConnection = 2, WrongChannel = 3, NoResources = 4, BadMessage = 5, Timeout = 6,
-        MessageToLong = 7, WrongOperation = 8, VersionMismatch = 9, CRCMismatch = 10, DNSFailure = 11, UsageError = 12
-    }
+    public enum NetworkError { Ok = 0, Timeout = 6 }
 
-    public enum QosType
-    {
-        Unreliable = 0, UnreliableFragmented = 1, UnreliableSequenced = 2, Reliable = 3, ReliableFragmented = 4,
-        ReliableSequenced = 5, StateUpdate = 6, ReliableStateUpdate = 7, AllCostDelivery = 8,
-        UnreliableFragmentedSequenced = 9, ReliableFragmentedSequenced = 10
-    }
+    public enum QosType { ReliableFragmented = 4 }
 
     public class Channels
     {
@@ -84,7 +75,7 @@ namespace UnityEngine.Networking
         public const int DefaultUnreliable = 1;
     }
 
-    public enum ConnectionAcksType { Acks32 = 1, Acks64 = 2, Acks96 = 3, Acks128 = 4 }
+    public enum ConnectionAcksType { Acks32 = 1, Acks64 = 2 }
 
     public class ConnectionConfig
     {

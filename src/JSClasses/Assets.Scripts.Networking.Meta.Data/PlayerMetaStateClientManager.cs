@@ -389,7 +389,7 @@ namespace Assets.Scripts.Networking.Meta.Data
 
 		public static void UpdateArmyChestAmount(RoundOverPlayerResult roundOverPlayerResult)
 		{
-			if (roundOverPlayerResult.ChestType == ChestType.Null)
+			if (roundOverPlayerResult.ChestType == ChestType.None)
 			{
 				return;
 			}

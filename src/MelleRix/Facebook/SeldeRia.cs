@@ -8,7 +8,6 @@ namespace MideRel.Facebook
 	using MideRel.Facebook.DataTypes.Permissions;
 	using MideRel.Facebook.DataTypes.Requests;
 	using MideRel.Facebook.DataTypes.SdkCallResults;
-	using MideRel.Facebook.Exceptions;
 
 	using HttpMethod = global::Facebook.Unity.HttpMethod;
 

@@ -146,7 +146,7 @@ namespace MideRel.Billing
                 action.SafeInvoke(eventArgs);
             }
         }
-        public void UpdateProductList(List<string> productIds, List<string> nonconsumableProductIds)
+        public void UpdateProductList(List<string> productIds, List<string> nonconsumableProductIds = null)
         {
             if (nonconsumableProductIds == null)
             {

@@ -22,7 +22,6 @@ using Assets.Scripts.Units.Network;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.BuildTool;
 using MideRel.ServerComms.GameServerComms;
-using MideRel.Tools.Logs;
 using RSG;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -813,7 +813,7 @@ namespace Assets.Scripts.Analytics
         }
         private static void OnReceivedRoundOverResults(RoundOverPlayerResult roundOverPlayerResult, int mutationPoints)
         {
-            if (roundOverPlayerResult.ChestType == ChestType.Blank && !roundOverPlayerResult.ReceivedCrownChest && !roundOverPlayerResult.ReceivedMonsterChest)
+            if (roundOverPlayerResult.ChestType == ChestType.None && !roundOverPlayerResult.ReceivedCrownChest && !roundOverPlayerResult.ReceivedMonsterChest)
             {
                 SubmitAllPendingEvents();
                 return;

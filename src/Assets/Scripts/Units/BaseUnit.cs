@@ -31,8 +31,6 @@ using UnityEngine.Networking;
 using Utils;
 using SceneUtil = Assets.Scripts.Utils.SceneUtil;
 
-namespace Assets.Scripts.Units
-{
     [JsonObject(MemberSerialization.OptIn)]
     [RequireComponent(typeof(Damageable),
         typeof(UnitNetworkController),
@@ -789,4 +787,3 @@ namespace Assets.Scripts.Units
 
         #endregion
     }
-}

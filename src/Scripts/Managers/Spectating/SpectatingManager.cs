@@ -1,5 +1,4 @@
 using MideRel.Extensions;
-using MideRel.Extensions.UnityObjects;
 using MideRel.Utils;
 using System;
 using System.Collections.Generic;

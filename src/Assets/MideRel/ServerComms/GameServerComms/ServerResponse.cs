@@ -15,6 +15,8 @@ namespace MideRel.ServerComms.GameServerComms
 		public int RetryCount					{ get; private set; }
 
 		// *** CONSTRUCTORS *** //
+		public ServerResponse() : this(0, ResponseStatusType.Ok, string.Empty, string.Empty, 0) { }
+
 		public ServerResponse(int requestId, ResponseStatusType responseStatus, string responseData, string errorMessage, int retryCount)
 		{
 			RequestId = requestId;

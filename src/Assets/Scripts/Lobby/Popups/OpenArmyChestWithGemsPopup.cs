@@ -34,7 +34,7 @@ namespace Assets.Scripts.Lobby.Popups
 
         protected override void ShowInternal(OpenArmyChestWithGemsPopupRequest request)
         {
-            if (request.ChestData == null || request.ChestData.ChestType == Types.ArmyChestType.None)
+            if (request.ChestData == null || request.ChestData.ChestType == Networking.Meta.Types.ChestType.None)
             {
                 Hide(false, false);
                 return;

@@ -27,7 +27,7 @@ namespace Assets.Scripts.Networking.Meta
         {
         }
 
-        public static void UpdateLootGoblinState(string playerId, string sessionToken, bool didMiss, System.Action<Response<BaseResponse>> callback)
+        public static void UpdateLootGoblinState(string playerId, string sessionToken, bool didMiss, System.Action<Response<BaseResponse>> callback = null)
         {
         }
 

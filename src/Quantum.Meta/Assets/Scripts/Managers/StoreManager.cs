@@ -1,4 +1,5 @@
 using MideRel.Billing;
+using BillingEventArgs = MideRel.Billing.BillingEventArgs;
 using MideRel.Billing.Engines;
 using MideRel.Billing.Engines.Interfaces;
 using MideRel.Billing.Misc;

@@ -5,5 +5,8 @@ namespace Assets.Scripts.Networking.Meta.Types
     UDID,
     GDID,
     FBID,
+    Device = UDID,
+    Twitter = GDID,
+    Facebook = FBID,
   }
 }

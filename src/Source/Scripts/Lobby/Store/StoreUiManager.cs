@@ -9,7 +9,6 @@ using Assets.Scripts.Networking.Meta.Requests;
 using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.UI.MetaTopBar;
 using MideRel.Extensions;
-using MideRel.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -10,7 +10,7 @@ using MideRel.Extensions;
 using Assets.Scripts.Data.Parsing;
 using Assets.Scripts.Tutorial;
 using UnityEngine.Analytics;
-using EventType = Assets.Scripts.Types.EventType;
+using EventType = Analytics.EventType;
 
 // ReSharper disable once CheckNamespace
 

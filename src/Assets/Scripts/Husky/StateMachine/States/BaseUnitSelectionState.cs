@@ -2,7 +2,7 @@ using Assets.Scripts.Data;
 using Assets.Scripts.Types;
 using UnityEngine;
 using UnityEngine.Networking;
-using EventType = Assets.Scripts.Types.EventType;
+using EventType = Analytics.EventType;
 
 namespace Assets.Scripts.StateMachine.Base
 {

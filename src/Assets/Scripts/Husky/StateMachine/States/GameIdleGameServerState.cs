@@ -9,7 +9,7 @@ using Assets.Scripts.Types;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using EventType = Assets.Scripts.Types.EventType;
+using EventType = Analytics.EventType;
 
 namespace Assets.Scripts.StateMachine.States
 {

@@ -8,7 +8,7 @@ using Assets.Scripts.Types;
 using RSG;
 using UnityEngine;
 using UnityEngine.Networking;
-using EventType = Assets.Scripts.Types.EventType;
+using EventType = Analytics.EventType;
 
 namespace Assets.Scripts.StateMachine.States
 {

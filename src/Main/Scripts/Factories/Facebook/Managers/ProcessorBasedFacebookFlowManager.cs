@@ -368,7 +368,7 @@ namespace MideRel.FacebookFlow.Managers
 				return promise;
 			}
 
-			JellyCoroutine<TextureLoadData> coroutine = JBMonoHelper.HelperGameObject.StartJellyCoroutine(JellyTextureCacheManager.GetTexture(imageUrl, loadTimeout, null, true));
+			JellyCoroutine<TextureLoadData> coroutine = JBMonoHelper.HelperGameObject.StartJellyCoroutine<TextureLoadData>(JellyTextureCacheManager.GetTexture(imageUrl, loadTimeout, null, true));
 
 			coroutine.CaughtException += delegate
 			{

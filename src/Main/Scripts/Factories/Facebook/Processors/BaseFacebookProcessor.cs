@@ -75,7 +75,7 @@ namespace MideRel.FacebookFlow.Processors
 			_currentProcessPromise.Resolve();
 		}
 
-		protected void RejectCurrentProcess(Exception e)
+		protected void RejectCurrentProcess(Exception e = null)
 		{
 			_currentProcessPromise.Reject(e);
 		}

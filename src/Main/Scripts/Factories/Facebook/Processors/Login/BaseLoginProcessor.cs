@@ -1,7 +1,6 @@
 using System;
 using MideRel.Logs;
 using MideRel.Facebook;
-using MideRel.Facebook.DataTypes.Metadata;
 using MideRel.Facebook.DataTypes.SdkCallResults;
 using MideRel.Facebook.DataTypes.Permissions;
 

@@ -1,0 +1,10 @@
+namespace MideRel.ServerComms.GameServerComms
+{
+	public enum ResponseStatusType
+	{
+		Pending,
+		Ok,
+		Fail,
+		Timeout
+	}
+}

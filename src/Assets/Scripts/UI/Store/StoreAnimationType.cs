@@ -1,0 +1,8 @@
+namespace Cobra.Scripts.UI.Store
+{
+  public enum StoreAnimationType
+  {
+    Coins,
+    Gems
+  }
+}

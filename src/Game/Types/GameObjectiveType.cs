@@ -1,0 +1,10 @@
+namespace Game.Types
+{
+    // The objective a side plays for in a round (GameObjectivesFactory, BaseGameObjectiveData).
+    public enum GameObjectiveType
+    {
+        DestroyCity,
+        DestroyDefensePoint,
+        KillAllMonsters
+    }
+}

@@ -1,0 +1,7 @@
+namespace MideRel.Configuration.Interfaces
+{
+    // Marks a settings class kept per deployment in ConfigurationSettings and served by the configuration manager.
+    public interface IConfigurable
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cobra.Scripts.UI.Leaderboards
+{
+  public enum LeaderboardType
+  {
+    Local
+  }
+}

@@ -1,0 +1,7 @@
+namespace Types
+{
+    public enum GameModeType
+    {
+        Arcade
+    }
+}

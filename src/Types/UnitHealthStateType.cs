@@ -1,0 +1,9 @@
+namespace Types
+{
+    public enum UnitHealthStateType
+    {
+        Healthy,
+        Injured,
+        Critical
+    }
+}

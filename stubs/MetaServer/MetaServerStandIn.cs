@@ -1,0 +1,225 @@
+// Plain stand-in for the game's meta server (a game's server is not rebuilt): an HTTP server on 127.0.0.1 that keeps
+// players in memory and answers every endpoint of MetaServerCommunicator and InternalMetaServerCommunicator from the
+// request it gets and the player it holds. The client POSTs the JSON of a request class (PascalCase member names,
+// enums as numbers, ability ids as names) to "<Url><endpoint>/"; the answer is HTTP 200 with the JSON of the response
+// class: BaseResponse's "StatusCode" (StatusCodeType as a number, 0 = Ok) and "Error", plus the response's members.
+// An unknown endpoint answers 404 and a body that is not JSON answers 400 (the client sees those as failed requests).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace MetaServer
+{
+    public partial class MetaServerStandIn : IDisposable
+    {
+        private readonly object _sync = new object();
+        private readonly Dictionary<string, Func<JObject, JObject>> _endpoints;
+        private readonly List<string> _receivedPaths = new List<string>();
+        private HttpListener _listener;
+
+        public MetaServerStandIn(int seed = 1)
+        {
+            _random = new Random(seed);
+            _endpoints = new Dictionary<string, Func<JObject, JObject>>
+            {
+                ["v2/login"] = Login,
+                ["v2/update_device_token"] = UpdateDeviceToken,
+                ["v1/matchmake"] = Matchmake,
+                ["v1/set_name"] = SetName,
+                ["v1/upgrade_item"] = UpgradeItem,
+                ["v1/open_chest"] = UnlockArmyChest,
+                ["v1/claim_chest"] = r => OpenArmyChest(r, false),
+                ["v1/force_claim_chest"] = r => OpenArmyChest(r, true),
+                ["v1/claim_free_chest"] = OpenFreeChest,
+                ["v1/claim_crown_chest"] = OpenCrownChest,
+                ["v1/claim_monster_chest"] = OpenMonsterChest,
+                ["v2/claim_lg_chest"] = OpenLootGoblinChest,
+                ["v1/get_chest_details"] = GetChestDetails,
+                ["v1/reprocess_chests"] = ReprocessChests,
+                ["v1/get_global_leaderboard"] = GetGlobalLeaderboard,
+                ["v1/set_equipped_items"] = SetEquippedItems,
+                ["v1/start_transaction"] = StartTransaction,
+                ["v1/process_transaction"] = ProcessTransaction,
+                ["v1/cancel_transaction"] = CancelTransaction,
+                ["v1/buy_inner_package"] = r => BuyInnerPackage(r, false),
+                ["v1/buy_special_offer_package"] = r => BuyInnerPackage(r, true),
+                ["v1/reprocess_special_offer_packages"] = ReprocessSpecialOffers,
+                ["v1/join_to_friend"] = JoinFriend,
+                ["v1/squad_invite"] = InviteToSquad,
+                ["v1/friend_request_message"] = RespondFriendRequest,
+                ["v1/get_friends"] = GetFriends,
+                ["v1/squad_message"] = HandleSquadMessage,
+                ["v1/update_tutorial_phase"] = UpdateTutorialPhase,
+                ["v1/internal_login"] = InternalLogin,
+                ["v1/update_lg"] = UpdateLootGoblin,
+                ["v1/round_start"] = RoundStart,
+                ["v1/round_end"] = RoundEnd,
+                ["v1/server_start"] = ServerStart,
+                ["v1/player_leave"] = PlayerLeave,
+                ["v1/game_session_terminate"] = GameSessionTerminate,
+            };
+        }
+
+        public int Port { get; private set; }
+
+        // The base address the client's MetaServerEndpoint / InternalMetaServerEndpoint setting takes.
+        public string Url => "http://127.0.0.1:" + Port + "/";
+
+        public bool IsRunning => _listener != null && _listener.IsListening;
+
+        // The game server that v1/matchmake, v1/join_to_friend and v1/squad_message send players to.
+        public string GameServerAddress { get; set; } = "127.0.0.1";
+        public int GameServerPort { get; set; } = 7777;
+
+        // A login with a lower LoginRequest.GameVersion answers InvalidGameVersion.
+        public int MinGameVersion { get; set; }
+
+        // Endpoints in the order requests came in ("v2/login", ...).
+        public IReadOnlyList<string> ReceivedPaths { get { lock (_sync) return _receivedPaths.ToList(); } }
+
+        public MetaServerStandIn Start()
+        {
+            if (IsRunning) return this;
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _listener = new HttpListener();
+            _listener.Prefixes.Add(Url);
+            _listener.Start();
+            var listener = _listener;
+            Task.Run(() => Serve(listener));
+            return this;
+        }
+
+        public void Stop()
+        {
+            var listener = _listener;
+            _listener = null;
+            if (listener == null) return;
+            try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
+        }
+
+        public void Dispose() => Stop();
+
+        private async Task Serve(HttpListener listener)
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync().ConfigureAwait(false); }
+                catch (Exception) { return; }
+                _ = Task.Run(() => Reply(context));
+            }
+        }
+
+        private void Reply(HttpListenerContext context)
+        {
+            int status = 200;
+            string body;
+            try
+            {
+                string path = context.Request.Url.AbsolutePath.Trim('/');
+                string text;
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) text = reader.ReadToEnd();
+                body = Handle(path, text, out status);
+            }
+            catch (Exception exception)
+            {
+                status = 500;
+                body = exception.Message;
+            }
+
+            try
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(body);
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "application/json";
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            catch (Exception) { }
+        }
+
+        // Answers one request: the endpoint path without slashes and the request's JSON text.
+        private string Handle(string path, string text, out int httpStatus)
+        {
+            httpStatus = 200;
+            lock (_sync)
+            {
+                _receivedPaths.Add(path);
+                if (!_endpoints.TryGetValue(path, out var endpoint))
+                {
+                    httpStatus = 404;
+                    return "{\"error\":\"unknown endpoint " + path + "\"}";
+                }
+
+                JObject request;
+                try { request = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text); }
+                catch (JsonException)
+                {
+                    httpStatus = 400;
+                    return "{\"error\":\"the request is not JSON\"}";
+                }
+
+                return endpoint(request).ToString(Formatting.None);
+            }
+        }
+
+        #region Test hooks
+
+        // The store's verification of a purchase: a transaction is unpaid (refused) until a test marks it paid.
+        public void MarkTransactionPaid(string transactionId)
+        {
+            lock (_sync)
+            {
+                if (!_transactions.TryGetValue(transactionId ?? string.Empty, out var transaction))
+                    throw new ArgumentException("No transaction " + transactionId);
+                transaction.Paid = true;
+            }
+        }
+
+        // A friend request from one player to another (players by player id, public id or device id).
+        public void AddFriendRequest(string fromPlayer, string toPlayer)
+        {
+            lock (_sync)
+            {
+                var from = FindPlayer(fromPlayer) ?? throw new ArgumentException("No player " + fromPlayer);
+                var to = FindPlayer(toPlayer) ?? throw new ArgumentException("No player " + toPlayer);
+                if (!to.FriendRequests.Contains(from.PlayerId) && !to.Friends.Contains(from.PlayerId)) to.FriendRequests.Add(from.PlayerId);
+            }
+        }
+
+        public void SetBalance(string player, int cash, int gems)
+        {
+            lock (_sync)
+            {
+                var found = FindPlayer(player) ?? throw new ArgumentException("No player " + player);
+                found.Cash = cash;
+                found.Gems = gems;
+            }
+        }
+
+        // The player as the login answers it (null when there is no such player).
+        public JObject GetPlayer(string player)
+        {
+            lock (_sync)
+            {
+                var found = FindPlayer(player);
+                return found == null ? null : LoginData(found);
+            }
+        }
+
+        public IReadOnlyList<string> PlayerIds { get { lock (_sync) return _players.Select(p => p.PlayerId).ToList(); } }
+
+        #endregion
+    }
+}
