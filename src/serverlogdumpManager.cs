@@ -1,7 +1,6 @@
 using System;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta;
-using Assets.Scripts.Syvera;
 using Assets.Scripts.Utils;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Extensions;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Utils;
 using Assets.Scripts.World;

@@ -5,7 +5,7 @@ namespace Assets.Scripts.Utils
     public static class PlayerPrefUtil
     {
         private const string WAS_LOGGED_IN_TO_FACEBOOK = "WasLoggedInToFacebook";
-        public static bool GetBoolean(string key, bool defaultValue)
+        public static bool GetBoolean(string key, bool defaultValue = false)
         {
             return PlayerPrefs.GetInt(key, defaultValue ? 1 : 0) == 1;
         }

@@ -259,35 +259,20 @@ namespace UnityEngine.Networking
         }
     }
 
-    // The wire: one queue for the whole process, so messages arrive in the order they were sent.
+    // The wire: one queue for the whole process, so messages arrive in the order they were sent. The pump runs
+    // once a frame after the scripts' LateUpdate, hooked into the engine loop (the hook outlives EngineLoop.Reset).
     internal static class NetTransport
     {
         struct Packet { public NetworkConnection to; public byte[] data; public Action action; }
         static readonly Queue<Packet> s_Queue = new Queue<Packet>();
-        static NetPump s_Pump;
-        static int s_PumpCheckedFrame = -1;
 
-        internal static void Post(NetworkConnection to, byte[] data) => Enqueue(new Packet { to = to, data = data });
-        internal static void Post(Action action) => Enqueue(new Packet { action = action });
+        static NetTransport() => EngineLoop.OnFrame(EngineLoop.FramePoint.AfterLateUpdate, Pump);
 
-        static void Enqueue(Packet packet)
-        {
-            s_Queue.Enqueue(packet);
-            EnsurePump();
-        }
+        internal static void Post(NetworkConnection to, byte[] data) => s_Queue.Enqueue(new Packet { to = to, data = data });
+        internal static void Post(Action action) => s_Queue.Enqueue(new Packet { action = action });
 
-        // The pump is a hidden script object; it is made again if the engine loop was reset.
-        internal static void EnsurePump()
-        {
-            if (s_PumpCheckedFrame == Time.frameCount && s_Pump != null) return;
-            s_PumpCheckedFrame = Time.frameCount;
-            if (s_Pump == null || !EngineLoop.s_behaviours.Contains(s_Pump))
-            {
-                var go = new GameObject("UNet transport") { hideFlags = HideFlags.HideAndDontSave };
-                Object.DontDestroyOnLoad(go);
-                s_Pump = go.AddComponent<NetPump>();
-            }
-        }
+        // Touching the class registers the pump (its static constructor).
+        internal static void EnsurePump() { }
 
         internal static void Pump()
         {
@@ -316,11 +301,5 @@ namespace UnityEngine.Networking
         }
 
         internal static void Clear() => s_Queue.Clear();
-    }
-
-    // Runs the pump once a frame, after the scripts' Update (the engine loop calls it like any script).
-    internal sealed class NetPump : MonoBehaviour
-    {
-        void LateUpdate() => NetTransport.Pump();
     }
 }

@@ -1,4 +1,3 @@
-using AI_Behavior_Tree.Behaviors;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Units;
 using BehaviorDesigner.Runtime.Tasks;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using BehaviorDesigner.Runtime.Tasks;
-using Assets.Scripts.Employees;
 
 namespace AI.Behaviors
 {

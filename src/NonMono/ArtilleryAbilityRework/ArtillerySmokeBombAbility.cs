@@ -1,4 +1,3 @@
-using Assets.Scripts.Utils.TweenEases;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
 using CobraNewtonsoft.Json;

@@ -5,7 +5,6 @@ using System.Linq;
 using Assets.Scripts.Lobby.Armory;
 using System.Security.Authentication;
 using Assets.Scripts.Lobby.Popups;
-using Assets.Scripts.Lobby.Popups.Requests.Connectivity;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Messages;
 using Assets.Scripts.Networking;

@@ -2,7 +2,6 @@ using Assets.Scripts.Messages;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI;
-using Assets.Scripts.UI.Constants;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@ using Assets.Scripts.Networking.Meta.Types;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
-using Cobra.Telnezo.Scripts.Authentication;
 using System;
 using UnityEngine;
 

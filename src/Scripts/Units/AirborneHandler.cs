@@ -3,7 +3,7 @@ using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
 using System.Collections;
-using Assets.Scripts.Utils.TweenEases;
+using static Assets.Scripts.Utils.TweenEases;
 using UnityEngine;
 
 namespace Assets.Scripts.Units

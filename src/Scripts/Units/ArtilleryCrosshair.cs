@@ -3,7 +3,6 @@ using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Abilities;
 using Beebyte.Obfuscator;
-using UI.WorldObjectives;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

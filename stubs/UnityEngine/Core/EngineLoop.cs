@@ -1,6 +1,8 @@
 // Stand-in for the Unity player's main loop (the engine is not rebuilt): the static entry the Player example
 // and tests call to advance frames. A frame: Time advances, Start, FixedUpdate steps (+ WaitForFixedUpdate),
 // Update, coroutines, Invoke timers, LateUpdate, WaitForEndOfFrame, then deferred destroys and scene loads.
+// Engine systems of the stand-in (the Animator, the UNet transport) hook in at fixed points of the frame
+// (OnFrame); the hooks are registrations of the stand-in's code, not scene objects, so Reset keeps them.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -23,6 +25,8 @@ namespace UnityEngine
         internal static long s_phase;
 
         internal enum Phase { Fixed, Update, EndOfFrame }
+        internal enum FramePoint { BeforeUpdate, BeforeLateUpdate, AfterLateUpdate }
+        static readonly List<Action>[] s_hooks = { new List<Action>(), new List<Action>(), new List<Action>() };
         internal sealed class InvokeTimer { public MonoBehaviour owner; public MethodInfo method; public float due, rate; public bool cancelled; }
 
         public static float DeltaTime { get; set; } = 1f / 30f;
@@ -32,6 +36,14 @@ namespace UnityEngine
 
         internal static bool OnMainThread => Environment.CurrentManagedThreadId == s_mainThread;
         internal static void Post(Action action) => s_posted.Enqueue(action);
+        internal static void OnFrame(FramePoint point, Action callback) { lock (s_hooks) s_hooks[(int)point].Add(callback); }
+
+        static void RunHooks(FramePoint point)
+        {
+            Action[] hooks;
+            lock (s_hooks) hooks = s_hooks[(int)point].ToArray();
+            foreach (var h in hooks) Guard(h, null);
+        }
 
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) Frame(); }
         public static bool RunUntil(Func<bool> cond, int maxFrames)
@@ -60,10 +72,13 @@ namespace UnityEngine
                 }
                 finally { Time.s_inFixed = false; }
             }
+            RunHooks(FramePoint.BeforeUpdate);
             Call(Lifecycle.Msg.Update);
             RunCoroutines(Phase.Update);
             RunInvokes();
+            RunHooks(FramePoint.BeforeLateUpdate);
             Call(Lifecycle.Msg.LateUpdate);
+            RunHooks(FramePoint.AfterLateUpdate);
             RunCoroutines(Phase.EndOfFrame);
 
             for (int i = 0; i < s_destroyQueue.Count; i++)

@@ -13,7 +13,6 @@ using CobraNewtonsoft.Json;
 using MideRel.Extensions;
 using UnityEngine;
 using UnityEngine.Networking;
-using Stats;
 using Types;
 using Units;
 

@@ -1,5 +1,4 @@
 using System.Collections;
-using Assets.Scripts.Audio;
 using Assets.Scripts.Data;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.Types;

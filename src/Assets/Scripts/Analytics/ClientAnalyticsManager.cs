@@ -32,7 +32,6 @@ namespace Assets.Scripts.Analytics
     using Assets.Scripts.Utils;
     using global::Analytics;
     using global::Networking;
-    using global::Billing;
     using MideRel.Analytics;
     using MideRel.Billing;
     using MideRel.Billing.BillingEventArgs;

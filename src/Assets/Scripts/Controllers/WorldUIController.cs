@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using Assets.Scripts.Managers;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.World;
 using Assets.Scripts.Utils;
-using Cobra.Attributes.Data.Drawers.BuiltIn;
+using UI.World;
 using CobraNewtonsoft.Json;
+using Types;
 using UnityEngine;
 
 [JsonObject(MemberSerialization.OptIn)]
@@ -151,7 +153,7 @@ public class WorldUIController : MonoBehaviour
 
     #region --Private Functions--
 
-    private void OnUnitHealthStateChanged(Assets.Scripts.Units.UnitHealthStateData unitHealthStateData)
+    private void OnUnitHealthStateChanged(Units.UnitHealthStateData unitHealthStateData)
     {
         if (_ringIndicator == null)
         {

@@ -3,8 +3,6 @@ using Assets.Scripts.Data;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI;
 using Assets.Scripts.Units;
-using Assets.Scripts.Units.Behaviours.Abilities;
-using Assets.Scripts.Units.BaseUnits;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
 using CobraNewtonsoft.Json;

@@ -1,4 +1,3 @@
-using Assets.Scripts.UI.InGame.StartGame;
 using CobraNewtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,6 +1,5 @@
 using System.Collections;
 using Assets.Scripts.Types;
-using Assets.Scripts.Units.BaseUnits;
 using CobraNewtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,7 +1,6 @@
 using System;
 using Assets.Scripts.Data;
 using Assets.Scripts.LevelDesign;
-using Assets.Scripts.Themes;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Themes;

@@ -2,9 +2,6 @@ using System.Collections;
 using UnityEngine;
 
 using System;
-using Assets.Scripts.Networking.MessageProcessors;
-using Assets.Scripts.Networking.Messaging;
-using Assets.Scripts.Networking.Messaging.Messages;
 using Assets.Scripts.Utils.ObjectPool;
 
 public class CoinEmitter : MonoSingleton<CoinEmitter>

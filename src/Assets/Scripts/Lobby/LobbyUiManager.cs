@@ -10,7 +10,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using MideRel.ServerComms;
-using JalsaBex;
 using UI;
 
 public class LobbyUiManager : MonoSingleton<LobbyUiManager>

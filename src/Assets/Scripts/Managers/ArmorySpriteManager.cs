@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Linq;
 using Assets.Scripts.Units;
 using Assets.Scripts.Types;
-using Cobra.Telnezo.Scripts.Authentication;
 using Assets.Abilities;
 using RSG;
 using Assets.Scripts.Utils;

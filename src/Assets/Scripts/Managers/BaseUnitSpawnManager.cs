@@ -11,7 +11,7 @@ namespace Assets.Scripts.Managers
 
 		public abstract Vector3? TryGetSpawnCenterPosition(UnitType unitType);
 
-		public abstract Vector3 GetSpawnPosition(UnitType unitType, Vector3? predefinedPosition);
+		public abstract Vector3 GetSpawnPosition(UnitType unitType, Vector3? predefinedPosition = null);
 
 		public abstract void AddUnitSpawn(BaseUnitSpawn baseUnitSpawn);
 

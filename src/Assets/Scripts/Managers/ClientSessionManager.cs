@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Lobby.Popups.Requests;
-using Assets.Scripts.Models.Warnings;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.FX;
-using Assets.Scripts.ObjectPool;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;

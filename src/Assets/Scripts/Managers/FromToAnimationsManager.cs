@@ -1,5 +1,4 @@
 using Assets.Scripts.FX;
-using Assets.Scripts.ObjectPool;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.ObjectPool;
 using System;

@@ -28,6 +28,15 @@ public static class Scenes
     public const int LobbyScreenExtras = 10;
     public const int StoreAnimations = 11;
     public const int ScoreScreen = 12;
+    public const int TouchTrap = 13;
+
+    // The same build indices under the names PreloaderFlow uses.
+    public static class Type
+    {
+        public const int Preloader = Scenes.Preloader;
+        public const int Menu = Lobby;
+        public const int TouchTrap = Scenes.TouchTrap;
+    }
 
     private static bool _isReturningToPreloader;
     private static bool _isLoadingGame;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Assets.Scripts.Common;
 using Assets.Scripts.FX;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;

@@ -1,6 +1,6 @@
 using System.Collections;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.TweenEases;
+using static Assets.Scripts.Utils.TweenEases;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

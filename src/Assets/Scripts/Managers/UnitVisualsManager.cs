@@ -1,4 +1,4 @@
-using Assets.Scripts.Utils.TweenEases;
+using static Assets.Scripts.Utils.TweenEases;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -4,7 +4,6 @@ using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
-using EventExtensions;
 
 namespace Assets.Scripts.Player {
     public abstract class BasePlayerDataAccumulator : NestedProxyObject {

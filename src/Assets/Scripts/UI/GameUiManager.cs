@@ -1,4 +1,3 @@
-using Assets.Scripts.GameMechanics.AreaOfDamage;
 using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Social;

@@ -1,5 +1,4 @@
 using Assets.Scripts.Managers;
-using Assets.Scripts.Networking.Meta.Fsm;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Objects.Store;
 using MideRel.Extensions;
@@ -7,7 +6,6 @@ using MideRel.Extensions;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
-using Cobra.EventLogging.Definitions.Sections;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Modals;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Objects.Store;
@@ -91,7 +90,7 @@ public class ProfileUIManager : MonoBehaviour
 		ScoreManager.Instance.ReceivedInGameScore                += OnReceivedInGameScore;
 
 		PlayerControllerClient.LocalUnitSpawned += OnLocalUnitSpawned;
-		PlayerControllerClient.Me.connectionToServer.RegisterHandler((short) MessageTypes.SquadMemberUnitEvent, OnReceivedSquadMemberUnitEvent); 
+		PlayerControllerClient.Me.connectionToServer.RegisterHandler((short) GameNetworkMessageType.SquadMemberUnitEvent, OnReceivedSquadMemberUnitEvent); 
 
 	}
 	

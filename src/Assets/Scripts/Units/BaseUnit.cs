@@ -152,7 +152,7 @@ using SceneUtil = Assets.Scripts.Utils.SceneUtil;
         /// </summary>
         public DeterminsticNetworkRandom DeterminsticNetworkRandom { get; private set; }
 
-        public SpectatingType SpectatingType => Type.IsMonsterUnitType() ? SpectatingType.Monster : SpectatingType.Armada;
+        public SpectatingType SpectatingType => Type.IsMonsterUnitType() ? SpectatingType.Monster : SpectatingType.Army;
 
         /// <summary>
         /// Gets the area that this unit sees around itself. Often defines what other player can see.

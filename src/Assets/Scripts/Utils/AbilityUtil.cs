@@ -7,7 +7,6 @@ using UnityEngine;
 
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Data;
-using Assets.Scripts.Helpers;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using Assets.Scripts.Networking.Meta.Data;
@@ -15,7 +14,6 @@ using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.AI.Behaviors;
-using Assets.Scripts.Networking.Game;
 
 namespace Assets.Scripts.Utils
 {
@@ -43,7 +41,7 @@ namespace Assets.Scripts.Utils
 			return safeFloatSubtraction < timeToCheck && activeTime >= timeToCheck;
 		}
 
-		public static AimingControls GetAimingControls(BaseUnit unit, int abilityIndex)
+		public static AimingControls GetAimingControls(this BaseUnit unit, int abilityIndex)
 		{
 			if (unit.Type == UnitType.RpgSoldier)
 			{
@@ -104,7 +102,7 @@ namespace Assets.Scripts.Utils
 		    return false;
 	    }
 
-		public static float GetAbilityRange(BaseAbility ability, bool calculateDistanceFromOrigin = false)
+		public static float GetAbilityRange(this BaseAbility ability, bool calculateDistanceFromOrigin = false)
 		{
 			HitscanWeapon hitscanWeapon = ability as HitscanWeapon;
 			if (hitscanWeapon != null)

@@ -83,7 +83,7 @@ namespace Assets.Scripts.Utils
             callback.SafeInvoke();
         }
 
-        public static IPromise WaitFor(float duration)
+        public static IPromise WaitFor(this float duration)
         {
             return new Promise(delegate(Action resolve, Action<Exception> reject)
             {

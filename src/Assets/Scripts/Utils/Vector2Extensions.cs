@@ -52,5 +52,11 @@ namespace Assets.Scripts.Utils
 
             return angle;
         }
+
+        // Whether the vector points to the direction's side (less than 90 degrees away from it).
+        public static bool IsFacingDirection(this Vector2 vector2, Vector2 direction)
+        {
+            return Vector2.Dot(vector2, direction) > 0f;
+        }
     }
 }

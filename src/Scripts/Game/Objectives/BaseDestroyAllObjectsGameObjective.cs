@@ -44,7 +44,7 @@ namespace Assets.Scripts.Game.Objectives
 		private void TryBindVisualTargetIndicator(Transform target, BaseUnit targetUnit)
 		{
 			if (ObjetiveSide == UnitMetaType.Monster && !targetUnit.Type.IsMonsterUnitType() || 
-			    ObjetiveSide == UnitMetaType.Player && !targetUnit.Type.IsArmyUnitType() || 
+			    ObjetiveSide == UnitMetaType.Army && !targetUnit.Type.IsArmyUnitType() || 
 			    Targets.IsNullOrEmpty() || !IsClient)
 			{
 				return;

@@ -21,6 +21,6 @@ namespace Assets.Scripts.Tutorial.Popups
     ArmorySelectButton,
     BattleButton,
     Card,
-    TutorialCompletion
+    TutorialCompletion, ClashButton, QuickPlayButton
   }
 }

@@ -1,6 +1,5 @@
 using Assets.Scripts.Managers;
 using Assets.Scripts.Types;
-using Assets.Scripts.Units.Spawning.Events;
 using Assets.Scripts.Utils;
 using UnityEngine.Networking;
 

@@ -112,7 +112,7 @@ namespace Assets.Scripts.Units.Controllers
             return _temporalStatModifierValues[(int)statModifierType];
         }
 
-        public void AddTemporalStatModifier(TemporalStatModifierType statModifierType, float duration, float modifyAmount)
+        public void AddTemporalStatModifier(TemporalStatModifierType statModifierType, float duration, float modifyAmount = 1f)
         {
             if (duration <= 0)
                 return;

@@ -1,6 +1,5 @@
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
-using Cobra.Interaction;
 using CobraNewtonsoft.Json;
 using System;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.TweenEases;
+using static Assets.Scripts.Utils.TweenEases;
 using UnityEngine;
 
 /// <summary>

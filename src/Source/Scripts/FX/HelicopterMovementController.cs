@@ -1,5 +1,4 @@
 using Assets.Scripts.Abilities.Base;
-using Assets.Scripts.Unit.Aircraft;
 using Assets.Scripts.Utils;
 using UnityEngine;
 

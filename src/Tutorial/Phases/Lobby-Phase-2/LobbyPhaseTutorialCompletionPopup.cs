@@ -1,5 +1,4 @@
 using Assets.Scripts.Managers;
-using Assets.Scripts.brarimex.clashroyale;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.UI;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using MideRel.Extensions;
 using UnityEngine;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.TweenEases;
+using static Assets.Scripts.Utils.TweenEases;
 using System.Linq;
 
 namespace Assets.Scripts.FX

@@ -11,7 +11,6 @@ using Types;
 using System.Linq;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
-using Assets.Scripts.Stats;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 

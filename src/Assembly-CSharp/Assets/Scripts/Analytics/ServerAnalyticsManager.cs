@@ -41,6 +41,62 @@ namespace Assets.Scripts.Analytics
 
         private static CobraAnalyticsManager _analyticsManager;
 
+        public static void Init()
+        {
+            if (_analyticsManager == null)
+            {
+                if (!StaticConfigurationManager.SharedConfiguration.AnalyticsEnabled)
+                    return;
+
+                _analyticsManager = CobraAnalyticsManagerInitialiser.InstantiateAnalyticsManager(StaticConfigurationManager.AnalyticsManagerConfiguration);
+                if (_analyticsManager == null)
+                {
+                    Debug.LogError("Unable to initialize server analytics manager");
+                    return;
+                }
+
+                HeatmapManager.Init(_analyticsManager);
+                global::MideRel.Utils.JBMonoHelper.HelperGameObject.StartCoroutine(PingHeatmapManager());
+            }
+
+            //Init runs each time the server goes idle: subscribe once, and to the current scene's managers
+            BasePlayerController.UnitSet -= OnUnitSet;
+            BasePlayerController.UnitSet += OnUnitSet;
+            PlayerControllerServer.PlayerLoggedIn -= OnPlayerLoggedIn;
+            PlayerControllerServer.PlayerLoggedIn += OnPlayerLoggedIn;
+            PlayerControllerServer.PlayerReconnected -= OnPlayerReconnected;
+            PlayerControllerServer.PlayerReconnected += OnPlayerReconnected;
+            CobraStateMachine.GameStateChanged -= OnGameStateChanged;
+            CobraStateMachine.GameStateChanged += OnGameStateChanged;
+            global::StateMachine.Base.BaseRoundOverState.RoundOverResponseServer -= RoundOverResponseServer;
+            global::StateMachine.Base.BaseRoundOverState.RoundOverResponseServer += RoundOverResponseServer;
+
+            if (WelrenexNetworkManager.Instance != null)
+            {
+                WelrenexNetworkManager.Instance.StartPlayerDisconnection -= OnStartPlayerDisconnection;
+                WelrenexNetworkManager.Instance.StartPlayerDisconnection += OnStartPlayerDisconnection;
+            }
+
+            if (SessionFriendsManager.Instance != null)
+            {
+                SessionFriendsManager.Instance.JoinSuccess -= OnJoinFriendSuccess;
+                SessionFriendsManager.Instance.JoinSuccess += OnJoinFriendSuccess;
+                SessionFriendsManager.Instance.SquadSuccess -= OnSquadSuccess;
+                SessionFriendsManager.Instance.SquadSuccess += OnSquadSuccess;
+                SessionFriendsManager.Instance.SquadFailed -= OnSquadFailed;
+                SessionFriendsManager.Instance.SquadFailed += OnSquadFailed;
+            }
+
+            var capturePointManager = MonoSingleton<CapturePointManager>.instance;
+            if (capturePointManager != null)
+            {
+                capturePointManager.CapturePointActivated -= OnCapturePointActivated;
+                capturePointManager.CapturePointActivated += OnCapturePointActivated;
+                capturePointManager.CapturePointCaptured -= OnCapturePointCaptured;
+                capturePointManager.CapturePointCaptured += OnCapturePointCaptured;
+            }
+        }
+
         private static IEnumerator PingHeatmapManager()
         {
             for (;;)

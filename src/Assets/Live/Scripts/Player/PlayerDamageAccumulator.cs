@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Networking;
-using Assets.Scripts.Networking.Request.ServerClient;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Utils;
 using UnityEngine;

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Resources.Scripts.Score;
-using Assets.Resources.Scripts.Utils;
 using Assets.Scripts.Abilities;
-using Assets.Scripts.Core.EventBus;
 using Assets.Scripts.Data;
-using Assets.Scripts.Globalization;
 using Assets.Scripts.InGameElements.SpawnController;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;

@@ -1,4 +1,3 @@
-using AI_Behavior_Tree.Behaviors;
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 

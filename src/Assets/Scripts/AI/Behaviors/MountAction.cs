@@ -1,5 +1,4 @@
 using Assets.Scripts.Networking.V2.Player;
-using Assets.Scripts.Units.Automaton;
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Units.Enums;
 
 public class SimpleFireAction : UnitAction<BaseUnit>
 {

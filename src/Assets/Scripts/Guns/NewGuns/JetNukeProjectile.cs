@@ -1,5 +1,4 @@
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.TimeMachine;
 using UnityEngine;
 
 // ReSharper disable once CheckNamespace

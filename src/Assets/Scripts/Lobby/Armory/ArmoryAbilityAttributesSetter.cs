@@ -24,7 +24,7 @@ namespace Assets.Scripts.Lobby.Armory
 
         public int NumberOfAttributes { get; private set; }
 
-        public void Bind(AbilityType abilityType, ArmoryAbilityAttribute[] armoryAbilityAttributesPlaceHolder, bool showUpgradeValueOverride, bool setTextValue)
+        public void Bind(AbilityType abilityType, ArmoryAbilityAttribute[] armoryAbilityAttributesPlaceHolder, bool showUpgradeValueOverride = false, bool setTextValue = true)
         {
             _armoryAbilityAttributesPlaceHolder = armoryAbilityAttributesPlaceHolder;
             _abilityType = abilityType;

@@ -2,7 +2,6 @@ using System;
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Analytics;
 using Assets.Scripts.Analytics.Events.Data;
-using Assets.Scripts.Lobby.UI.MetaTopBar;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
@@ -20,7 +19,6 @@ using MideRel.ServerComms.GameServerComms;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.Tutorials;
 using Assets.Scripts.Types;
 
 namespace Assets.Scripts.Lobby.Armory
@@ -477,8 +475,8 @@ namespace Assets.Scripts.Lobby.Armory
             {
                 MonoSingleton<UISoundManager>.instance.PlayUiSound(
                     MonoSingleton<ArmoryUiManager>.instance.CurrentDisplayedUnitType.Value.IsMonsterUnitType()
-                        ? UISoundManager.UiSoundType.MONSTER_SWAP_ABILITIES
-                        : UISoundManager.UiSoundType.SWAP_ABILITIES);
+                        ? UISoundManager.UiSoundType.MonsterAbilityUpgrade
+                        : UISoundManager.UiSoundType.ArmyAbilityUpgrade);
             }
             Debug.LogFormat("Upgraded: {0} to Level: {1}!", response.ResponseData.Id, response.ResponseData.CurrentLevel);
             MonoSingleton<ArmoryUiManager>.instance.ShowUpgradedScreen(_upgradeAbilityData);

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.RegularExpressions;
-using JalsaBex;
 using Assets.Scripts.Networking.Meta;
 using UnityEngine;
 using UnityEngine.UI;

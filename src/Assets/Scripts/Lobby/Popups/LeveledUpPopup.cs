@@ -11,7 +11,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using WebSocketSharp;
+using MideRel.Extensions;
 
 namespace Assets.Scripts.Lobby.Popups
 {
@@ -337,7 +337,7 @@ namespace Assets.Scripts.Lobby.Popups
             ArmorySpriteManager.GetUnitImage(unitType).Done(unitImageSprite =>
             {
                 newUnit.sprite = unitImageSprite;
-                var unitMetaType = (unitType.IsArmyUnitType()) ? UnitMetaType.Army : UnitMetaType.Point;
+                var unitMetaType = (unitType.IsArmyUnitType()) ? UnitMetaType.Army : UnitMetaType.Monster;
                 unitBackground.sprite = SpriteManager.instance.GetUnitTypeBackgroundImage(unitMetaType);
             });
         }

@@ -237,7 +237,7 @@ namespace Assets.Scripts.Lobby.Popups
             {
                 if (!popup.TryShow(popupRequest, out promise))
                 {
-                    popup.Hide(false, forceClose: false);
+                    popup.Hide(false, isForceClose: false);
                 }
                 else
                 {

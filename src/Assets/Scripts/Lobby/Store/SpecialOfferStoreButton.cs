@@ -24,7 +24,7 @@ namespace Assets.Scripts.Lobby.Store
 
         protected override void Purchase()
         {
-            StoreManager.InternalSpecialOfferPurchase(BaseStorePackageData, triggeredByType: TriggeredByType.Store);
+            StoreManager.InternalSpecialOfferPurchase(BaseStorePackageData, true, TriggeredByType.Store);
         }
     }
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Lobby;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Managers;
 using System.Collections.Generic;

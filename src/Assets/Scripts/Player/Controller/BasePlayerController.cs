@@ -1,10 +1,6 @@
 using System;
-using Assets.Scripts.Networking.Controller;
-using Assets.Scripts.Player.Serialization;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Units;
-using Assets.Scripts.Units.Controller;
-using Assets.Scripts.UI.InGame;
 using Beebyte.Obfuscator;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Units;
-using Assets.Scripts.Units.Controller;
 using BehaviorDesigner.Runtime;
 using UnityEngine;
 

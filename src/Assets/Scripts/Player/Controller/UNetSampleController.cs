@@ -1,3 +1,4 @@
+using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.V2;
 using UnityEngine;
 

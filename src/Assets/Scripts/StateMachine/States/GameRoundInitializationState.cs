@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MideRel.ServerComms.GameServerComms;
-using Assets.Scripts.Config;
 
 using Assets.Scripts.Data;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta;
-using Assets.Scripts.Networking.Rpc;
-using Assets.Scripts.Objectives;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.StateMachine.States;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Assets.Scripts.Data;
-using Assets.Scripts.Extensions;
 using Assets.Scripts.Managers;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.Types;

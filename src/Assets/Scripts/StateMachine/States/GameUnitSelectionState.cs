@@ -1,6 +1,5 @@
 using System.Collections;
 using Assets.Scripts.Data;
-using Assets.Scripts.Extensions;
 using Assets.Scripts.Managers;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.Types;

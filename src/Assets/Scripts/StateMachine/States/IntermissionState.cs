@@ -1,5 +1,4 @@
 using System.Collections;
-using Assets.Scripts.Extensions;
 using Assets.Scripts.Managers;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.Types;

@@ -2,14 +2,10 @@ using System;
 using Assets.Scripts.Lobby.Popups.Requests;
 using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.UI;
-using Assets.Scripts.UI.LootChest.Views;
 using RSG;
 using UnityEngine;
 using UnityEngine.UI;
 using MideRel.ServerComms;
-using JalsaBex;
-
-using Logger = Assets.Scripts.Utils.Logger;
 
 namespace Assets.Scripts.Lobby.Popups
 {

@@ -1,8 +1,6 @@
 using System;
 using Assets.Scripts.AnimatorScripts;
 using Assets.Scripts.UI.RoundEnd.New;
-using Assets.Scripts.UI.Shop;
-using Assets.Scripts.UI.TierScreen;
 using Assets.Scripts.Utils;
 using Cobra.Scripts.UI.Leaderboards;
 using MideRel.Extensions;

@@ -10,12 +10,10 @@ using Assets.Scripts.Networking.Meta.Types;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Lobby;
 using Assets.Scripts.UI.Social;
-using Assets.Scripts.UI.Social.Squads;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.ObjectPool;
 using MideRel.ServerComms.GameServerComms;
 using MideRel.UI.DynamicScrollList;
-using UI.Social.Squads;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,7 +6,6 @@ using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Social;
-using Assets.Scripts.UI.Shop;
 using Assets.Scripts.Utils;
 using MideRel.Extensions;
 using MideRel.ServerComms.GameServerComms;

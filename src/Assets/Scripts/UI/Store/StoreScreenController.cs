@@ -111,7 +111,7 @@ namespace Cobra.Scripts.UI.Store
         private void OnChangeMetaScreen(MetaScreenType metaScreenType, TriggeredByData triggeredByData, ScreenNavigationData navigationData)
         {
             var navigateToStore = GetNavigateToStore(navigationData);
-            if (metaScreenType == MetaScreenType.Shop)
+            if (metaScreenType == MetaScreenType.Store)
             {
                 if (Model != null)
                 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Abilities.Simple_Attributes;
-using Assets.Scripts.Networking.Sequencers.Messages;
 using Assets.Scripts.Networking.SyncLists;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Serialization;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Units.UnitSerializer.UnitSettings;
 using Assets.Scripts.Utils;
 using UnityEngine;
 using UnityEngine.Networking;

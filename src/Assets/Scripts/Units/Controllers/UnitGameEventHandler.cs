@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Abilities;
-using Assets.Scripts.Effects.Spawnable;
 using UnityEngine;
 using UnityEngine.Networking;
 

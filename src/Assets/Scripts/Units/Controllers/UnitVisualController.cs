@@ -6,7 +6,6 @@ using Assets.Scripts.FX;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Types;
-using Assets.Scripts.UI.Tooltip;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
 using CobraNewtonsoft.Json;

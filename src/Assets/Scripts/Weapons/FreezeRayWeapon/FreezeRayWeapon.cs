@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Unit_Scripts.Enums;
 using Assets.Scripts.Utils;
 using CobraNewtonsoft.Json;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.Extensions;
 using CobraNewtonsoft.Json;
 using UnityEngine;
 

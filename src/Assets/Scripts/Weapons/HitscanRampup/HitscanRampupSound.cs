@@ -1,5 +1,4 @@
 using Assets.Scripts.Data;
-using Assets.Scripts.Game_Relevant.Managers;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,9 +1,6 @@
 using System.Linq;
 using Assets.Scripts.FX;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Networking.V2.Constants;
-using Assets.Scripts.Networking.V2.Enums;
-using Assets.Scripts.Unit_Scripts.Enums;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.ObjectPool;
 using CobraNewtonsoft.Json;

@@ -1,11 +1,9 @@
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta.Objects;
-using Assets.Scripts.Networking.WebSocketEvents.ClientToServer;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.Tutorial.Types;
 using Assets.Scripts.Utils;
-using Assets.Scripts.ScriptableObjects;
 using Assets.Scripts.Units;
 using RSG;
 using Tutorial;

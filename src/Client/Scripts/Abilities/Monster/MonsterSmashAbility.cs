@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Assets.Scripts.Data;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Mission;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Units;

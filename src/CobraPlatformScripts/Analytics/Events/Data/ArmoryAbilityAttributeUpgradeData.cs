@@ -1,4 +1,4 @@
-using Assets.Scripts.Abilities;
+using Assets.Abilities;
 using Beebyte.Obfuscator;
 
 namespace Assets.Scripts.Analytics.Events.Data

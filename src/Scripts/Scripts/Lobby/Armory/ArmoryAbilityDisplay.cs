@@ -114,7 +114,7 @@ namespace Assets.Scripts.Lobby.Armory
             }
             _abilityType = equippedItems[slot];
 
-            if (slot != 0 && _abilityType == AbilityType.Invalid)
+            if (slot != 0 && _abilityType == AbilityType.None)
             {
                 gameObject.SetActive(false);
                 return;

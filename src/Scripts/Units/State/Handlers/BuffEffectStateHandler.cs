@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Networking.V2.Server;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Units.State;

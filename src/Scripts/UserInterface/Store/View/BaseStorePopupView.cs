@@ -4,11 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Models;
 using Types;
-using Cobra.Scripts.Utils.Extensions;
-using Assets.Scripts.UI.Shop;
-using Cobra.UI.Store.Model;
 
 namespace Cobra.Scripts.UI.Store
 {

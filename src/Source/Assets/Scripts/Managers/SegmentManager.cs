@@ -135,7 +135,7 @@ namespace Assets.Scripts.Managers
 		public static void Init(bool isServer, int numberOfElementsPerFrame = 0)
 		{
 			_spawnAuthorityTypes.Clear();
-			AddSpawnAuthority(!isServer ? SpawnAuthorityType.Client : SpawnAuthorityType.Server);
+			AddSpawnAuthority(!isServer ? SpawnAuthorityType.ClientOnly : SpawnAuthorityType.ServerOnly);
 			AddSpawnAuthority(SpawnAuthorityType.ServerAndClient);
 
 			_buildingContainer = new GameObject("Segment Buildings");

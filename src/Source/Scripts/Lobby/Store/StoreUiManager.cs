@@ -129,7 +129,7 @@ namespace Assets.Scripts.Lobby.Store
 		
 		private void OnChangeInMetaScreen(MetaScreenType metaScreenType, TriggeredByData triggeredByData, ScreenNavigationData navigationData)
 		{
-			if (metaScreenType == MetaScreenType.General)
+			if (metaScreenType == MetaScreenType.Store)
 			{
 				Show();
 			}

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Scripts.Abilities.AerialSupport;
 using Assets.Scripts.Abilities.Base;
 using Assets.Scripts.Networking.V2.Player;
-using Assets.Scripts.Scriptables;
 using Assets.Scripts.Types;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;

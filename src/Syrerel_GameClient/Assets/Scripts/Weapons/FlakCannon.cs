@@ -1,6 +1,5 @@
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.V2.Player;
-using Assets.Scripts.Scriptables;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;

@@ -69,7 +69,7 @@ namespace Assets.Scripts.StateMachine.UnitPreviewStates
 
 		private void OnUnitSpawned(BaseUnit unit)
 		{
-			unit.Damageable.SetInvulnerability(invulnerability: true);
+			unit.Damageable.SetInvulnerability(isInvulnerable: true);
 			unit.Abilities.AbilityRegisteredHandler(OnAbilityRegistered);
 		}
 

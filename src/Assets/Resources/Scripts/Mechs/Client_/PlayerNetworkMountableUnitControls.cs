@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Networking.Meta.Objects;
-using Assets.Scripts.Networking.Request.ServerClient;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Units;
 using Assets.Scripts.Units.Network;

@@ -7,7 +7,6 @@ using UnityEngine.Networking;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Data;
 using MideRel.Extensions;
-using Assets.Scripts.Data.Parsing;
 using Assets.Scripts.Tutorial;
 using UnityEngine.Analytics;
 using EventType = Analytics.EventType;

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Data;
-using Assets.Scripts.Data.Parsing;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.StateMachine.Base;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Unit_Scripts.Enums;
 using Assets.Scripts.Utils;
 using CobraNewtonsoft.Json;
 using UnityEngine;

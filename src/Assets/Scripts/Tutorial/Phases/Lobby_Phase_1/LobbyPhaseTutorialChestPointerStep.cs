@@ -77,7 +77,7 @@ namespace Assets.Scripts.Tutorial.Phases.Lobby_Phase_1
       }
     }
 
-    private void OnChangeInMetaScreen(MetaScreenType metaScreenType, Analytics.Events.Objects.TriggeredByData triggeredByData, ScreenNavigationData navigationData)
+    private void OnChangeInMetaScreen(MetaScreenType metaScreenType, global::Analytics.Events.Objects.TriggeredByData triggeredByData, ScreenNavigationData navigationData)
     {
       if (metaScreenType != MetaScreenType.Lobby)
       {

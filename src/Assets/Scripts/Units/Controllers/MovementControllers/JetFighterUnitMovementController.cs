@@ -1,6 +1,7 @@
 using System;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.V2.Player;
+using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
 using CobraNewtonsoft.Json;

@@ -1,5 +1,4 @@
 using Assets.Scripts.Networking.Meta.Objects;
-using Assets.Scripts.Networking.WebSocketEvents.ClientToServer;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.Units;

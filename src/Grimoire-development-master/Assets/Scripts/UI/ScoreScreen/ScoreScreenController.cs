@@ -137,7 +137,7 @@ namespace Assets.Scripts.UI.ScoreScreen
             int updatedCrownChestPoints = PlayerMetaStateClientManager.CrownChestPoints + _rewardsModel.GainedStars;
             int crownChestMaxPoints = MetaServerWrapper.LoginResponse.ClientVariables.CrownChestMaxPoints;
             int restrictedStars = Mathf.Min(updatedCrownChestPoints, crownChestMaxPoints);
-            PlayerMetaStateClientManager.UpdateCrownChestData(restrictedStars);
+            PlayerMetaStateClientManager.UpdateCrownChestData(restrictedStars, MetaServerWrapper.LoginResponse.CrownChest.NextChest);
         }
 
         private void UpdateTopBarData()

@@ -24,8 +24,8 @@ namespace Assets.Scripts.UI.ScoreScreen
             DamageAbsorbed = roundOverData.TotalDamageAbsorbed;
             FreezeTime = roundOverData.TotalFreezeAndStunInSeconds;
             TimeToNextRound = roundOverData.TimeToNextRound - roundOverData.DelayScoreScreen;
-            WinnerType = roundOverData.DidMonstersWin ? RoundWinnerType.Monsters : RoundWinnerType.Army;
-            WinnerType = roundOverData.DidMonstersWin ? RoundWinnerType.Monsters : RoundWinnerType.Army;
+            WinnerType = roundOverData.DidMonstersWin ? RoundWinnerType.Monster : RoundWinnerType.Army;
+            WinnerType = roundOverData.DidMonstersWin ? RoundWinnerType.Monster : RoundWinnerType.Army;
             DidMyTeamWin = roundOverData.DidMyTeamWin;
             LocalPlayerWasMonster = PlayerControllerClient.Me != null && PlayerControllerClient.Me.LastUnitType.IsMonsterUnitType();
             LocalPlayerUnitType = roundOverData.LocalData.UnitType;

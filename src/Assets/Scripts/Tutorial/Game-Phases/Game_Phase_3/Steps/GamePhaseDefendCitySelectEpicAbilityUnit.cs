@@ -1,15 +1,11 @@
-using Announcements;
 using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Managers.Announcements;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
-using Assets.Scripts.Tutorial.TutorialStepData;
 using Assets.Scripts.Units;
 using RSG;
-using UI.Tutorial;
 using UnityEngine;
 
 namespace Tutorial.Phases.Game_Phase_3

@@ -1,15 +1,12 @@
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Networking.Config;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
-using Assets.Scripts.Tutorial.TutorialStepData;
 using Assets.Scripts.Types;
 using Assets.Scripts.World;
 using RSG;
-using UI.Tutorial;
 using UnityEngine;
 
 namespace Tutorial.Phases.Game_Phase_3

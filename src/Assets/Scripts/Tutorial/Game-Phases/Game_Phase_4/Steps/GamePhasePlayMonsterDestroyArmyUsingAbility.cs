@@ -1,15 +1,12 @@
 using System.Collections.Generic;
-using Announcements;
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
-using Assets.Scripts.Tutorial.TutorialStepData;
 using Assets.Scripts.Units;
 using Assets.Scripts.World;
 using RSG;
-using UI.Tutorial;
 using UnityEngine;
 
 namespace Tutorial.Phases.Game_Phase_4

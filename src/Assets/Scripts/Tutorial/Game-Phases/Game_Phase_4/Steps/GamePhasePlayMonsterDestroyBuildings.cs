@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Announcements;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
-using Assets.Scripts.Tutorial.TutorialStepData;
 using RSG;
-using UI.Tutorial;
 using UnityEngine;
 
 namespace Tutorial.Phases.Game_Phase_4

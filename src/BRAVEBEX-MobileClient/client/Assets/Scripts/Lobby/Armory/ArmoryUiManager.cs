@@ -545,7 +545,7 @@ namespace Assets.Scripts.Lobby.Armory
             {
                 PlayerMetaStateClientManager.SetRecentlyChangedAbilityForUnit(_currentDisplayedUnitType.Value, true);
                 PlayerMetaStateClientManager.ClientInstance.SetUnitEquippedItem(_currentDisplayedUnitType.Value, 
-                    selectedAbility, _selectedAbilitySlot, saveRequest: true);
+                    selectedAbility, _selectedAbilitySlot, isArmory: true);
                 _armoryUnitDisplay.SetupAbilities();
                 var display = isMainSelected
                     ? _mainAbilityDisplay

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Assets.Scripts.Game.Objectives;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Monsters;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;

@@ -1,0 +1,33 @@
+// Global namespace, like EffectManager that pools and plays effects by this type (also sent by number in its RPC).
+public enum EffectType
+{
+    None,
+    Explosion,
+    Explosion_Effect_On_Owner_Unit,
+    MechanicalExplosion,
+    PlasmaBallExplosion,
+    TimedBomb,
+    SmokeBombCloud,
+    SlowArea,
+    Icicles,
+    ElectricShock,
+    BuffBeam,
+    UnitShield,
+    MechShield,
+    PersonalShieldZone,
+    Cocoon,
+    MonsterSpawn,
+    BurrowEnter,
+    BurrowExit,
+    HumanBlinkStart,
+    HumanBlinkEnd,
+    Debris,
+    BuildingHit,
+    BuildingDestructionPrediction,
+    SmallBuildingDestruction,
+    LargeBuildingDestruction,
+    HeroBuilidingHit,
+    HeroBuilidingHalfLifeHit,
+    HeroBuildingDestruction,
+    DefensePointDestruction
+}
