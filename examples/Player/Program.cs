@@ -1,21 +1,38 @@
-// The start: does what the Unity player does at launch, and no more. It boots the game's assembly in the engine
-// stand-in (its [RuntimeInitializeOnLoadMethod] methods), builds the first scene and runs frames, printing the log.
+// The start: does what the Unity player does at launch, and no more. It starts the meta server stand-in on a free
+// port and points the game's settings at it, boots the game's assembly in the engine stand-in (its
+// [RuntimeInitializeOnLoadMethod] methods, then the first scene: the preloader) and runs frames, printing the game's
+// log, until the lobby is up (or --frames N have run).
+// Every run is a new player (the stand-in starts empty), whom the game sends to the tutorial round while the tutorial
+// setting is on; the Player turns it off unless given --tutorial, so the run goes from the login to the lobby.
 using System;
-using System.Reflection;
+using MetaServer;
 using UnityEngine;
 
 public static class Program
 {
     public static int Main(string[] args)
     {
-        var frames = 60;
-        for (var i = 0; i < args.Length - 1; i++)
-            if (args[i] == "--frames")
-                frames = int.Parse(args[i + 1]);
+        var frames = 3000;
+        var tutorial = false;
+        for (var i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--frames" && i + 1 < args.Length)
+                frames = int.Parse(args[++i]);
+            else if (args[i] == "--tutorial")
+                tutorial = true;
+        }
 
-        EngineLoop.Boot(Assembly.Load("Assembly-CSharp"));
-        EngineLoop.RunUntil(() => EngineLoop.QuitRequested, frames);
-        Debug.Log($"Player stopped after {Time.frameCount} frames");
+        using (var metaServer = new MetaServerStandIn().Start())
+        {
+            Debug.Log("Meta server stand-in at " + metaServer.Url);
+            PlayerStart.Configure(metaServer, tutorial);
+            PlayerStart.Boot();
+            var lobbyUp = PlayerStart.RunUntil(PlayerStart.IsLobbyUp, frames);
+            Debug.Log(lobbyUp
+                ? $"Lobby is up after {Time.frameCount} frames; player {string.Join(", ", metaServer.PlayerIds)} on the meta server"
+                : $"Player stopped after {Time.frameCount} frames");
+        }
+
         return 0;
     }
 }

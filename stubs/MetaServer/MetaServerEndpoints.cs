@@ -557,5 +557,16 @@ namespace MetaServer
         }
 
         #endregion
+
+        #region Configuration repository
+
+        // The preloader data file (GET <ConfigurationRepositoryUrl>/preloader.json): the maintenance flag, no blacklisted
+        // log messages; the client keeps its own notification texts and combo settings.
+        private JObject PreloaderData(JObject request) => new JObject
+        {
+            ["IsMaintaneceMode"] = MaintenanceMode, ["LogBlacklist"] = new JArray(),
+        };
+
+        #endregion
     }
 }

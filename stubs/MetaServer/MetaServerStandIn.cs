@@ -64,6 +64,7 @@ namespace MetaServer
                 ["v1/server_start"] = ServerStart,
                 ["v1/player_leave"] = PlayerLeave,
                 ["v1/game_session_terminate"] = GameSessionTerminate,
+                ["config/preloader.json"] = PreloaderData,
             };
         }
 
@@ -84,10 +85,18 @@ namespace MetaServer
         // Endpoints in the order requests came in ("v2/login", ...).
         public IReadOnlyList<string> ReceivedPaths { get { lock (_sync) return _receivedPaths.ToList(); } }
 
-        public MetaServerStandIn Start()
+        // The configuration repository the client's SharedConfiguration.ConfigurationJsonRepositoryUrl setting takes: it
+        // serves the preloader data file the client reads before logging in.
+        public string ConfigurationRepositoryUrl => Url + "config";
+
+        // While set, the preloader data says the game is under maintenance.
+        public bool MaintenanceMode { get; set; }
+
+        // Listens on the given port (a server started again at the same address), or on a free one when it is 0.
+        public MetaServerStandIn Start(int port = 0)
         {
             if (IsRunning) return this;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
+            var probe = new TcpListener(IPAddress.Loopback, port);
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();

@@ -3,6 +3,7 @@
 // OnLatePostScan; graph updates over bounds are queued and flushed (physics is plain, so nodes stay walkable).
 // Seeker.StartPath answers at once (calling back before it returns): an A* search over the grid nodes nearest to
 // start and end on the first scanned grid graph in the mask; with no such graph, a straight path of the two points.
+// FunnelModifier is only added to and removed from the bots' objects: it keeps no state and leaves paths as found.
 using System;
 using System.Collections.Generic;
 using Pathfinding;
@@ -122,5 +123,9 @@ namespace Pathfinding
                     return g;
             return null;
         }
+    }
+
+    public class FunnelModifier : MonoBehaviour
+    {
     }
 }

@@ -147,7 +147,7 @@ namespace Assets.Scripts.Managers
         
         private static bool IsDamageValid(BaseUnit damager, Damageable target, float damage)
         {
-            if(damage <= 0 && GameManager.ClientState == MatchState.Fighting)
+            if(damage <= 0 && Assets.Scripts.StateMachine.CobraStateMachine.Instance != null && Assets.Scripts.StateMachine.CobraStateMachine.Instance.GameState == GameStateType.Running)
             {
                 Debug.LogWarning($"Attempted to deal {damage} damage. By '{(damager == null ? "NO ONE" : damager.name)}' to '{target.name}'.");
                 return false;
@@ -221,7 +221,7 @@ namespace Assets.Scripts.Managers
             HandleEnergyShields(target, damage);
             HandleShieldAbsorbedDamage(target, damage);
             
-            target.Damage(damage, ability: ability == null ? AbilityType.None : ability.Type, damager: damager);
+            target.Damage(damage, killingAbilityType: ability == null ? AbilityType.None : ability.Type, damager: damager);
 
             if (!target.IsAlive)
             {

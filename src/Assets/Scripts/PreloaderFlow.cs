@@ -245,7 +245,7 @@ public class PreloaderFlow : MonoBehaviour
                 TutorialFlowManager.InitializeTutorialPhases(response.ResponseData.TutorialLobbyPhase, response.ResponseData.TutorialGamePhase);
                 TutorialFlowManager.SetTutorial(true, false);
             
-                if (response.ResponseData.TutorialGamePhase == GameTutorialPhase.NotStarted)
+                if (response.ResponseData.TutorialGamePhase == GameTutorialPhase.New)
                 {
                     _progressLoaderSlider.value = 1;
                     LogFlowEvent(PreloaderFlowStepType.TutorialLoadGameScene);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace MideRel.Extensions
@@ -31,6 +32,22 @@ namespace MideRel.Extensions
         public static T GetLast<T>(this IList<T> list)
         {
             return list.IsNullOrEmpty() ? default(T) : list[list.Count - 1];
+        }
+
+        public static void AddRange<T>(this IList<T> list, IEnumerable<T> items)
+        {
+            foreach (T item in items)
+            {
+                list.Add(item);
+            }
+        }
+
+        public static void ForEach<T>(this IEnumerable<T> collection, Action<T> action)
+        {
+            foreach (T item in collection)
+            {
+                action(item);
+            }
         }
 
         // The value stored under the key, or null when the key is absent.

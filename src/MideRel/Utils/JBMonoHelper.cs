@@ -35,9 +35,15 @@ namespace MideRel.Utils
 
         #region Events
 
-        public event Action OnUpdateFrame;
-        public event Action<bool> ApplicationPause;
-        public event Action ApplicationQuit;
+        // The callbacks belong to the program, not to this object: a helper made again after the old one was destroyed
+        // keeps serving the static code that subscribed (request marshals, notification setup).
+        private static Action _onUpdateFrame;
+        private static Action<bool> _applicationPause;
+        private static Action _applicationQuit;
+
+        public event Action OnUpdateFrame { add { _onUpdateFrame += value; } remove { _onUpdateFrame -= value; } }
+        public event Action<bool> ApplicationPause { add { _applicationPause += value; } remove { _applicationPause -= value; } }
+        public event Action ApplicationQuit { add { _applicationQuit += value; } remove { _applicationQuit -= value; } }
 
         #endregion
 
@@ -62,17 +68,17 @@ namespace MideRel.Utils
         private void Update()
         {
             _jellyCoroutines.ProcessCoroutines();
-            OnUpdateFrame.SafeInvoke();
+            _onUpdateFrame.SafeInvoke();
         }
 
         private void OnApplicationPause(bool isPaused)
         {
-            ApplicationPause.SafeInvoke(isPaused);
+            _applicationPause.SafeInvoke(isPaused);
         }
 
         private void OnApplicationQuit()
         {
-            ApplicationQuit.SafeInvoke();
+            _applicationQuit.SafeInvoke();
         }
 
         private void OnDestroy()

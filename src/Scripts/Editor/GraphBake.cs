@@ -9,6 +9,7 @@ using Pathfinding.Serialization;
 using System.Collections;
 using System.Linq;
 using System.IO;
+using Path = System.IO.Path;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

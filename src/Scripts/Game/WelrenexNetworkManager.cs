@@ -211,7 +211,7 @@ public class WelrenexNetworkManager : NetworkManager
             SceneUtil.TryLoadSceneAdditive(8, false);
         }
 
-        if (GameManager.ClientState != ClientStateType.None)
+        if (GameManager.ClientState != ClientStateType.Regular)
         {
             Host();
         }
@@ -252,7 +252,7 @@ public class WelrenexNetworkManager : NetworkManager
 
     private void InitServer()
     {
-        if (GameManager.ClientState != ClientStateType.None) // No need to init local servers
+        if (GameManager.ClientState != ClientStateType.Regular) // No need to init local servers
         {
             UpdateServerParams(ServerParams.Fallback);
 

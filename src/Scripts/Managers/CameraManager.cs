@@ -280,6 +280,28 @@ namespace Assets.Scripts.Managers
             CobraStateMachine.GameStateChanged -= OnGameStateChanged;
         }
 
+        private void RegisterEventListeners()
+        {
+            if (WelrenexNetworkManager.Instance != null)
+            {
+                WelrenexNetworkManager.Instance.ServerStarted += OnServerStarted;
+            }
+            Assets.Scripts.Lobby.Armory.ArmoryUiManager.VisibilityChanged += OnArmoryVisibilityChanged;
+            Assets.Scripts.StateMachine.States.GameRunningState.RoundStartedClient += OnRoundStartedClient;
+            PlayerControllerClient.LocalUnitSpawned += OnLocalUnitSpawned;
+        }
+
+        private void ClearEventListeners()
+        {
+            if (WelrenexNetworkManager.Instance != null)
+            {
+                WelrenexNetworkManager.Instance.ServerStarted -= OnServerStarted;
+            }
+            Assets.Scripts.Lobby.Armory.ArmoryUiManager.VisibilityChanged -= OnArmoryVisibilityChanged;
+            Assets.Scripts.StateMachine.States.GameRunningState.RoundStartedClient -= OnRoundStartedClient;
+            PlayerControllerClient.LocalUnitSpawned -= OnLocalUnitSpawned;
+        }
+
         private void OnGameStateChanged(GameStateType gameState)
         {
             if (gameState == GameStateType.Running)
@@ -760,7 +782,7 @@ namespace Assets.Scripts.Managers
         {
             switch(unitMetaType)
             {
-                case UnitMetaType.Human:
+                case UnitMetaType.Army:
                     OnArmyWon();
                     break;
 

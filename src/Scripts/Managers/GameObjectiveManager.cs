@@ -31,7 +31,7 @@ namespace Assets.Scripts.Managers
 
         private static void CobraStateMachineOnGameStateChanged(GameStateType gameStateType)
         {
-            if (gameStateType == GameStateType.PreRoundCleanup)
+            if (gameStateType == GameStateType.RestartRound)
             {
                 CleanupObjectives();
             }

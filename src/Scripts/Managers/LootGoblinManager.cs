@@ -50,7 +50,7 @@ namespace Assets.Scripts.Managers
         {
             base.OnStartServer();
 
-            if (GameManager.ClientState != ClientState.RUNNING)
+            if (GameManager.ClientState != ClientStateType.Regular)
             {
                 return;
             }

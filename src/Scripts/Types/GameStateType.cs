@@ -8,6 +8,7 @@ namespace Assets.Scripts.Types
     Running,
     RoundOver,
     Intermission,
-    RestartRound
+    RestartRound,
+    COUNT
   }
 }

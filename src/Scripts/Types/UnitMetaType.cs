@@ -6,6 +6,7 @@ namespace Assets.Scripts.Types
   public enum UnitMetaType
   {
     Army,
-    Monster
+    Monster,
+    None
   }
 }

@@ -137,11 +137,11 @@ namespace Assets.Scripts.Units
                     }
 
                     //apply an airborne state indicating this unit is airborne
-                    _unit.StatesHandler.AddUnitState(UnitStateType.Airborne);
+                    _unit.StatesHandler.AddUnitState(UnitStateType.Airborne, null);
                 }
                 else
                 {
-                    _unit.StatesHandler.RemoveUnitState(UnitStateType.Airborne);
+                    _unit.StatesHandler.RemoveUnitState(UnitStateType.Airborne, null);
 
                 }
             }

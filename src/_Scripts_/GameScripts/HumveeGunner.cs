@@ -76,7 +76,7 @@ public class HumveeGunner : BaseGunnerUnit
 
     private void InitAbilities()
     {
-        var registeredHandler = Abilities.AbilityRegisteredHandler;
+        System.Action<System.Action<BaseAbility, int>> registeredHandler = Abilities.AbilityRegisteredHandler;
 
         registeredHandler(
             (BaseAbility ability, int i) =>

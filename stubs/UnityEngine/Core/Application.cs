@@ -52,6 +52,8 @@ namespace UnityEngine
             }
         }
 
+        public static NetworkReachability internetReachability =>
+            System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
         public static void Quit() => EngineLoop.Quit();
 
@@ -81,6 +83,8 @@ namespace UnityEngine
         public int width { get; set; }
         public int height { get; set; }
     }
+
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class SleepTimeout
     {

@@ -103,7 +103,7 @@ public class JumpAbility : BaseDamageAbility
 			_physicsCastData.SphereRadius, 
 			Damage,
 			(int?) _damageMask,
-			owningUnit: OwningBaseUnit
+			damager: OwningBaseUnit
 		);
 	}
 

@@ -345,7 +345,7 @@ namespace Assets.Scripts.Analytics
 
         private static void OnJoinFriendRequestResponse(BaseFriendData baseFriendData, JoinFriendResponse joinFriendResponse)
         {
-            if (joinFriendResponse.StatusCode == JoinFriendResponse.RequestType.Ok)
+            if (joinFriendResponse.StatusCode == StatusCodeType.Ok)
             {
                 return;
             }
@@ -389,7 +389,7 @@ namespace Assets.Scripts.Analytics
 
         private static void OnInviteSquadRequestResponse(BaseFriendData baseFriendData, InviteFriendToSquadResponse inviteFriendToSquadResponse)
         {
-            if (inviteFriendToSquadResponse.StatusCode == InviteFriendToSquadResponse.RequestType.Ok)
+            if (inviteFriendToSquadResponse.StatusCode == StatusCodeType.Ok)
             {
                 return;
             }
@@ -1138,7 +1138,7 @@ namespace Assets.Scripts.Analytics
 
         private static void OnClientJoinedRound()
         {
-            if (CobraStateMachine.Instance == null || GameManager.ClientState != GameState.Running)
+            if (CobraStateMachine.Instance == null || GameManager.ClientState != ClientStateType.Regular)
             {
                 return;
             }
@@ -1157,7 +1157,7 @@ namespace Assets.Scripts.Analytics
 
         private static void OnRoundStartedClient()
         {
-            if (PlayerControllerClient.Me == null || PlayerControllerClient.Me.UnitSelectionControllerClient == null || GameManager.ClientState != GameState.Running)
+            if (PlayerControllerClient.Me == null || PlayerControllerClient.Me.UnitSelectionControllerClient == null || GameManager.ClientState != ClientStateType.Regular)
             {
                 return;
             }
@@ -1172,7 +1172,7 @@ namespace Assets.Scripts.Analytics
 
         private static void OnLocalUnitSpawned()
         {
-            if (PlayerControllerClient.Me == null || PlayerControllerClient.Me.Unit == null || WelrenexNetworkManager.Instance == null || GameManager.ClientState != GameState.Running)
+            if (PlayerControllerClient.Me == null || PlayerControllerClient.Me.Unit == null || WelrenexNetworkManager.Instance == null || GameManager.ClientState != ClientStateType.Regular)
             {
                 return;
             }

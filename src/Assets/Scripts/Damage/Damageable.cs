@@ -198,7 +198,7 @@ public sealed class Damageable : MonoBehaviour
             ? iHasUiElements.FollowPivotedTarget
             : transform;
 
-        var healthBarData = new HealthBarData(this, transformToFollow, uiOffset, createMarker: true, setup: true);
+        var healthBarData = new HealthBarData(this, transformToFollow, uiOffset, destroyOnDeath: true, follow: true);
 
         _healthBar.SetTarget(healthBarData);
         return _healthBar;
@@ -208,7 +208,7 @@ public sealed class Damageable : MonoBehaviour
     {
         _healthBar = healthBar;
 
-        var healthBarData = new HealthBarData(this, transform, default(Vector3), createMarker: false, setup: false);
+        var healthBarData = new HealthBarData(this, transform, default(Vector3), destroyOnDeath: false, follow: false);
 
         _healthBar.SetTarget(healthBarData);
     }

@@ -50,7 +50,7 @@ namespace Assets.Scripts.Facebook
 			return returnPromise;
 		}
 
-		public static void LogAppEvent(string eventName, float? value, Dictionary<string, object> parameters)
+		public static void LogAppEvent(string eventName, float? value = null, Dictionary<string, object> parameters = null)
 		{
 			if (_facebookManager == null)
 			{

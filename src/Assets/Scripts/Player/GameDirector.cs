@@ -264,7 +264,7 @@ public class GameDirector : NetworkBehaviour
 
     private void OnEndPlayerControllerDisconnection(PlayerControllerServer playerController)
     {
-        if (playerController.IsBot || CobraStateMachine.Instance.GameState == GameStateType.Aftermath)
+        if (playerController.IsBot || CobraStateMachine.Instance.GameState == GameStateType.RoundOver)
         {
             return;
         }

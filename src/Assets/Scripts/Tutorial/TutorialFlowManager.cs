@@ -261,14 +261,14 @@ namespace Assets.Scripts.Tutorial
 
         public void CompleteCurrentGamePhase()
         {
-            MetaServerWrapper.UpdateTutorialPhase(gamePhase: (int)CurrentTutorialGamePhase,
-                onComplete: OnGamePhaseCompleted);
+            MetaServerWrapper.UpdateTutorialPhase(null, (int)CurrentTutorialGamePhase,
+                OnGamePhaseCompleted);
         }
 
         public void CompleteCurrentLobbyPhase()
         {
-            MetaServerWrapper.UpdateTutorialPhase(lobbyTrigger: (int)CurrentTutorialLobbyPhase,
-                onComplete: OnLobbyPhaseCompleted);
+            MetaServerWrapper.UpdateTutorialPhase((int)CurrentTutorialLobbyPhase, null,
+                OnLobbyPhaseCompleted);
         }
 
         public void StartGameFlow()

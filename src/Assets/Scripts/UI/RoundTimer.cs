@@ -42,7 +42,7 @@ namespace Assets.Scripts.UI
         private void RoundTimeManagerOnRemainingTimeChangedOnClient(int remainingTime)
         {
             if (remainingTime <= MonoSingleton<GlobalConfigManager>.instance.EndOfRoundTimerDuration
-                && GameManager.ClientState == GameState.Running)
+                && Assets.Scripts.StateMachine.CobraStateMachine.Instance.GameState == Assets.Scripts.Types.GameStateType.Running)
             {
                 this.gameObject.SetActive(false);
                 _endOfRoundTimer.StartTimer();

@@ -69,7 +69,7 @@ namespace Assets.Scripts.Utils
 			return AimingControls.Movement;
 		}
 
-		public static Boolean IsDamageAbility(BaseAbility ability)
+		public static Boolean IsDamageAbility(this BaseAbility ability)
 		{
 			if (ability is BaseDamageAbility || ability is BaseMonsterDamageAbility)
 			{
@@ -204,7 +204,7 @@ namespace Assets.Scripts.Utils
 				case 1:
 					return AbilitySlotType.Secondary;
 				case 2:
-					return isArmy ? AbilitySlotType.Accessory : AbilitySlotType.Special;
+					return AbilitySlotType.Ultimate;
 			}
 
 			return AbilitySlotType.Invalid;

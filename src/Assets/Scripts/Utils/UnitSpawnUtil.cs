@@ -10,7 +10,7 @@ namespace Assets.Scripts.Utils
 {
     public static class UnitSpawnUtil
     {
-        public static BaseUnit SpawnUnitPrefab(UnitType type, Vector3? position, UnitEquippedItems unitEquippedItems, string name, int playerGameServerId)
+        public static BaseUnit SpawnUnitPrefab(UnitType type, Vector3? position, UnitEquippedItems unitEquippedItems, string name, int playerGameServerId = 0)
         {
             if (!WelrenexNetworkManager.IsServer)
             {

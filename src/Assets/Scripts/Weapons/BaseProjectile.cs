@@ -259,5 +259,43 @@ namespace Assets.Scripts.Weapons
 				NetworkServer.Spawn(ExplosionServerGameobject);
 			}
 		}
+
+		public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+		{
+			if (forceAll)
+			{
+				writer.Write(_targetSyncVar);
+				return true;
+			}
+			bool wroteDirtyBits = false;
+			if ((syncVarDirtyBits & 1U) != 0U)
+			{
+				if (!wroteDirtyBits)
+				{
+					writer.WritePackedUInt32(syncVarDirtyBits);
+					wroteDirtyBits = true;
+				}
+				writer.Write(_targetSyncVar);
+			}
+			if (!wroteDirtyBits)
+			{
+				writer.WritePackedUInt32(syncVarDirtyBits);
+			}
+			return wroteDirtyBits;
+		}
+
+		public override void OnDeserialize(NetworkReader reader, bool initialState)
+		{
+			if (initialState)
+			{
+				_targetSyncVar = reader.ReadVector3();
+				return;
+			}
+			int dirtyBits = (int)reader.ReadPackedUInt32();
+			if ((dirtyBits & 1) != 0)
+			{
+				_targetSyncVar = reader.ReadVector3();
+			}
+		}
 	}
 }

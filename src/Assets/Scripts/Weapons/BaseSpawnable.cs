@@ -129,5 +129,49 @@ namespace Assets.Scripts.Weapons
 		{
 			Damageable = GetComponent<Damageable>();
 		}
+
+		public int NetworkLevelSyncVar
+		{
+			get { return LevelSyncVar; }
+			set { SetSyncVar(value, ref LevelSyncVar, 1U); }
+		}
+
+		public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+		{
+			if (forceAll)
+			{
+				writer.WritePackedUInt32((uint)LevelSyncVar);
+				return true;
+			}
+			bool wroteDirtyBits = false;
+			if ((syncVarDirtyBits & 1U) != 0U)
+			{
+				if (!wroteDirtyBits)
+				{
+					writer.WritePackedUInt32(syncVarDirtyBits);
+					wroteDirtyBits = true;
+				}
+				writer.WritePackedUInt32((uint)LevelSyncVar);
+			}
+			if (!wroteDirtyBits)
+			{
+				writer.WritePackedUInt32(syncVarDirtyBits);
+			}
+			return wroteDirtyBits;
+		}
+
+		public override void OnDeserialize(NetworkReader reader, bool initialState)
+		{
+			if (initialState)
+			{
+				LevelSyncVar = (int)reader.ReadPackedUInt32();
+				return;
+			}
+			int dirtyBits = (int)reader.ReadPackedUInt32();
+			if ((dirtyBits & 1) != 0)
+			{
+				LevelSyncVar = (int)reader.ReadPackedUInt32();
+			}
+		}
 	}
 }

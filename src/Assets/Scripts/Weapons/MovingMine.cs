@@ -167,5 +167,40 @@ namespace Assets.Scripts.Weapons
             pos.y = _mineModelPivot.position.y;
             return pos;
         }
+
+        public void CallTargetOnTargetDetected(NetworkConnection playerConnection)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("TargetRPC Function TargetOnTargetDetected called on client.");
+                return;
+            }
+
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)MovingMine.kTargetRpcTargetOnTargetDetected);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendTargetRPCInternal(playerConnection, networkWriter, 4, "TargetOnTargetDetected");
+        }
+
+        protected static void InvokeRpcTargetOnTargetDetected(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("TargetRPC TargetOnTargetDetected called on server.");
+                return;
+            }
+            ((MovingMine)obj).TargetOnTargetDetected(ClientScene.readyConnection);
+        }
+
+        static MovingMine()
+        {
+            MovingMine.kTargetRpcTargetOnTargetDetected = 761689146;
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MovingMine), MovingMine.kTargetRpcTargetOnTargetDetected, new NetworkBehaviour.CmdDelegate(MovingMine.InvokeRpcTargetOnTargetDetected));
+            NetworkCRC.RegisterBehaviour("MovingMine", 0);
+        }
+
+        private static int kTargetRpcTargetOnTargetDetected;
     }
 }

@@ -92,14 +92,14 @@ public class TimedProjectile : BaseProjectile
 
             if (this._distanceRemaining <= 0)
             {
-                this.Explode(visual: _showExplosionVisualIfNoCollision);
+                this.Explode(showExplosionVisualIfNoCollision: _showExplosionVisualIfNoCollision);
             }
         }
     }
 
     private void OnTriggerEnter(Collider other)
     {
-        Explode(other, visual: true);
+        Explode(other, showExplosionVisualIfNoCollision: true);
     }
  
     /// <summary>
@@ -131,4 +131,71 @@ public class TimedProjectile : BaseProjectile
     }
 
     #endregion
+
+    public Vector3 Network_velocity
+    {
+        get { return _velocity; }
+        set { SetSyncVar(value, ref _velocity, 2U); }
+    }
+
+    public Vector3 Network_forward
+    {
+        get { return _forward; }
+        set { SetSyncVar(value, ref _forward, 4U); }
+    }
+
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        bool baseWritten = base.OnSerialize(writer, forceAll);
+        if (forceAll)
+        {
+            writer.Write(_velocity);
+            writer.Write(_forward);
+            return true;
+        }
+        bool wroteDirtyBits = false;
+        if ((syncVarDirtyBits & 2U) != 0U)
+        {
+            if (!wroteDirtyBits)
+            {
+                writer.WritePackedUInt32(syncVarDirtyBits);
+                wroteDirtyBits = true;
+            }
+            writer.Write(_velocity);
+        }
+        if ((syncVarDirtyBits & 4U) != 0U)
+        {
+            if (!wroteDirtyBits)
+            {
+                writer.WritePackedUInt32(syncVarDirtyBits);
+                wroteDirtyBits = true;
+            }
+            writer.Write(_forward);
+        }
+        if (!wroteDirtyBits)
+        {
+            writer.WritePackedUInt32(syncVarDirtyBits);
+        }
+        return wroteDirtyBits || baseWritten;
+    }
+
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        base.OnDeserialize(reader, initialState);
+        if (initialState)
+        {
+            _velocity = reader.ReadVector3();
+            _forward = reader.ReadVector3();
+            return;
+        }
+        int dirtyBits = (int)reader.ReadPackedUInt32();
+        if ((dirtyBits & 2) != 0)
+        {
+            _velocity = reader.ReadVector3();
+        }
+        if ((dirtyBits & 4) != 0)
+        {
+            _forward = reader.ReadVector3();
+        }
+    }
 }

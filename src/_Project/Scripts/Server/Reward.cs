@@ -4,5 +4,6 @@ namespace Assets.Scripts.Server
   public class Reward
   {
     public float HardCurrency;
+    public float SoftCurrency;
   }
 }

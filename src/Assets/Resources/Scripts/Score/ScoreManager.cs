@@ -555,4 +555,42 @@ public class ScoreManager : NetworkBehaviour
 
     ReceivedInGameScore(relativeRank, totalPlayers, score);
   }
+
+  public void CallTargetReceiveInGameScore(NetworkConnection connection, byte[] relativeRank, byte totalPlayers, int score)
+  {
+    if (!NetworkServer.active)
+    {
+      Debug.LogError("TargetRPC Function TargetReceiveInGameScore called on client.");
+      return;
+    }
+
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)2);
+    networkWriter.WritePackedUInt32((uint)ScoreManager.kTargetRpcTargetReceiveInGameScore);
+    networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+    networkWriter.WriteBytesFull(relativeRank);
+    networkWriter.WritePackedUInt32((uint)totalPlayers);
+    networkWriter.WritePackedUInt32((uint)score);
+    SendTargetRPCInternal(connection, networkWriter, 2, "TargetReceiveInGameScore");
+  }
+
+  protected static void InvokeRpcTargetReceiveInGameScore(NetworkBehaviour obj, NetworkReader reader)
+  {
+    if (!NetworkClient.active)
+    {
+      Debug.LogError("TargetRPC TargetReceiveInGameScore called on server.");
+      return;
+    }
+    ((ScoreManager)obj).TargetReceiveInGameScore(ClientScene.readyConnection, reader.ReadBytesAndSize(), (byte)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+  }
+
+  static ScoreManager()
+  {
+    ScoreManager.kTargetRpcTargetReceiveInGameScore = 137226110;
+    NetworkBehaviour.RegisterRpcDelegate(typeof(ScoreManager), ScoreManager.kTargetRpcTargetReceiveInGameScore, new NetworkBehaviour.CmdDelegate(ScoreManager.InvokeRpcTargetReceiveInGameScore));
+    NetworkCRC.RegisterBehaviour("ScoreManager", 0);
+  }
+
+  private static int kTargetRpcTargetReceiveInGameScore;
 }

@@ -101,7 +101,7 @@ namespace Assets.Scripts.Abilities
 			return PhysicsCastingUtil.FindNearestCollisionFreeCapsuleCast(suggestedPoint, 
 				OwningBaseUnit.MovementController.CharacterController.height, 
 				OwningBaseUnit.MovementController.CharacterController.radius, 
-				_maxIterationsToFindSuitableLandingLocation);
+				_maxIterationsToFindSuitableLandingLocation, 573050880);
 		}
 
 		protected override void ActivateClientEffects(PlayerInputCommandInput input)

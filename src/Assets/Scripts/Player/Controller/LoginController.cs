@@ -84,7 +84,7 @@ namespace Assets.Scripts.Player.Controller
             SessionToken = sessionToken;
             GameLiftPlayerSession = playerSessionId;
             
-            if (!StaticConfigurationManager.GameServerConfiguration.DevMode && GameManager.ClientState != GameManager.ClientGameState.Offline)
+            if (!StaticConfigurationManager.GameServerConfiguration.DevMode && GameManager.ClientState == ClientStateType.Regular)
             {
                 if (relogin)
                 {
@@ -98,7 +98,7 @@ namespace Assets.Scripts.Player.Controller
                 var serverResposne = new ServerResponse();
                 var loginResponse = new InternalLoginResponse
                 {
-                    Name = GameManager.ClientState != GameManager.ClientGameState.Offline ? $"OfflinePlayer{UnityEngine.Random.Range(100, 999)}" : " ",
+                    Name = GameManager.ClientState == ClientStateType.Regular ? $"OfflinePlayer{UnityEngine.Random.Range(100, 999)}" : " ",
                     PlayerId = sessionToken,
                     PlayerData = new PlayerData { Rank = 1 },
                     Items = PlayerMetaStateClientManager.ClientInstance == null ? null : PlayerMetaStateClientManager.ClientInstance.ArmoryItems.ToArray()
@@ -207,5 +207,90 @@ namespace Assets.Scripts.Player.Controller
         }
 
         #endregion Event Handlers
+
+        protected static void InvokeCmdCmdLogin(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdLogin called on client.");
+                return;
+            }
+            ((LoginController)obj).CmdLogin(reader.ReadString(), reader.ReadString(), reader.ReadString(), reader.ReadString(), reader.ReadString(), reader.ReadString(), reader.ReadString());
+        }
+
+        protected static void InvokeCmdCmdUpdatePlayerData(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdUpdatePlayerData called on client.");
+                return;
+            }
+            ((LoginController)obj).CmdUpdatePlayerData(reader.ReadString(), reader.ReadString(), reader.ReadString(), reader.ReadString());
+        }
+
+        public void CallCmdLogin(string sessionToken, string gameSessionId, string playerSessionId, string clientSessionId, string clientGameVersion, string clientApplicationPlatform, string clientUdid)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdLogin called on server.");
+                return;
+            }
+
+            if (isServer)
+            {
+                CmdLogin(sessionToken, gameSessionId, playerSessionId, clientSessionId, clientGameVersion, clientApplicationPlatform, clientUdid);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)5);
+            networkWriter.WritePackedUInt32((uint)LoginController.kCmdCmdLogin);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(sessionToken);
+            networkWriter.Write(gameSessionId);
+            networkWriter.Write(playerSessionId);
+            networkWriter.Write(clientSessionId);
+            networkWriter.Write(clientGameVersion);
+            networkWriter.Write(clientApplicationPlatform);
+            networkWriter.Write(clientUdid);
+            base.SendCommandInternal(networkWriter, 4, "CmdLogin");
+        }
+
+        public void CallCmdUpdatePlayerData(string sessionToken, string gameSessionId, string playerSessionId, string clientSessionId)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdUpdatePlayerData called on server.");
+                return;
+            }
+
+            if (isServer)
+            {
+                CmdUpdatePlayerData(sessionToken, gameSessionId, playerSessionId, clientSessionId);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)5);
+            networkWriter.WritePackedUInt32((uint)LoginController.kCmdCmdUpdatePlayerData);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(sessionToken);
+            networkWriter.Write(gameSessionId);
+            networkWriter.Write(playerSessionId);
+            networkWriter.Write(clientSessionId);
+            base.SendCommandInternal(networkWriter, 4, "CmdUpdatePlayerData");
+        }
+
+        static LoginController()
+        {
+            LoginController.kCmdCmdLogin = -290552280;
+            NetworkBehaviour.RegisterCommandDelegate(typeof(LoginController), LoginController.kCmdCmdLogin, new NetworkBehaviour.CmdDelegate(LoginController.InvokeCmdCmdLogin));
+            LoginController.kCmdCmdUpdatePlayerData = 666669963;
+            NetworkBehaviour.RegisterCommandDelegate(typeof(LoginController), LoginController.kCmdCmdUpdatePlayerData, new NetworkBehaviour.CmdDelegate(LoginController.InvokeCmdCmdUpdatePlayerData));
+            NetworkCRC.RegisterBehaviour("LoginController", 0);
+        }
+
+        private static int kCmdCmdLogin;
+        private static int kCmdCmdUpdatePlayerData;
     }
 }

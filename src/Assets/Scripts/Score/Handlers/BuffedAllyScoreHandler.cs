@@ -26,7 +26,7 @@ public class BuffedAllyScoreHandler : BaseScoreHandler
 
     private void OnBuffedDamageInflicted(BaseAbility ability, float damage, BaseUnit damager)
     {
-        IncreaseScore(ScoreGainType.Buff, damage * ScoreManager.ArmyBuffedDamageScoreModifier, ability, (uint)(damager == null ? 0 : damager.netId.Value));
+        IncreaseScore(ScoreGainType.Boost, damage * ScoreManager.ArmyBuffedDamageScoreModifier, ability, (uint)(damager == null ? 0 : damager.netId.Value));
     }
 
     private void OnBuffedAlly(BaseUnit target, BaseAbility baseaAbility,  float duration)
@@ -45,6 +45,6 @@ public class BuffedAllyScoreHandler : BaseScoreHandler
             return;
         }
 
-        IncreaseScore(ScoreGainType.Buff, duration * ScoreManager.ArmyBoostScoreModifier, baseaAbility, target.netId.Value);
+        IncreaseScore(ScoreGainType.Boost, duration * ScoreManager.ArmyBoostScoreModifier, baseaAbility, target.netId.Value);
     }
 }

@@ -12,6 +12,6 @@ public class DamageAbsorbedScoreHandler : BaseScoreHandler
 
     private void OnDamageAbsorbed(BaseAbility baseAbility, float absorbedDamageAmount, BaseUnit baseUnit)
     {
-        IncreaseScore(ScoreGainType.AbsorbedDamage, absorbedDamageAmount * ScoreManager.ArmyAbsorbedDamageScoreModifier, baseAbility, (uint)(baseUnit == null ? 0 : baseUnit.netId.Value));
+        IncreaseScore(ScoreGainType.Shield, absorbedDamageAmount * ScoreManager.ArmyAbsorbedDamageScoreModifier, baseAbility, (uint)(baseUnit == null ? 0 : baseUnit.netId.Value));
     }
 }

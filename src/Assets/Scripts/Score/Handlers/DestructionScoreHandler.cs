@@ -44,7 +44,7 @@ namespace Assets.Scripts.Score.Handlers
         {
             if (damageable.BaseUnit != null) //this is either a monster or a tank
             {
-                IncreaseScore(ScoreGainType.UnitsDestroyed, ScoreManager.MonsterUnitsDestroyedScoreModifier, baseAbility, damageable.BaseUnit.netId.Value);
+                IncreaseScore(ScoreGainType.Kill, ScoreManager.MonsterUnitsDestroyedScoreModifier, baseAbility, damageable.BaseUnit.netId.Value);
             }
             else if (damageable.Building != null)
             {

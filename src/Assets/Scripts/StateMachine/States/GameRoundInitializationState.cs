@@ -105,7 +105,7 @@ namespace Assets.Scripts.StateMachine.States
             }
 
             var nextState = ServerPlayerManager.HumanPlayersCount > 0 ? GameStateType.UnitSelection : GameStateType.Running;
-            CobraStateMachine.Instance.SetGlobalState(nextState, syncOverNetwork: false);
+            CobraStateMachine.Instance.SetGlobalState(nextState, forceState: false);
         }
 
         private struct MutationPointState

@@ -112,7 +112,7 @@ namespace Assets.Scripts.StateMachine.States
                 yield break;
             }
             yield return null;
-            CobraStateMachine.Instance.SetGlobalState(GameStateType.RoundOver, syncOverNetwork: false);
+            CobraStateMachine.Instance.SetGlobalState(GameStateType.RoundOver, forceState: false);
         }
 
         [Server]

@@ -42,7 +42,7 @@ namespace Assets.Scripts.StateMachine.States
                 {
                     return;
                 }
-                CobraStateMachine.Instance.SetGlobalState(GameStateType.Running, syncOverNetwork: false);
+                CobraStateMachine.Instance.SetGlobalState(GameStateType.Running, forceState: false);
             });
         }
 

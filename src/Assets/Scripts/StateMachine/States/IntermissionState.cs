@@ -38,7 +38,7 @@ namespace Assets.Scripts.StateMachine.States
                 {
                     return;
                 }
-                CobraStateMachine.Instance.SetGlobalState(GameStateType.Running, syncOverNetwork: false);
+                CobraStateMachine.Instance.SetGlobalState(GameStateType.Running, forceState: false);
             });
         }
 

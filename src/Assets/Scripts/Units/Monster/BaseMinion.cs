@@ -1,8 +1,6 @@
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Abilities.Base;
-using Assets.Scripts.Networking.Components;
 using Assets.Scripts.Networking.Meta.Objects;
-using Assets.Scripts.Units.Abilities;
 using Beebyte.Obfuscator;
 using BehaviorDesigner.Runtime;
 using CobraNewtonsoft.Json;
@@ -41,7 +39,7 @@ namespace Assets.Scripts.Units.Monster
 
             var meta = DynamicAbilityMetadataManager.GetUnitDynamicAbilityMetadatas(Type);
             foreach (var m in meta)
-                Abilities.RegisterAbility(m.Id, UpdateScheduleType.FixedUpdate);
+                Abilities.RegisterAbility(m.Id, 1);
 
             Abilities.SetAbilityCount(Abilities.Abilities.Count);
             Abilities.MarkAllAbilitiesRegistered();

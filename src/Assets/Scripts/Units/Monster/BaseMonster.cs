@@ -324,4 +324,38 @@ public abstract class BaseMonster : BaseUnit
 
         Damageable.HealRelative(GlobalConfigManager.instance.LifeStealPercentagePerUnitKill);
     }
+
+    public void CallRpcBurrowAbilityOnStartExitBurrow()
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcBurrowAbilityOnStartExitBurrow called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)kRpcRpcBurrowAbilityOnStartExitBurrow);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        SendRPCInternal(networkWriter, 4, "RpcBurrowAbilityOnStartExitBurrow");
+    }
+
+    protected static void InvokeRpcRpcBurrowAbilityOnStartExitBurrow(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcBurrowAbilityOnStartExitBurrow called on server.");
+            return;
+        }
+        ((BaseMonster)obj).RpcBurrowAbilityOnStartExitBurrow();
+    }
+
+    static BaseMonster()
+    {
+        kRpcRpcBurrowAbilityOnStartExitBurrow = -1493031579;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(BaseMonster), kRpcRpcBurrowAbilityOnStartExitBurrow, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcBurrowAbilityOnStartExitBurrow));
+        NetworkCRC.RegisterBehaviour("BaseMonster", 0);
+    }
+
+    private static int kRpcRpcBurrowAbilityOnStartExitBurrow;
 }

@@ -13,11 +13,8 @@ namespace Assets.Scripts.Utils.Network
             get { return _instance ?? (_instance = new NetworkedTimeScaleUtility()); }
         }
 
-        public float ServerTimeScale { get; private set; } = 1f;
-
         public void SetServerTimeScale(float timeScale)
         {
-            ServerTimeScale = timeScale;
             TimeScaleManager.SetTimeScale(timeScale);
         }
     }

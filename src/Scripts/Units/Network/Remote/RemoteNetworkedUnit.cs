@@ -142,7 +142,7 @@ namespace Assets.Scripts.Units.Network.Remote
                 else
                 {
                     // we ensure that the ability is unchecked when it is not used, basically, it will let go of the button
-                    BaseUnit.Abilities.GetAbilityByIndex(abilityIndex).NoActivation();
+                    BaseUnit.Abilities.GetAbilityByIndex(abilityIndex).NoActivation(true);
                 }
             }
         }
@@ -159,7 +159,7 @@ namespace Assets.Scripts.Units.Network.Remote
             if (!BaseUnit || WelrenexNetworkManager.IsServer || CobraStateMachine.Instance.GameState != GameStateType.Running)
                 return;
             BaseUnit.TemporalStatModifiers.Tick();
-            BaseUnit.Abilities.Tick(forceUpdate: true);
+            BaseUnit.Abilities.Tick(null, isFirstExecution: true);
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ public class ClusterProjectile : TrailTimedProjectile
         for (int explosionIndex = 0; explosionIndex < _explosionAmount; explosionIndex++)
         {
             ExplosionLogic(explosionPosition, blastRadius, Weapon.Damage, Weapon.DamageLayerMask, BaseUnit, Weapon.DamageFulloffCurve);
-            HandleExplosionServerSide(explosionPosition, blastRadius, needsAdditionalDamageableCheck: true);
+            HandleExplosionServerSide(explosionPosition, blastRadius, showVisualExplosion: true);
             explosionPosition += transform.forward * blastRadius * _explosionDistance;
             blastRadius *= _explosionSizeDecrease;
             yield return new WaitForSeconds(_explosionDelay);

@@ -26,7 +26,7 @@ namespace Assets.Scripts.Managers
 
     private static void OnGameStateChanged(GameStateType gameStateType)
     {
-      if (gameStateType != GameStateType.LobbyStart)
+      if (gameStateType != GameStateType.RestartRound)
       {
         return;
       }

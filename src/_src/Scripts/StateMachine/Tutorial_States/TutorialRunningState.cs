@@ -16,7 +16,7 @@ namespace Assets.Scripts.StateMachine.Tutorial_States
 				Debug.LogWarning("[Server] function 'System.Void Assets.Scripts.StateMachine.Tutorial_States.TutorialRunningState::OnServerEnter()' called on client");
 				return;
 			}
-			GameObjectiveManager.InitializeObjectives(test: false);
+			GameObjectiveManager.InitializeObjectives(forceFallbackObjectives: false);
 			MonoSingleton<TutorialFlowManager>.instance.StartGameFlow();
 		}
 

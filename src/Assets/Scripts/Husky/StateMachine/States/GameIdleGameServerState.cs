@@ -32,7 +32,7 @@ namespace Assets.Scripts.StateMachine.States
 
 			if (ServerPlayerManager.HumanPlayersCount > 0)
 			{
-				Debug.LogWarningFormat("{1} started with {0} human players already connected.", ServerPlayerManager.HumanPlayersCount, nameof(GameStartingGameServerState));
+				Debug.LogWarningFormat("{1} started with {0} human players already connected.", ServerPlayerManager.HumanPlayersCount, nameof(GameIdleGameServerState));
 				OnConnectedPlayerAmountChanged(ServerPlayerManager.HumanPlayersCount);
 				return;
 			}

@@ -39,7 +39,7 @@ namespace Assets.Scripts.StateMachine.States
 				.Then(() => NetworkedSegmentManager.Instance.SpawnSegmentServerPromise(_nextGameMode))
 				.Done(() =>
 				{
-					GameStateType gameStateType = ServerPlayerManager.HumanPlayersCount == 0 ? GameStateType.IdleGameServer : GameStateType.GameStarting;
+					GameStateType gameStateType = ServerPlayerManager.HumanPlayersCount == 0 ? GameStateType.IdleGameServer : GameStateType.RoundInitialization;
 					CobraStateMachine.Instance.SetGlobalState(gameStateType);
 				});
 		}

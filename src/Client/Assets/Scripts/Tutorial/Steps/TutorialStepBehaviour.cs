@@ -28,7 +28,7 @@ namespace Assets.Scripts.Tutorial {
             Instance = this;
             Animator = animator;
             OnStepEnter().Done(result => {
-                var triggerType = result == StepResult.Success ? TutorialTriggerType.Success : TutorialTriggerType.Fail;
+                var triggerType = result == StepResult.Success ? TutorialTriggerType.Advance : TutorialTriggerType.Fail;
                 Animator.TrySetTrigger(TutorialFlowManager.TutorialStepTriggerAnimatorHashes[triggerType]);
                 ClearEventsListeners();
                 if (result == StepResult.Success) {

@@ -198,7 +198,7 @@ namespace Assets.Scripts.AI.Behaviors
             return Vector3.Distance(a, b) <= maxRange;
         }
 
-        public static BotParameters GetBotParameters(UnitType type, int arena)
+        public static BotParameters GetBotParameters(this UnitType type, int arena)
         {
             var index = type.ToString();
             if (!MonoSingleton<GlobalConfigManager>.instance.BotParameters.ContainsKey(index))

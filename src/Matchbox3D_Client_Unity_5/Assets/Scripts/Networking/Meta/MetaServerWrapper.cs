@@ -334,7 +334,7 @@ namespace Assets.Scripts.Networking.Meta
             PlayerMetaStateClientManager.ClientInstance.UpdateByUpgradeMessage(response.ResponseData);
         }
 
-        public static void UpdateDeviceToken(string deviceToken, Action<Response<BaseResponse>> callback)
+        public static void UpdateDeviceToken(string deviceToken, Action<Response<BaseResponse>> callback = null)
         {
             var request = new UpdateDeviceTokenRequest(_sessionToken)
             {

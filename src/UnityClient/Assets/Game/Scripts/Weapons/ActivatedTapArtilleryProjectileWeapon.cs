@@ -109,7 +109,7 @@ namespace Assets.Scripts.Weapons
                     switch (_outOfRangeTapHandling)
                     {
                         //Do nothing, hide the cursor and wait for input
-                        case OutOfRangeTapResolveType.Ignored:
+                        case OutOfRangeTapResolveType.Cancel:
                         default:
                             if (isClient)
                                 CameraManager.instance.StopOverrideZoom();

@@ -177,7 +177,7 @@ namespace Assets.Scripts.UI.MiniMap
                 miniMapUnitType = baseUnit.SocialController.FriendStatusToLocalPlayer ==
                                   InSessionFriendType.Friend
                     ? MiniMapUnitType.Friend
-                    : MiniMapUnitType.Frenemy;
+                    : MiniMapUnitType.Squad;
             }
             else if (baseUnit.Type == UnitType.LootGoblin)
             {

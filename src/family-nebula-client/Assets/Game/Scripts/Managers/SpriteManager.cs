@@ -142,7 +142,7 @@ namespace Assets.Scripts.Managers
         public Sprite GetAbilityTypeBackgroundImage(AbilityType abilityType)
         {
             var metadata = DynamicAbilityMetadataManager.GetDynamicAbilityMetadataById(abilityType);
-            var type = metadata.UnitType.IsMonsterUnitType() ? UnitMetaType.Monster : UnitMetaType.Unit;
+            var type = metadata.UnitType.IsMonsterUnitType() ? UnitMetaType.Monster : UnitMetaType.Army;
             var imageData = _abilityTypeBackgroundImageData.FirstOrDefault(x => x.UnitMetaType == type);
             var found = CheckIfFound(imageData);
             return found ? imageData.UnitTypeBackgroundImage : null;

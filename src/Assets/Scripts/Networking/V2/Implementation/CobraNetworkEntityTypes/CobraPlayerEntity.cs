@@ -95,7 +95,7 @@ namespace Assets.Scripts.Networking.V2
         protected override void PostprocessIncomingClientInputOnServer(PlayerInputCommandInput input)
         {
             base.PostprocessIncomingClientInputOnServer(input);
-            _playerProxy.ServerController.LogInputEvent(input.DoesContainData ?InputEventType.GoodInputReceived : InputEventType.EmptyInputReceived);
+            _playerProxy.ServerController.LogInputEvent(input.DoesContainData ?InputEventType.NoneIdleInputReceived : InputEventType.GeneralInputReceived);
         }
 
         protected override PlayerInputCommandInput GetClientInput()

@@ -39,7 +39,7 @@ namespace Tutorial.Phases.Lobby_Phase_1
                 return;
             }
 
-            PromiseUtils.WaitForCondition(() => _abilityUpdated, timeoutSeconds: 5f)
+            PromiseUtils.WaitForCondition(() => _abilityUpdated, timeout: 5f)
                         .Done(() =>
                               {
                                   _promise.Resolve(StepResult.Success);

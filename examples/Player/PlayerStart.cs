@@ -1,0 +1,71 @@
+// The launch the Player and the tests share: the settings pointed at the meta server stand-in, the scenes registered,
+// the game's assembly booted in the engine stand-in, and frames run paced in real time.
+using System;
+using System.Linq;
+using System.Threading;
+using Assets.Scripts.Configurations;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking.Meta;
+using MetaServer;
+using MideRel.Configuration.Concrete;
+using MideRel.Configuration.Data;
+using MideRel.Configuration.Data.Interfaces;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class PlayerStart
+{
+    // A frame waits this long, so the game's request timeouts (counted in frame time) don't outrun real HTTP.
+    public const int FrameMilliseconds = 10;
+
+    // Points the settings the game reads at the meta server stand-in and turns the tutorial on or off. Both the loaded
+    // ConfigurationSettings asset and StaticConfigurationManager's configurables are set (the same objects in one
+    // launch; after an engine reset the asset is loaded again while the static manager keeps the first ones).
+    public static void Configure(MetaServerStandIn metaServer, bool tutorialEnabled)
+    {
+        var sources = new IConfigurationSettingsData[] { StaticConfigurationManager.ConfigurationManager.ConfigurationSource, ConfigurationSettings.Instance.Data };
+        foreach (var settings in sources.Distinct().Select(source => new ConfigurationManager(source)))
+        {
+            settings.GetConfiguration<ClientConfiguration>().MetaServerEndpoint = metaServer.Url;
+            settings.GetConfiguration<ClientConfiguration>().TutorialEnabled = tutorialEnabled;
+            settings.GetConfiguration<GameServerConfiguration>().InternalMetaServerEndpoint = metaServer.Url;
+            settings.GetConfiguration<SharedConfiguration>().ConfigurationJsonRepositoryUrl = metaServer.ConfigurationRepositoryUrl;
+        }
+    }
+
+    // What the player does at launch on a phone: the scenes in the build, then the first one loaded.
+    public static void Boot()
+    {
+        EngineLoop.Platform = RuntimePlatform.Android;
+        PlayerScenes.Register();
+        EngineLoop.Boot(typeof(PreloaderFlow).Assembly);
+    }
+
+    // Runs frames until the condition holds (true) or maxFrames have run (false).
+    public static bool RunUntil(Func<bool> done, int maxFrames)
+    {
+        for (var i = 0; i < maxFrames; i++)
+        {
+            if (done() || EngineLoop.QuitRequested)
+            {
+                return done();
+            }
+
+            EngineLoop.Frame();
+            Thread.Sleep(FrameMilliseconds);
+        }
+
+        return done();
+    }
+
+    public static bool IsLoaded(int buildIndex)
+    {
+        return SceneManager.GetSceneByBuildIndex(buildIndex).isLoaded;
+    }
+
+    // The preloader has handed over to the lobby: the lobby scene is active and the preloader scene is gone.
+    public static bool IsLobbyUp()
+    {
+        return SceneManager.GetActiveScene().buildIndex == Scenes.Lobby && !IsLoaded(Scenes.Preloader);
+    }
+}

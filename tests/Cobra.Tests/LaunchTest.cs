@@ -1,0 +1,62 @@
+using System;
+using System.Reflection;
+using Assets.Scripts.Lobby.Popups;
+using MetaServer;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Base of the tests that launch the game as the Player does (PlayerStart): a fresh meta server stand-in, the
+    // settings pointed at it, the scenes of the build and the preloader booted on a phone. The stand-in keeps one
+    // address for the whole run, as the game reads its endpoint once.
+    public abstract class LaunchTest : EngineTest, IDisposable
+    {
+        private static int s_port;
+        private static int s_seed;
+
+        protected readonly MetaServerStandIn MetaServer = new MetaServerStandIn(++s_seed);
+
+        protected LaunchTest()
+        {
+            MetaServer.Start(s_port);
+            s_port = MetaServer.Port;
+        }
+
+        public void Dispose()
+        {
+            MetaServer.Stop();
+        }
+
+        protected void Launch(bool tutorialEnabled = false)
+        {
+            PlayerStart.Configure(MetaServer, tutorialEnabled);
+            PlayerStart.Boot();
+        }
+
+        protected static void RunUntil(Func<bool> done, string what)
+        {
+            Assert.True(PlayerStart.RunUntil(done, 1000), "Not reached: " + what);
+        }
+
+        // The name of the basic text popup on screen, if one is.
+        protected static string ShownPopup
+        {
+            get
+            {
+                var popup = UnityEngine.Object.FindObjectOfType<BasicTextPopup>();
+                return popup != null && popup.IsDisplayed ? popup.Name : null;
+            }
+        }
+
+        // Presses the popups' shared OK button.
+        protected static void PressConfirm()
+        {
+            var confirm = (GameObject)typeof(PopupManager).GetField("_confirmButton", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(MonoSingleton<PopupManager>.instance);
+            Assert.True(confirm.activeInHierarchy);
+            confirm.GetComponent<Button>().onClick.Invoke();
+        }
+    }
+}
