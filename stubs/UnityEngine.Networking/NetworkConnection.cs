@@ -14,6 +14,7 @@ namespace UnityEngine.Networking
 
     public class NetworkConnection
     {
+        public int hostId = -1;
         public int connectionId = -1;
         public bool isReady;
         public NetworkError lastError;
@@ -87,6 +88,6 @@ namespace UnityEngine.Networking
         }
 
         public override string ToString() =>
-            "hostId: 0 connectionId: " + connectionId + " isReady: " + isReady + " channel count: 0";
+            "hostId: " + hostId + " connectionId: " + connectionId + " isReady: " + isReady + " channel count: 0";
     }
 }

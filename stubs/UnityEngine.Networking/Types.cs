@@ -63,6 +63,9 @@ namespace UnityEngine.Networking
     {
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         public static int GetNetworkTimestamp() => (int)s_Clock.ElapsedMilliseconds;
+        // In one process nothing is in flight: no round trip time and no lost packets.
+        public static int GetCurrentRTT(int hostId, int connectionId, out byte error) { error = (byte)NetworkError.Ok; return 0; }
+        public static int GetOutgoingPacketNetworkLossPercent(int hostId, int connectionId, out byte error) { error = (byte)NetworkError.Ok; return 0; }
     }
 
     public enum NetworkError { Ok = 0, Timeout = 6 }

@@ -74,6 +74,11 @@ namespace UnityEngine
                 if (!ps.isPlaying) { ps.m_start = Time.time; ps.m_playing = true; }
         }
         public void Stop() => Stop(true);
+        // No particles are simulated: there are none to read or write.
+        public struct Particle { public float remainingLifetime { get; set; } }
+        public int particleCount => 0;
+        public int GetParticles(Particle[] particles) => 0;
+        public void SetParticles(Particle[] particles, int size) { }
         public void Stop(bool withChildren) { foreach (var ps in Systems(withChildren)) ps.m_playing = false; }
         public void Emit(int count) { }
         public void Emit(EmitParams emitParams, int count) { }

@@ -111,6 +111,12 @@ namespace UnityEngine
         const int DefaultRaycastLayers = ~4;
         public const int AllLayers = ~0;
 
+        // The layer collision matrix: every layer collides with every layer until told otherwise.
+        static readonly bool[,] s_ignoredLayers = new bool[32, 32];
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) =>
+            s_ignoredLayers[layer1, layer2] = s_ignoredLayers[layer2, layer1] = ignore;
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_ignoredLayers[layer1, layer2];
+
         static IEnumerable<Collider> Candidates(int layerMask) =>
             Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0);
 

@@ -6,11 +6,19 @@ namespace Assets.Scripts.Utils
     {
         private const int DEFAULT_MAX_ITERATIONS = 10;
 
-        // The layers the object's layer collides with. The engine stand-in keeps no layer collision matrix, so this
-        // is Unity's default one: every layer collides with every layer.
+        // The layers the object's layer collides with, from the physics layer collision matrix.
         public static int GetCollisionBitmask(this GameObject gameObject)
         {
-            return Physics.AllLayers;
+            int mask = 0;
+            for (int layer = 0; layer < 32; layer++)
+            {
+                if (!Physics.GetIgnoreLayerCollision(gameObject.layer, layer))
+                {
+                    mask |= 1 << layer;
+                }
+            }
+
+            return mask;
         }
 
         // A random point of the area (x, z on the ground, y = 0) where a sphere of the radius touches no collider of

@@ -6,8 +6,8 @@ using UnityEngine.Networking;
 
 // Global namespace, as its callers name it (no own namespace is seen by all of them).
 // Network timing and lookup helpers for UNet connections. Delays are measured against the transport's network
-// clock (the sender stamps NetworkTransport.GetNetworkTimestamp into its message). The transport stand-in runs
-// server and clients in one process and reports no round-trip time or packet loss, so ping and loss read 0.
+// clock (the sender stamps NetworkTransport.GetNetworkTimestamp into its message); ping and loss come from the
+// transport's statistics of the connection.
 public static class NetworkUtil
 {
     private const int DEFAULT_FIND_ATTEMPTS = 3;
@@ -51,7 +51,13 @@ public static class NetworkUtil
 
     public static float GetPingInMilliseconds(NetworkConnection connection)
     {
-        return 0f;
+        if (connection == null)
+        {
+            return 0f;
+        }
+
+        byte error;
+        return NetworkTransport.GetCurrentRTT(connection.hostId, connection.connectionId, out error);
     }
 
     public static float GetPingInMillisecondsForLocalPlayer()
@@ -62,7 +68,14 @@ public static class NetworkUtil
     // A fraction (0..1) of the packets sent to the server that were lost.
     public static float GetPacketLossPercentageForLocalPlayer()
     {
-        return 0f;
+        var connection = ClientScene.readyConnection;
+        if (connection == null)
+        {
+            return 0f;
+        }
+
+        byte error;
+        return NetworkTransport.GetOutgoingPacketNetworkLossPercent(connection.hostId, connection.connectionId, out error) / 100f;
     }
 
     private static IEnumerator InternalFindLocalClientObject(NetworkInstanceId netId, Action<GameObject> callback, int attempts, float interval)

@@ -32,13 +32,22 @@ namespace Assets.Scripts.Utils
             JBMonoHelper.HelperGameObject.StartCoroutine(StopAfter(particleSystem, fadeTime));
         }
 
-        // Ends every live particle now (the engine stand-in keeps no particles: the system just stops).
+        // Ends every live particle now.
         public static void NullifyAllParticleLifetimes(this ParticleSystem particleSystem)
         {
-            if (particleSystem != null)
+            if (particleSystem == null)
             {
-                particleSystem.Stop();
+                return;
             }
+
+            var particles = new ParticleSystem.Particle[particleSystem.particleCount];
+            int count = particleSystem.GetParticles(particles);
+            for (int i = 0; i < count; i++)
+            {
+                particles[i].remainingLifetime = 0f;
+            }
+
+            particleSystem.SetParticles(particles, count);
         }
 
         private static IEnumerator StopAfter(ParticleSystem particleSystem, float seconds)
