@@ -1,11 +1,13 @@
 using System;
+using Assets.Scripts.Utils;
 using CobraNewtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Abilities
 {
 	// An ability's cooldown (BaseAbility requires one beside it). CurrentCooldown is the time left until the ability is
-	// ready again; the ability's fixed tick recharges it (ManualRechargeTick) so that client prediction and the server agree.
+	// ready again; the ability's fixed tick recharges it (ManualRechargeTick) so that client prediction and the server agree,
+	// in steps without float drift (FloatUtil, as the ability timings count), so a 1 s cooldown takes 50 ticks of 0.02 s.
 	[JsonObject(MemberSerialization.OptIn)]
 	public class Cooldown : MonoBehaviour
 	{
@@ -73,7 +75,7 @@ namespace Assets.Scripts.Abilities
 				return;
 			}
 
-			CurrentCooldown = _currentCooldown - Time.fixedDeltaTime;
+			CurrentCooldown = FloatUtil.SafeFloatSubtraction(_currentCooldown, Time.fixedDeltaTime);
 		}
 
 		public void Reset()
