@@ -4,12 +4,20 @@
 // their handlers) are set as the scene file sets them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Player;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.StateMachine.Base;
+using Assets.Scripts.StateMachine.States;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.UI;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -25,8 +33,8 @@ public static class PlayerScenes
         EngineLoop.RegisterScene(Scenes.TutorialElements, "TutorialElements", BuildTutorialElements);
         EngineLoop.RegisterScene(Scenes.TouchTrap, "TouchTrap", BuildTouchTrap);
 
-        // The round's scenes, which the flow loads for the tutorial round; their objects are the game round's.
-        EngineLoop.RegisterScene(Scenes.Game, "Game");
+        // The round's scenes, which the flow loads for the rounds (and the tutorial round).
+        EngineLoop.RegisterScene(Scenes.Game, "Game", BuildGame);
         EngineLoop.RegisterScene(Scenes.ScoreScreen, "ScoreScreen");
     }
 
@@ -90,6 +98,105 @@ public static class PlayerScenes
     private static void BuildTutorialElements(Scene scene)
     {
         Add<TutorialFlowManager>(Inactive("TutorialFlowManager", null)).gameObject.SetActive(true);
+    }
+
+    // Scene 2: the round. The network manager (no automatic player: the handshake adds it) with its player prefab,
+    // the round's state machine with the game's states, and the round's managers. Prefabs are templates kept under
+    // an inactive holder (not in play; Instantiate makes live copies of them).
+    private static void BuildGame(Scene scene)
+    {
+        var prefabs = Inactive("Prefabs", null);
+        var controller = Template(prefabs, "PlayerController", typeof(PlayerControllerServer), typeof(PlayerControllerClient),
+            typeof(UnitSelectionControllerServer), typeof(UnitSelectionControllerClient));
+        var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy));
+        proxy.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
+        SetField(proxy.GetComponent<PlayerProxy>(), "_controllerPrefab", controller.GetComponent<NetworkIdentity>());
+
+        // A bot: a player proxy whose controller carries the bot's brain and its own unit selection.
+        var botController = Template(prefabs, "BotPlayerController", typeof(PlayerControllerServer), typeof(PlayerControllerClient),
+            typeof(BotSelectionController), typeof(UnitSelectionControllerClient), typeof(BotController));
+        var botProxy = Template(prefabs, "BotPlayerProxy", typeof(PlayerProxy));
+        SetField(botProxy.GetComponent<PlayerProxy>(), "_controllerPrefab", botController.GetComponent<NetworkIdentity>());
+
+        var network = Inactive("NetworkManager", null);
+        var manager = Add<WelrenexNetworkManager>(network);
+        manager.autoCreatePlayer = false;
+        manager.playerPrefab = proxy;
+        manager.spawnPrefabs.AddRange(new[] { controller, botController, botProxy });
+        network.SetActive(true);
+
+        Add<GlobalConfigManager>(Inactive("GlobalConfigManager", null)).gameObject.SetActive(true);
+        Add<WallsController>(Inactive("Walls", null)).gameObject.SetActive(true);
+        var stateMachine = Networked<CobraStateMachine>("GameFlow", null);
+        var gameStates = Inactive("GameStates", stateMachine.transform);
+        var holder = Add<StatesHolder>(gameStates, ("_states", new BaseNetworkedGameState[]
+        {
+            Networked<GameIdleGameServerState>("Idle", gameStates.transform), Networked<GameRoundInitializationState>("RoundInitialization", gameStates.transform),
+            Networked<GameUnitSelectionState>("UnitSelection", gameStates.transform), Networked<GameRunningState>("Running", gameStates.transform),
+            Networked<GameRoundOverState>("RoundOver", gameStates.transform), Networked<IntermissionState>("Intermission", gameStates.transform),
+            Networked<GameRestartRoundState>("RestartRound", gameStates.transform),
+        }));
+        SetField(stateMachine, "_gameStatesHolder", holder);
+        foreach (var state in holder.States)
+            state.gameObject.SetActive(true);
+        gameStates.SetActive(true);
+        stateMachine.gameObject.SetActive(true);
+
+        Add<AstarPath>(Inactive("A*", null)).gameObject.SetActive(true);
+        Add<InfluenceMapManager>(Inactive("InfluenceMapManager", null)).gameObject.SetActive(true);
+        var managers = new[] { typeof(GameDirector), typeof(MonsterSpawnManager), typeof(NetworkedSegmentManager), typeof(NetworkedBuildingManager),
+            typeof(RoundTimeManager), typeof(ScoreManager), typeof(SessionFriendsManager) }.Select(type => Networked(type)).ToList();
+
+        // The round is filled with bots up to four players, who come from the bot prefab.
+        var director = (GameDirector)managers[0];
+        SetField(director, "_botAmount", 4);
+        SetField(director, "_botPlayerPrefab", botProxy.GetComponent<PlayerProxy>());
+        managers.ForEach(manager => manager.gameObject.SetActive(true));
+
+        // The game's canvas (GameUIManager fades it through the root's CanvasGroup); the top bar's badge counter, which
+        // the host's own meta login updates when the round starts without the lobby (-t Host).
+        var canvas = Inactive("GameCanvas", null);
+        canvas.AddComponent<Canvas>();
+        canvas.AddComponent<CanvasGroup>();
+        Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
+        Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
+        var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
+        Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
+        controls.gameObject.SetActive(true);
+        canvas.SetActive(true);
+    }
+
+    // A prefab: an object under the (inactive) prefab holder with a NetworkIdentity and the given components.
+    private static GameObject Template(GameObject holder, string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(holder.transform, false);
+        go.AddComponent<NetworkIdentity>();
+        foreach (var type in components)
+            Fill(go.GetComponent(type) ?? go.AddComponent(type), FieldDepth);
+        return go;
+    }
+
+    // A scene object with a NetworkIdentity (spawned when the server starts) and the networked component, still inactive.
+    private static T Networked<T>(string name, Transform parent) where T : Component
+    {
+        var go = Inactive(name, parent);
+        go.AddComponent<NetworkIdentity>();
+        return Add<T>(go);
+    }
+
+    private static Component Networked(Type type)
+    {
+        var go = Inactive(type.Name, null);
+        go.AddComponent<NetworkIdentity>();
+        var component = go.AddComponent(type);
+        Fill(component, FieldDepth);
+        return component;
+    }
+
+    private static void SetField(Component component, string field, object value)
+    {
+        FieldOf(component.GetType(), field).SetValue(component, value);
     }
 
     #region Scene objects
@@ -191,6 +298,11 @@ public static class PlayerScenes
             }
             else if (type != typeof(GameObject))
             {
+                if (type == typeof(TextAdapter))
+                {
+                    go.AddComponent<Text>();
+                }
+
                 var component = go.AddComponent(type);
                 if (IsGameType(type))
                 {

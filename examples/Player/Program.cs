@@ -4,6 +4,8 @@
 // log, until the lobby is up (or --frames N have run).
 // Every run is a new player (the stand-in starts empty), whom the game sends to the tutorial round while the tutorial
 // setting is on; the Player turns it off unless given --tutorial, so the run goes from the login to the lobby.
+// With -t <Server|Host|Local|Remote> (and -g <port>) the game itself reads its arguments and starts the Game scene
+// in that role instead (a dedicated server: -t Server -g <port>); the Player then runs frames until --frames have run.
 using System;
 using MetaServer;
 using UnityEngine;
@@ -14,6 +16,9 @@ public static class Program
     {
         var frames = 3000;
         var tutorial = false;
+        var role = Array.IndexOf(args, "-t") >= 0;
+        if (role)
+            frames = int.MaxValue;
         for (var i = 0; i < args.Length; i++)
         {
             if (args[i] == "--frames" && i + 1 < args.Length)
@@ -27,6 +32,12 @@ public static class Program
             Debug.Log("Meta server stand-in at " + metaServer.Url);
             PlayerStart.Configure(metaServer, tutorial);
             PlayerStart.Boot();
+            if (role)
+            {
+                PlayerStart.RunUntil(() => false, frames);
+                return 0;
+            }
+
             var lobbyUp = PlayerStart.RunUntil(PlayerStart.IsLobbyUp, frames);
             Debug.Log(lobbyUp
                 ? $"Lobby is up after {Time.frameCount} frames; player {string.Join(", ", metaServer.PlayerIds)} on the meta server"

@@ -146,6 +146,7 @@ public class PreloaderFlow : MonoBehaviour
                         configurationManager.GetConfiguration<SharedConfiguration>().GameLiftEnabled = true;
 
                     WelrenexNetworkManager.GameliftPort = int.Parse(args[i + 1]);
+                    CheckApiOverride();
                 }
             }
         }

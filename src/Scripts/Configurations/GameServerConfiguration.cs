@@ -9,6 +9,8 @@ namespace Assets.Scripts.Networking.Meta
     public class GameServerConfiguration : IConfigurable
     {
         public string InternalMetaServerEndpoint { get; set; }
+        // The key the game server's internal requests carry (BaseGeneralInternalRequest / BaseInternalUserRequest.ApiKey).
+        public string ApiKey { get; set; }
         public bool DevMode { get; set; }
         public bool ModelsDisabled { get; set; }
         public bool ValidateAbilities { get; set; }

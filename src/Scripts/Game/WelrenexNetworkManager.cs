@@ -259,6 +259,8 @@ public class WelrenexNetworkManager : NetworkManager
             OnServerStartComplete();
             return;
         }
+
+        InternalMetaServerWrapper.ServerStarted(OnServerStartedCallback);
     }
 
     private void UpdateServerParams(ServerParams serverParams)

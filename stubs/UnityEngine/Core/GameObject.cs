@@ -59,13 +59,18 @@ namespace UnityEngine
 
         // ---- components ----
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        [ThreadStatic] static HashSet<Type> s_addingSet;
+        static HashSet<Type> s_adding => s_addingSet ??= new HashSet<Type>();
+
         public Component AddComponent(Type componentType)
         {
             if (m_destroyed) throw new InvalidOperationException("AddComponent on a destroyed GameObject");
             if (typeof(Transform).IsAssignableFrom(componentType)) return ReplaceTransform(componentType);
+            s_adding.Add(componentType); // components that require each other: each is added once
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (r != null && GetComponent(r) == null) AddComponent(r);
+                    if (r != null && GetComponent(r) == null && !s_adding.Contains(r)) AddComponent(r);
+            s_adding.Remove(componentType);
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.m_gameObject = this;
             m_components.Add(c);

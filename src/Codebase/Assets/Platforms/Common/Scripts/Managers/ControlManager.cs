@@ -310,6 +310,7 @@ public class ControlManager : MonoSingleton<ControlManager>
     {
         IsMobileControls = true;
         _mobileControls.SetActive(true);
+        _mobileControlsCanvas = _mobileControls.GetComponent<Canvas>();
         DisableMobileControls();
     }
 
