@@ -227,7 +227,8 @@ namespace UnityEngine
             s_mainThread = Environment.CurrentManagedThreadId;
             foreach (var go in s_gameObjects.ToArray())
                 if (go && go.m_transform.m_parent == null) DestroyNow(go);
-            foreach (var so in s_scriptables.ToArray()) DestroyNow(so);
+            var assets = Resources.Forget();
+            foreach (var so in s_scriptables.ToArray()) if (!assets.Contains(so)) DestroyNow(so);
             s_gameObjects.Clear(); s_behaviours.Clear(); s_scriptables.Clear();
             s_coroutines.Clear(); s_invokes.Clear(); s_destroyQueue.Clear();
             while (s_posted.TryDequeue(out _)) { }

@@ -46,6 +46,18 @@ namespace UnityEngine
 
         static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
+        // An engine reset (a new launch): later loads read the files again, while the assets loaded so far stay alive
+        // for whoever still holds them (assets outlive scenes). Returns those assets.
+        internal static HashSet<Object> Forget()
+        {
+            lock (s_cache)
+            {
+                var loaded = new HashSet<Object>(s_cache.Values.SelectMany(list => list));
+                s_cache.Clear();
+                return loaded;
+            }
+        }
+
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance)

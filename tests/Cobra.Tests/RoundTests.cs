@@ -1,0 +1,145 @@
+using System.Linq;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
+using Assets.Scripts.Networking.Meta;
+using Assets.Scripts.Networking.Meta.Objects;
+using Assets.Scripts.Networking.Meta.Responses;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.Types;
+using MideRel.Utils;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs E26-E33 and 0b: a round in one process, started as `-t Host` starts it: the preloader loads the Game scene
+    // and WelrenexNetworkManager hosts (server and local client); the server starts against the meta stand-in, the
+    // local player logs in to the meta server and then to the game server, bots fill the round and the state machine
+    // runs its states. Frames are a quarter second, so a round's minute passes in a few seconds.
+    public class RoundTests : LaunchTest
+    {
+        private static GameStateType State => CobraStateMachine.Instance.GameState;
+
+        private PlayerControllerServer HumanPlayer => ServerPlayerManager.AllHumanPlayers.SingleOrDefault();
+
+        // What -t Host does: a fresh device (no meta login yet), the Game scene, then the host.
+        private void StartHost()
+        {
+            LoadGameScene();
+            WelrenexNetworkManager.Instance.Host();
+        }
+
+        // What -t Server -g <port> does: GameLift on, the port taken, the Game scene, then the dedicated server.
+        private void StartServer(int port)
+        {
+            StaticConfigurationManager.SharedConfiguration.GameLiftEnabled = true;
+            WelrenexNetworkManager.GameliftPort = port;
+            LoadGameScene();
+            WelrenexNetworkManager.Instance.Server();
+        }
+
+        private void LoadGameScene()
+        {
+            PlayerStart.Configure(MetaServer, false);
+            MetaServerWrapper.LoginResponse = null;
+            // What PreloaderFlow.Awake does before it loads the Game scene under -t.
+            GameManager.ClientState = ClientStateType.Regular;
+            DalbeNia.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
+            EngineLoop.DeltaTime = 0.25f;
+            PlayerScenes.Register();
+            SceneManager.LoadScene(Scenes.Game);
+            EngineLoop.Frame();
+        }
+
+        [Fact]
+        public void HostPlayerLogsInThroughItsProxyAndTheServerLogsItInToTheMetaServer()
+        {
+            StartHost();
+            RunUntil(() => HumanPlayer != null && HumanPlayer.IsLoggedIn && PlayerControllerClient.Me != null, "the player's server login");
+
+            var player = MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier);
+            Assert.Equal((string)player["PlayerId"], HumanPlayer.PlayerId);
+            Assert.Equal(MetaServerWrapper.LoginResponse.SessionToken, HumanPlayer.SessionToken);
+            Assert.Contains("v1/internal_login", MetaServer.ReceivedPaths);
+            Assert.Same(HumanPlayer, PlayerControllerClient.Me.ServerController);
+        }
+
+        [Fact]
+        public void ServerStartsOnTheMetaServersParamsAndTheRoundRunsWithBots()
+        {
+            StartHost();
+            RunUntil(() => State == GameStateType.Running, "the running round");
+
+            var paths = MetaServer.ReceivedPaths.ToList();
+            Assert.True(paths.IndexOf("v1/server_start") >= 0 && paths.IndexOf("v1/server_start") < paths.IndexOf("v1/round_start"));
+            Assert.Single(paths, "v1/round_start");
+            Assert.Equal(60, GlobalConfigManager.instance.RoundTime);
+            Assert.Equal(4, ServerPlayerManager.PlayerCount);
+            Assert.Equal(3, ServerPlayerManager.AllBotPlayers.Count());
+        }
+
+        [Fact]
+        public void RoundThatRunsOutOfTimeIsWonByTheArmyReportedAndRewardsReachThePlayer()
+        {
+            RoundOverPlayerResult gains = null;
+            PlayerControllerClient.ReceivedRoundOverResults += (result, mutationPoints) => gains = result;
+            StartHost();
+            RunUntil(() => State == GameStateType.Running, "the running round");
+            var cashBefore = (int)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PlayerData"]["Cash"];
+
+            RunUntil(() => gains != null, "the round over gains");
+
+            Assert.Equal(GameStateType.RoundOver, State);
+            Assert.Equal(UnitMetaType.Army, GameObjectiveManager.LastSideWon);
+            Assert.Equal(HumanPlayer.PlayerId, gains.Id);
+            Assert.Equal((int)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PlayerData"]["Cash"], gains.Cash);
+            Assert.True(gains.Cash > cashBefore);
+
+            RunUntil(() => State == GameStateType.Running, "the next round");
+        }
+    
+        [Fact]
+        public void DedicatedServerListensOnItsPortOnceTheMetaServerConfirmsItsStart()
+        {
+            StartServer(7931);
+            RunUntil(() => CobraStateMachine.Instance.CurrentGameState != null, "the idle server");
+
+            Assert.Equal(GameStateType.IdleGameServer, State);
+            Assert.True(NetworkServer.active);
+            Assert.Equal(7931, WelrenexNetworkManager.Instance.networkPort);
+            Assert.Contains("v1/server_start", MetaServer.ReceivedPaths);
+            Assert.False(EngineLoop.QuitRequested);
+        }
+
+        [Fact]
+        public void DedicatedServerQuitsWhenItsStartIsRefused()
+        {
+            MetaServer.Stop();
+            StartServer(7932);
+            RunUntil(() => EngineLoop.QuitRequested, "the server quitting");
+
+            Assert.Null(CobraStateMachine.Instance.CurrentGameState);
+        }
+
+        [Fact]
+        public void PlayerLeavingTheRoundIsReportedAndTheServerGoesBackToIdle()
+        {
+            StartHost();
+            RunUntil(() => State == GameStateType.Running, "the running round");
+            var playerId = HumanPlayer.PlayerId;
+
+            PlayerLeftResponse left = null;
+            WelrenexNetworkManager.Instance.WhenPlayerLeft(playerId).Then(response => left = response);
+
+            PlayerControllerClient.Me.ForceClientDisconnect(true);
+            RunUntil(() => left != null, "the meta server's answer to the player leaving");
+
+            Assert.Equal(GameStateType.IdleGameServer, State);
+            Assert.Equal(0, ServerPlayerManager.HumanPlayersCount);
+            Assert.Null(MetaServer.GetPlayer(playerId)["GameSessionId"]);
+        }
+    }
+}
