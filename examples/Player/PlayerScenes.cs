@@ -4,10 +4,21 @@
 // their handlers) are set as the scene file sets them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using Assets.Scripts.Lobby.Armory;
+using Assets.Scripts.Lobby.Chest_Buttons;
 using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Types;
+using Assets.Scripts.Units;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.UI;
+using Assets.Scripts.UI.Lobby;
+using Assets.Scripts.UI.MetaTopBar;
+using Assets.Scripts.UI.Social;
+using Cobra.Scripts.UI.Leaderboards;
+using Cobra.Scripts.UI.Store;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -24,6 +35,10 @@ public static class PlayerScenes
         EngineLoop.RegisterScene(Scenes.SharedElements, "SharedElements", BuildSharedElements);
         EngineLoop.RegisterScene(Scenes.TutorialElements, "TutorialElements", BuildTutorialElements);
         EngineLoop.RegisterScene(Scenes.TouchTrap, "TouchTrap", BuildTouchTrap);
+        EngineLoop.RegisterScene(Scenes.ArmorySprites, "ArmorySprites", BuildArmorySprites);
+        EngineLoop.RegisterScene(Scenes.UnlockChest, "UnlockChest", BuildUnlockChest);
+        EngineLoop.RegisterScene(Scenes.LobbyScreenExtras, "LobbyScreenExtras", BuildLobbyScreenExtras);
+        EngineLoop.RegisterScene(Scenes.StoreAnimations, "StoreAnimations", BuildStoreAnimations);
 
         // The round's scenes, which the flow loads for the tutorial round; their objects are the game round's.
         EngineLoop.RegisterScene(Scenes.Game, "Game");
@@ -47,8 +62,16 @@ public static class PlayerScenes
         overlay.AddComponent<Canvas>();
         Inactive("TouchTrap", overlay.transform).AddComponent<Image>();
         var topBar = Inactive("MetaTopBar", overlay.transform);
-        Add<MetaTopBarUIManager>(topBar);
+        var topBarManager = Add<MetaTopBarUIManager>(topBar);
+        foreach (MetaScreenType screen in Enum.GetValues(typeof(MetaScreenType)))
+        {
+            NewButton(topBar, screen + "Button", () => topBarManager.OnClickedMetaScreenButton((int)screen));
+        }
+
         Add<MetaTopBarNotificationManager>(topBar);
+        Add<DisplayNameManager>(topBar);
+        Art(Add<SpriteManager>(topBar));
+        Add<UISoundManager>(topBar);
         topBar.SetActive(true);
         overlay.SetActive(true);
     }
@@ -58,11 +81,20 @@ public static class PlayerScenes
     {
         var canvas = Inactive("LobbyCanvas", null);
         canvas.AddComponent<Canvas>();
-        Add<LobbyUiManager>(Inactive("LobbyUiManager", canvas.transform)).gameObject.SetActive(true);
+        var lobbyUiManager = Add<LobbyUiManager>(Inactive("LobbyUiManager", canvas.transform));
+        Get<Button>(lobbyUiManager.EnterNameCanvas, "_confirmButton").onClick.AddListener(lobbyUiManager.EnterNameCanvas.OnClickedSaveName);
+        lobbyUiManager.gameObject.SetActive(true);
         var lobbyUi = Add<LobbyUI>(Inactive("LobbyUI", canvas.transform));
         Get<Button>(lobbyUi, "_playButton").onClick.AddListener(lobbyUi.OnClickedBattle);
         lobbyUi.gameObject.SetActive(true);
+        BuildLobbyScreens(canvas);
         canvas.SetActive(true);
+
+        // The chest slots the row made from its prefab: each one's button clicks its own handler.
+        foreach (var chest in MonoSingleton<ArmyChestButtonRow>.instance.Buttons)
+        {
+            Get<Button>(chest, "_chestButton").onClick.AddListener(chest.Clicked);
+        }
     }
 
     // Scene 3: what the lobby and the game share, here the popups: the manager over its container, whose shared
@@ -73,6 +105,9 @@ public static class PlayerScenes
         root.AddComponent<Canvas>();
         var container = Inactive("PopupContainer", root.transform);
         Add<BasicTextPopup>(Inactive("BasicTextPopup", container.transform));
+        Add<BeginChestUnlockPopup>(Inactive("BeginChestUnlockPopup", container.transform));
+        Add<OpenArmyChestWithGemsPopup>(Inactive("OpenArmyChestWithGemsPopup", container.transform));
+        Add<LeveledUpPopup>(Inactive("LeveledUpPopup", root.transform)).gameObject.SetActive(true);
         var popupManager = Add<PopupManager>(root, ("_popupContainer", container),
             ("_titleText", Text(container, "Title")), ("_contentText", Text(container, "Content")));
         Wire(popupManager, "_closeButton", popupManager.Close);
@@ -92,7 +127,153 @@ public static class PlayerScenes
         Add<TutorialFlowManager>(Inactive("TutorialFlowManager", null)).gameObject.SetActive(true);
     }
 
+    #region Lobby screens
+
+    // The meta screens the top bar switches and the lobby's popups: armory (with the upgrade popup).
+    private static void BuildLobbyScreens(GameObject canvas)
+    {
+        var prefabs = Inactive("Prefabs", canvas.transform);
+        var armory = Add<ArmoryUiManager>(Inactive("Armory", canvas.transform));
+        Refill(Get<Component>(armory, "_armoryUnitButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryUnitButton>(prefabs, typeof(LayoutElement)));
+        Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryAbilityButton>(prefabs));
+        armory.gameObject.SetActive(true);
+        Add<UpgradeAbilityPopup>(Inactive("UpgradeAbilityPopup", canvas.transform)).gameObject.SetActive(true);
+
+        // The chests: the army chest slots (buttons made from a prefab) and the daily chest buttons, each clicking its handler.
+        var chestRow = Add<ArmyChestButtonRow>(Inactive("ArmyChestButtonRow", canvas.transform),
+            ("_armyChestButtonPrefab", Prefab<ArmyChestButton>(prefabs)));
+        chestRow.gameObject.SetActive(true);
+
+        DailyChest<FreeChestButton>(canvas, b => b.Clicked);
+        DailyChest<CrownChestButton>(canvas, b => b.Clicked);
+        DailyChest<MonsterChestButton>(canvas, b => b.Clicked);
+
+        // The top bar's other screens: the store, the leaderboards.
+        var store = Add<StoreScreenView>(Inactive("StoreScreen", canvas.transform));
+        Refill(store, "_storeGroup3or5ItemsPrefab", StoreGroup<StoreItems3Or5GroupView>(prefabs));
+        Refill(store, "_storeGroup6ItemsPrefab", StoreGroup<StoreItems6GroupView>(prefabs));
+        store.NotEnoughResourcePopup.gameObject.SetActive(false);
+        store.ConfirmCoinsPurchasePopup.gameObject.SetActive(false);
+        store.GetChestPopup.gameObject.SetActive(false);
+        store.gameObject.SetActive(true);
+        Add<GlobalLeaderboards>(Inactive("GlobalLeaderboards", canvas.transform)).gameObject.SetActive(true);
+        Add<LeaderboardsScreenView>(Inactive("LeaderboardsScreen", canvas.transform)).gameObject.SetActive(true);
+    }
+
+    // A store group prefab whose item prefabs are the store's item views.
+    private static GameObject StoreGroup<T>(GameObject prefabs) where T : BaseStoreItemsGroupView
+    {
+        return Prefab<T>(prefabs, typeof(RectTransform)).gameObject;
+    }
+
+    private static void DailyChest<T>(GameObject canvas, Func<T, UnityAction> onClick) where T : Component
+    {
+        var go = Inactive(typeof(T).Name, canvas.transform);
+        go.AddComponent<Button>();
+        var button = Add<T>(go);
+        go.GetComponent<Button>().onClick.AddListener(onClick(button));
+        go.SetActive(true);
+    }
+
+    // Scene 7: the chest opening screen.
+    private static void BuildUnlockChest(Scene scene)
+    {
+        Add<ChestUnlockUi>(Inactive("ChestUnlockUi", null)).gameObject.SetActive(true);
+    }
+
+    // Scene 10: the lobby's extra screens: waiting for a game or a squad, settings, friends, the loot goblin popup.
+    private static void BuildLobbyScreenExtras(Scene scene)
+    {
+        var canvas = Inactive("LobbyExtrasCanvas", null);
+        canvas.AddComponent<Canvas>();
+        Add<WaitingCanvas>(Inactive("WaitingCanvas", canvas.transform)).gameObject.SetActive(true);
+        Add<SettingsPanelUI>(Inactive("SettingsPanel", canvas.transform)).gameObject.SetActive(true);
+        Add<FriendsPanel>(Inactive("FriendsPanel", canvas.transform)).gameObject.SetActive(true);
+        Add<LootGoblinPopup>(Inactive("LootGoblinPopup", canvas.transform)).gameObject.SetActive(true);
+        canvas.SetActive(true);
+    }
+
+    // Scene 11: the store's purchase animations.
+    private static void BuildStoreAnimations(Scene scene)
+    {
+        Add<StoreAnimationsManager>(Inactive("StoreAnimationsManager", null)).gameObject.SetActive(true);
+    }
+
+    // Scene 8: the armory's art (a blank placeholder sprite for every ability and unit).
+    private static void BuildArmorySprites(Scene scene)
+    {
+        var go = Inactive("ArmorySpriteManager", null);
+        Art(Add<ArmorySpriteManager>(go));
+        go.SetActive(true);
+    }
+
+    // The art a sprite manager holds: each array of image entries gets one entry per value of the entry's enum field
+    // (two entries when it has none), every sprite a blank placeholder.
+    private static T Art<T>(T manager) where T : Component
+    {
+        foreach (var field in SerializedFields(typeof(T)))
+        {
+            var entryType = field.FieldType.GetElementType();
+            if (entryType == null || entryType.IsValueType || entryType.GetConstructor(Type.EmptyTypes) == null)
+            {
+                continue;
+            }
+
+            var keyField = entryType.GetFields().FirstOrDefault(f => f.FieldType.IsEnum);
+            var keys = keyField != null ? Enum.GetValues(keyField.FieldType) : new object[2];
+            var entries = Array.CreateInstance(entryType, keys.Length);
+            for (var i = 0; i < keys.Length; i++)
+            {
+                var entry = Activator.CreateInstance(entryType);
+                keyField?.SetValue(entry, keys.GetValue(i));
+                foreach (var spriteField in entryType.GetFields().Where(f => f.FieldType == typeof(Sprite)))
+                {
+                    spriteField.SetValue(entry, Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
+                }
+
+                entries.SetValue(entry, i);
+            }
+
+            field.SetValue(manager, entries);
+        }
+
+        return manager;
+    }
+
+    #endregion
+
     #region Scene objects
+
+    // A prefab the scene refers to: an active object (with the components it holds besides T) under an inactive holder,
+    // so only its instances wake.
+    private static T Prefab<T>(GameObject holder, params Type[] with) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.transform.SetParent(holder.transform, false);
+        foreach (var type in with)
+        {
+            go.AddComponent(type);
+        }
+
+        var prefab = Add<T>(go);
+        if (prefab is BaseStoreItemsGroupView)
+        {
+            Refill(prefab, "_chestItemPrefab", Prefab<StoreChestItemView>(holder, typeof(RectTransform)));
+            Refill(prefab, "_abilityItemPrefab", Prefab<StoreAbilityItemView>(holder, typeof(RectTransform)));
+            Refill(prefab, "_coinsItemPrefab", Prefab<StoreCoinsItemView>(holder, typeof(RectTransform)));
+            Refill(prefab, "_gemsItemPrefab", Prefab<StoreGemsItemView>(holder, typeof(RectTransform)));
+        }
+
+        return prefab;
+    }
+
+    // Sets a field that Add filled with an object made for it, which goes away.
+    private static void Refill(Component component, string field, UnityEngine.Object value)
+    {
+        var made = FieldOf(component.GetType(), field).GetValue(component);
+        UnityEngine.Object.DestroyImmediate(made as GameObject ?? ((Component)made).gameObject);
+        FieldOf(component.GetType(), field).SetValue(component, value is Component part && FieldOf(component.GetType(), field).FieldType == typeof(GameObject) ? part.gameObject : value);
+    }
 
     private static GameObject Inactive(string name, Transform parent)
     {

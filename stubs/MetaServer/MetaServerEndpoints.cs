@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace MetaServer
@@ -288,13 +289,14 @@ namespace MetaServer
             return With(Answer(Status.Ok), ("PlayerId", p.PlayerId), ("InternalCode", package.Id), ("ExternalCode", package.ExternalCode), ("TransactionId", transaction.Id));
         });
 
-        // The purchase is verified against the transaction: unpaid (refused) unless a test marked it paid.
+        // The purchase is verified against the transaction: unpaid (refused) unless a test marked it paid or the receipt
+        // names an order the store (the IAP stand-in) took payment for, with this transaction as its payload.
         private JObject ProcessTransaction(JObject request) => ForPlayer(request, p =>
         {
             if (!_transactions.TryGetValue((string)request["TransactionId"] ?? string.Empty, out var transaction) || transaction.PlayerId != p.PlayerId)
                 return Answer(Status.IapFailed, "Unknown transaction");
             if (transaction.Done) return Answer(Status.IapFailed, "The transaction was already processed");
-            if (!transaction.Paid) return Answer(Status.IapFailed, "The purchase could not be verified");
+            if (!transaction.Paid && !PaidInStore((string)request["ReceiptData"], transaction.Id)) return Answer(Status.IapFailed, "The purchase could not be verified");
 
             var package = IapStore.First(x => x.Id == transaction.PackageId);
             transaction.Done = true;
@@ -302,6 +304,14 @@ namespace MetaServer
             return With(Answer(Status.Ok), ("TransactionId", transaction.Id), ("InternalCode", package.Id), ("PlayerId", p.PlayerId),
                 ("PlayerData", PlayerData(p)), ("Items", Items(p)), ("ChestData", null), ("Gems", package.Amount), ("Coins", 0));
         });
+
+        private static bool PaidInStore(string receipt, string transactionId)
+        {
+            JObject purchase;
+            try { purchase = JObject.Parse(receipt ?? "{}"); }
+            catch (JsonException) { return false; }
+            return (string)purchase["developerPayload"] == transactionId && UnityEngine.Purchasing.UnityPurchasing.IsPaidOrder((string)purchase["orderId"], transactionId);
+        }
 
         private JObject CancelTransaction(JObject request) => ForPlayer(request, p =>
         {

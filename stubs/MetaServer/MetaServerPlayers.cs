@@ -108,6 +108,9 @@ namespace MetaServer
         public int StartingCash { get; set; } = 1000;
         public int StartingGems { get; set; } = 50;
 
+        // The army chests a new player holds in its first slots (chest type names: "Basic", "Rare", ...).
+        public string[] StartingArmyChests { get; set; } = new string[0];
+
         // Cards of each starting item (the first upgrade needs 10).
         public int StartingItemAmount { get; set; } = 10;
 
@@ -202,6 +205,7 @@ namespace MetaServer
                     player.Items.Add(new Item { Id = ability, Amount = StartingItemAmount });
             }
             foreach (var locked in LockedUnits) player.Locked[locked.Key] = locked.Value;
+            for (int i = 0; i < StartingArmyChests.Length; i++) player.ArmyChests[i] = new ArmyChest { Type = StartingArmyChests[i], Arena = player.Arena };
             _players.Add(player);
             return player;
         }

@@ -132,7 +132,13 @@ namespace UnityEngine.Purchasing
         // Paid purchases not yet confirmed by the game, by product id: (transaction id, receipt).
         private static readonly Dictionary<string, KeyValuePair<string, string>> Unfinished = new Dictionary<string, KeyValuePair<string, string>>();
 
+        // The orders the store took payment for (order id -> developer payload): what a server's receipt check asks.
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> PaidOrders = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
+
         public static void TestSetStorePays(bool pays) => _storePays = pays;
+
+        internal static bool IsPaidOrder(string orderId, string payload) =>
+            orderId != null && PaidOrders.TryGetValue(orderId, out var paid) && paid == (payload ?? string.Empty);
 
         public static void TestSetProductMetadata(string productId, decimal price, string isoCurrencyCode, string priceString, string title, string description)
         {
@@ -189,6 +195,7 @@ namespace UnityEngine.Purchasing
                 {
                     product.transactionID = "standin." + Guid.NewGuid().ToString("N");
                     product.receipt = UnsignedReceipt(product, payload);
+                    PaidOrders[product.transactionID] = payload ?? string.Empty;
                     Unfinished[productId] = new KeyValuePair<string, string>(product.transactionID, product.receipt);
                     Deliver(product);
                 }

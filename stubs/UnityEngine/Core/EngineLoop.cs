@@ -225,8 +225,10 @@ namespace UnityEngine
         public static void Reset()
         {
             s_mainThread = Environment.CurrentManagedThreadId;
-            foreach (var go in s_gameObjects.ToArray())
-                if (go && go.m_transform.m_parent == null) DestroyNow(go);
+            // Again while OnDestroy handlers made new objects (a helper object made on demand), so none outlives the reset.
+            for (int pass = 0; pass < 3 && s_gameObjects.Any(g => g); pass++)
+                foreach (var go in s_gameObjects.ToArray())
+                    if (go && go.m_transform.m_parent == null) DestroyNow(go);
             foreach (var so in s_scriptables.ToArray()) DestroyNow(so);
             s_gameObjects.Clear(); s_behaviours.Clear(); s_scriptables.Clear();
             s_coroutines.Clear(); s_invokes.Clear(); s_destroyQueue.Clear();

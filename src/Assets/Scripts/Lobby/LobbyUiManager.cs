@@ -65,6 +65,9 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
   {
     if (MetaServerWrapper.LoginResponse == null)
       SceneManager.LoadScene(0);
+
+    StoreManager.IapPackageRedeemed += OnIapPackageRedeemed;
+    StoreManager.InnerStorePackageRedeemed += OnInnerStorePackageRedeemed;
   }
 
   private void OnInnerStorePackageRedeemed(Assets.Scripts.Networking.Meta.Objects.Store.InternalStorePackageData internalStorePackageData, BuyInnerPackageResponse buyInnerPackageResponse, Analytics.Events.Objects.TriggeredByData data)
@@ -98,7 +101,17 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
     ClientSessionManager.EnterLobbyCounter++;
     EnteredLobby.SafeInvoke();
 
+    SetupChests();
     TryShowLootGoblinChestOpenPopup();
+  }
+
+  // The chest slots and the daily chest buttons show the chests of the login
+  private static void SetupChests()
+  {
+    MonoSingleton<ArmyChestButtonRow>.instance.Init(MetaServerWrapper.LoginResponse.Chests);
+    FindObjectOfType<Assets.Scripts.Lobby.Chest_Buttons.FreeChestButton>().Setup(MetaServerWrapper.LoginResponse.FreeChest);
+    FindObjectOfType<Assets.Scripts.Lobby.Chest_Buttons.CrownChestButton>().Setup(MetaServerWrapper.LoginResponse.CrownChest);
+    FindObjectOfType<Assets.Scripts.Lobby.Chest_Buttons.MonsterChestButton>().Setup(MetaServerWrapper.LoginResponse.MonsterChest);
   }
 
   // LootGoblinPopup

@@ -424,6 +424,7 @@ namespace Assets.Scripts.Managers
                     }
                     break;
                 
+                case PurchaseProgressStateType.VerificationServiceErrorIapFailed:
                 case PurchaseProgressStateType.VerificationFailed:
                     RemoveInProgressIapTransactionData(inProgressIapTransactionData);
                     IapPackageRedeemError.SafeInvoke(purchaseProgressEventArgs.ProgressState);

@@ -1,0 +1,246 @@
+using System.Linq;
+using System.Reflection;
+using Assets.Scripts.Lobby;
+using Assets.Scripts.Lobby.Armory;
+using Assets.Scripts.Lobby.Chest_Buttons;
+using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.Networking.Meta;
+using Assets.Scripts.Networking.Meta.Data;
+using Assets.Scripts.Networking.Meta.Types;
+using Assets.Scripts.Types;
+using Assets.Scripts.UI.MetaTopBar;
+using Cobra.Scripts.UI.Store;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Base of the tests that start in the lobby: the launch up to the lobby, the top bar's buttons, the player on the
+    // meta server stand-in and the client's state of it.
+    public abstract class LobbyTest : LaunchTest, System.IDisposable
+    {
+        // Scene loads a test's last step started end before the next test resets the engine (the game keeps its
+        // pending loads across scenes).
+        public new void Dispose()
+        {
+            EngineLoop.RunFrames(3);
+            base.Dispose();
+        }
+
+        protected JObject Player => MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier);
+
+        protected static PlayerMetaStateManager State => PlayerMetaStateClientManager.ClientInstance;
+
+        protected void EnterLobby()
+        {
+            EngineLoop.LogToConsole = System.Environment.GetEnvironmentVariable("COBRA_LOG") == "1";
+            Launch();
+            RunUntil(PlayerStart.IsLobbyUp, "the lobby");
+            EngineLoop.RunFrames(2);
+        }
+
+        protected static void PressTopBar(MetaScreenType screen)
+        {
+            MonoSingleton<MetaTopBarUIManager>.instance.transform.Find(screen + "Button").GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+        }
+
+        protected static T Field<T>(object target, string name)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null) return (T)field.GetValue(target);
+            }
+            throw new System.MissingFieldException(target.GetType().Name, name);
+        }
+
+        protected static string PopupTitle => MonoSingleton<PopupManager>.instance?.TitleText.text;
+    }
+
+    // Jobs B6-B13: the lobby's meta screens, from the buttons the player presses to the meta server stand-in.
+    public class LobbyTests : LobbyTest
+    {
+
+        [Fact]
+        public void TopBarSwitchesTheMetaScreens()
+        {
+            EnterLobby();
+            var lobby = MonoSingleton<LobbyUiManager>.instance;
+
+            PressTopBar(MetaScreenType.Armory);
+            Assert.True(MonoSingleton<ArmoryUiManager>.instance.IsVisible);
+            Assert.False(lobby.gameObject.activeSelf);
+
+            PressTopBar(MetaScreenType.Store);
+            var store = Object.FindObjectOfType<StoreScreenView>();
+            Assert.True(store.IsVisible);
+            Assert.False(MonoSingleton<ArmoryUiManager>.instance.IsVisible);
+
+            PressTopBar(MetaScreenType.LeaderBoard);
+            Assert.False(store.IsVisible);
+            var leaderboard = Field<Text>(Object.FindObjectOfType<GlobalLeaderboards>(), "_leaderboardTemporaryText");
+            RunUntil(() => leaderboard.text.StartsWith("#1 "), "the leaderboard from the meta server");
+
+            PressTopBar(MetaScreenType.Lobby);
+            Assert.True(lobby.gameObject.activeSelf);
+            Assert.Null(Object.FindObjectOfType<GlobalLeaderboards>());
+        }
+
+        [Fact]
+        public void NewPlayerSavesTheNameOfTheEnterNameCanvas()
+        {
+            EnterLobby();
+            var canvas = MonoSingleton<LobbyUiManager>.instance.EnterNameCanvas;
+            var input = Field<InputField>(canvas, "_nameInputField");
+            Assert.True(canvas.gameObject.activeInHierarchy);
+            Assert.NotEmpty(input.text); // a generated name to start from
+
+            input.text = "Blaster One";
+            Field<Button>(canvas, "_confirmButton").onClick.Invoke();
+            RunUntil(() => !canvas.gameObject.activeSelf, "the name saved");
+
+            Assert.Equal("Blaster One", (string)Player["Name"]);
+            Assert.Equal("Blaster One", MetaServerWrapper.LoginResponse.Name);
+        }
+
+        [Fact]
+        public void NameTooShortOrRefusedStaysOnTheCanvas()
+        {
+            EnterLobby();
+            var canvas = MonoSingleton<LobbyUiManager>.instance.EnterNameCanvas;
+            var input = Field<InputField>(canvas, "_nameInputField");
+            var confirm = Field<Button>(canvas, "_confirmButton");
+
+            input.text = " ab ";
+            confirm.onClick.Invoke();
+            EngineLoop.RunFrames(5);
+            Assert.DoesNotContain("v1/set_name", MetaServer.ReceivedPaths);
+
+            input.text = "Bob!!"; // the client lets punctuation through, the meta server refuses it
+            confirm.onClick.Invoke();
+            Assert.False(confirm.interactable);
+            RunUntil(() => confirm.interactable, "the refusal");
+
+            Assert.True(canvas.gameObject.activeSelf);
+            Assert.Null((string)Player["Name"]);
+            Assert.Null(MetaServerWrapper.LoginResponse.Name);
+        }
+
+        // The armory's ability row for the soldier's primary slot: the buttons the row made for its abilities.
+        private static ArmoryAbilityButton OpenPrimaryAbilityRow()
+        {
+            PressTopBar(MetaScreenType.Armory);
+            var armory = MonoSingleton<ArmoryUiManager>.instance;
+            Assert.Equal(Assets.Scripts.Units.UnitType.Soldier, armory.CurrentDisplayedUnitType);
+            armory.MainAbilityDisplay.OnClickedChange();
+            return armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().Single(b => b.name.EndsWith("(Clone)"));
+        }
+
+        [Fact]
+        public void UpgradingAnAbilityTakesItsPriceAndRaisesItsLevel()
+        {
+            EnterLobby();
+            var button = OpenPrimaryAbilityRow();
+            Assert.True(Field<Button>(button, "_upgradeButton").interactable);
+
+            button.OnUpgradeClicked();
+            Assert.True(UpgradeAbilityPopup.Instance.gameObject.activeSelf);
+            UpgradeAbilityPopup.Instance.Upgrade();
+            RunUntil(() => State.GetArmoryItemDataById(AbilityType.M16).Level == 2, "the upgrade");
+
+            Assert.Equal(900, State.PlayerData.Cash);
+            Assert.Equal(900, (int)Player["PlayerData"]["Cash"]);
+            Assert.Equal(2, (int)Player["Items"].Single(i => (string)i["Id"] == "M16")["Level"]);
+        }
+
+        [Fact]
+        public void UpgradeWithoutEnoughCoinsIsRefusedAndChangesNothing()
+        {
+            MetaServer.StartingCash = 50;
+            EnterLobby();
+            var button = OpenPrimaryAbilityRow();
+            Assert.False(Field<Button>(button, "_upgradeButton").interactable);
+
+            button.OnUpgradeClicked(); // pressed anyway: the meta server refuses it
+            UpgradeAbilityPopup.Instance.Upgrade();
+            RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/upgrade_item"), "the upgrade request");
+            EngineLoop.RunFrames(10);
+
+            Assert.Equal(1, State.GetArmoryItemDataById(AbilityType.M16).Level);
+            Assert.Equal(50, State.PlayerData.Cash);
+            Assert.Equal(1, (int)Player["Items"].Single(i => (string)i["Id"] == "M16")["Level"]);
+        }
+
+        [Fact]
+        public void ArmyChestUnlocksThenOpensWithGems()
+        {
+            MetaServer.StartingArmyChests = new[] { "Rare" };
+            EnterLobby();
+            var chest = MonoSingleton<ArmyChestButtonRow>.instance[0];
+            Assert.Equal(ChestType.Rare, chest.ChestData.ChestType);
+            var chestButton = Field<Button>(chest, "_chestButton");
+
+            chestButton.onClick.Invoke();
+            RunUntil(() => PopupTitle == "Begin unlocking chest?", "the unlock popup");
+            PressConfirm();
+            RunUntil(() => chest.IsBeingUnlocked, "the chest unlocking");
+            Assert.NotNull(Player["Chests"][0]["OpenEndTime"]);
+
+            chestButton.onClick.Invoke();
+            RunUntil(() => PopupTitle == "Open chest with gems?", "the open with gems popup");
+            int cardsBefore = State.GetArmoryItemDataById(AbilityType.M16).Amount;
+            PressConfirm();
+            RunUntil(() => chest.ChestData == null, "the chest opened");
+
+            Assert.True(State.PlayerData.Gems < 50);
+            Assert.Equal((int)Player["PlayerData"]["Gems"], State.PlayerData.Gems);
+            Assert.Empty(Player["Chests"]);
+            RunUntil(() => MonoSingleton<ChestUnlockUi>.instance != null && MonoSingleton<ChestUnlockUi>.instance.gameObject.activeInHierarchy, "the chest opening screen");
+        }
+
+        [Fact]
+        public void ChestStillLockedCannotBeClaimedAndOpeningWithoutGemsAsksForTheShop()
+        {
+            MetaServer.StartingArmyChests = new[] { "Legendary", "Basic" };
+            MetaServer.StartingGems = 0;
+            EnterLobby();
+            var row = MonoSingleton<ArmyChestButtonRow>.instance;
+
+            Field<Button>(row[0], "_chestButton").onClick.Invoke();
+            RunUntil(() => PopupTitle == "Begin unlocking chest?", "the unlock popup");
+            PressConfirm();
+            RunUntil(() => row[0].IsBeingUnlocked, "the chest unlocking");
+
+            // Another chest while one unlocks: only opening it with gems is offered, and there are none.
+            Field<Button>(row[1], "_chestButton").onClick.Invoke();
+            RunUntil(() => PopupTitle == "Open chest with gems?", "the open with gems popup");
+            PressConfirm();
+            RunUntil(() => ShownPopup == "NotEnoughGemsPopup", "the not enough gems popup");
+            Assert.DoesNotContain("v1/force_claim_chest", MetaServer.ReceivedPaths);
+            PressConfirm(); // to the shop
+            Assert.Equal(MetaScreenType.Store, MonoSingleton<MetaTopBarUIManager>.instance.CurrentMetaScreenType);
+
+            Assert.NotNull(row[1].ChestData);
+            Assert.Equal(2, Player["Chests"].Count());
+        }
+
+        [Fact]
+        public void FreeChestIsClaimedOnceThenWaitsForItsTimer()
+        {
+            EnterLobby();
+            var free = Object.FindObjectOfType<FreeChestButton>().GetComponent<Button>();
+            Assert.True(free.interactable);
+
+            free.onClick.Invoke();
+            RunUntil(() => !free.interactable, "the free chest claimed");
+            RunUntil(() => MonoSingleton<ChestUnlockUi>.instance != null && MonoSingleton<ChestUnlockUi>.instance.gameObject.activeInHierarchy, "the chest opening screen");
+
+            Assert.Equal(0, (int)Player["FreeChest"]["Amount"]);
+            Assert.True(State.PlayerData.Cash > 1000);
+            Assert.Equal(1, MetaServer.ReceivedPaths.Count(p => p == "v1/claim_free_chest"));
+        }
+    }
+}

@@ -1,0 +1,131 @@
+using System.Linq;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking.Meta.Data;
+using Assets.Scripts.Networking.Meta.Objects;
+using Assets.Scripts.UI.MetaTopBar;
+using Cobra.Scripts.UI.Store;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs C15-C17: billing after the login, real-money gem packs through the IAP stand-in, and coins, chests and
+    // special offers bought with gems or coins from the store screen.
+    public class StoreTests : LobbyTest
+    {
+        private static PlayerData Balance => PlayerMetaStateClientManager.ClientInstance.PlayerData;
+
+        public StoreTests()
+        {
+            UnityPurchasing.TestReset();
+        }
+
+        private StoreScreenView OpenStore()
+        {
+            EnterLobby();
+            PressTopBar(MetaScreenType.Store);
+            return Object.FindObjectOfType<StoreScreenView>();
+        }
+
+        [Fact]
+        public void BillingStartsAfterTheLoginWithItsGemPacks()
+        {
+            EnterLobby();
+
+            Assert.True(StoreManager.IsBillingEngineSuccessfullyInitialized);
+            Assert.Equal(new[] { "gems_1200", "gems_500", "gems_80" },
+                StoreManager.BillingManager.AvailableProducts.Select(p => p.ProductId).OrderBy(id => id));
+        }
+
+        [Fact]
+        public void CoinsBoughtWithGemsAfterTheConfirmPopup()
+        {
+            var store = OpenStore();
+            store.GetComponentsInChildren<StoreCoinsItemView>()[0].ItemViewClicked(null);
+            Assert.True(store.ConfirmCoinsPurchasePopup.gameObject.activeSelf);
+
+            store.ConfirmCoinsPurchasePopup.OnConfirmButtonClicked();
+            RunUntil(() => Balance.Cash == 1400, "the coins");
+
+            Assert.Equal(30, Balance.Gems);
+            Assert.Equal(1400, (int)Player["PlayerData"]["Cash"]);
+            Assert.Equal(30, (int)Player["PlayerData"]["Gems"]);
+        }
+
+        [Fact]
+        public void NotEnoughGemsShowsItsPopupAndBuysNothing()
+        {
+            MetaServer.StartingGems = 10;
+            var store = OpenStore();
+            store.GetComponentsInChildren<StoreCoinsItemView>()[0].ItemViewClicked(null);
+
+            Assert.True(store.NotEnoughResourcePopup.gameObject.activeSelf);
+            Assert.False(store.ConfirmCoinsPurchasePopup.gameObject.activeSelf);
+            EngineLoop.RunFrames(5);
+            Assert.DoesNotContain("v1/buy_inner_package", MetaServer.ReceivedPaths);
+            Assert.Equal(10, (int)Player["PlayerData"]["Gems"]);
+        }
+
+        [Fact]
+        public void ChestBoughtWithGemsOpensAtOnce()
+        {
+            MetaServer.StartingGems = 100;
+            var store = OpenStore();
+            store.GetComponentsInChildren<StoreChestItemView>()[0].ItemViewClicked(null);
+            Assert.True(store.GetChestPopup.gameObject.activeSelf);
+            RunUntil(() => Field<bool>(store.GetChestPopup, "<IsInputEnabled>k__BackingField"), "the chest's details");
+
+            store.GetChestPopup.OnConfirmButtonClicked();
+            RunUntil(() => Balance.Cash > 1000, "the chest bought and opened: its coins");
+
+            Assert.Equal((int)Player["PlayerData"]["Gems"], Balance.Gems);
+            Assert.True(Balance.Gems < 100 - 60 + 10); // its price, less the chest's own gems
+            RunUntil(() => MonoSingleton<ChestUnlockUi>.instance != null && MonoSingleton<ChestUnlockUi>.instance.gameObject.activeInHierarchy, "the chest opening screen");
+        }
+
+        [Fact]
+        public void SpecialOfferBoughtWithCoinsAddsItsCards()
+        {
+            var store = OpenStore();
+            var offer = store.GetComponentsInChildren<StoreAbilityItemView>()[0];
+            var ability = Field<BaseStoreItemModel>(offer, "<Model>k__BackingField").Id.Substring("offer_".Length);
+            int cards = (int)Player["Items"].Single(i => (string)i["Id"] == ability)["Amount"];
+
+            offer.ItemViewClicked(null);
+            RunUntil(() => Balance.Cash == 800, "the offer bought");
+
+            Assert.Equal(cards + 10, (int)Player["Items"].Single(i => (string)i["Id"] == ability)["Amount"]);
+            Assert.Equal(800, (int)Player["PlayerData"]["Cash"]);
+        }
+
+        [Fact]
+        public void UnpaidGemPackIsCancelledAndGrantsNothing()
+        {
+            var store = OpenStore();
+            store.GetComponentsInChildren<StoreGemsItemView>()[0].ItemViewClicked(null);
+            RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/cancel_transaction"), "the cancelled transaction");
+            EngineLoop.RunFrames(5);
+
+            Assert.DoesNotContain("v1/process_transaction", MetaServer.ReceivedPaths);
+            Assert.Equal(50, Balance.Gems);
+            Assert.Equal(50, (int)Player["PlayerData"]["Gems"]);
+            Assert.False(StoreManager.IsIapTransactionInProgress);
+        }
+
+        [Fact]
+        public void PaidGemPackIsVerifiedByTheMetaServerAndGrantedOnce()
+        {
+            UnityPurchasing.TestSetStorePays(true);
+            var store = OpenStore();
+            store.GetComponentsInChildren<StoreGemsItemView>()[0].ItemViewClicked(null);
+            RunUntil(() => Balance.Gems == 130, "the gems");
+            EngineLoop.RunFrames(10);
+
+            Assert.Equal(130, (int)Player["PlayerData"]["Gems"]);
+            Assert.Equal(1, MetaServer.ReceivedPaths.Count(p => p == "v1/process_transaction"));
+            Assert.False(StoreManager.IsIapTransactionInProgress);
+        }
+    }
+}
