@@ -127,6 +127,8 @@ public static class PlayerScenes
 
         Add<GlobalConfigManager>(Inactive("GlobalConfigManager", null)).gameObject.SetActive(true);
         Add<WallsController>(Inactive("Walls", null)).gameObject.SetActive(true);
+        Add<SegmentUnitSpawnManager>(Inactive("UnitSpawnManager", null)).gameObject.SetActive(true);
+        Add<DynamicVariableManager>(Inactive("DynamicVariableManager", null)).gameObject.SetActive(true);
         var stateMachine = Networked<CobraStateMachine>("GameFlow", null);
         var gameStates = Inactive("GameStates", stateMachine.transform);
         var holder = Add<StatesHolder>(gameStates, ("_states", new BaseNetworkedGameState[]
@@ -145,7 +147,7 @@ public static class PlayerScenes
         Add<AstarPath>(Inactive("A*", null)).gameObject.SetActive(true);
         Add<InfluenceMapManager>(Inactive("InfluenceMapManager", null)).gameObject.SetActive(true);
         var managers = new[] { typeof(GameDirector), typeof(MonsterSpawnManager), typeof(NetworkedSegmentManager), typeof(NetworkedBuildingManager),
-            typeof(RoundTimeManager), typeof(ScoreManager), typeof(SessionFriendsManager) }.Select(type => Networked(type)).ToList();
+            typeof(RoundTimeManager), typeof(ScoreManager), typeof(SessionFriendsManager), typeof(NetworkedPlayerStateManager) }.Select(type => Networked(type)).ToList();
 
         // The round is filled with bots up to four players, who come from the bot prefab.
         var director = (GameDirector)managers[0];

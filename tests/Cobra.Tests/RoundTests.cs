@@ -2,11 +2,14 @@ using System.Linq;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta;
+using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
+using Assets.Scripts.Units;
+using Assets.Scripts.Weapons;
 using MideRel.Utils;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -140,6 +143,27 @@ namespace Cobra.Tests
             Assert.Equal(GameStateType.IdleGameServer, State);
             Assert.Equal(0, ServerPlayerManager.HumanPlayersCount);
             Assert.Null(MetaServer.GetPlayer(playerId)["GameSessionId"]);
+        }
+    
+        // Job E29: the player, on the army side, picks the soldier with its equipped weapons (what the armory's unit
+        // selection does) and the server spawns it for the player.
+        [Fact]
+        public void SelectedUnitSpawnsForThePlayerWithItsEquippedWeapons()
+        {
+            StartHost();
+            RunUntil(() => State == GameStateType.UnitSelection && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            Assert.False(HumanPlayer.UnitSelectionControllerServer.IsSelectingMonster);
+
+            var equipped = PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier);
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier, equipped);
+            RunUntil(() => HumanPlayer.Unit != null && HumanPlayer.Unit.Abilities.GetAbilityByType(AbilityType.M16) != null, "the player's armed unit");
+
+            var unit = HumanPlayer.Unit;
+            Assert.Equal(UnitType.Soldier, unit.Type);
+            Assert.IsType<HitscanWeapon>(unit.Abilities.GetAbilityByType(AbilityType.M16));
+            Assert.Contains(unit, UnitManager.ArmyUnits);
+            Assert.Same(unit, PlayerControllerClient.Me.Unit);
+            Assert.True(unit.Damageable.IsAlive);
         }
     }
 }

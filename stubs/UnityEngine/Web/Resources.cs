@@ -3,7 +3,7 @@
 // "A/B" resolves, ignoring case, to Resources/A/B.json, .txt or .bytes. A .json file holding an object is a
 // ScriptableObject asset (its class named by a "$type" member, full or short name, or by the type asked for),
 // made with ScriptableObject.CreateInstance and filled with Unity's field rules; an engine-object field in it
-// names another asset by path. Any file also loads as a TextAsset. A missing ScriptableObject or TextAsset gives
+// names another asset by path; a .json file holding "Components" is a prefab (see Prefab). Any file also loads as a TextAsset. A missing ScriptableObject or TextAsset gives
 // null; a missing art asset (Sprite, Texture, Material, AudioClip, a prefab GameObject or component...) gives a
 // blank placeholder named after the path (a prefab placeholder is outside every scene and wakes only when
 // instantiated). Loaded assets are kept, so the same path gives the same object.
@@ -157,9 +157,17 @@ namespace UnityEngine
             return type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(bytes) { name = name } : null;
         }
 
-        // A ScriptableObject described by a JSON object: its class is "$type" or the type asked for.
+        // A ScriptableObject described by a JSON object: its class is "$type" or the type asked for. A JSON object with
+        // "Components" is a prefab instead (see Prefab), asked for as a GameObject or as one of its components.
         internal static Object FromJObject(JObject jo, Type type, string name)
         {
+            if (jo["Components"] is JArray && (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+            {
+                var prefab = Prefab(jo, name, null);
+                prefab.m_activeSelf = (bool?)jo["Active"] ?? true;
+                return type == typeof(Object) || type == typeof(GameObject) ? prefab : (Object)prefab.GetComponent(type);
+            }
+
             var declared = (string)jo["$type"];
             var concrete = declared != null ? FindType(declared) : type;
             if (concrete == null || !type.IsAssignableFrom(concrete) || concrete.IsAbstract || !typeof(ScriptableObject).IsAssignableFrom(concrete))
@@ -172,6 +180,34 @@ namespace UnityEngine
                 JsonSerializer.Create(UnityJson.ForResources).Populate(reader, so);
             so.name = name;
             return so;
+        }
+
+        // A prefab: {"Components": [{"$type": "Soldier", "_field": value, ...}, ...], "Children": [{"Name": "Gun", "Components": ...}]},
+        // its components added in order (with the ones they require) and their serialized fields set, built outside
+        // every scene: it wakes only in the copies Instantiate makes.
+        static GameObject Prefab(JObject jo, string name, Transform parent)
+        {
+            var go = new GameObject((string)jo["Name"] ?? name, new Transform(), false) { m_activeSelf = parent != null && ((bool?)jo["Active"] ?? true) };
+            if (parent != null) go.transform.SetParent(parent, false);
+            var listed = new List<Component>();
+            foreach (var part in ((JArray)jo["Components"]).OfType<JObject>())
+            {
+                var type = FindType((string)part["$type"]);
+                if (type == null || !typeof(Component).IsAssignableFrom(type)) { Debug.LogError("Resources: no component type " + part["$type"] + " for prefab " + name); continue; }
+                var component = typeof(Transform).IsAssignableFrom(type) ? go.transform : go.GetComponent(type) is Component c && c.GetType() == type ? c : go.AddComponent(type);
+                listed.Add(component);
+                var data = (JObject)part.DeepClone();
+                data.Remove("$type");
+                using (var reader = data.CreateReader())
+                    JsonSerializer.Create(UnityJson.ForResources).Populate(reader, component);
+            }
+            // The components wake in the order the prefab lists them (the ones added for [RequireComponent] after them).
+            var order = go.m_components.OrderBy(c => c is Transform ? -1 : listed.Contains(c) ? listed.IndexOf(c) : listed.Count).ToList();
+            go.m_components.Clear();
+            go.m_components.AddRange(order);
+            foreach (var child in (jo["Children"] as JArray ?? new JArray()).OfType<JObject>())
+                Prefab(child, (string)child["Name"] ?? "Child", go.transform);
+            return go;
         }
 
         static Type FindType(string name)
@@ -188,7 +224,7 @@ namespace UnityEngine
                     Type[] types;
                     try { types = asm.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                     foreach (var t in types)
-                        if (typeof(ScriptableObject).IsAssignableFrom(t))
+                        if (typeof(ScriptableObject).IsAssignableFrom(t) || typeof(Component).IsAssignableFrom(t))
                         {
                             s_types[t.FullName] = t;
                             if (!s_types.ContainsKey(t.Name)) s_types[t.Name] = t;
