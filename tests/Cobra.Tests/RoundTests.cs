@@ -165,5 +165,42 @@ namespace Cobra.Tests
             Assert.Same(unit, PlayerControllerClient.Me.Unit);
             Assert.True(unit.Damageable.IsAlive);
         }
+    
+        // Jobs H46, F39 and E31: the player's debug command to kill the monsters goes through its proxy to the server,
+        // the monsters die, the army's objective (kill all monsters) completes and the round is over before its time.
+        [Fact]
+        public void KillingAllMonstersCompletesTheArmysObjectiveAndEndsTheRoundEarly()
+        {
+            StaticConfigurationManager.SharedConfiguration.DebugMode = true;
+            try
+            {
+                StartHost();
+                RunUntil(() => State == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the monsters in the running round");
+
+                PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
+                RunUntil(() => State == GameStateType.RoundOver, "the round over");
+
+                Assert.Equal(UnitMetaType.Army, GameObjectiveManager.LastSideWon);
+                Assert.Empty(UnitManager.MonsterUnits);
+                Assert.True(RoundTimeManager.Instance.RemainingTimeSyncVar > 0);
+            }
+            finally
+            {
+                StaticConfigurationManager.SharedConfiguration.DebugMode = false;
+            }
+        }
+
+        [Fact]
+        public void DebugKillCommandIsRefusedOutsideDebugMode()
+        {
+            StartHost();
+            RunUntil(() => State == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the monsters in the running round");
+
+            PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
+            EngineLoop.RunFrames(5);
+
+            Assert.Equal(GameStateType.Running, State);
+            Assert.All(UnitManager.MonsterUnits, monster => Assert.True(monster.Damageable.IsAlive));
+        }
     }
 }
