@@ -1,4 +1,5 @@
 using System.Linq;
+using Assets.Scripts.Data;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta;
@@ -11,6 +12,7 @@ using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Weapons;
 using MideRel.Utils;
+using StateMachine.Base;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -88,7 +90,9 @@ namespace Cobra.Tests
         public void RoundThatRunsOutOfTimeIsWonByTheArmyReportedAndRewardsReachThePlayer()
         {
             RoundOverPlayerResult gains = null;
+            RoundOverData? roundOver = null;
             PlayerControllerClient.ReceivedRoundOverResults += (result, mutationPoints) => gains = result;
+            BaseRoundOverState.RoundOverClient += data => roundOver = data;
             StartHost();
             RunUntil(() => State == GameStateType.Running, "the running round");
             var cashBefore = (int)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PlayerData"]["Cash"];
@@ -97,6 +101,8 @@ namespace Cobra.Tests
 
             Assert.Equal(GameStateType.RoundOver, State);
             Assert.Equal(UnitMetaType.Army, GameObjectiveManager.LastSideWon);
+            Assert.False(roundOver.Value.DidMonstersWin);
+            Assert.True(roundOver.Value.DidMyTeamWin);
             Assert.Equal(HumanPlayer.PlayerId, gains.Id);
             Assert.Equal((int)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PlayerData"]["Cash"], gains.Cash);
             Assert.True(gains.Cash > cashBefore);

@@ -24,6 +24,8 @@ namespace Assets.Scripts.StateMachine.States
     /// </summary>
     public class GameRoundOverState : BaseRoundOverState
     {
+        private static int kRpcRpcRoundOver;
+
         [Server]
         protected override void OnServerEnter()
         {
@@ -48,7 +50,7 @@ namespace Assets.Scripts.StateMachine.States
             InternalMetaServerWrapper.RoundOver(winner, monsterStars, playersData,
                 response => OnRoundOverResponse(winner, playersData, response));
 
-            RpcRoundOver(didMonstersWin, GlobalConfigManager.instance.RoundOverTime,
+            CallRpcRoundOver(didMonstersWin, GlobalConfigManager.instance.RoundOverTime,
                 didMonstersWin ? GlobalConfigManager.instance.RoundOverDelayMonstersWon : GlobalConfigManager.instance.RoundOverDelayArmyWon);
             StartCoroutine(RestartRoundAfter(GlobalConfigManager.instance.RoundOverTime));
         }
@@ -117,6 +119,42 @@ namespace Assets.Scripts.StateMachine.States
                 OnArmyWon();
             }
         }
+
+        #region Networking
+        public void CallRpcRoundOver(bool didMonstersWin, float timeToNextRound, float delayScoreScreen)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcRoundOver called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcRoundOver);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(didMonstersWin);
+            networkWriter.Write(timeToNextRound);
+            networkWriter.Write(delayScoreScreen);
+            SendRPCInternal(networkWriter, 4, "RpcRoundOver");
+        }
+
+        protected static void InvokeRpcRpcRoundOver(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcRoundOver called on server.");
+                return;
+            }
+            ((GameRoundOverState)obj).RpcRoundOver(reader.ReadBoolean(), reader.ReadSingle(), reader.ReadSingle());
+        }
+
+        static GameRoundOverState()
+        {
+            kRpcRpcRoundOver = 1471502139;
+            NetworkBehaviour.RegisterRpcDelegate(typeof(GameRoundOverState), kRpcRpcRoundOver, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcRoundOver));
+        }
+        #endregion
 
         [Server]
         protected override void OnServerExit()
