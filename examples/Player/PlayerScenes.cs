@@ -14,6 +14,7 @@ using Assets.Scripts.StateMachine;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.StateMachine.States;
 using Assets.Scripts.Tutorial;
+using Assets.Scripts.Units;
 using Assets.Scripts.UI;
 using UnityEngine;
 using UnityEngine.Events;
@@ -129,6 +130,9 @@ public static class PlayerScenes
         Add<WallsController>(Inactive("Walls", null)).gameObject.SetActive(true);
         Add<SegmentUnitSpawnManager>(Inactive("UnitSpawnManager", null)).gameObject.SetActive(true);
         Add<DynamicVariableManager>(Inactive("DynamicVariableManager", null)).gameObject.SetActive(true);
+        var cameras = Inactive("CameraManager", null);
+        Inactive("CameraRig", cameras.transform).AddComponent<Animator>().gameObject.SetActive(true);
+        Add<CameraManager>(cameras, ("_unitDatas", new List<CameraData> { new CameraData { UnitType = UnitType.Soldier } })).gameObject.SetActive(true);
         var stateMachine = Networked<CobraStateMachine>("GameFlow", null);
         var gameStates = Inactive("GameStates", stateMachine.transform);
         var holder = Add<StatesHolder>(gameStates, ("_states", new BaseNetworkedGameState[]

@@ -6,6 +6,7 @@ using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Responses;
+using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
@@ -57,6 +58,18 @@ namespace Cobra.Tests
             PlayerScenes.Register();
             SceneManager.LoadScene(Scenes.Game);
             EngineLoop.Frame();
+        }
+
+        // What the armory's unit selection does when the player, on the army side, picks the soldier with its equipped
+        // weapons; then the server spawns it.
+        private void SelectTheSoldier()
+        {
+            RunUntil(() => State == GameStateType.UnitSelection && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            Assert.False(HumanPlayer.UnitSelectionControllerServer.IsSelectingMonster);
+
+            var equipped = PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier);
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier, equipped);
+            RunUntil(() => HumanPlayer.Unit != null && HumanPlayer.Unit.Abilities.GetAbilityByType(AbilityType.M16) != null, "the player's armed unit");
         }
 
         [Fact]
@@ -157,12 +170,7 @@ namespace Cobra.Tests
         public void SelectedUnitSpawnsForThePlayerWithItsEquippedWeapons()
         {
             StartHost();
-            RunUntil(() => State == GameStateType.UnitSelection && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
-            Assert.False(HumanPlayer.UnitSelectionControllerServer.IsSelectingMonster);
-
-            var equipped = PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier);
-            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier, equipped);
-            RunUntil(() => HumanPlayer.Unit != null && HumanPlayer.Unit.Abilities.GetAbilityByType(AbilityType.M16) != null, "the player's armed unit");
+            SelectTheSoldier();
 
             var unit = HumanPlayer.Unit;
             Assert.Equal(UnitType.Soldier, unit.Type);
@@ -207,6 +215,27 @@ namespace Cobra.Tests
 
             Assert.Equal(GameStateType.Running, State);
             Assert.All(UnitManager.MonsterUnits, monster => Assert.True(monster.Damageable.IsAlive));
+        }
+    
+        // Job F34: the soldier's fire input reaches its main weapon, whose hitscan shot hits the monster in front of it.
+        [Fact]
+        public void HitscanShotFromThePlayersSoldierDamagesTheMonsterInFront()
+        {
+            StartHost();
+            SelectTheSoldier();
+            RunUntil(() => State == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the monsters in the running round");
+            EngineLoop.RunFrames(2); // the weapons start
+            var soldier = HumanPlayer.Unit;
+            var monster = UnitManager.MonsterUnits[0];
+            soldier.transform.position = Vector3.zero;
+            soldier.transform.rotation = Quaternion.identity;
+            monster.transform.position = new Vector3(0f, 0f, 5f);
+            var life = monster.Damageable.CurrentLife;
+
+            soldier.HandleInput(new PlayerInputCommandInput(0, short.MaxValue) { IsFire1 = true }, true);
+            EngineLoop.RunFrames(2);
+
+            Assert.True(monster.Damageable.CurrentLife < life);
         }
     }
 }

@@ -182,13 +182,14 @@ namespace UnityEngine
             return so;
         }
 
-        // A prefab: {"Components": [{"$type": "Soldier", "_field": value, ...}, ...], "Children": [{"Name": "Gun", "Components": ...}]},
+        // A prefab: {"Layer": 8, "Components": [{"$type": "Soldier", "_field": value, ...}, ...], "Children": [{"Name": "Gun", "Components": ...}]},
         // its components added in order (with the ones they require) and their serialized fields set, built outside
         // every scene: it wakes only in the copies Instantiate makes.
         static GameObject Prefab(JObject jo, string name, Transform parent)
         {
             var go = new GameObject((string)jo["Name"] ?? name, new Transform(), false) { m_activeSelf = parent != null && ((bool?)jo["Active"] ?? true) };
             if (parent != null) go.transform.SetParent(parent, false);
+            go.layer = (int?)jo["Layer"] ?? 0;
             var listed = new List<Component>();
             foreach (var part in ((JArray)jo["Components"]).OfType<JObject>())
             {
