@@ -11,6 +11,7 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
+using Assets.Scripts.Score;
 using Assets.Scripts.Weapons;
 using MideRel.Utils;
 using StateMachine.Base;
@@ -217,9 +218,10 @@ namespace Cobra.Tests
             Assert.All(UnitManager.MonsterUnits, monster => Assert.True(monster.Damageable.IsAlive));
         }
     
-        // Job F34: the soldier's fire input reaches its main weapon, whose hitscan shot hits the monster in front of it.
+        // Jobs F34 and H49: the soldier's fire input reaches its main weapon, whose hitscan shot hits the monster in front
+        // of it, and the damage it inflicted scores for the player.
         [Fact]
-        public void HitscanShotFromThePlayersSoldierDamagesTheMonsterInFront()
+        public void HitscanShotFromThePlayersSoldierDamagesTheMonsterInFrontAndScores()
         {
             StartHost();
             SelectTheSoldier();
@@ -236,6 +238,8 @@ namespace Cobra.Tests
             EngineLoop.RunFrames(2);
 
             Assert.True(monster.Damageable.CurrentLife < life);
+            Assert.Equal(life - monster.Damageable.CurrentLife, ScoreManager.Instance.GetPlayerTotalDamage(HumanPlayer), 3);
+            Assert.True(soldier.GetComponent<UnitScoreManager>().RoundScore > 0);
         }
     }
 }
