@@ -241,5 +241,32 @@ namespace Cobra.Tests
             Assert.Equal(life - monster.Damageable.CurrentLife, ScoreManager.Instance.GetPlayerTotalDamage(HumanPlayer), 3);
             Assert.True(soldier.GetComponent<UnitScoreManager>().RoundScore > 0);
         }
+    
+        // The rule a weapon rests on: its cooldown, counted in the unit's input ticks. A shot right after another does
+        // nothing more; once the cooldown has passed the weapon fires again.
+        [Fact]
+        public void WeaponWaitsForItsCooldownBetweenShots()
+        {
+            StartHost();
+            SelectTheSoldier();
+            RunUntil(() => State == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the monsters in the running round");
+            EngineLoop.RunFrames(2);
+            var soldier = HumanPlayer.Unit;
+            var monster = UnitManager.MonsterUnits[0];
+            soldier.transform.position = Vector3.zero;
+            soldier.transform.rotation = Quaternion.identity;
+            monster.transform.position = new Vector3(0f, 0f, 5f);
+            var fire = new PlayerInputCommandInput(0, short.MaxValue) { IsFire1 = true };
+
+            soldier.HandleInput(fire, true);
+            var afterFirstShot = monster.Damageable.CurrentLife;
+            soldier.HandleInput(fire, true);
+            Assert.Equal(afterFirstShot, monster.Damageable.CurrentLife);
+
+            for (var tick = 0; tick < 100; tick++) // two seconds of input ticks without firing
+                soldier.HandleInput(new PlayerInputCommandInput(0, short.MaxValue), true);
+            soldier.HandleInput(fire, true);
+            Assert.True(monster.Damageable.CurrentLife < afterFirstShot);
+        }
     }
 }
