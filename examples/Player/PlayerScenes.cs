@@ -86,6 +86,8 @@ public static class PlayerScenes
         lobbyUiManager.gameObject.SetActive(true);
         var lobbyUi = Add<LobbyUI>(Inactive("LobbyUI", canvas.transform));
         Get<Button>(lobbyUi, "_playButton").onClick.AddListener(lobbyUi.OnClickedBattle);
+        NewButton(lobbyUi.gameObject, "FriendsButton", lobbyUi.OnClickedFriends);
+        NewButton(lobbyUi.gameObject, "SettingsButton", lobbyUi.OnClickedSettings);
         lobbyUi.gameObject.SetActive(true);
         BuildLobbyScreens(canvas);
         canvas.SetActive(true);
@@ -188,7 +190,15 @@ public static class PlayerScenes
         canvas.AddComponent<Canvas>();
         Add<WaitingCanvas>(Inactive("WaitingCanvas", canvas.transform)).gameObject.SetActive(true);
         Add<SettingsPanelUI>(Inactive("SettingsPanel", canvas.transform)).gameObject.SetActive(true);
-        Add<FriendsPanel>(Inactive("FriendsPanel", canvas.transform)).gameObject.SetActive(true);
+        var prefabs = Inactive("Prefabs", canvas.transform);
+        var row = Prefab<FriendRowElement>(prefabs, typeof(RectTransform));
+        row.RectTransform.sizeDelta = new Vector2(800, 100);
+        var list = Inactive("FriendList", canvas.transform).AddComponent<RectTransform>();
+        list.sizeDelta = new Vector2(800, 500);
+        var friends = Add<FriendsPanel>(Inactive("FriendsPanel", canvas.transform), ("_rowPrefab", row), ("_friendList", Add<FriendsDynamicScrollList>(list.gameObject)));
+        list.gameObject.SetActive(true);
+        Get<Button>(friends, "_deleteFriendsButton").gameObject.AddComponent<Image>();
+        friends.gameObject.SetActive(true);
         Add<LootGoblinPopup>(Inactive("LootGoblinPopup", canvas.transform)).gameObject.SetActive(true);
         canvas.SetActive(true);
     }
@@ -372,6 +382,11 @@ public static class PlayerScenes
             }
             else if (type != typeof(GameObject))
             {
+                if (type == typeof(TextAdapter))
+                {
+                    go.AddComponent<Text>(); // the text it adapts
+                }
+
                 var component = go.AddComponent(type);
                 if (IsGameType(type))
                 {

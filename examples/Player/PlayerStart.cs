@@ -28,6 +28,8 @@ public static class PlayerStart
         {
             settings.GetConfiguration<ClientConfiguration>().MetaServerEndpoint = metaServer.Url;
             settings.GetConfiguration<ClientConfiguration>().TutorialEnabled = tutorialEnabled;
+            settings.GetConfiguration<ClientConfiguration>().RealtimeApplicationKey = metaServer.RealtimeApplicationKey;
+            settings.GetConfiguration<ClientConfiguration>().FacebookAppId = "facebook-stand-in"; // the Facebook SDK's stand-in takes any app
             settings.GetConfiguration<GameServerConfiguration>().InternalMetaServerEndpoint = metaServer.Url;
             settings.GetConfiguration<SharedConfiguration>().ConfigurationJsonRepositoryUrl = metaServer.ConfigurationRepositoryUrl;
         }

@@ -68,7 +68,7 @@ namespace Facebook.Unity
         {
             if (!IsInitialized && AccessToken.CurrentAccessToken == null) AccessToken.CurrentAccessToken = _deviceUser;
             IsInitialized = true;
-            onInitComplete?.Invoke();
+            if (onInitComplete != null) UnityEngine.EngineLoop.Post(() => onInitComplete()); // the SDK calls back once it is up
         }
 
         public static void ActivateApp() => RecordEvent("fb_mobile_activate_app", null, null);
@@ -77,7 +77,11 @@ namespace Facebook.Unity
 
         public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) => LogIn(permissions, callback);
 
-        private static void LogIn(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
+        // The answer comes on a later frame, as the SDK's comes back from its log-in dialog.
+        private static void LogIn(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback) =>
+            UnityEngine.EngineLoop.Post(() => LogInNow(permissions, callback));
+
+        private static void LogInNow(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
             RequireInit();
             if (_deviceUser == null)

@@ -372,10 +372,15 @@ namespace MetaServer
                 ("FriendRequests", new JArray(p.FriendRequests.Select(FindPlayer).Where(f => f != null).Select(f => FriendData(f, false)))),
                 ("Friends", new JArray(p.Friends.Select(FindPlayer).Where(f => f != null).Select(f => FriendData(f, true))))));
 
-        // FriendRequestActionType: Accept 0, Ignore 1, Block 2.
+        // FriendRequestActionType: Accept 0, Ignore 1, Block 2 (also how a friend is removed).
         private JObject RespondFriendRequest(JObject request) => ForPlayer(request, p =>
         {
             var from = FindPlayer((string)request["PublicId"]);
+            if (from != null && (int?)request["FriendRequestAction"] == 2 && p.Friends.Remove(from.PlayerId))
+            {
+                from.Friends.Remove(p.PlayerId); // blocking a friend removes the friendship
+                return Answer(Status.Ok);
+            }
             if (from == null || !p.FriendRequests.Remove(from.PlayerId)) return Answer(Status.PlayerNotFound, "No friend request from that player");
             if ((int?)request["FriendRequestAction"] != 0) return Answer(Status.Ok);
             p.Friends.Add(from.PlayerId);
@@ -400,6 +405,7 @@ namespace MetaServer
                 case FriendStatus.InSquad: return Answer(Status.FriendInSquad, "The friend is in a squad");
             }
             if (!friend.SquadInvites.Contains(p.PlayerId)) friend.SquadInvites.Add(p.PlayerId);
+            PushSquadMessage(friend, p, 1);
             return With(Answer(Status.Ok), ("Timeout", SquadInviteTimeout));
         });
 
@@ -408,22 +414,34 @@ namespace MetaServer
         {
             var other = Friend(p, request);
             if (other == null) return Answer(Status.PlayerNotFound, "Not a friend");
-            switch ((int?)request["Reason"])
+            int reason = (int?)request["Reason"] ?? 0;
+            switch (reason)
             {
                 case 1:
                     if (!other.SquadInvites.Contains(p.PlayerId)) other.SquadInvites.Add(p.PlayerId);
+                    PushSquadMessage(other, p, reason);
                     return With(Answer(Status.Ok), ("Matchmake", null));
                 case 2:
                     if (!p.SquadInvites.Remove(other.PlayerId)) return Answer(Status.FriendCanceled, "The invitation was canceled");
                     p.SquadWith = other.PlayerId;
                     other.SquadWith = p.PlayerId;
+                    PushSquadMessage(other, p, reason);
                     return With(Answer(Status.Ok), ("Matchmake", MatchmakeData(p, other.GameSessionId)));
                 default:
                     p.SquadInvites.Remove(other.PlayerId);
                     other.SquadInvites.Remove(p.PlayerId);
+                    PushSquadMessage(other, p, reason);
                     return With(Answer(Status.Ok), ("Matchmake", null));
             }
         });
+
+        // A squad message (RealtimeMessage of type Squad) on the player's realtime channel, from the other player.
+        private void PushSquadMessage(Player to, Player from, int reason) =>
+            PushRealtime(to, new JObject
+            {
+                ["Type"] = 1,
+                ["SquadMessage"] = new JObject { ["Reason"] = reason, ["Name"] = from.Name, ["PublicId"] = from.PublicId, ["Timeout"] = SquadInviteTimeout },
+            });
 
         private JObject JoinFriend(JObject request) => ForPlayer(request, p =>
         {

@@ -188,7 +188,7 @@ namespace MetaServer
         {
             var player = new Player
             {
-                PlayerId = Guid.NewGuid().ToString("N"),
+                PlayerId = deviceId == null ? Guid.NewGuid().ToString("N") : StableId(deviceId), // a device is always the same player
                 PublicId = Guid.NewGuid().ToString("N"),
                 DeviceId = deviceId,
                 Cash = StartingCash,
@@ -209,6 +209,9 @@ namespace MetaServer
             _players.Add(player);
             return player;
         }
+
+        private static string StableId(string deviceId) =>
+            new Guid(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes("player:" + deviceId))).ToString("N");
 
         private Player FindPlayer(string id) =>
             string.IsNullOrEmpty(id) ? null : _players.FirstOrDefault(p => p.PlayerId == id || p.PublicId == id || p.DeviceId == id);

@@ -89,6 +89,28 @@ namespace MetaServer
         // serves the preloader data file the client reads before logging in.
         public string ConfigurationRepositoryUrl => Url + "config";
 
+        // The realtime messaging application (ORTC) the server pushes squad messages with, on the channel "c_<player id>":
+        // the client's RealtimeApplicationKey setting.
+        public string RealtimeApplicationKey => "meta-stand-in";
+
+        // Sends a RealtimeMessage to the player's channel, delivered on the engine's frame loop as the ORTC SDK delivers
+        // on the main thread.
+        private void PushRealtime(Player to, JObject message)
+        {
+            string channel = "c_" + to.PlayerId, text = message.ToString(Formatting.None);
+            UnityEngine.EngineLoop.Post(() =>
+            {
+                if (_realtime == null)
+                {
+                    _realtime = new Realtime.Ortc.Api.UnityOrtcClient();
+                    _realtime.Connect(RealtimeApplicationKey, "meta-server");
+                }
+                _realtime.Send(channel, text);
+            });
+        }
+
+        private Realtime.Ortc.Api.UnityOrtcClient _realtime;
+
         // While set, the preloader data says the game is under maintenance.
         public bool MaintenanceMode { get; set; }
 
@@ -228,6 +250,39 @@ namespace MetaServer
         }
 
         public IReadOnlyList<string> PlayerIds { get { lock (_sync) return _players.Select(p => p.PlayerId).ToList(); } }
+
+        // The Facebook user a player logged in with (null when none).
+        public string FacebookIdOf(string player) { lock (_sync) return FindPlayer(player)?.FacebookId; }
+
+        // A player who logged in on another device and is in the lobby; its player id.
+        public string AddPlayer(string deviceId, string name)
+        {
+            lock (_sync)
+            {
+                var player = NewPlayer(deviceId);
+                player.Name = name;
+                player.SessionToken = Guid.NewGuid().ToString("N");
+                player.LastSeen = DateTime.UtcNow;
+                return player.PlayerId;
+            }
+        }
+
+        public void MakeFriends(string player, string other)
+        {
+            lock (_sync)
+            {
+                var a = FindPlayer(player) ?? throw new ArgumentException("No player " + player);
+                var b = FindPlayer(other) ?? throw new ArgumentException("No player " + other);
+                if (!a.Friends.Contains(b.PlayerId)) a.Friends.Add(b.PlayerId);
+                if (!b.Friends.Contains(a.PlayerId)) b.Friends.Add(a.PlayerId);
+            }
+        }
+
+        // The player goes into a round: matchmade into the open game session.
+        public void SendToGame(string player)
+        {
+            lock (_sync) MatchmakeData(FindPlayer(player) ?? throw new ArgumentException("No player " + player), null);
+        }
 
         #endregion
     }

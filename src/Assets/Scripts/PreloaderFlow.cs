@@ -236,6 +236,8 @@ public class PreloaderFlow : MonoBehaviour
             return;
         }
         LogFlowEvent(PreloaderFlowStepType.LogInSuccess);
+        Assets.Scripts.Social.RealtimeMessageManager.ListenToChannel(response.ResponseData.PlayerId);
+        CobraSocialGameServicesManager.Init();
         
         if (StaticConfigurationManager.ClientConfiguration.TutorialEnabled)
         {

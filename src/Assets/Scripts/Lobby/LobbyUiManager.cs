@@ -46,6 +46,7 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
 
     DisplayLobby();
     TryShowUpgradePopup();
+    SceneUtil.EnsureScenesLoadAdditive(Scenes.LobbyScreenExtras); // the friends panel hides itself on its first frame
   }
 
   private void TryShowUpgradePopup()

@@ -61,6 +61,18 @@ namespace Assets.Scripts.UI
             gameObject.SetActive(isVisible);
         }
 
+        // Wired to the friends button's click
+        public void OnClickedFriends()
+        {
+            Social.FriendsPanel.Show();
+        }
+
+        // Wired to the settings button's click
+        public void OnClickedSettings()
+        {
+            SettingsPanelUI.Show();
+        }
+
         // Wired to the Battle button's click
         public void OnClickedBattle()
         {

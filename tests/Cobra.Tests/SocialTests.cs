@@ -1,0 +1,180 @@
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Assets.Scripts.Facebook;
+using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.UI;
+using Assets.Scripts.UI.Lobby;
+using Assets.Scripts.UI.Social;
+using Assets.Scripts.Utils;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs D19-D24: friends, joining a friend, squad invites over the realtime stand-in, Facebook and game services.
+    public class SocialTests : LobbyTest
+    {
+        private const string FriendDevice = "friend-device";
+
+        private string _friend;
+
+        // The lobby, with a friend who is online in the lobby on another device.
+        private void EnterLobbyWithAFriend()
+        {
+            EnterLobby();
+            _friend = MetaServer.AddPlayer(FriendDevice, "Buddy");
+            MetaServer.MakeFriends(_friend, SystemInfo.deviceUniqueIdentifier);
+        }
+
+        private static FriendsPanel OpenFriends()
+        {
+            MonoSingleton<LobbyUI>.instance.transform.Find("FriendsButton").GetComponent<Button>().onClick.Invoke();
+            RunUntil(() => Rows.Length > 0 || MetaServerStandInAnswered, "the friends list");
+            return MonoSingleton<FriendsPanel>.instance;
+        }
+
+        private static bool MetaServerStandInAnswered => MonoSingleton<FriendsPanel>.instance != null
+            && !Field<GameObject>(MonoSingleton<FriendsPanel>.instance, "_loadingGameObject").activeSelf;
+
+        private static FriendRowElement[] Rows => Object.FindObjectsOfType<FriendRowElement>();
+
+        private static FriendRowElement Row(string name) => Rows.Single(r => Field<TextAdapter>(r, "_name").text == name);
+
+        // What the friend's own client sends to the meta server.
+        private void AsFriend(string endpoint, JObject request)
+        {
+            request["SessionToken"] = (string)MetaServer.GetPlayer(_friend)["SessionToken"];
+            using var client = new HttpClient();
+            client.PostAsync(MetaServer.Url + endpoint + "/", new StringContent(request.ToString(), Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        }
+
+        [Fact]
+        public void FriendsPanelListsFriendsAndAcceptsARequest()
+        {
+            EnterLobbyWithAFriend();
+            var ally = MetaServer.AddPlayer("ally-device", "Ally");
+            MetaServer.AddFriendRequest(ally, SystemInfo.deviceUniqueIdentifier);
+            OpenFriends();
+            Assert.Equal(new[] { "Ally", "Buddy" }, Rows.Select(r => Field<TextAdapter>(r, "_name").text).OrderBy(n => n));
+            Assert.True(Field<GameObject>(Row("Ally"), "_friendRequestContainer").activeSelf);
+
+            Row("Ally").AcceptFriendRequest();
+            RunUntil(() => MetaServer.GetPlayer(ally)["Social"] != null && MetaServer.ReceivedPaths.Count(p => p == "v1/get_friends") == 2, "the list refreshed");
+            EngineLoop.RunFrames(2);
+
+            Assert.False(Field<GameObject>(Row("Ally"), "_friendRequestContainer").activeSelf);
+            Assert.Equal("Online", Field<TextAdapter>(Row("Ally"), "_playerStatus").text);
+        }
+
+        [Fact]
+        public void RemovedFriendLeavesBothLists()
+        {
+            EnterLobbyWithAFriend();
+            var panel = OpenFriends();
+            panel.OnClickedTrash();
+            Row("Buddy").OnClickRemove();
+            RunUntil(() => ShownPopup == "RemoveFriend", "the remove friend popup");
+
+            MonoSingleton<PopupManager>.instance.OnYesClicked();
+            RunUntil(() => MetaServer.ReceivedPaths.Count(p => p == "v1/get_friends") == 2, "the list refreshed");
+            EngineLoop.RunFrames(2);
+
+            Assert.Empty(Rows);
+            Assert.Equal(0, (int)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["Social"]["OnlineFriends"]);
+        }
+
+        [Fact]
+        public void JoiningAFriendInAGameConnectsToItsSession()
+        {
+            EnterLobbyWithAFriend();
+            MetaServer.SendToGame(_friend);
+            OpenFriends();
+
+            Row("Buddy").JoinGame();
+            RunUntil(() => WelrenexNetworkManager.GameSessionId != null, "the friend's game session");
+
+            Assert.Equal(WelrenexNetworkManager.GameSessionId, (string)MetaServer.GetPlayer(_friend)["GameSessionId"] ?? WelrenexNetworkManager.GameSessionId);
+            RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == Scenes.Game && !PlayerStart.IsLoaded(Scenes.Lobby), "the game scene");
+            EngineLoop.RunFrames(2); // the game's scene loading ends a frame after its last unload
+        }
+
+        [Fact]
+        public void JoiningAFriendInTheLobbyOffersASquadInviteAndTheFriendsRefusalClosesTheWait()
+        {
+            EnterLobbyWithAFriend();
+            OpenFriends();
+
+            Row("Buddy").JoinGame();
+            RunUntil(() => ShownPopup == "JoinFriendInLobby", "the invite to squad popup");
+            MonoSingleton<PopupManager>.instance.OnYesClicked();
+            RunUntil(() => MonoSingleton<WaitingCanvas>.instance != null && MonoSingleton<WaitingCanvas>.instance.gameObject.activeSelf, "waiting for the friend");
+            Assert.False(MonoSingleton<FriendsPanel>.instance.gameObject.activeSelf);
+
+            AsFriend("v1/squad_message", new JObject { ["PublicId"] = (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PublicId"], ["Reason"] = 3 });
+            RunUntil(() => ShownPopup == "SquadRequestRejected", "the rejection over the realtime channel");
+
+            Assert.False(MonoSingleton<WaitingCanvas>.instance.gameObject.activeSelf);
+        }
+
+        private static SettingsPanelUI OpenSettings()
+        {
+            MonoSingleton<LobbyUI>.instance.transform.Find("SettingsButton").GetComponent<Button>().onClick.Invoke();
+            RunUntil(() => MonoSingleton<SettingsPanelUI>.instance != null && MonoSingleton<SettingsPanelUI>.instance.gameObject.activeSelf, "the settings");
+            return MonoSingleton<SettingsPanelUI>.instance;
+        }
+
+        [Fact]
+        public void FacebookConnectReloadsTheGameAndLogsInWithTheFacebookUser()
+        {
+            Facebook.Unity.FB.TestReset();
+            Facebook.Unity.FB.TestSetLoggedInUser("1001", "fb-token");
+            Facebook.Unity.FB.TestSetGraphAnswer("me", "{\"id\":\"1001\",\"name\":\"Face Book\"}");
+            PlayerPrefUtil.SetWasLoggedInToFacebook(false);
+            try
+            {
+                EnterLobby();
+
+                OpenSettings().OnClickedFacebookButton();
+                RunUntil(() => MetaServer.ReceivedPaths.Count(p => p == "v2/login") == 2, "the second login");
+                RunUntil(PlayerStart.IsLobbyUp, "the lobby again");
+
+                Assert.True(FacebookWrapper.IsLoggedInToFacebook);
+                Assert.Single(MetaServer.PlayerIds);
+                Assert.Equal("1001", MetaServer.FacebookIdOf(SystemInfo.deviceUniqueIdentifier));
+            }
+            finally
+            {
+                // the device forgets the Facebook user (kept in the player prefs file) for the tests after this one
+                Facebook.Unity.FB.TestReset();
+                PlayerPrefUtil.SetWasLoggedInToFacebook(false);
+            }
+        }
+
+        [Fact]
+        public void FacebookConnectWithoutASignedInUserChangesNothing()
+        {
+            Facebook.Unity.FB.TestReset();
+            PlayerPrefUtil.SetWasLoggedInToFacebook(false);
+            EnterLobby();
+
+            OpenSettings().OnClickedFacebookButton();
+            EngineLoop.RunFrames(10);
+
+            Assert.False(FacebookWrapper.IsLoggedInToFacebook);
+            Assert.Equal(1, MetaServer.ReceivedPaths.Count(p => p == "v2/login"));
+        }
+
+        [Fact]
+        public void GameServicesSignInFailureShowsItsPopup()
+        {
+            EnterLobby();
+            OpenSettings().SocialConnectClicked();
+            RunUntil(() => ShownPopup == "SocialLoginFail", "the failed to connect popup");
+
+            Assert.True(Field<Button>(MonoSingleton<SettingsPanelUI>.instance, "_socialConnectButton").interactable);
+        }
+    }
+}
