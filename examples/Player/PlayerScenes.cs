@@ -109,7 +109,10 @@ public static class PlayerScenes
         Add<BasicTextPopup>(Inactive("BasicTextPopup", container.transform));
         Add<BeginChestUnlockPopup>(Inactive("BeginChestUnlockPopup", container.transform));
         Add<OpenArmyChestWithGemsPopup>(Inactive("OpenArmyChestWithGemsPopup", container.transform));
-        Add<LeveledUpPopup>(Inactive("LeveledUpPopup", root.transform)).gameObject.SetActive(true);
+        var leveledUp = Add<LeveledUpPopup>(Inactive("LeveledUpPopup", root.transform));
+        Refill(leveledUp, "PopupContainer", Inactive("PopupContainer", leveledUp.transform).AddComponent<RectTransform>().gameObject);
+        Get<GameObject>(leveledUp, "PopupContainer").SetActive(true);
+        leveledUp.gameObject.SetActive(true);
         var popupManager = Add<PopupManager>(root, ("_popupContainer", container),
             ("_titleText", Text(container, "Title")), ("_contentText", Text(container, "Content")));
         Wire(popupManager, "_closeButton", popupManager.Close);
@@ -199,7 +202,9 @@ public static class PlayerScenes
         list.gameObject.SetActive(true);
         Get<Button>(friends, "_deleteFriendsButton").gameObject.AddComponent<Image>();
         friends.gameObject.SetActive(true);
-        Add<LootGoblinPopup>(Inactive("LootGoblinPopup", canvas.transform)).gameObject.SetActive(true);
+        var lootGoblinPopup = Add<LootGoblinPopup>(Inactive("LootGoblinPopup", canvas.transform));
+        NewButton(lootGoblinPopup.gameObject, "OpenButton", lootGoblinPopup.OnButtonClicked);
+        lootGoblinPopup.gameObject.SetActive(true);
         canvas.SetActive(true);
     }
 

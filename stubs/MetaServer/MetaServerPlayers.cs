@@ -111,6 +111,17 @@ namespace MetaServer
         // The army chests a new player holds in its first slots (chest type names: "Basic", "Rare", ...).
         public string[] StartingArmyChests { get; set; } = new string[0];
 
+        // Abilities a new player owns besides the equipped ones (its armory items at level 1).
+        public string[] StartingSpareItems { get; set; } = new string[0];
+
+        // A new player's arena (over 1: reached in its last round, so its first login announces it).
+        public int StartingArena { get; set; } = 1;
+
+        // A new player's progress towards the crown and monster chests, and a loot goblin chest to claim.
+        public int StartingCrownPoints { get; set; }
+        public int StartingMonsterWins { get; set; }
+        public bool StartingLootGoblinChest { get; set; }
+
         // Cards of each starting item (the first upgrade needs 10).
         public int StartingItemAmount { get; set; } = 10;
 
@@ -196,6 +207,11 @@ namespace MetaServer
                 FreeChests = 1,
                 FreeChestNext = DateTime.UtcNow.AddSeconds(FreeChestSeconds),
                 LastLootGoblin = DateTime.UtcNow,
+                CrownPoints = StartingCrownPoints,
+                MonsterWins = StartingMonsterWins,
+                HasLootGoblinChest = StartingLootGoblinChest,
+                Rank = (StartingArena - 1) * ArenaRankStep,
+                PendingArena = StartingArena > 1 ? StartingArena : 0,
             };
             foreach (var unit in StartingEquipment)
             {
@@ -204,6 +220,7 @@ namespace MetaServer
                 foreach (var ability in unit.Value.Where(a => a != "None" && player.Item(a) == null))
                     player.Items.Add(new Item { Id = ability, Amount = StartingItemAmount });
             }
+            foreach (var spare in StartingSpareItems.Where(a => player.Item(a) == null)) player.Items.Add(new Item { Id = spare, Amount = StartingItemAmount });
             foreach (var locked in LockedUnits) player.Locked[locked.Key] = locked.Value;
             for (int i = 0; i < StartingArmyChests.Length; i++) player.ArmyChests[i] = new ArmyChest { Type = StartingArmyChests[i], Arena = player.Arena };
             _players.Add(player);

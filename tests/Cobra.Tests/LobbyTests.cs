@@ -136,7 +136,7 @@ namespace Cobra.Tests
             var armory = MonoSingleton<ArmoryUiManager>.instance;
             Assert.Equal(Assets.Scripts.Units.UnitType.Soldier, armory.CurrentDisplayedUnitType);
             armory.MainAbilityDisplay.OnClickedChange();
-            return armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().Single(b => b.name.EndsWith("(Clone)"));
+            return armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().First(b => b.name.EndsWith("(Clone)")); // M16, the first
         }
 
         [Fact]
@@ -241,6 +241,83 @@ namespace Cobra.Tests
             Assert.Equal(0, (int)Player["FreeChest"]["Amount"]);
             Assert.True(State.PlayerData.Cash > 1000);
             Assert.Equal(1, MetaServer.ReceivedPaths.Count(p => p == "v1/claim_free_chest"));
+        }
+
+        private static bool ChestOpeningShown => MonoSingleton<ChestUnlockUi>.instance != null && MonoSingleton<ChestUnlockUi>.instance.gameObject.activeInHierarchy;
+
+        [Fact]
+        public void CrownAndMonsterChestsAreClaimedOnceEarned()
+        {
+            MetaServer.StartingCrownPoints = 10;
+            MetaServer.StartingMonsterWins = 1;
+            EnterLobby();
+            var crown = Object.FindObjectOfType<CrownChestButton>().GetComponent<Button>();
+            var monster = Object.FindObjectOfType<MonsterChestButton>().GetComponent<Button>();
+            Assert.True(crown.interactable);
+
+            crown.onClick.Invoke();
+            RunUntil(() => ChestOpeningShown, "the crown chest opened");
+            Assert.Equal(0, (int)Player["CrownChest"]["Points"]);
+            Assert.False(crown.interactable);
+
+            monster.onClick.Invoke();
+            RunUntil(() => (int)Player["MonsterChest"]["Wins"] == 0, "the monster chest claimed");
+            RunUntil(() => !monster.interactable, "the monster chest button done");
+        }
+
+        [Fact]
+        public void CrownChestWithTooFewPointsCannotBeClaimed()
+        {
+            MetaServer.StartingCrownPoints = 9;
+            EnterLobby();
+            var crown = Object.FindObjectOfType<CrownChestButton>().GetComponent<Button>();
+            Assert.False(crown.interactable);
+
+            crown.onClick.Invoke(); // pressed anyway
+            EngineLoop.RunFrames(5);
+            Assert.DoesNotContain("v1/claim_crown_chest", MetaServer.ReceivedPaths);
+        }
+
+        [Fact]
+        public void LootGoblinChestIsClaimedFromItsPopup()
+        {
+            MetaServer.StartingLootGoblinChest = true;
+            EnterLobby();
+            RunUntil(() => MonoSingleton<LootGoblinPopup>.instance != null && MonoSingleton<LootGoblinPopup>.instance.gameObject.activeSelf, "the loot goblin popup");
+
+            MonoSingleton<LootGoblinPopup>.instance.transform.Find("OpenButton").GetComponent<Button>().onClick.Invoke();
+            RunUntil(() => ChestOpeningShown, "the loot goblin chest opened");
+
+            Assert.False(MonoSingleton<LootGoblinPopup>.instance.gameObject.activeSelf);
+            Assert.False((bool)Player["HasLGChest"]);
+        }
+
+        [Fact]
+        public void EquippingAnotherAbilitySendsTheUnitsSlotsToTheMetaServer()
+        {
+            MetaServer.StartingSpareItems = new[] { "RailGun" };
+            EnterLobby();
+
+            // What the armory's ability row leads to (ArmoryUiManager.OnSelectedAbilityTypeChanged); the row's own buttons
+            // stop at their ability attributes while the abilities' prefabs (Resources/Abilities) are missing.
+            State.SetUnitEquippedItem(Assets.Scripts.Units.UnitType.Soldier, AbilityType.RailGun, 0, isArmory: true);
+            RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/set_equipped_items"), "the equipment sent");
+            EngineLoop.RunFrames(5);
+
+            var soldier = Player["EquippedItems"].Single(u => (string)u["UnitType"] == "Soldier");
+            Assert.Equal(new[] { "RailGun", "Grenade", "StimPack" }, soldier["Abilities"].Select(a => (string)a));
+        }
+
+        [Fact]
+        public void ArenaReachedSinceTheLastLoginShowsTheLeveledUpPopup()
+        {
+            MetaServer.StartingArena = 2;
+            EnterLobby();
+            RunUntil(() => MonoSingleton<LeveledUpPopup>.instance != null
+                && Field<TMPro.TextMeshProUGUI>(MonoSingleton<LeveledUpPopup>.instance, "ArenaName").text == "Class 2", "the leveled up popup");
+
+            Assert.Equal(2, PlayerMetaStateClientManager.Arena);
+            Assert.True(Field<GameObject>(MonoSingleton<LeveledUpPopup>.instance, "SecondNewUnitContainer").activeSelf); // the units of arena 2
         }
     }
 }
