@@ -180,10 +180,52 @@ public static class PlayerScenes
         go.SetActive(true);
     }
 
-    // Scene 7: the chest opening screen.
+    // Scene 7: the chest opening screen. Its animators play the opening (the chest, the cards, the summary board, which
+    // the cards' animator also plays) and tell the screen, through their states' exit events, when each part is done.
     private static void BuildUnlockChest(Scene scene)
     {
-        Add<ChestUnlockUi>(Inactive("ChestUnlockUi", null)).gameObject.SetActive(true);
+        var ui = Add<ChestUnlockUi>(Inactive("ChestUnlockUi", null));
+        Get<Animator>(ui, "_chestAnimator").runtimeAnimatorController = ExitEvents(("In", "ChestOpenComplete"));
+        Get<Animator>(ui, "_uiAnimator").runtimeAnimatorController = ExitEvents(("In", "InExit"));
+        var cards = Get<Animator>(ui, "_focusCardAnimator");
+        cards.runtimeAnimatorController = ExitEvents(("In", "CloseCycle OpenExit"), ("SummaryIn", "SummaryInExit"), ("SummaryOut", "SummaryOutExit"));
+        Refill(ui, "_summaryAnimator", cards);
+        ui.gameObject.SetActive(true);
+    }
+
+    // A controller whose trigger sends it through states that it leaves one a frame, each with its exit event (an
+    // OnExitStateMachineBehaviour), then back to idle.
+    private static RuntimeAnimatorController ExitEvents(params (string trigger, string exitEvents)[] sequences)
+    {
+        var controller = ScriptableObject.CreateInstance<RuntimeAnimatorController>();
+        var layer = new RuntimeAnimatorController.Layer { defaultState = "Idle" };
+        layer.states.Add(new RuntimeAnimatorController.State { name = "Idle" });
+        foreach (var (trigger, exitEvents) in sequences)
+        {
+            var events = exitEvents.Split(' ');
+            for (var i = 0; i < events.Length; i++)
+            {
+                var onExit = ScriptableObject.CreateInstance<Assets.Scripts.AnimatorScripts.OnExitStateMachineBehaviour>();
+                SetFieldValue(onExit, "_eventName", events[i]);
+                var state = new RuntimeAnimatorController.State { name = trigger + i, behaviours = { onExit } };
+                state.transitions.Add(new RuntimeAnimatorController.Transition { destination = i + 1 < events.Length ? trigger + (i + 1) : "Idle", hasExitTime = true });
+                layer.states.Add(state);
+            }
+
+            layer.anyStateTransitions.Add(new RuntimeAnimatorController.Transition
+            {
+                destination = trigger + 0, canTransitionToSelf = false,
+                conditions = { new RuntimeAnimatorController.Condition { parameter = trigger } },
+            });
+        }
+
+        controller.layers.Add(layer);
+        return controller;
+    }
+
+    private static void SetFieldValue(object target, string field, object value)
+    {
+        FieldOf(target.GetType(), field).SetValue(target, value);
     }
 
     // Scene 10: the lobby's extra screens: waiting for a game or a squad, settings, friends, the loot goblin popup.

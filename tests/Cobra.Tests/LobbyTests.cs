@@ -228,7 +228,7 @@ namespace Cobra.Tests
         }
 
         [Fact]
-        public void FreeChestIsClaimedOnceThenWaitsForItsTimer()
+        public void FreeChestIsClaimedAndOpenedCardByCardThenWaitsForItsTimer()
         {
             EnterLobby();
             var free = Object.FindObjectOfType<FreeChestButton>().GetComponent<Button>();
@@ -236,7 +236,19 @@ namespace Cobra.Tests
 
             free.onClick.Invoke();
             RunUntil(() => !free.interactable, "the free chest claimed");
-            RunUntil(() => MonoSingleton<ChestUnlockUi>.instance != null && MonoSingleton<ChestUnlockUi>.instance.gameObject.activeInHierarchy, "the chest opening screen");
+            RunUntil(() => ChestOpeningShown, "the chest opening screen");
+            Assert.False(MonoSingleton<Assets.Scripts.UI.LobbyUI>.instance.gameObject.activeSelf);
+
+            // The player taps through the chest's cards to the summary, then back to the lobby.
+            var opening = MonoSingleton<ChestUnlockUi>.instance;
+            for (int tap = 0; tap < 40 && !MonoSingleton<Assets.Scripts.UI.LobbyUI>.instance.gameObject.activeSelf; tap++)
+            {
+                opening.OnClick();
+                EngineLoop.RunFrames(3);
+            }
+
+            Assert.True(MonoSingleton<Assets.Scripts.UI.LobbyUI>.instance.gameObject.activeSelf);
+            Assert.False(Field<GameObject>(opening, "_chestUnlockContainer").activeSelf);
 
             Assert.Equal(0, (int)Player["FreeChest"]["Amount"]);
             Assert.True(State.PlayerData.Cash > 1000);

@@ -176,5 +176,18 @@ namespace Cobra.Tests
 
             Assert.True(Field<Button>(MonoSingleton<SettingsPanelUI>.instance, "_socialConnectButton").interactable);
         }
+
+        [Fact]
+        public void InvitingFriendsSharesTheLoginsInviteLink()
+        {
+            EnterLobby();
+            var panel = OpenFriends();
+            string shared = null;
+            panel.InviteFriendClicked += url => shared = url;
+
+            panel.OnInviteClicked(); // the share sheet is the phone's: the Android bridge's stand-in has no activity to show it
+
+            Assert.Equal(MetaServer.Url + "invite/" + (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PublicId"], shared);
+        }
     }
 }
