@@ -91,7 +91,6 @@ namespace MetaServer
         private const int ArmyChestSlots = 4;
         private const int ArenaRankStep = 400;
         private const int MaxArena = 10;
-        private const int FreeChestSeconds = 4 * 3600;
         private const int MaxFreeChests = 2;
         private const int CrownChestMaxPoints = 10;
         private const int SquadInviteTimeout = 30;
@@ -113,6 +112,9 @@ namespace MetaServer
 
         // Abilities a new player owns besides the equipped ones (its armory items at level 1).
         public string[] StartingSpareItems { get; set; } = new string[0];
+
+        // How long a free chest takes to come back.
+        public int FreeChestSeconds { get; set; } = 4 * 3600;
 
         // A new player's arena (over 1: reached in its last round, so its first login announces it).
         public int StartingArena { get; set; } = 1;
@@ -279,7 +281,7 @@ namespace MetaServer
         }
 
         // Free chests come back one every FreeChestSeconds, up to MaxFreeChests.
-        private static void RefillFreeChests(Player p)
+        private void RefillFreeChests(Player p)
         {
             while (p.FreeChests < MaxFreeChests && DateTime.UtcNow >= p.FreeChestNext)
             {
@@ -289,7 +291,7 @@ namespace MetaServer
             if (p.FreeChests >= MaxFreeChests) p.FreeChestNext = DateTime.UtcNow.AddSeconds(FreeChestSeconds);
         }
 
-        private static JObject FreeChest(Player p)
+        private JObject FreeChest(Player p)
         {
             RefillFreeChests(p);
             return new JObject { ["Amount"] = p.FreeChests, ["NextChest"] = SecondsLeft(p.FreeChestNext) };

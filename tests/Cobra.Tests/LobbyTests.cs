@@ -331,5 +331,19 @@ namespace Cobra.Tests
             Assert.Equal(2, PlayerMetaStateClientManager.Arena);
             Assert.True(Field<GameObject>(MonoSingleton<LeveledUpPopup>.instance, "SecondNewUnitContainer").activeSelf); // the units of arena 2
         }
+
+        [Fact]
+        public void FreeChestComesBackWhenItsTimerEnds()
+        {
+            MetaServer.FreeChestSeconds = 1;
+            EnterLobby();
+            var free = Object.FindObjectOfType<FreeChestButton>().GetComponent<Button>();
+            free.onClick.Invoke();
+            RunUntil(() => !free.interactable, "the free chest claimed");
+
+            RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/reprocess_chests"), "the timer's end asking the meta server again");
+            RunUntil(() => free.interactable, "the free chest back");
+            Assert.True((int)Player["FreeChest"]["Amount"] >= 1);
+        }
     }
 }
