@@ -10,8 +10,6 @@ using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Lobby.Chest_Buttons;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Types;
-using Assets.Scripts.Units;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Lobby;
@@ -134,7 +132,8 @@ public static class PlayerScenes
 
     #region Lobby screens
 
-    // The meta screens the top bar switches and the lobby's popups: armory (with the upgrade popup).
+    // The lobby's screens: the armory (with its upgrade popup), the chest slots and daily chest buttons, and the other
+    // meta screens the top bar switches (store, leaderboards). Prefabs are templates under an inactive holder.
     private static void BuildLobbyScreens(GameObject canvas)
     {
         var prefabs = Inactive("Prefabs", canvas.transform);

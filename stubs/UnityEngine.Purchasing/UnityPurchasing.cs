@@ -4,6 +4,7 @@
 // carries an UNSIGNED receipt (empty signature), so the game's own verification still decides. Paid purchases stay
 // pending (hasReceipt, delivered again on the next Initialize) until ConfirmPendingPurchase or a Complete answer.
 // Store prices/titles are empty unless a test sets them (TestSetProductMetadata).
+// The store keeps the orders it took payment for: the meta server stand-in's receipt check asks it (IsPaidOrder).
 using System;
 using System.Collections.Generic;
 using System.Linq;
