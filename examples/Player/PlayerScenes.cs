@@ -93,6 +93,8 @@ public static class PlayerScenes
         lobbyUiManager.gameObject.SetActive(true);
         var lobbyUi = Add<LobbyUI>(Inactive("LobbyUI", canvas.transform));
         Get<Button>(lobbyUi, "_playButton").onClick.AddListener(lobbyUi.OnClickedBattle);
+        NewButton(lobbyUi.gameObject, "FriendsButton", lobbyUi.OnClickedFriends);
+        NewButton(lobbyUi.gameObject, "SettingsButton", lobbyUi.OnClickedSettings);
         lobbyUi.gameObject.SetActive(true);
         BuildLobbyScreens(canvas);
         canvas.SetActive(true);
@@ -114,7 +116,10 @@ public static class PlayerScenes
         Add<BasicTextPopup>(Inactive("BasicTextPopup", container.transform));
         Add<BeginChestUnlockPopup>(Inactive("BeginChestUnlockPopup", container.transform));
         Add<OpenArmyChestWithGemsPopup>(Inactive("OpenArmyChestWithGemsPopup", container.transform));
-        Add<LeveledUpPopup>(Inactive("LeveledUpPopup", root.transform)).gameObject.SetActive(true);
+        var leveledUp = Add<LeveledUpPopup>(Inactive("LeveledUpPopup", root.transform));
+        Refill(leveledUp, "PopupContainer", Inactive("PopupContainer", leveledUp.transform).AddComponent<RectTransform>().gameObject);
+        Get<GameObject>(leveledUp, "PopupContainer").SetActive(true);
+        leveledUp.gameObject.SetActive(true);
         var popupManager = Add<PopupManager>(root, ("_popupContainer", container),
             ("_titleText", Text(container, "Title")), ("_contentText", Text(container, "Content")));
         Wire(popupManager, "_closeButton", popupManager.Close);
@@ -239,7 +244,8 @@ public static class PlayerScenes
     }
     #region Lobby screens
 
-    // The meta screens the top bar switches and the lobby's popups: armory (with the upgrade popup).
+    // The lobby's screens: the armory (with its upgrade popup), the chest slots and daily chest buttons, and the other
+    // meta screens the top bar switches (store, leaderboards). Prefabs are templates under an inactive holder.
     private static void BuildLobbyScreens(GameObject canvas)
     {
         var prefabs = Inactive("Prefabs", canvas.transform);
@@ -285,10 +291,52 @@ public static class PlayerScenes
         go.SetActive(true);
     }
 
-    // Scene 7: the chest opening screen.
+    // Scene 7: the chest opening screen. Its animators play the opening (the chest, the cards, the summary board, which
+    // the cards' animator also plays) and tell the screen, through their states' exit events, when each part is done.
     private static void BuildUnlockChest(Scene scene)
     {
-        Add<ChestUnlockUi>(Inactive("ChestUnlockUi", null)).gameObject.SetActive(true);
+        var ui = Add<ChestUnlockUi>(Inactive("ChestUnlockUi", null));
+        Get<Animator>(ui, "_chestAnimator").runtimeAnimatorController = ExitEvents(("In", "ChestOpenComplete"));
+        Get<Animator>(ui, "_uiAnimator").runtimeAnimatorController = ExitEvents(("In", "InExit"));
+        var cards = Get<Animator>(ui, "_focusCardAnimator");
+        cards.runtimeAnimatorController = ExitEvents(("In", "CloseCycle OpenExit"), ("SummaryIn", "SummaryInExit"), ("SummaryOut", "SummaryOutExit"));
+        Refill(ui, "_summaryAnimator", cards);
+        ui.gameObject.SetActive(true);
+    }
+
+    // A controller whose trigger sends it through states that it leaves one a frame, each with its exit event (an
+    // OnExitStateMachineBehaviour), then back to idle.
+    private static RuntimeAnimatorController ExitEvents(params (string trigger, string exitEvents)[] sequences)
+    {
+        var controller = ScriptableObject.CreateInstance<RuntimeAnimatorController>();
+        var layer = new RuntimeAnimatorController.Layer { defaultState = "Idle" };
+        layer.states.Add(new RuntimeAnimatorController.State { name = "Idle" });
+        foreach (var (trigger, exitEvents) in sequences)
+        {
+            var events = exitEvents.Split(' ');
+            for (var i = 0; i < events.Length; i++)
+            {
+                var onExit = ScriptableObject.CreateInstance<Assets.Scripts.AnimatorScripts.OnExitStateMachineBehaviour>();
+                SetFieldValue(onExit, "_eventName", events[i]);
+                var state = new RuntimeAnimatorController.State { name = trigger + i, behaviours = { onExit } };
+                state.transitions.Add(new RuntimeAnimatorController.Transition { destination = i + 1 < events.Length ? trigger + (i + 1) : "Idle", hasExitTime = true });
+                layer.states.Add(state);
+            }
+
+            layer.anyStateTransitions.Add(new RuntimeAnimatorController.Transition
+            {
+                destination = trigger + 0, canTransitionToSelf = false,
+                conditions = { new RuntimeAnimatorController.Condition { parameter = trigger } },
+            });
+        }
+
+        controller.layers.Add(layer);
+        return controller;
+    }
+
+    private static void SetFieldValue(object target, string field, object value)
+    {
+        FieldOf(target.GetType(), field).SetValue(target, value);
     }
 
     // Scene 10: the lobby's extra screens: waiting for a game or a squad, settings, friends, the loot goblin popup.
@@ -298,8 +346,18 @@ public static class PlayerScenes
         canvas.AddComponent<Canvas>();
         Add<WaitingCanvas>(Inactive("WaitingCanvas", canvas.transform)).gameObject.SetActive(true);
         Add<SettingsPanelUI>(Inactive("SettingsPanel", canvas.transform)).gameObject.SetActive(true);
-        Add<FriendsPanel>(Inactive("FriendsPanel", canvas.transform)).gameObject.SetActive(true);
-        Add<LootGoblinPopup>(Inactive("LootGoblinPopup", canvas.transform)).gameObject.SetActive(true);
+        var prefabs = Inactive("Prefabs", canvas.transform);
+        var row = Prefab<FriendRowElement>(prefabs, typeof(RectTransform));
+        row.RectTransform.sizeDelta = new Vector2(800, 100);
+        var list = Inactive("FriendList", canvas.transform).AddComponent<RectTransform>();
+        list.sizeDelta = new Vector2(800, 500);
+        var friends = Add<FriendsPanel>(Inactive("FriendsPanel", canvas.transform), ("_rowPrefab", row), ("_friendList", Add<FriendsDynamicScrollList>(list.gameObject)));
+        list.gameObject.SetActive(true);
+        Get<Button>(friends, "_deleteFriendsButton").gameObject.AddComponent<Image>();
+        friends.gameObject.SetActive(true);
+        var lootGoblinPopup = Add<LootGoblinPopup>(Inactive("LootGoblinPopup", canvas.transform));
+        NewButton(lootGoblinPopup.gameObject, "OpenButton", lootGoblinPopup.OnButtonClicked);
+        lootGoblinPopup.gameObject.SetActive(true);
         canvas.SetActive(true);
     }
 

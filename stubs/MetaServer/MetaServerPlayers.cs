@@ -91,7 +91,6 @@ namespace MetaServer
         private const int ArmyChestSlots = 4;
         private const int ArenaRankStep = 400;
         private const int MaxArena = 10;
-        private const int FreeChestSeconds = 4 * 3600;
         private const int MaxFreeChests = 2;
         private const int CrownChestMaxPoints = 10;
         private const int SquadInviteTimeout = 30;
@@ -110,6 +109,20 @@ namespace MetaServer
 
         // The army chests a new player holds in its first slots (chest type names: "Basic", "Rare", ...).
         public string[] StartingArmyChests { get; set; } = new string[0];
+
+        // Abilities a new player owns besides the equipped ones (its armory items at level 1).
+        public string[] StartingSpareItems { get; set; } = new string[0];
+
+        // How long a free chest takes to come back.
+        public int FreeChestSeconds { get; set; } = 4 * 3600;
+
+        // A new player's arena (over 1: reached in its last round, so its first login announces it).
+        public int StartingArena { get; set; } = 1;
+
+        // A new player's progress towards the crown and monster chests, and a loot goblin chest to claim.
+        public int StartingCrownPoints { get; set; }
+        public int StartingMonsterWins { get; set; }
+        public bool StartingLootGoblinChest { get; set; }
 
         // Cards of each starting item (the first upgrade needs 10).
         public int StartingItemAmount { get; set; } = 10;
@@ -188,7 +201,7 @@ namespace MetaServer
         {
             var player = new Player
             {
-                PlayerId = Guid.NewGuid().ToString("N"),
+                PlayerId = deviceId == null ? Guid.NewGuid().ToString("N") : StableId(deviceId), // a device is always the same player
                 PublicId = Guid.NewGuid().ToString("N"),
                 DeviceId = deviceId,
                 Cash = StartingCash,
@@ -196,6 +209,11 @@ namespace MetaServer
                 FreeChests = 1,
                 FreeChestNext = DateTime.UtcNow.AddSeconds(FreeChestSeconds),
                 LastLootGoblin = DateTime.UtcNow,
+                CrownPoints = StartingCrownPoints,
+                MonsterWins = StartingMonsterWins,
+                HasLootGoblinChest = StartingLootGoblinChest,
+                Rank = (StartingArena - 1) * ArenaRankStep,
+                PendingArena = StartingArena > 1 ? StartingArena : 0,
             };
             foreach (var unit in StartingEquipment)
             {
@@ -204,11 +222,15 @@ namespace MetaServer
                 foreach (var ability in unit.Value.Where(a => a != "None" && player.Item(a) == null))
                     player.Items.Add(new Item { Id = ability, Amount = StartingItemAmount });
             }
+            foreach (var spare in StartingSpareItems.Where(a => player.Item(a) == null)) player.Items.Add(new Item { Id = spare, Amount = StartingItemAmount });
             foreach (var locked in LockedUnits) player.Locked[locked.Key] = locked.Value;
             for (int i = 0; i < StartingArmyChests.Length; i++) player.ArmyChests[i] = new ArmyChest { Type = StartingArmyChests[i], Arena = player.Arena };
             _players.Add(player);
             return player;
         }
+
+        private static string StableId(string deviceId) =>
+            new Guid(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes("player:" + deviceId))).ToString("N");
 
         private Player FindPlayer(string id) =>
             string.IsNullOrEmpty(id) ? null : _players.FirstOrDefault(p => p.PlayerId == id || p.PublicId == id || p.DeviceId == id);
@@ -259,7 +281,7 @@ namespace MetaServer
         }
 
         // Free chests come back one every FreeChestSeconds, up to MaxFreeChests.
-        private static void RefillFreeChests(Player p)
+        private void RefillFreeChests(Player p)
         {
             while (p.FreeChests < MaxFreeChests && DateTime.UtcNow >= p.FreeChestNext)
             {
@@ -269,7 +291,7 @@ namespace MetaServer
             if (p.FreeChests >= MaxFreeChests) p.FreeChestNext = DateTime.UtcNow.AddSeconds(FreeChestSeconds);
         }
 
-        private static JObject FreeChest(Player p)
+        private JObject FreeChest(Player p)
         {
             RefillFreeChests(p);
             return new JObject { ["Amount"] = p.FreeChests, ["NextChest"] = SecondsLeft(p.FreeChestNext) };

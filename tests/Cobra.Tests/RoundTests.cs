@@ -232,6 +232,8 @@ namespace Cobra.Tests
             soldier.transform.position = Vector3.zero;
             soldier.transform.rotation = Quaternion.identity;
             monster.transform.position = new Vector3(0f, 0f, 5f);
+            foreach (var other in UnitManager.AllUnits.Where(unit => unit != soldier && unit != monster))
+                other.transform.position = new Vector3(100f, 0f, -100f); // none in the line of fire
             var life = monster.Damageable.CurrentLife;
 
             soldier.HandleInput(new PlayerInputCommandInput(0, short.MaxValue) { IsFire1 = true }, true);
