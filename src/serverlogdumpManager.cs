@@ -20,6 +20,7 @@ namespace Assets.Scripts.Managers
 
         private void Awake()
         {
+            WelrenexNetworkManager.Instance.ServerStarted += OnServerStarted;
         }
 
         private void OnServerStarted()

@@ -6,7 +6,12 @@ using System.Threading;
 using Assets.Scripts.Configurations;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
+using AnalyticsService;
 using MetaServer;
+using MideRel.Analytics.Configuration;
+using MideRel.InfraClient.Logging;
+using MideRel.InfraClient.Logging.Configuration;
+using SqsService;
 using MideRel.Configuration.Concrete;
 using MideRel.Configuration.Data;
 using MideRel.Configuration.Data.Interfaces;
@@ -30,6 +35,26 @@ public static class PlayerStart
             settings.GetConfiguration<ClientConfiguration>().TutorialEnabled = tutorialEnabled;
             settings.GetConfiguration<GameServerConfiguration>().InternalMetaServerEndpoint = metaServer.Url;
             settings.GetConfiguration<SharedConfiguration>().ConfigurationJsonRepositoryUrl = metaServer.ConfigurationRepositoryUrl;
+        }
+    }
+
+    // Turns analytics and log shipping on and points them at the analytics and SQS stand-ins: events to "track" and
+    // "engage", the client's error reports to the "client-logs" queue and the game server's logs to "server-logs".
+    public static void ConfigureServices(AnalyticsStandIn analytics, SqsStandIn sqs)
+    {
+        var sources = new IConfigurationSettingsData[] { StaticConfigurationManager.ConfigurationManager.ConfigurationSource, ConfigurationSettings.Instance.Data };
+        foreach (var settings in sources.Distinct().Select(source => new ConfigurationManager(source)))
+        {
+            settings.GetConfiguration<SharedConfiguration>().AnalyticsEnabled = true;
+            var analyticsSettings = settings.GetConfiguration<AnalyticsManagerConfiguration>();
+            analyticsSettings.Token = "cobra";
+            analyticsSettings.EventsUrl = analytics.Url + "track";
+            analyticsSettings.PeopleUrl = analytics.Url + "engage";
+            var logging = settings.GetConfiguration<InfraLoggingConfiguration>();
+            logging.Url = sqs.Url + "client-logs";
+            logging.MinLoggingLevel = LoggingLevelType.Error;
+            settings.GetConfiguration<GameServerConfiguration>().LogToSqs = true;
+            settings.GetConfiguration<GameServerConfiguration>().SqsLogUrl = sqs.Url + "server-logs";
         }
     }
 

@@ -1,11 +1,13 @@
-// The start: does what the Unity player does at launch, and no more. It starts the meta server stand-in on a free
-// port and points the game's settings at it, boots the game's assembly in the engine stand-in (its
+// The start: does what the Unity player does at launch, and no more. It starts the meta server, analytics and SQS
+// stand-ins on free ports and points the game's settings at them, boots the game's assembly in the engine stand-in (its
 // [RuntimeInitializeOnLoadMethod] methods, then the first scene: the preloader) and runs frames, printing the game's
 // log, until the lobby is up (or --frames N have run).
 // Every run is a new player (the stand-in starts empty), whom the game sends to the tutorial round while the tutorial
 // setting is on; the Player turns it off unless given --tutorial, so the run goes from the login to the lobby.
 using System;
+using AnalyticsService;
 using MetaServer;
+using SqsService;
 using UnityEngine;
 
 public static class Program
@@ -23,9 +25,12 @@ public static class Program
         }
 
         using (var metaServer = new MetaServerStandIn().Start())
+        using (var analytics = new AnalyticsStandIn().Start())
+        using (var sqs = new SqsStandIn().Start())
         {
             Debug.Log("Meta server stand-in at " + metaServer.Url);
             PlayerStart.Configure(metaServer, tutorial);
+            PlayerStart.ConfigureServices(analytics, sqs);
             PlayerStart.Boot();
             var lobbyUp = PlayerStart.RunUntil(PlayerStart.IsLobbyUp, frames);
             Debug.Log(lobbyUp

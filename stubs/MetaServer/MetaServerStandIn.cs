@@ -1,28 +1,22 @@
-// Plain stand-in for the game's meta server (a game's server is not rebuilt): an HTTP server on 127.0.0.1 that keeps
-// players in memory and answers every endpoint of MetaServerCommunicator and InternalMetaServerCommunicator from the
+// Plain stand-in for the game's meta server (a game's server is not rebuilt): an HTTP server on 127.0.0.1 (an
+// HttpStandIn) that keeps players in memory and answers every endpoint of MetaServerCommunicator and InternalMetaServerCommunicator from the
 // request it gets and the player it holds. The client POSTs the JSON of a request class (PascalCase member names,
 // enums as numbers, ability ids as names) to "<Url><endpoint>/"; the answer is HTTP 200 with the JSON of the response
 // class: BaseResponse's "StatusCode" (StatusCodeType as a number, 0 = Ok) and "Error", plus the response's members.
 // An unknown endpoint answers 404 and a body that is not JSON answers 400 (the client sees those as failed requests).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
+using HttpStandIns;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace MetaServer
 {
-    public partial class MetaServerStandIn : IDisposable
+    public partial class MetaServerStandIn : HttpStandIn<MetaServerStandIn>
     {
         private readonly object _sync = new object();
         private readonly Dictionary<string, Func<JObject, JObject>> _endpoints;
-        private readonly List<string> _receivedPaths = new List<string>();
-        private HttpListener _listener;
 
         public MetaServerStandIn(int seed = 1)
         {
@@ -68,13 +62,6 @@ namespace MetaServer
             };
         }
 
-        public int Port { get; private set; }
-
-        // The base address the client's MetaServerEndpoint / InternalMetaServerEndpoint setting takes.
-        public string Url => "http://127.0.0.1:" + Port + "/";
-
-        public bool IsRunning => _listener != null && _listener.IsListening;
-
         // The game server that v1/matchmake, v1/join_to_friend and v1/squad_message send players to.
         public string GameServerAddress { get; set; } = "127.0.0.1";
         public int GameServerPort { get; set; } = 7777;
@@ -83,7 +70,7 @@ namespace MetaServer
         public int MinGameVersion { get; set; }
 
         // Endpoints in the order requests came in ("v2/login", ...).
-        public IReadOnlyList<string> ReceivedPaths { get { lock (_sync) return _receivedPaths.ToList(); } }
+        public IReadOnlyList<string> ReceivedPaths => Received.Select(r => r.Key).ToList();
 
         // The configuration repository the client's SharedConfiguration.ConfigurationJsonRepositoryUrl setting takes: it
         // serves the preloader data file the client reads before logging in.
@@ -92,70 +79,10 @@ namespace MetaServer
         // While set, the preloader data says the game is under maintenance.
         public bool MaintenanceMode { get; set; }
 
-        // Listens on the given port (a server started again at the same address), or on a free one when it is 0.
-        public MetaServerStandIn Start(int port = 0)
+        protected override (int status, string contentType, string body) Answer(string path, string body)
         {
-            if (IsRunning) return this;
-            var probe = new TcpListener(IPAddress.Loopback, port);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _listener = new HttpListener();
-            _listener.Prefixes.Add(Url);
-            _listener.Start();
-            var listener = _listener;
-            Task.Run(() => Serve(listener));
-            return this;
-        }
-
-        public void Stop()
-        {
-            var listener = _listener;
-            _listener = null;
-            if (listener == null) return;
-            try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
-        }
-
-        public void Dispose() => Stop();
-
-        private async Task Serve(HttpListener listener)
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = await listener.GetContextAsync().ConfigureAwait(false); }
-                catch (Exception) { return; }
-                _ = Task.Run(() => Reply(context));
-            }
-        }
-
-        private void Reply(HttpListenerContext context)
-        {
-            int status = 200;
-            string body;
-            try
-            {
-                string path = context.Request.Url.AbsolutePath.Trim('/');
-                string text;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) text = reader.ReadToEnd();
-                body = Handle(path, text, out status);
-            }
-            catch (Exception exception)
-            {
-                status = 500;
-                body = exception.Message;
-            }
-
-            try
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
-                context.Response.StatusCode = status;
-                context.Response.ContentType = "application/json";
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
-            catch (Exception) { }
+            string answer = Handle(path, body, out int status);
+            return (status, "application/json", answer);
         }
 
         // Answers one request: the endpoint path without slashes and the request's JSON text.
@@ -164,7 +91,6 @@ namespace MetaServer
             httpStatus = 200;
             lock (_sync)
             {
-                _receivedPaths.Add(path);
                 if (!_endpoints.TryGetValue(path, out var endpoint))
                 {
                     httpStatus = 404;

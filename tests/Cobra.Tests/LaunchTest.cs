@@ -1,7 +1,9 @@
 using System;
 using System.Reflection;
 using Assets.Scripts.Lobby.Popups;
+using AnalyticsService;
 using MetaServer;
+using SqsService;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -18,6 +20,10 @@ namespace Cobra.Tests
 
         protected readonly MetaServerStandIn MetaServer = new MetaServerStandIn(++s_seed);
 
+        // The analytics service and SQS: one of each for the whole run (the game keeps their addresses once read).
+        protected static readonly AnalyticsStandIn Analytics = new AnalyticsStandIn().Start();
+        protected static readonly SqsStandIn Sqs = new SqsStandIn().Start();
+
         protected LaunchTest()
         {
             MetaServer.Start(s_port);
@@ -32,6 +38,9 @@ namespace Cobra.Tests
         protected void Launch(bool tutorialEnabled = false)
         {
             PlayerStart.Configure(MetaServer, tutorialEnabled);
+            PlayerStart.ConfigureServices(Analytics, Sqs);
+            Analytics.Clear();
+            Sqs.Clear();
             PlayerStart.Boot();
         }
 

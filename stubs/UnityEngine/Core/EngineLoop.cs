@@ -225,8 +225,10 @@ namespace UnityEngine
         public static void Reset()
         {
             s_mainThread = Environment.CurrentManagedThreadId;
-            foreach (var go in s_gameObjects.ToArray())
-                if (go && go.m_transform.m_parent == null) DestroyNow(go);
+            // objects made while others are torn down (an OnDestroy that uses a lazily made helper) go as well
+            for (int pass = 0; pass < 10 && s_gameObjects.Any(go => go && go.m_transform.m_parent == null); pass++)
+                foreach (var go in s_gameObjects.ToArray())
+                    if (go && go.m_transform.m_parent == null) DestroyNow(go);
             foreach (var so in s_scriptables.ToArray()) DestroyNow(so);
             s_gameObjects.Clear(); s_behaviours.Clear(); s_scriptables.Clear();
             s_coroutines.Clear(); s_invokes.Clear(); s_destroyQueue.Clear();

@@ -1,0 +1,52 @@
+using System.Linq;
+using Assets.Scripts.Analytics;
+using Assets.Scripts.Analytics.Events;
+using Assets.Scripts.Analytics.Events.Meta;
+using Assets.Scripts.Networking.Meta.Data;
+using MideRel.Analytics.Configuration;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs J55-J56: the client's and the game server's analytics events, sent to the analytics service stand-in.
+    public class AnalyticsTests : LaunchTest
+    {
+        [Fact]
+        public void TheStartSendsThePreloaderFunnelAndTheLobbyEntry()
+        {
+            Launch();
+            RunUntil(() => Steps().Contains("PreloaderDone") && Analytics.EventNamesAt("track").Contains("Lobby_Enter"), "the lobby's analytics");
+
+            Assert.Equal(new[] { "GameStart", "LoadPreloaderData", "LoggingIn", "LogInSuccess", "LoadingLobbyScene", "PreloaderDone" }, Steps());
+            var lobbyEnter = Analytics.EventsAt("track").Single(e => (string)e["event"] == "Lobby_Enter")["properties"];
+            Assert.Equal(PlayerMetaStateClientManager.PublicId, (string)lobbyEnter["distinct_id"]);
+            Assert.Equal("cobra", (string)lobbyEnter["token"]);
+        }
+
+        // The preloader's steps as the analytics service got them, in the order the client numbered them.
+        private static string[] Steps() => Analytics.EventsAt("track").Where(e => (string)e["event"] == "Preloader_Flow")
+            .OrderBy(e => (float)e["properties"]["SinceStart"]).Select(e => (string)e["properties"]["PreloaderStepType"]).ToArray();
+
+        // Events logged as pending wait for SubmitAllPendingEvents and then go out one request each; a configuration
+        // without a people address sends player data to the events address, one without an events address makes none.
+        [Fact]
+        public void PendingEventsWaitForTheBatchAndPeopleDataFallsBackToTheEventsAddress()
+        {
+            Launch();
+            RunUntil(PlayerStart.IsLobbyUp, "the lobby");
+            Assert.Null(CobraAnalyticsManagerInitialiser.InstantiateAnalyticsManager(new AnalyticsManagerConfiguration { Token = "t" }));
+            var manager = CobraAnalyticsManagerInitialiser.InstantiateAnalyticsManager(
+                new AnalyticsManagerConfiguration { Token = "t", EventsUrl = Analytics.Url + "batch" });
+
+            manager.LogEvent(new EnterLobbyEvent("first"));
+            manager.LogEvent(new EnterLobbyEvent("second"));
+            manager.LogImmediateEvent(new CobraPlayerAddEvent("p1") { LoginCount = 1 });
+            RunUntil(() => Analytics.EventsAt("batch").Count == 1, "the immediate event");
+            Assert.Equal("p1", (string)Analytics.EventsAt("batch")[0]["$distinct_id"]);
+
+            manager.SubmitAllPendingEvents();
+            RunUntil(() => Analytics.EventsAt("batch").Count == 3, "the batch");
+            Assert.Equal(new[] { "first", "second" }, Analytics.EventsAt("batch").Skip(1).Select(e => (string)e["properties"]["distinct_id"]).OrderBy(n => n));
+        }
+    }
+}
