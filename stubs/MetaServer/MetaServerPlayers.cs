@@ -358,7 +358,7 @@ namespace MetaServer
                 ["PendingFriendRequests"] = p.FriendRequests.Count,
             };
             data["IsFirstLogin"] = p.IsFirstLogin;
-            data["FutureNotifications"] = new JArray();
+            data["FutureNotifications"] = new JArray(FutureNotifications.Select(n => JObject.FromObject(n)));
             return data;
         }
 

@@ -79,6 +79,10 @@ namespace MetaServer
         // While set, the preloader data says the game is under maintenance.
         public bool MaintenanceMode { get; set; }
 
+        // The reminders the login tells the client to schedule (LoginResponse.FutureNotifications: SecondsFromNow, Title,
+        // Text, EventType as a number, Number); none unless a test adds some.
+        public List<object> FutureNotifications { get; } = new List<object>();
+
         protected override (int status, string contentType, string body) Answer(string path, string body)
         {
             string answer = Handle(path, body, out int status);

@@ -23,6 +23,41 @@ namespace Cobra.Tests
             Assert.Equal("cobra", (string)lobbyEnter["token"]);
         }
 
+        // J59: the login asks AppsFlyer for the install's conversion data; when it comes, the player's attribution is
+        // kept and sent to analytics.
+        [Fact]
+        public void TheLoginRequestsAttributionAndSendsTheConversionToAnalytics()
+        {
+            AppsFlyer.TestReset();
+            Launch();
+            RunUntil(() => PlayerStart.IsLobbyUp() && AppsFlyer.TestConversionDataCallback != null, "the attribution request");
+            Assert.False(AppsFlyer.TestCollectIMEI);
+
+            const string conversion = "{\"af_status\":\"Non-organic\",\"media_source\":\"ads\"}";
+            Assert.True(AppsFlyer.TestRaiseConversionData(conversion));
+            RunUntil(() => Analytics.EventNamesAt("track").Contains("Player_Attribution"), "the attribution event");
+
+            Assert.Equal(conversion, PlayerMetaStateClientManager.AttributionData);
+            var attribution = Analytics.EventsAt("track").Single(e => (string)e["event"] == "Player_Attribution")["properties"];
+            Assert.Equal(conversion, (string)attribution["AttributionData"]);
+        }
+
+        // An AppsFlyer error keeps no attribution and sends no attribution event; the client reports the error.
+        [Fact]
+        public void AnAttributionErrorIsReportedAndNotSentAsAttribution()
+        {
+            AppsFlyer.TestReset();
+            Launch();
+            RunUntil(() => PlayerStart.IsLobbyUp() && AppsFlyer.TestConversionDataCallback != null, "the attribution request");
+            var attributionBefore = PlayerMetaStateClientManager.AttributionData;
+
+            Assert.True(AppsFlyer.TestRaiseConversionDataError("network timeout"));
+            RunUntil(() => Sqs.MessagesIn("client-logs").Any(m => m.Body.Contains("Appsflyer returned an error")), "the error report");
+
+            Assert.Equal(attributionBefore, PlayerMetaStateClientManager.AttributionData);
+            Assert.DoesNotContain("Player_Attribution", Analytics.EventNamesAt("track"));
+        }
+
         // The preloader's steps as the analytics service got them, in the order the client numbered them.
         private static string[] Steps() => Analytics.EventsAt("track").Where(e => (string)e["event"] == "Preloader_Flow")
             .OrderBy(e => (float)e["properties"]["SinceStart"]).Select(e => (string)e["properties"]["PreloaderStepType"]).ToArray();

@@ -1,0 +1,86 @@
+using System;
+using System.Linq;
+using Assets.Scripts.Networking.Meta;
+using Assets.Scripts.Notifications.Events;
+using Assets.Scripts.Utils;
+using UnityEngine;
+using UTNotifications;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs K60-K61: push registration, the local reminders scheduled when the app goes to the background, notification
+    // clicks, and the top bar's badges.
+    public class NotificationTests : LaunchTest
+    {
+        private const int DailyReminder = 100;
+
+        private static ReceivedNotification[] Scheduled => Manager.Instance.ScheduledNotifications.Select(n => n.Value).ToArray();
+
+        private static object Reminder(int secondsFromNow, string text, int number) =>
+            new { SecondsFromNow = secondsFromNow, Title = "Come back!", Text = text, EventType = DailyReminder, Number = number };
+
+        // K60: the server's reminders from the login are scheduled on pause; a click on one is sent to analytics.
+        [Fact]
+        public void PausingSchedulesTheLoginsRemindersAndAClickIsSentToAnalytics()
+        {
+            MetaServer.FutureNotifications.Add(Reminder(86400, "The city needs your help!", 1));
+            Launch();
+            RunUntil(PlayerStart.IsLobbyUp, "the lobby");
+
+            EngineLoop.Pause(true);
+            var reminder = Scheduled.Single(n => n.id == DailyReminder + 1);
+            Assert.Equal("The city needs your help!", reminder.text);
+            Assert.Equal("Cobra", reminder.userData["notification_group_summary"]);
+
+            Assert.True(Manager.Instance.TestClickNotification(DailyReminder + 1));
+            RunUntil(() => Analytics.EventNamesAt("track").Contains("Notification_Click"), "the click event");
+            var click = Analytics.EventsAt("track").Single(e => (string)e["event"] == "Notification_Click")["properties"];
+            Assert.Equal(DailyReminder + 1, (int)click["NotificationId"]);
+        }
+
+        // A reminder in the past is dropped; a chest reminder within 5 minutes of another merges into it; each pause
+        // schedules the set again instead of adding to it.
+        [Fact]
+        public void PastRemindersAreDroppedAndCloseOnesMerge()
+        {
+            MetaServer.FutureNotifications.Add(Reminder(-60, "Too late", 1));
+            MetaServer.FutureNotifications.Add(Reminder(3660, "Monsters are attacking the city!", 2));
+            Launch();
+            RunUntil(PlayerStart.IsLobbyUp, "the lobby");
+            NotificationManager.RegisterNotificationEvent(new FreeChestNotificationEvent(0, 3600));
+
+            EngineLoop.Pause(true);
+            EngineLoop.Pause(false);
+            EngineLoop.Pause(true);
+
+            Assert.DoesNotContain(Scheduled, n => n.text == "Too late");
+            Assert.Equal("Monsters are attacking the city!\nYou received a free chest!", Scheduled.Single(n => n.id == DailyReminder + 2).text);
+            Assert.Equal("You received a free chest!", Scheduled.Single(n => n.id == 3).text);
+            Assert.Equal(2, Scheduled.Length);
+        }
+    
+        // K61: the top bar's badges as the lobby updates them: the waiting free chest lights the chest badge (an icon),
+        // and each side's upgrade badge counts that side's abilities with the cards and coins for an upgrade (all of
+        // a new player's).
+        [Fact]
+        public void TheTopBarBadgesShowTheWaitingChestAndTheUpgradesPerSide()
+        {
+            Launch();
+            RunUntil(PlayerStart.IsLobbyUp, "the lobby");
+            var badges = MonoSingleton<MetaTopBarNotificationManager>.instance;
+
+            badges.UpdateNotifications();
+
+            Assert.True(Field<GameObject>(Badge(badges, "_chestsNotification"), "_notificationIcon").activeSelf);
+            var monsters = MetaServerWrapper.LoginResponse.Items.Count(i => DynamicAbilityMetadataManager.GetDynamicAbilityMetadataById(i.Id).UnitType.IsMonsterUnitType());
+            Assert.Equal((MetaServerWrapper.LoginResponse.Items.Length - monsters).ToString(), Field<TMPro.TextMeshProUGUI>(Badge(badges, "_armyUprgadesNotification"), "_notificationNumber").text);
+            Assert.Equal(monsters.ToString(), Field<TMPro.TextMeshProUGUI>(Badge(badges, "_monsterUprgadesNotification"), "_notificationNumber").text);
+        }
+
+        private static NotificationUI Badge(MetaTopBarNotificationManager badges, string field) => Field<NotificationUI>(badges, field);
+
+        private static T Field<T>(object target, string field) =>
+            (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+    }
+}
