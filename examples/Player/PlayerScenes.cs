@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Tutorial;
+using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.UI;
 using UnityEngine;
 using UnityEngine.Events;
@@ -24,6 +25,7 @@ public static class PlayerScenes
         EngineLoop.RegisterScene(Scenes.SharedElements, "SharedElements", BuildSharedElements);
         EngineLoop.RegisterScene(Scenes.TutorialElements, "TutorialElements", BuildTutorialElements);
         EngineLoop.RegisterScene(Scenes.TouchTrap, "TouchTrap", BuildTouchTrap);
+        EngineLoop.RegisterScene(Scenes.TutorialCompletionPopup, "TutorialCompletionPopup", BuildTutorialCompletionPopup);
 
         // The round's scenes, which the flow loads for the tutorial round; their objects are the game round's.
         EngineLoop.RegisterScene(Scenes.Game, "Game");
@@ -86,10 +88,24 @@ public static class PlayerScenes
         root.SetActive(true);
     }
 
-    // Scene 5 (MetaScenes.Tutorial): the tutorial's flow controller.
+    // Scene 5 (MetaScenes.Tutorial): the tutorial's flow controller, whose Animator runs the tutorial's state machine
+    // (the controller asset in Resources/Tutorial), with the hand pointer and the narrator popups its steps use.
     private static void BuildTutorialElements(Scene scene)
     {
-        Add<TutorialFlowManager>(Inactive("TutorialFlowManager", null)).gameObject.SetActive(true);
+        var flow = Add<TutorialFlowManager>(Inactive("TutorialFlowManager", null));
+        flow.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Tutorial/TutorialFlowController");
+        flow.gameObject.SetActive(true);
+        var canvas = Inactive("TutorialCanvas", null);
+        canvas.AddComponent<Canvas>();
+        Add<TutorialUiPointers>(Inactive("TutorialUiPointers", canvas.transform)).gameObject.SetActive(true);
+        Add<TutorialPopups>(Inactive("TutorialPopups", canvas.transform)).gameObject.SetActive(true);
+        canvas.SetActive(true);
+    }
+
+    // Scene 9 (SceneLayer.MenuPopup): the popup that closes the tutorial.
+    private static void BuildTutorialCompletionPopup(Scene scene)
+    {
+        Add<TutorialCompletionPopup>(Inactive("TutorialCompletionPopup", null)).gameObject.SetActive(true);
     }
 
     #region Scene objects

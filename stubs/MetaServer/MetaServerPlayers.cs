@@ -108,6 +108,10 @@ namespace MetaServer
         public int StartingCash { get; set; } = 1000;
         public int StartingGems { get; set; } = 50;
 
+        // The tutorial phases a new player has done (LobbyTutorialPhase / GameTutorialPhase numbers; 0 = New).
+        public int StartingLobbyPhase { get; set; }
+        public int StartingGamePhase { get; set; }
+
         // Cards of each starting item (the first upgrade needs 10).
         public int StartingItemAmount { get; set; } = 10;
 
@@ -190,6 +194,8 @@ namespace MetaServer
                 DeviceId = deviceId,
                 Cash = StartingCash,
                 Gems = StartingGems,
+                LobbyPhase = StartingLobbyPhase,
+                GamePhase = StartingGamePhase,
                 FreeChests = 1,
                 FreeChestNext = DateTime.UtcNow.AddSeconds(FreeChestSeconds),
                 LastLootGoblin = DateTime.UtcNow,

@@ -1,0 +1,118 @@
+using System.Reflection;
+using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Tutorial;
+using Assets.Scripts.Tutorial.Popups;
+using Assets.Scripts.Tutorial.Types;
+using Assets.Scripts.Types;
+using Assets.Scripts.UI;
+using Tutorial.Phases.Lobby_Phase_2;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs I50-I54: the tutorial's flow from the login, its lobby phases (run by the tutorial controller's state
+    // machine) and the progress it saves on the meta server. The game phases run in a tutorial round.
+    public class TutorialTests : LaunchTest
+    {
+        private const int Completed = 999;
+
+        private static TutorialFlowManager Flow => MonoSingleton<TutorialFlowManager>.instance;
+
+        private static bool InStep<T>() where T : TutorialStepBehaviour => TutorialStepBehaviour.Instance is T;
+
+        private static Button PlayButton => Field<Button>(MonoSingleton<LobbyUI>.instance, "_playButton");
+
+        private string Saved(string phase) => (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)[phase];
+
+        // A player who has played the first tutorial round and upgraded an ability comes back to the lobby.
+        private void LaunchIntoTheLobby(LobbyTutorialPhase lobbyPhase, int gamePhase)
+        {
+            MetaServer.StartingLobbyPhase = (int)lobbyPhase;
+            MetaServer.StartingGamePhase = gamePhase;
+            Launch(tutorialEnabled: true);
+            RunUntil(() => PlayerStart.IsLobbyUp() && PlayerStart.IsLoaded(MetaScenes.Tutorial), "the lobby with the tutorial");
+        }
+
+        // I50: the login resumes the tutorial from the phases the meta server saved: the lobby opens (not a tutorial
+        // round) with the tutorial on, and Battle stays off while the upgrade phase is the current one.
+        [Fact]
+        public void TheLoginResumesTheTutorialInTheLobbyFromTheSavedPhases()
+        {
+            LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, (int)GameTutorialPhase.PlaySoldier);
+
+            Assert.Equal(ClientStateType.Tutorial, GameManager.ClientState);
+            Assert.Equal(LobbyTutorialPhase.UpgradeAbility, TutorialFlowManager.CurrentTutorialLobbyPhase);
+            Assert.Equal(GameTutorialPhase.PlaySoldier, TutorialFlowManager.CurrentTutorialGamePhase);
+            Assert.False(PlayerStart.IsLoaded(Scenes.Game));
+            Assert.False(PlayButton.interactable);
+        }
+
+        // I54: after the upgrade phase is saved (as its last step does), the next lobby phase asks for a name, points at
+        // Battle and saves itself when Battle is pressed, which starts the next tutorial round.
+        [Fact]
+        public void TheLobbyPhaseAfterTheUpgradeSetsTheNameAndSavesItselfOnBattle()
+        {
+            LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, (int)GameTutorialPhase.PlaySoldier);
+            Flow.CompleteCurrentLobbyPhase();
+            Flow.StartLobbyFlow();
+            RunUntil(InStep<LobbyPhaseSetName>, "the set name step");
+            Assert.True(PlayButton.interactable);
+
+            var nameCanvas = MonoSingleton<LobbyUiManager>.instance.EnterNameCanvas;
+            Field<InputField>(nameCanvas, "_nameInputField").text = "Ranger";
+            nameCanvas.OnClickedSaveName();
+            RunUntil(InStep<LobbyPhaseClickBattle>, "the click Battle step");
+            PlayButton.onClick.Invoke();
+            RunUntil(() => Saved("TutorialLobbyPhase") == "998" && PlayerStart.IsLoaded(Scenes.Game) && !PlayerStart.IsLoaded(Scenes.Lobby), "the saved phase and the round");
+            EngineLoop.RunFrames(2); // the game's scene loading ends a frame after its last unload
+
+            Assert.Equal("Ranger", Saved("Name"));
+            Assert.Equal(LobbyTutorialPhase.WaitingForGamePhaseCompletion, TutorialFlowManager.CurrentTutorialLobbyPhase);
+            Assert.Equal(ClientStateType.Tutorial, GameManager.ClientState);
+        }
+
+        // With every game phase done, the last lobby phase shows the completion popup and the closing narrator popup,
+        // then saves the lobby phases as done, which ends the tutorial: the regular game, without the tutorial scene.
+        [Fact]
+        public void TheLastLobbyPhaseShowsTheCompletionPopupAndEndsTheTutorial()
+        {
+            LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, Completed);
+            Flow.StartLobbyFlow();
+            Assert.Equal(LobbyTutorialPhase.UnlockMonsterChest, TutorialFlowManager.CurrentTutorialLobbyPhase);
+            RunUntil(InStep<LobbyPhaseTutorialCompletionPopup>, "the completion popup step");
+            RunUntil(() => MonoSingleton<TutorialCompletionPopup>.instance != null, "the completion popup");
+
+            MonoSingleton<TutorialCompletionPopup>.instance.Close();
+            RunUntil(() => GameManager.ClientState == ClientStateType.Regular, "the end of the tutorial");
+            EngineLoop.RunFrames(3);
+
+            Assert.Equal(Completed.ToString(), Saved("TutorialLobbyPhase"));
+            Assert.False(PlayerStart.IsLoaded(MetaScenes.Tutorial));
+        }
+
+        // Saving a phase while the meta server is down shows the tutorial error popup, whose OK goes back to the
+        // preloader, which logs in again (the phase stays as it was saved).
+        [Fact]
+        public void APhaseThatCannotBeSavedShowsTheErrorPopupAndRestarts()
+        {
+            LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, (int)GameTutorialPhase.PlaySoldier);
+            MetaServer.Stop();
+
+            Flow.CompleteCurrentLobbyPhase();
+            RunUntil(() => ShownPopup == "TutorialCompletionError", "the error popup");
+            Assert.False(PlayButton.interactable);
+            MetaServer.Start(MetaServer.Port);
+            PressConfirm();
+            RunUntil(() => PlayerStart.IsLoaded(Scenes.Preloader), "the preloader");
+            RunUntil(PlayerStart.IsLobbyUp, "the lobby again");
+
+            Assert.Equal("2", Saved("TutorialLobbyPhase"));
+        }
+
+        private static T Field<T>(object target, string field) =>
+            (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    }
+}
