@@ -26,6 +26,7 @@ public static class PlayerScenes
         EngineLoop.RegisterScene(Scenes.TutorialElements, "TutorialElements", BuildTutorialElements);
         EngineLoop.RegisterScene(Scenes.TouchTrap, "TouchTrap", BuildTouchTrap);
         EngineLoop.RegisterScene(Scenes.TutorialCompletionPopup, "TutorialCompletionPopup", BuildTutorialCompletionPopup);
+        EngineLoop.RegisterScene(Scenes.LobbyScreenExtras, "LobbyScreenExtras", BuildLobbyScreenExtras);
 
         // The round's scenes, which the flow loads for the tutorial round; their objects are the game round's.
         EngineLoop.RegisterScene(Scenes.Game, "Game");
@@ -106,6 +107,19 @@ public static class PlayerScenes
     private static void BuildTutorialCompletionPopup(Scene scene)
     {
         Add<TutorialCompletionPopup>(Inactive("TutorialCompletionPopup", null)).gameObject.SetActive(true);
+    }
+
+    // Scene 10: the lobby's extra panels, the settings panel (its texts) and the debug panel (each hides itself until
+    // shown).
+    private static void BuildLobbyScreenExtras(Scene scene)
+    {
+        var canvas = Inactive("LobbyScreenExtrasCanvas", null);
+        canvas.AddComponent<Canvas>();
+        var settings = Inactive("SettingsPanel", canvas.transform);
+        Add<SettingsPanelUI>(settings, ("_nameText", Text(settings, "Name")), ("_socialNetworkNameText", Text(settings, "SocialNetworkName")),
+            ("_socialNetworkButtonText", Text(settings, "SocialNetworkButton"))).gameObject.SetActive(true);
+        Add<global::UI.DebugPanelUI>(Inactive("DebugPanel", canvas.transform)).gameObject.SetActive(true);
+        canvas.SetActive(true);
     }
 
     #region Scene objects
