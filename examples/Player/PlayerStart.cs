@@ -6,6 +6,7 @@ using System.Threading;
 using Assets.Scripts.Configurations;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
+using Assets.Scripts.Types;
 using AnalyticsService;
 using MetaServer;
 using MideRel.Analytics.Configuration;
@@ -39,7 +40,8 @@ public static class PlayerStart
     }
 
     // Turns analytics and log shipping on and points them at the analytics and SQS stand-ins: events to "track" and
-    // "engage", the client's error reports to the "client-logs" queue and the game server's logs to "server-logs".
+    // "engage", the client's error reports to the "client-logs" queue and the game server's warnings and errors to
+    // "server-logs".
     public static void ConfigureServices(AnalyticsStandIn analytics, SqsStandIn sqs)
     {
         var sources = new IConfigurationSettingsData[] { StaticConfigurationManager.ConfigurationManager.ConfigurationSource, ConfigurationSettings.Instance.Data };
@@ -55,6 +57,7 @@ public static class PlayerStart
             logging.MinLoggingLevel = LoggingLevelType.Error;
             settings.GetConfiguration<GameServerConfiguration>().LogToSqs = true;
             settings.GetConfiguration<GameServerConfiguration>().SqsLogUrl = sqs.Url + "server-logs";
+            settings.GetConfiguration<GameServerConfiguration>().MinSqsLogLevel = LogSeverityLevel.Warning;
         }
     }
 

@@ -3,6 +3,8 @@ using Assets.Scripts.Analytics;
 using Assets.Scripts.Analytics.Events;
 using Assets.Scripts.Analytics.Events.Meta;
 using Assets.Scripts.Networking.Meta.Data;
+using Assets.Scripts.Units;
+using UnityEngine;
 using MideRel.Analytics.Configuration;
 using Xunit;
 
@@ -56,6 +58,30 @@ namespace Cobra.Tests
 
             Assert.Equal(attributionBefore, PlayerMetaStateClientManager.AttributionData);
             Assert.DoesNotContain("Player_Attribution", Analytics.EventNamesAt("track"));
+        }
+
+        // J56 (what runs without a round): the game server's analytics start as its idle state starts them; the round's
+        // heatmap goes out as one event when the round ends (winner, deaths with their places) and starts over empty.
+        [Fact]
+        public void TheServersHeatmapSendsTheRoundsDeathsOnceAtTheRoundsEnd()
+        {
+            Launch();
+            RunUntil(PlayerStart.IsLobbyUp, "the lobby");
+            ServerAnalyticsManager.Init();
+            var deathPlace = new GameObject("Died here").transform;
+            deathPlace.position = new Vector3(3f, 0f, 4f);
+
+            HeatmapManager.Instance.CollectDeathData(deathPlace, UnitType.Soldier);
+            HeatmapManager.Instance.SendAllData(didMonstersWin: true);
+            HeatmapManager.Instance.SendAllData(didMonstersWin: false);
+            RunUntil(() => Analytics.EventNamesAt("track").Contains("Heatmap_Round"), "the heatmap event");
+            EngineLoop.RunFrames(10);
+
+            var heatmap = Analytics.EventsAt("track").Single(e => (string)e["event"] == "Heatmap_Round")["properties"];
+            Assert.Equal("Monster", (string)heatmap["WinningTeam"]);
+            var death = Newtonsoft.Json.Linq.JArray.Parse((string)heatmap["Deaths"]).Single();
+            Assert.Equal("Soldier", (string)death["UnitType"]);
+            Assert.Equal(new[] { 3f, 4f }, death["Position"].Select(v => (float)v));
         }
 
         // The preloader's steps as the analytics service got them, in the order the client numbered them.

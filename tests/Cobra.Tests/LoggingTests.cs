@@ -1,4 +1,6 @@
 using System.Linq;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Utils;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -42,6 +44,27 @@ namespace Cobra.Tests
 
             Assert.Empty(Reports("Slow frame"));
             Assert.Equal(1000, ((string)Reports("xxx").Single()["ErrorName"]).Length);
+        }
+
+        // J58 (what runs without a round): the game server's log sender, started with the server settings as the log
+        // dumper starts it when the server is up, sends the warnings and errors it buffered (not the plain logs) as
+        // one SQS message once the buffer is full.
+        [Fact]
+        public void TheServersLogsGoToSqsInBatchesOfTheBufferSize()
+        {
+            Launch();
+            RunUntil(PlayerStart.IsLobbyUp, "the lobby");
+            var settings = StaticConfigurationManager.GameServerConfiguration;
+            SQSLogSender.Init(settings.SqsLogUrl, 2, 60f, settings.MinSqsLogLevel);
+
+            Debug.Log("Round 1 started");
+            Debug.LogWarning("Player slow to answer");
+            Debug.LogWarning("Player dropped");
+            RunUntil(() => Sqs.MessagesIn("server-logs").Count > 0, "the server's log batch");
+
+            var batch = JArray.Parse(Sqs.MessagesIn("server-logs").Single().Body);
+            Assert.Equal(new[] { "Player slow to answer", "Player dropped" }, batch.Select(m => (string)m["Message"]));
+            Assert.All(batch, m => Assert.Equal(WelrenexNetworkManager.ServerId, (string)m["ServerId"]));
         }
     }
 }
