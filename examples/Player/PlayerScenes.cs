@@ -25,12 +25,14 @@ public static class PlayerScenes
         EngineLoop.RegisterScene(Scenes.SharedElements, "SharedElements", BuildSharedElements);
         EngineLoop.RegisterScene(Scenes.TutorialElements, "TutorialElements", BuildTutorialElements);
         EngineLoop.RegisterScene(Scenes.TouchTrap, "TouchTrap", BuildTouchTrap);
-        EngineLoop.RegisterScene(Scenes.TutorialCompletionPopup, "TutorialCompletionPopup", BuildTutorialCompletionPopup);
-        EngineLoop.RegisterScene(Scenes.LobbyScreenExtras, "LobbyScreenExtras", BuildLobbyScreenExtras);
 
         // The round's scenes, which the flow loads for the tutorial round; their objects are the game round's.
         EngineLoop.RegisterScene(Scenes.Game, "Game");
         EngineLoop.RegisterScene(Scenes.ScoreScreen, "ScoreScreen");
+
+        // The tutorial's completion popup and the lobby's extra panels.
+        EngineLoop.RegisterScene(Scenes.TutorialCompletionPopup, "TutorialCompletionPopup", BuildTutorialCompletionPopup);
+        EngineLoop.RegisterScene(Scenes.LobbyScreenExtras, "LobbyScreenExtras", BuildLobbyScreenExtras);
     }
 
     // Scene 0: the loading screen and its flow.

@@ -108,12 +108,12 @@ namespace MetaServer
         public int StartingCash { get; set; } = 1000;
         public int StartingGems { get; set; } = 50;
 
+        // Cards of each starting item (the first upgrade needs 10).
+        public int StartingItemAmount { get; set; } = 10;
+
         // The tutorial phases a new player has done (LobbyTutorialPhase / GameTutorialPhase numbers; 0 = New).
         public int StartingLobbyPhase { get; set; }
         public int StartingGamePhase { get; set; }
-
-        // Cards of each starting item (the first upgrade needs 10).
-        public int StartingItemAmount { get; set; } = 10;
 
         // Unit type name -> the abilities equipped in its slots 0..2; every one is a starting armory item at level 1.
         // It should name the abilities of the abilities data file (Resources Data/abilities).

@@ -225,8 +225,8 @@ namespace UnityEngine
         public static void Reset()
         {
             s_mainThread = Environment.CurrentManagedThreadId;
-            // objects made while others are torn down (an OnDestroy that uses a lazily made helper) go as well
-            for (int pass = 0; pass < 10 && s_gameObjects.Any(go => go && go.m_transform.m_parent == null); pass++)
+            // Again while OnDestroy handlers made new objects (a helper object made on demand), so none outlives the reset.
+            for (int pass = 0; pass < 3 && s_gameObjects.Any(g => g); pass++)
                 foreach (var go in s_gameObjects.ToArray())
                     if (go && go.m_transform.m_parent == null) DestroyNow(go);
             foreach (var so in s_scriptables.ToArray()) DestroyNow(so);
