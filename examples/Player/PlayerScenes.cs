@@ -181,6 +181,7 @@ public static class PlayerScenes
         Add<WallsController>(Inactive("Walls", null)).gameObject.SetActive(true);
         Add<SegmentUnitSpawnManager>(Inactive("UnitSpawnManager", null)).gameObject.SetActive(true);
         Add<DynamicVariableManager>(Inactive("DynamicVariableManager", null)).gameObject.SetActive(true);
+        Add<CapturePointManager>(Inactive("CapturePointManager", null)).gameObject.SetActive(true);
         var cameras = Inactive("CameraManager", null);
         Inactive("CameraRig", cameras.transform).AddComponent<Animator>().gameObject.SetActive(true);
         Add<CameraManager>(cameras, ("_unitDatas", new List<CameraData> { new CameraData { UnitType = UnitType.Soldier } })).gameObject.SetActive(true);

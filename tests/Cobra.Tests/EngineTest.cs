@@ -1,5 +1,10 @@
 using System;
 using System.Reflection;
+using Assets.Scripts.Analytics;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking.Meta;
+using Assets.Scripts.Networking.Meta.Data;
+using MideRel.Configuration.Data;
 using UnityEngine;
 using Xunit;
 
@@ -15,6 +20,19 @@ namespace Cobra.Tests
         {
             EngineLoop.Reset();
             EngineLoop.LogToConsole = false;
+            FreshGameStatics();
+        }
+
+        // What a new process of the game starts with where the game keeps it in statics that outlive the engine's reset:
+        // the settings read again from their asset, no meta login, the game server's analytics not set up yet.
+        private static void FreshGameStatics()
+        {
+            typeof(ConfigurationSettings).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(StaticConfigurationManager).TypeInitializer.Invoke(null, null);
+            MetaServerWrapper.LoginResponse = null;
+            typeof(PlayerMetaStateClientManager).GetProperty(nameof(PlayerMetaStateClientManager.ClientInstance)).SetValue(null, null);
+            typeof(ServerAnalyticsManager).GetField("_analyticsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(HeatmapManager).GetProperty(nameof(HeatmapManager.Instance)).SetValue(null, null);
         }
 
         // Adds T to an inactive object, sets its serialized fields by name, then wakes it.

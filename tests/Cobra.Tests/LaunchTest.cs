@@ -37,11 +37,18 @@ namespace Cobra.Tests
 
         protected void Launch(bool tutorialEnabled = false)
         {
+            Configure(tutorialEnabled);
+            PlayerStart.Boot();
+        }
+
+        // The settings of every launch, as the Player sets them: the meta server stand-in, and analytics and SQS (whose
+        // records start empty).
+        protected void Configure(bool tutorialEnabled = false)
+        {
             PlayerStart.Configure(MetaServer, tutorialEnabled);
             PlayerStart.ConfigureServices(Analytics, Sqs);
             Analytics.Clear();
             Sqs.Clear();
-            PlayerStart.Boot();
         }
 
         protected static void RunUntil(Func<bool> done, string what)

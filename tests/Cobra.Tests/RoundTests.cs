@@ -50,8 +50,7 @@ namespace Cobra.Tests
 
         private void LoadGameScene()
         {
-            PlayerStart.Configure(MetaServer, false);
-            MetaServerWrapper.LoginResponse = null;
+            Configure();
             // What PreloaderFlow.Awake does before it loads the Game scene under -t.
             GameManager.ClientState = ClientStateType.Regular;
             DalbeNia.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
