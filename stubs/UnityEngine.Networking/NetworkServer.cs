@@ -266,7 +266,23 @@ namespace UnityEngine.Networking
         struct Packet { public NetworkConnection to; public byte[] data; public Action action; }
         static readonly Queue<Packet> s_Queue = new Queue<Packet>();
 
-        static NetTransport() => EngineLoop.OnFrame(EngineLoop.FramePoint.AfterLateUpdate, Pump);
+        static NetTransport()
+        {
+            EngineLoop.OnFrame(EngineLoop.FramePoint.AfterLateUpdate, Pump);
+            EngineLoop.OnReset(Reset);
+        }
+
+        // An engine reset (a new launch): no server, no clients, no spawners, nothing on the wire, as in a new process.
+        static void Reset()
+        {
+            NetworkServer.Reset();
+            foreach (var client in NetworkClient.allClients.ToArray()) client.Shutdown();
+            ClientScene.ClearSpawners();
+            NetworkManager.singleton = null;
+            NetContext.s_Client = null;
+            NetContext.s_Server = false;
+            Clear();
+        }
 
         internal static void Post(NetworkConnection to, byte[] data) => s_Queue.Enqueue(new Packet { to = to, data = data });
         internal static void Post(Action action) => s_Queue.Enqueue(new Packet { action = action });

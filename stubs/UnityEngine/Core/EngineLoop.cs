@@ -37,6 +37,9 @@ namespace UnityEngine
         internal static bool OnMainThread => Environment.CurrentManagedThreadId == s_mainThread;
         internal static void Post(Action action) => s_posted.Enqueue(action);
         internal static void OnFrame(FramePoint point, Action callback) { lock (s_hooks) s_hooks[(int)point].Add(callback); }
+        // An engine system's own statics back to a new process's (the UNet transport's server, clients and wire), run by Reset.
+        static readonly List<Action> s_resetHooks = new List<Action>();
+        internal static void OnReset(Action callback) { lock (s_resetHooks) s_resetHooks.Add(callback); }
 
         static void RunHooks(FramePoint point)
         {
@@ -234,6 +237,9 @@ namespace UnityEngine
             s_gameObjects.Clear(); s_behaviours.Clear(); s_scriptables.Clear();
             s_coroutines.Clear(); s_invokes.Clear(); s_destroyQueue.Clear();
             while (s_posted.TryDequeue(out _)) { }
+            Action[] resets;
+            lock (s_resetHooks) resets = s_resetHooks.ToArray();
+            foreach (var r in resets) Guard(r, null);
             SceneManager.ResetAll();
             PlayerPrefs.ResetMemory();
             Time.ResetAll();
