@@ -19,6 +19,7 @@ using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Units;
+using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Lobby;
 using Assets.Scripts.UI.MetaTopBar;
@@ -50,6 +51,9 @@ public static class PlayerScenes
         // The round's scenes, which the flow loads for the rounds (and the tutorial round).
         EngineLoop.RegisterScene(Scenes.Game, "Game", BuildGame);
         EngineLoop.RegisterScene(Scenes.ScoreScreen, "ScoreScreen");
+
+        // The tutorial's completion popup and the lobby's extra panels.
+        EngineLoop.RegisterScene(Scenes.TutorialCompletionPopup, "TutorialCompletionPopup", BuildTutorialCompletionPopup);
     }
 
     // Scene 0: the loading screen and its flow.
@@ -133,10 +137,24 @@ public static class PlayerScenes
         root.SetActive(true);
     }
 
-    // Scene 5 (MetaScenes.Tutorial): the tutorial's flow controller.
+    // Scene 5 (MetaScenes.Tutorial): the tutorial's flow controller, whose Animator runs the tutorial's state machine
+    // (the controller asset in Resources/Tutorial), with the hand pointer and the narrator popups its steps use.
     private static void BuildTutorialElements(Scene scene)
     {
-        Add<TutorialFlowManager>(Inactive("TutorialFlowManager", null)).gameObject.SetActive(true);
+        var flow = Add<TutorialFlowManager>(Inactive("TutorialFlowManager", null));
+        flow.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Tutorial/TutorialFlowController");
+        flow.gameObject.SetActive(true);
+        var canvas = Inactive("TutorialCanvas", null);
+        canvas.AddComponent<Canvas>();
+        Add<TutorialUiPointers>(Inactive("TutorialUiPointers", canvas.transform)).gameObject.SetActive(true);
+        Add<TutorialPopups>(Inactive("TutorialPopups", canvas.transform)).gameObject.SetActive(true);
+        canvas.SetActive(true);
+    }
+
+    // Scene 9 (SceneLayer.MenuPopup): the popup that closes the tutorial.
+    private static void BuildTutorialCompletionPopup(Scene scene)
+    {
+        Add<TutorialCompletionPopup>(Inactive("TutorialCompletionPopup", null)).gameObject.SetActive(true);
     }
 
     // Scene 2: the round. The network manager (no automatic player: the handshake adds it) with its player prefab,
@@ -168,6 +186,7 @@ public static class PlayerScenes
         Add<WallsController>(Inactive("Walls", null)).gameObject.SetActive(true);
         Add<SegmentUnitSpawnManager>(Inactive("UnitSpawnManager", null)).gameObject.SetActive(true);
         Add<DynamicVariableManager>(Inactive("DynamicVariableManager", null)).gameObject.SetActive(true);
+        Add<CapturePointManager>(Inactive("CapturePointManager", null)).gameObject.SetActive(true);
         var cameras = Inactive("CameraManager", null);
         Inactive("CameraRig", cameras.transform).AddComponent<Animator>().gameObject.SetActive(true);
         Add<CameraManager>(cameras, ("_unitDatas", new List<CameraData> { new CameraData { UnitType = UnitType.Soldier } })).gameObject.SetActive(true);
@@ -339,13 +358,17 @@ public static class PlayerScenes
         FieldOf(target.GetType(), field).SetValue(target, value);
     }
 
-    // Scene 10: the lobby's extra screens: waiting for a game or a squad, settings, friends, the loot goblin popup.
+    // Scene 10: the lobby's extra screens: waiting for a game or a squad, settings (its texts), friends, the loot
+    // goblin popup, the debug panel (each hides itself until shown).
     private static void BuildLobbyScreenExtras(Scene scene)
     {
         var canvas = Inactive("LobbyExtrasCanvas", null);
         canvas.AddComponent<Canvas>();
         Add<WaitingCanvas>(Inactive("WaitingCanvas", canvas.transform)).gameObject.SetActive(true);
-        Add<SettingsPanelUI>(Inactive("SettingsPanel", canvas.transform)).gameObject.SetActive(true);
+        var settings = Inactive("SettingsPanel", canvas.transform);
+        Add<SettingsPanelUI>(settings, ("_nameText", Text(settings, "Name")), ("_socialNetworkNameText", Text(settings, "SocialNetworkName")),
+            ("_socialNetworkButtonText", Text(settings, "SocialNetworkButton"))).gameObject.SetActive(true);
+        Add<global::UI.DebugPanelUI>(Inactive("DebugPanel", canvas.transform)).gameObject.SetActive(true);
         var prefabs = Inactive("Prefabs", canvas.transform);
         var row = Prefab<FriendRowElement>(prefabs, typeof(RectTransform));
         row.RectTransform.sizeDelta = new Vector2(800, 100);

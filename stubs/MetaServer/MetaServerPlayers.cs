@@ -127,6 +127,10 @@ namespace MetaServer
         // Cards of each starting item (the first upgrade needs 10).
         public int StartingItemAmount { get; set; } = 10;
 
+        // The tutorial phases a new player has done (LobbyTutorialPhase / GameTutorialPhase numbers; 0 = New).
+        public int StartingLobbyPhase { get; set; }
+        public int StartingGamePhase { get; set; }
+
         // Unit type name -> the abilities equipped in its slots 0..2; every one is a starting armory item at level 1.
         // It should name the abilities of the abilities data file (Resources Data/abilities).
         public Dictionary<string, string[]> StartingEquipment { get; set; } = new Dictionary<string, string[]>
@@ -206,6 +210,8 @@ namespace MetaServer
                 DeviceId = deviceId,
                 Cash = StartingCash,
                 Gems = StartingGems,
+                LobbyPhase = StartingLobbyPhase,
+                GamePhase = StartingGamePhase,
                 FreeChests = 1,
                 FreeChestNext = DateTime.UtcNow.AddSeconds(FreeChestSeconds),
                 LastLootGoblin = DateTime.UtcNow,
@@ -384,7 +390,7 @@ namespace MetaServer
                 ["PendingFriendRequests"] = p.FriendRequests.Count,
             };
             data["IsFirstLogin"] = p.IsFirstLogin;
-            data["FutureNotifications"] = new JArray();
+            data["FutureNotifications"] = new JArray(FutureNotifications.Select(n => JObject.FromObject(n)));
             return data;
         }
 
