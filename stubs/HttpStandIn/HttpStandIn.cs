@@ -64,17 +64,18 @@ namespace HttpStandIns
                 HttpListenerContext context;
                 try { context = await listener.GetContextAsync().ConfigureAwait(false); }
                 catch (Exception) { return; }
-                _ = Task.Run(() => Reply(context));
+                _ = Reply(context);
             }
         }
 
-        private void Reply(HttpListenerContext context)
+        // Reads, answers and writes without holding a thread while waiting (many requests may come at once).
+        private async Task Reply(HttpListenerContext context)
         {
             (int status, string contentType, string body) answer;
             try
             {
                 string path = context.Request.Url.AbsolutePath.Trim('/'), body;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) body = await reader.ReadToEndAsync().ConfigureAwait(false);
                 lock (_received) _received.Add(new KeyValuePair<string, string>(path, body));
                 answer = Answer(path, body);
             }
@@ -89,7 +90,7 @@ namespace HttpStandIns
                 context.Response.StatusCode = answer.status;
                 context.Response.ContentType = answer.contentType;
                 context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                await context.Response.OutputStream.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
                 context.Response.Close();
             }
             catch (Exception) { }
