@@ -15,7 +15,7 @@ namespace BehaviorDesigner.Runtime
 {
     public class ExternalBehaviorTree : ScriptableObject
     {
-        public List<Task> Tasks = new List<Task>();
+        [Newtonsoft.Json.JsonProperty(ItemConverterType = typeof(TaskJson))] public List<Task> Tasks = new List<Task>();
         public List<SharedVariable> Variables = new List<SharedVariable>();
     }
 
@@ -32,7 +32,7 @@ namespace BehaviorDesigner.Runtime
             internal Dictionary<string, SharedVariable> variables;
             internal List<Task> tasks;
             internal int index;
-            internal bool running, paused;
+            internal bool running, paused, startPending;
             internal TaskStatus status;
         }
         [NonSerialized] RunState m_state;
@@ -52,7 +52,12 @@ namespace BehaviorDesigner.Runtime
                 DisableBehavior();
                 externalBehavior = value;
                 m_state = null;
-                if (value != null && startWhenEnabled && isActiveAndEnabled) EnableBehavior();
+                // Asked to start while the object is inactive: it starts once the object wakes (Start).
+                if (value != null && startWhenEnabled)
+                {
+                    if (isActiveAndEnabled) EnableBehavior();
+                    else State.startPending = true;
+                }
             }
         }
 
@@ -137,7 +142,7 @@ namespace BehaviorDesigner.Runtime
 
         void Start()
         {
-            if (startWhenEnabled && externalBehavior != null && !State.running) EnableBehavior();
+            if ((startWhenEnabled || State.startPending) && externalBehavior != null && !State.running) EnableBehavior();
         }
 
         void Update()

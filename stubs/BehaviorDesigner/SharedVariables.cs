@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace BehaviorDesigner.Runtime
 {
-    [Serializable]
+    [Serializable, Newtonsoft.Json.JsonConverter(typeof(SharedVariableJson))]
     public abstract class SharedVariable
     {
         public string Name { get; set; }

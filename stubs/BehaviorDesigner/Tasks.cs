@@ -57,7 +57,7 @@ namespace BehaviorDesigner.Runtime.Tasks
 
     public abstract class ParentTask : Task
     {
-        public List<Task> Children = new List<Task>();
+        [Newtonsoft.Json.JsonProperty(ItemConverterType = typeof(TaskJson))] public List<Task> Children = new List<Task>();
 
         internal override void Visit(System.Action<Task> action)
         {
@@ -76,6 +76,58 @@ namespace BehaviorDesigner.Runtime.Tasks
             if (Children.Count == 0) return TaskStatus.Success;
             if (!CanExecute()) return TaskStatus.Running;
             return Children[0].Tick();
+        }
+    }
+
+    // The composites a tree's asset names (the game's code names none): Sequence runs its children in turn while they
+    // succeed; Parallel ticks every unfinished child each tick, failing as soon as one fails and succeeding once all
+    // have; Repeater runs its child again each time it ends.
+    public class Sequence : ParentTask
+    {
+        [NonSerialized] int m_index;
+
+        public override void OnStart() => m_index = 0;
+
+        internal override TaskStatus Execute()
+        {
+            for (; m_index < Children.Count; m_index++)
+            {
+                var status = Children[m_index].Tick();
+                if (status != TaskStatus.Success) return status;
+            }
+            return TaskStatus.Success;
+        }
+    }
+
+    public class Parallel : ParentTask
+    {
+        [NonSerialized] HashSet<Task> m_done = new HashSet<Task>();
+
+        public override void OnStart() => m_done = new HashSet<Task>();
+
+        internal override TaskStatus Execute()
+        {
+            foreach (var child in Children)
+            {
+                if (m_done.Contains(child)) continue;
+                var status = child.Tick();
+                if (status == TaskStatus.Failure)
+                {
+                    foreach (var other in Children) other.Visit(t => { if (t.m_active) { t.m_active = false; t.OnEnd(); } });
+                    return TaskStatus.Failure;
+                }
+                if (status == TaskStatus.Success) m_done.Add(child);
+            }
+            return m_done.Count == Children.Count ? TaskStatus.Success : TaskStatus.Running;
+        }
+    }
+
+    public class Repeater : Decorator
+    {
+        internal override TaskStatus Execute()
+        {
+            if (Children.Count > 0) Children[0].Tick();
+            return TaskStatus.Running;
         }
     }
 

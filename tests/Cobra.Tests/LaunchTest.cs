@@ -1,6 +1,13 @@
 using System;
 using System.Reflection;
+using Assets.Scripts.Data;
 using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
+using Assets.Scripts.Types;
+using MideRel.Utils;
+using StateMachine.Base;
+using UnityEngine.SceneManagement;
 using AnalyticsService;
 using MetaServer;
 using SqsService;
@@ -49,6 +56,25 @@ namespace Cobra.Tests
             PlayerStart.ConfigureServices(Analytics, Sqs);
             Analytics.Clear();
             Sqs.Clear();
+        }
+
+        // What -t Host does: a fresh device (no meta login yet), the Game scene, then the host.
+        protected void StartHost()
+        {
+            LoadGameScene();
+            WelrenexNetworkManager.Instance.Host();
+        }
+
+        protected void LoadGameScene()
+        {
+            Configure();
+            // What PreloaderFlow.Awake does before it loads the Game scene under -t.
+            GameManager.ClientState = ClientStateType.Regular;
+            DalbeNia.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
+            EngineLoop.DeltaTime = 0.25f;
+            PlayerScenes.Register();
+            SceneManager.LoadScene(Scenes.Game);
+            EngineLoop.Frame();
         }
 
         protected static void RunUntil(Func<bool> done, string what)

@@ -32,13 +32,6 @@ namespace Cobra.Tests
 
         private PlayerControllerServer HumanPlayer => ServerPlayerManager.AllHumanPlayers.SingleOrDefault();
 
-        // What -t Host does: a fresh device (no meta login yet), the Game scene, then the host.
-        private void StartHost()
-        {
-            LoadGameScene();
-            WelrenexNetworkManager.Instance.Host();
-        }
-
         // What -t Server -g <port> does: GameLift on, the port taken, the Game scene, then the dedicated server.
         private void StartServer(int port)
         {
@@ -46,18 +39,6 @@ namespace Cobra.Tests
             WelrenexNetworkManager.GameliftPort = port;
             LoadGameScene();
             WelrenexNetworkManager.Instance.Server();
-        }
-
-        private void LoadGameScene()
-        {
-            Configure();
-            // What PreloaderFlow.Awake does before it loads the Game scene under -t.
-            GameManager.ClientState = ClientStateType.Regular;
-            DalbeNia.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
-            EngineLoop.DeltaTime = 0.25f;
-            PlayerScenes.Register();
-            SceneManager.LoadScene(Scenes.Game);
-            EngineLoop.Frame();
         }
 
         // What the armory's unit selection does when the player, on the army side, picks the soldier with its equipped

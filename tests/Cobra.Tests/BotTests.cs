@@ -1,0 +1,41 @@
+using System.Linq;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.Types;
+using Assets.Scripts.Units;
+using UnityEngine;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs G41 and G42: a bot's unit runs the behaviour tree that BotController loads for its unit type
+    // (Resources/Behaviors/<UnitType>.json, its tasks the game's own), in a round hosted as `-t Host` hosts it.
+    public class BotTests : LaunchTest
+    {
+        // The soldier bot's tree finds the monsters (MonsterDetectorAction), aims its main weapon by moving at the
+        // nearest one (FireAction) and feeds that to its unit as input (InputAction): it turns to the monster and
+        // walks toward it.
+        [Fact]
+        public void SoldierBotTurnsToTheNearestMonsterAndWalksTowardIt()
+        {
+            StartHost();
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the monsters in the running round");
+            EngineLoop.RunFrames(2);
+            var soldier = ServerPlayerManager.AllBotPlayers.Select(p => p.Unit).Single(u => u != null && u.Type == UnitType.Soldier);
+            var monster = UnitManager.MonsterUnits[0];
+            // The host's client hides army units until their state reaches it; the server's unit is the same object.
+            soldier.gameObject.SetActive(true);
+            foreach (var other in UnitManager.AllUnits.Where(unit => unit != soldier && unit != monster))
+                other.transform.position = new Vector3(100f, 0f, -100f);
+            soldier.transform.position = Vector3.zero;
+            monster.transform.position = new Vector3(1.5f, 0f, 15f);
+            var distance = Vector3.Distance(soldier.transform.position, monster.transform.position);
+
+            EngineLoop.RunFrames(20);
+
+            Assert.Equal(Vector3.Angle(Vector3.forward, monster.transform.position), soldier.transform.eulerAngles.y, 0);
+            Assert.True(Vector3.Distance(soldier.transform.position, monster.transform.position) < distance - 0.2f);
+        }
+    }
+}
