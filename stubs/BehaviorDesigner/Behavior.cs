@@ -1,6 +1,6 @@
 // Stand-in for Behavior Designer's tree components (BehaviorDesigner.Runtime; the asset is not rebuilt):
-// ExternalBehaviorTree is an asset holding a task list and variables (built in code, as the editor-made trees
-// are data that isn't here); BehaviorTree runs a per-object copy of it. The root is a sequence over the task list:
+// ExternalBehaviorTree is an asset holding a task list and variables (read from JSON by Resources, see TreeJson.cs);
+// BehaviorTree runs a per-object copy of it. The root is a sequence over the task list:
 // each Update ticks the current task (OnStart when it becomes active, OnUpdate, OnEnd when done) and moves on while
 // tasks succeed; the tree completes on a failure or at the end and restarts if RestartWhenComplete. A task's
 // SharedVariable field with a Name is bound to the tree's variable of that name. A BehaviorManager on the same
