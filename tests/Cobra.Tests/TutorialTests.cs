@@ -1,11 +1,17 @@
+using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.Tutorial.Types;
+using Assets.Scripts.Tutorial.Phases.Lobby_Phase_1;
+using Assets.Scripts.Lobby.Chest_Buttons;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI;
+using Assets.Scripts.UI.MetaTopBar;
+using Assets.Scripts.Lobby.Armory;
+using Assets.Scripts.Networking.Meta.Types;
 using Tutorial.Phases.Lobby_Phase_2;
 using UnityEngine;
 using UnityEngine.UI;
@@ -48,6 +54,48 @@ namespace Cobra.Tests
             Assert.Equal(GameTutorialPhase.PlaySoldier, TutorialFlowManager.CurrentTutorialGamePhase);
             Assert.False(PlayerStart.IsLoaded(Scenes.Game));
             Assert.False(PlayButton.interactable);
+        }
+
+        // I53, the chest: a player back from the first tutorial round is pointed at the tutorial chest; pressing it opens
+        // the begin unlock popup, whose confirm (where the next step points) starts the unlock on the meta server.
+        [Fact]
+        public void TheFirstLobbyPhasePointsAtTheTutorialChestAndStartsItsUnlock()
+        {
+            MetaServer.StartingArmyChests = new[] { "Tutorial" };
+            LaunchIntoTheLobby(LobbyTutorialPhase.New, (int)GameTutorialPhase.PlaySoldier);
+            Flow.StartLobbyFlow();
+            RunUntil(InStep<LobbyPhaseTutorialChestPointerStep>, "the chest pointer step");
+
+            var chest = MonoSingleton<ArmyChestButtonRow>.instance[0];
+            Field<Button>(chest, "_chestButton").onClick.Invoke();
+            RunUntil(InStep<LobbyPhaseBeginUnlockTutorialChestPopupStep>, "the begin unlock step");
+            PressConfirm();
+            RunUntil(() => chest.IsBeingUnlocked, "the chest unlocking");
+
+            Assert.NotNull(MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["Chests"][0]["OpenEndTime"]);
+        }
+
+        // I53, the armory: with the chest phase saved, the steps point at the armory, the ability and its upgrade; the
+        // upgrade is saved on the meta server with the upgrade phase.
+        [Fact]
+        public void TheFirstLobbyPhaseUpgradesAnAbilityInTheArmoryAndSavesThePhase()
+        {
+            LaunchIntoTheLobby(LobbyTutorialPhase.UnlockTutorialChest, (int)GameTutorialPhase.PlaySoldier);
+            Flow.StartLobbyFlow();
+            RunUntil(InStep<LobbyPhaseMetaArmoryPointerStep>, "the armory pointer step");
+
+            MonoSingleton<MetaTopBarUIManager>.instance.transform.Find(MetaScreenType.Armory + "Button").GetComponent<Button>().onClick.Invoke();
+            RunUntil(InStep<LobbyPhaseSelectUpgradeableAbilityPointerStep>, "the select ability step");
+            var armory = MonoSingleton<ArmoryUiManager>.instance;
+            armory.MainAbilityDisplay.OnClickedChange();
+            RunUntil(InStep<LobbyPhasePerformUpgradeAbilityPointerStep>, "the perform upgrade step");
+            armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().First(b => b.name.EndsWith("(Clone)")).OnUpgradeClicked();
+            RunUntil(InStep<Tutorial.Phases.Lobby_Phase_1.LobbyPhaseUpgradeAbilityPopupStep>, "the upgrade popup step");
+            UpgradeAbilityPopup.Instance.Upgrade();
+            RunUntil(() => Saved("TutorialLobbyPhase") == "2", "the saved upgrade phase");
+
+            var player = MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier);
+            Assert.Equal(2, (int)player["Items"].Single(i => (string)i["Id"] == "M16")["Level"]);
         }
 
         // I54: after the upgrade phase is saved (as its last step does), the next lobby phase asks for a name, points at

@@ -46,7 +46,8 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
 
     DisplayLobby();
     TryShowUpgradePopup();
-    SceneUtil.EnsureScenesLoadAdditive(Scenes.LobbyScreenExtras); // the friends panel hides itself on its first frame
+    // the friends panel hides itself on its first frame; the popups are up before the tutorial's steps listen to them
+    SceneUtil.EnsureScenesLoadAdditive(Scenes.LobbyScreenExtras, SceneDependency.MetaUi);
   }
 
   private void TryShowUpgradePopup()
