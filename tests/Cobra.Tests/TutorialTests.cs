@@ -43,11 +43,12 @@ namespace Cobra.Tests
         }
 
         // I50: the login resumes the tutorial from the phases the meta server saved: the lobby opens (not a tutorial
-        // round) with the tutorial on, and Battle stays off while the upgrade phase is the current one.
+        // round) with the tutorial on and starts the next lobby phase, the upgrade, during which Battle stays off.
         [Fact]
         public void TheLoginResumesTheTutorialInTheLobbyFromTheSavedPhases()
         {
-            LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, (int)GameTutorialPhase.PlaySoldier);
+            LaunchIntoTheLobby(LobbyTutorialPhase.UnlockTutorialChest, (int)GameTutorialPhase.PlaySoldier);
+            RunUntil(InStep<LobbyPhaseMetaArmoryPointerStep>, "the armory pointer step");
 
             Assert.Equal(ClientStateType.Tutorial, GameManager.ClientState);
             Assert.Equal(LobbyTutorialPhase.UpgradeAbility, TutorialFlowManager.CurrentTutorialLobbyPhase);
@@ -63,7 +64,6 @@ namespace Cobra.Tests
         {
             MetaServer.StartingArmyChests = new[] { "Tutorial" };
             LaunchIntoTheLobby(LobbyTutorialPhase.New, (int)GameTutorialPhase.PlaySoldier);
-            Flow.StartLobbyFlow();
             RunUntil(InStep<LobbyPhaseTutorialChestPointerStep>, "the chest pointer step");
 
             var chest = MonoSingleton<ArmyChestButtonRow>.instance[0];
@@ -81,7 +81,6 @@ namespace Cobra.Tests
         public void TheFirstLobbyPhaseUpgradesAnAbilityInTheArmoryAndSavesThePhase()
         {
             LaunchIntoTheLobby(LobbyTutorialPhase.UnlockTutorialChest, (int)GameTutorialPhase.PlaySoldier);
-            Flow.StartLobbyFlow();
             RunUntil(InStep<LobbyPhaseMetaArmoryPointerStep>, "the armory pointer step");
 
             MonoSingleton<MetaTopBarUIManager>.instance.transform.Find(MetaScreenType.Armory + "Button").GetComponent<Button>().onClick.Invoke();
@@ -104,8 +103,6 @@ namespace Cobra.Tests
         public void TheLobbyPhaseAfterTheUpgradeSetsTheNameAndSavesItselfOnBattle()
         {
             LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, (int)GameTutorialPhase.PlaySoldier);
-            Flow.CompleteCurrentLobbyPhase();
-            Flow.StartLobbyFlow();
             RunUntil(InStep<LobbyPhaseSetName>, "the set name step");
             Assert.True(PlayButton.interactable);
 
@@ -122,14 +119,13 @@ namespace Cobra.Tests
             Assert.Equal(ClientStateType.Tutorial, GameManager.ClientState);
         }
 
-        // With every game phase done, the last lobby phase shows the completion popup and the closing narrator popup,
-        // then saves the lobby phases as done, which ends the tutorial: the regular game, without the tutorial scene.
+        // With every game phase done after the Battle phase (saved as waiting for them), the login starts the last lobby
+        // phase, which shows the completion popup and the closing narrator popup, then saves the lobby phases as done,
+        // which ends the tutorial: the regular game, without the tutorial scene.
         [Fact]
         public void TheLastLobbyPhaseShowsTheCompletionPopupAndEndsTheTutorial()
         {
-            LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, Completed);
-            Flow.StartLobbyFlow();
-            Assert.Equal(LobbyTutorialPhase.UnlockMonsterChest, TutorialFlowManager.CurrentTutorialLobbyPhase);
+            LaunchIntoTheLobby(LobbyTutorialPhase.WaitingForGamePhaseCompletion, Completed);
             RunUntil(InStep<LobbyPhaseTutorialCompletionPopup>, "the completion popup step");
             RunUntil(() => MonoSingleton<TutorialCompletionPopup>.instance != null, "the completion popup");
 
@@ -146,7 +142,8 @@ namespace Cobra.Tests
         [Fact]
         public void APhaseThatCannotBeSavedShowsTheErrorPopupAndRestarts()
         {
-            LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, (int)GameTutorialPhase.PlaySoldier);
+            LaunchIntoTheLobby(LobbyTutorialPhase.UnlockTutorialChest, (int)GameTutorialPhase.PlaySoldier);
+            RunUntil(InStep<LobbyPhaseMetaArmoryPointerStep>, "the upgrade phase");
             MetaServer.Stop();
 
             Flow.CompleteCurrentLobbyPhase();
@@ -157,7 +154,7 @@ namespace Cobra.Tests
             RunUntil(() => PlayerStart.IsLoaded(Scenes.Preloader), "the preloader");
             RunUntil(PlayerStart.IsLobbyUp, "the lobby again");
 
-            Assert.Equal("2", Saved("TutorialLobbyPhase"));
+            Assert.Equal("1", Saved("TutorialLobbyPhase"));
         }
 
         private static T Field<T>(object target, string field) =>

@@ -378,6 +378,7 @@ namespace Assets.Scripts.Tutorial
                 case LobbyTutorialPhase.UnlockTutorialChest:
                     return LobbyTutorialPhase.UpgradeAbility;
                 case LobbyTutorialPhase.UpgradeAbility:
+                case LobbyTutorialPhase.WaitingForGamePhaseCompletion:
                     return CurrentTutorialGamePhase == GameTutorialPhase.Completed 
                         ? LobbyTutorialPhase.UnlockMonsterChest 
                         : LobbyTutorialPhase.WaitingForGamePhaseCompletion;

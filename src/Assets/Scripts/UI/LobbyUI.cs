@@ -42,6 +42,20 @@ namespace Assets.Scripts.UI
             SetPlayButton(TutorialFlowManager.IsPlayButtonActive);
         }
 
+        // The tutorial's lobby phases go on from the ones the meta server saved as the lobby opens (the steps start the
+        // phases after their first one), once the flow controller's and the popups' scenes are up.
+        private void Start()
+        {
+            if (TutorialFlowManager.IsTutorialActive)
+            {
+                Assets.Scripts.Utils.SceneUtil.EnsureScenesLoadAdditiveBeforeAction(() =>
+                {
+                    MonoSingleton<TutorialFlowManager>.instance.StartLobbyFlow();
+                    SetPlayButton(TutorialFlowManager.IsPlayButtonActive);
+                }, MetaScenes.Tutorial, SceneDependency.MetaUi);
+            }
+        }
+
         #endregion
 
         #region Functions
