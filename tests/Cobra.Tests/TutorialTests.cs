@@ -1,11 +1,17 @@
+using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.Tutorial.Types;
+using Assets.Scripts.Tutorial.Phases.Lobby_Phase_1;
+using Assets.Scripts.Lobby.Chest_Buttons;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI;
+using Assets.Scripts.UI.MetaTopBar;
+using Assets.Scripts.Lobby.Armory;
+using Assets.Scripts.Networking.Meta.Types;
 using Tutorial.Phases.Lobby_Phase_2;
 using UnityEngine;
 using UnityEngine.UI;
@@ -37,11 +43,12 @@ namespace Cobra.Tests
         }
 
         // I50: the login resumes the tutorial from the phases the meta server saved: the lobby opens (not a tutorial
-        // round) with the tutorial on, and Battle stays off while the upgrade phase is the current one.
+        // round) with the tutorial on and starts the next lobby phase, the upgrade, during which Battle stays off.
         [Fact]
         public void TheLoginResumesTheTutorialInTheLobbyFromTheSavedPhases()
         {
-            LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, (int)GameTutorialPhase.PlaySoldier);
+            LaunchIntoTheLobby(LobbyTutorialPhase.UnlockTutorialChest, (int)GameTutorialPhase.PlaySoldier);
+            RunUntil(InStep<LobbyPhaseMetaArmoryPointerStep>, "the armory pointer step");
 
             Assert.Equal(ClientStateType.Tutorial, GameManager.ClientState);
             Assert.Equal(LobbyTutorialPhase.UpgradeAbility, TutorialFlowManager.CurrentTutorialLobbyPhase);
@@ -50,14 +57,52 @@ namespace Cobra.Tests
             Assert.False(PlayButton.interactable);
         }
 
+        // I53, the chest: a player back from the first tutorial round is pointed at the tutorial chest; pressing it opens
+        // the begin unlock popup, whose confirm (where the next step points) starts the unlock on the meta server.
+        [Fact]
+        public void TheFirstLobbyPhasePointsAtTheTutorialChestAndStartsItsUnlock()
+        {
+            MetaServer.StartingArmyChests = new[] { "Tutorial" };
+            LaunchIntoTheLobby(LobbyTutorialPhase.New, (int)GameTutorialPhase.PlaySoldier);
+            RunUntil(InStep<LobbyPhaseTutorialChestPointerStep>, "the chest pointer step");
+
+            var chest = MonoSingleton<ArmyChestButtonRow>.instance[0];
+            Field<Button>(chest, "_chestButton").onClick.Invoke();
+            RunUntil(InStep<LobbyPhaseBeginUnlockTutorialChestPopupStep>, "the begin unlock step");
+            PressConfirm();
+            RunUntil(() => chest.IsBeingUnlocked, "the chest unlocking");
+
+            Assert.NotNull(MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["Chests"][0]["OpenEndTime"]);
+        }
+
+        // I53, the armory: with the chest phase saved, the steps point at the armory, the ability and its upgrade; the
+        // upgrade is saved on the meta server with the upgrade phase.
+        [Fact]
+        public void TheFirstLobbyPhaseUpgradesAnAbilityInTheArmoryAndSavesThePhase()
+        {
+            LaunchIntoTheLobby(LobbyTutorialPhase.UnlockTutorialChest, (int)GameTutorialPhase.PlaySoldier);
+            RunUntil(InStep<LobbyPhaseMetaArmoryPointerStep>, "the armory pointer step");
+
+            MonoSingleton<MetaTopBarUIManager>.instance.transform.Find(MetaScreenType.Armory + "Button").GetComponent<Button>().onClick.Invoke();
+            RunUntil(InStep<LobbyPhaseSelectUpgradeableAbilityPointerStep>, "the select ability step");
+            var armory = MonoSingleton<ArmoryUiManager>.instance;
+            armory.MainAbilityDisplay.OnClickedChange();
+            RunUntil(InStep<LobbyPhasePerformUpgradeAbilityPointerStep>, "the perform upgrade step");
+            armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().First(b => b.name.EndsWith("(Clone)")).OnUpgradeClicked();
+            RunUntil(InStep<Tutorial.Phases.Lobby_Phase_1.LobbyPhaseUpgradeAbilityPopupStep>, "the upgrade popup step");
+            UpgradeAbilityPopup.Instance.Upgrade();
+            RunUntil(() => Saved("TutorialLobbyPhase") == "2", "the saved upgrade phase");
+
+            var player = MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier);
+            Assert.Equal(2, (int)player["Items"].Single(i => (string)i["Id"] == "M16")["Level"]);
+        }
+
         // I54: after the upgrade phase is saved (as its last step does), the next lobby phase asks for a name, points at
         // Battle and saves itself when Battle is pressed, which starts the next tutorial round.
         [Fact]
         public void TheLobbyPhaseAfterTheUpgradeSetsTheNameAndSavesItselfOnBattle()
         {
             LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, (int)GameTutorialPhase.PlaySoldier);
-            Flow.CompleteCurrentLobbyPhase();
-            Flow.StartLobbyFlow();
             RunUntil(InStep<LobbyPhaseSetName>, "the set name step");
             Assert.True(PlayButton.interactable);
 
@@ -74,14 +119,13 @@ namespace Cobra.Tests
             Assert.Equal(ClientStateType.Tutorial, GameManager.ClientState);
         }
 
-        // With every game phase done, the last lobby phase shows the completion popup and the closing narrator popup,
-        // then saves the lobby phases as done, which ends the tutorial: the regular game, without the tutorial scene.
+        // With every game phase done after the Battle phase (saved as waiting for them), the login starts the last lobby
+        // phase, which shows the completion popup and the closing narrator popup, then saves the lobby phases as done,
+        // which ends the tutorial: the regular game, without the tutorial scene.
         [Fact]
         public void TheLastLobbyPhaseShowsTheCompletionPopupAndEndsTheTutorial()
         {
-            LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, Completed);
-            Flow.StartLobbyFlow();
-            Assert.Equal(LobbyTutorialPhase.UnlockMonsterChest, TutorialFlowManager.CurrentTutorialLobbyPhase);
+            LaunchIntoTheLobby(LobbyTutorialPhase.WaitingForGamePhaseCompletion, Completed);
             RunUntil(InStep<LobbyPhaseTutorialCompletionPopup>, "the completion popup step");
             RunUntil(() => MonoSingleton<TutorialCompletionPopup>.instance != null, "the completion popup");
 
@@ -98,7 +142,8 @@ namespace Cobra.Tests
         [Fact]
         public void APhaseThatCannotBeSavedShowsTheErrorPopupAndRestarts()
         {
-            LaunchIntoTheLobby(LobbyTutorialPhase.UpgradeAbility, (int)GameTutorialPhase.PlaySoldier);
+            LaunchIntoTheLobby(LobbyTutorialPhase.UnlockTutorialChest, (int)GameTutorialPhase.PlaySoldier);
+            RunUntil(InStep<LobbyPhaseMetaArmoryPointerStep>, "the upgrade phase");
             MetaServer.Stop();
 
             Flow.CompleteCurrentLobbyPhase();
@@ -109,7 +154,7 @@ namespace Cobra.Tests
             RunUntil(() => PlayerStart.IsLoaded(Scenes.Preloader), "the preloader");
             RunUntil(PlayerStart.IsLobbyUp, "the lobby again");
 
-            Assert.Equal("2", Saved("TutorialLobbyPhase"));
+            Assert.Equal("1", Saved("TutorialLobbyPhase"));
         }
 
         private static T Field<T>(object target, string field) =>
