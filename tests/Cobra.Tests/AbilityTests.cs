@@ -1,0 +1,150 @@
+using System.Linq;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking.Meta.Data;
+using Assets.Scripts.Networking.V2.Player;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.Types;
+using Assets.Scripts.Units;
+using Assets.Scripts.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs F36 and F37: the soldier's abilities in a host round, each equipped in the meta server's player data and
+    // fired through the unit's input (UnitAbilityManager.TryActivateAbility → BaseAbility.TryActivate), on the
+    // server's monsters. Input ticks are 0.02 s; frames are a quarter second.
+    public class AbilityTests : LaunchTest
+    {
+        private const int TicksPerSecond = 50;
+
+        private static GameStateType State => CobraStateMachine.Instance.GameState;
+
+        private BaseUnit _soldier;
+        private BaseUnit _monster;
+
+        // The player picks the soldier with the given abilities equipped (slots 0..2) and the round runs; the soldier
+        // stands at the origin facing the first monster 3 m ahead, the other units far away.
+        private void PlayTheSoldierWith(params string[] equipment)
+        {
+            MetaServer.StartingEquipment["Soldier"] = equipment;
+            StartHost();
+            RunUntil(() => State == GameStateType.UnitSelection && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier));
+            RunUntil(() => State == GameStateType.Running && PlayerControllerClient.Me.Unit != null && UnitManager.MonsterUnits.Count == 2, "the soldier in the running round");
+            EngineLoop.RunFrames(2);
+            _soldier = PlayerControllerClient.Me.Unit;
+            _monster = UnitManager.MonsterUnits[0];
+            foreach (var other in UnitManager.AllUnits.Where(unit => unit != _soldier && unit != _monster))
+                other.transform.position = other.Type.IsArmyUnitType() ? new Vector3(100f, 0f, -100f) : new Vector3(-100f, 0f, 100f);
+            _soldier.transform.position = Vector3.zero;
+            _soldier.transform.rotation = Quaternion.identity;
+            _monster.transform.position = new Vector3(0f, 0f, 3f);
+        }
+
+        private static PlayerInputCommandInput Still => new PlayerInputCommandInput(short.MaxValue, short.MaxValue);
+
+        private static PlayerInputCommandInput Walk => new PlayerInputCommandInput(0, short.MaxValue);
+
+        private static PlayerInputCommandInput Fire(int slot) =>
+            new PlayerInputCommandInput(short.MaxValue, short.MaxValue) { IsFire1 = slot == 0, IsFire2 = slot == 1, IsFire3 = slot == 2 };
+
+        private static void Tick(BaseUnit unit, int ticks)
+        {
+            for (var tick = 0; tick < ticks; tick++)
+                unit.HandleInput(Still, true);
+        }
+
+        // How far one tick of walking takes the unit.
+        private static float Step(BaseUnit unit)
+        {
+            var from = unit.transform.position;
+            unit.HandleInput(Walk, true);
+            return Vector3.Distance(from, unit.transform.position);
+        }
+
+        private float SoldierStat(TemporalStatModifierType stat) => _soldier.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(stat);
+
+        // SelfBuffAbility: the stim pack raises the soldier's speed and damage for its duration, counted in input ticks.
+        [Fact]
+        public void StimPackBuffsTheSoldierUntilItWearsOff()
+        {
+            PlayTheSoldierWith("M16", "Grenade", "StimPack");
+
+            _soldier.HandleInput(Fire(2), true);
+            Assert.Equal(1.5f, SoldierStat(TemporalStatModifierType.Speed));
+            Assert.Equal(1.5f, SoldierStat(TemporalStatModifierType.DamageDone));
+
+            Tick(_soldier, 3 * TicksPerSecond - 2);
+            Assert.Equal(1.5f, SoldierStat(TemporalStatModifierType.Speed));
+            Tick(_soldier, 2);
+            Assert.Equal(1f, SoldierStat(TemporalStatModifierType.Speed));
+            Assert.Equal(1f, SoldierStat(TemporalStatModifierType.DamageDone));
+        }
+    
+        // BaseAreaOfEffectAbility: the area stun stuns the monsters within its radius (a state on the unit's states
+        // handler that its stun handler turns on): a stunned monster does not move; the stun ends with its time.
+        [Fact]
+        public void AreaStunStunsTheMonstersInRangeUntilItEnds()
+        {
+            PlayTheSoldierWith("M16", "AreaStun", "StimPack");
+            var farMonster = UnitManager.MonsterUnits[1];
+            farMonster.transform.position = new Vector3(0f, 0f, 10f);
+
+            _soldier.HandleInput(Fire(1), true);
+
+            Assert.True(_monster.StunStateHandler.IsStateActive);
+            Assert.False(farMonster.StunStateHandler.IsStateActive);
+            Assert.Equal(0f, Step(_monster));
+
+            EngineLoop.RunFrames(9); // 2.25 s
+            Tick(_monster, 1);
+            Assert.False(_monster.StunStateHandler.IsStateActive);
+            Assert.True(Step(_monster) > 0f);
+        }
+
+        // PersonalShieldAbility: while the soldier's shield is up it takes less than a third of the damage; the shield
+        // drops after its time and the damage is whole again.
+        [Fact]
+        public void PersonalShieldCutsTheDamageTheSoldierTakesWhileItLasts()
+        {
+            PlayTheSoldierWith("M16", "Grenade", "PersonalShield");
+
+            _soldier.HandleInput(Fire(2), true);
+            Assert.True(_soldier.ShieldStateHandler.IsStateActive);
+            var life = _soldier.Damageable.CurrentLife;
+            DamageManager.ApplyDamage(null, _monster, _soldier.Damageable, 40f);
+            var shielded = life - _soldier.Damageable.CurrentLife;
+            Assert.InRange(shielded, 12f, 27f);
+
+            EngineLoop.RunFrames(21); // 5.25 s
+            Tick(_soldier, 2); // the state ends, then its damage modifier
+            Assert.False(_soldier.ShieldStateHandler.IsStateActive);
+            life = _soldier.Damageable.CurrentLife;
+            DamageManager.ApplyDamage(null, _monster, _soldier.Damageable, 40f);
+            Assert.True(life - _soldier.Damageable.CurrentLife >= 40f);
+        }
+
+        // DashAbility: after its warm-up the dash speeds the soldier up tenfold for a moment and hits the monster in its
+        // path (its length is the distance the dash covers: 2 m at the soldier's 1 m/s).
+        [Fact]
+        public void DashSpeedsTheSoldierUpAndHitsTheMonsterInItsPath()
+        {
+            PlayTheSoldierWith("M16", "Grenade", "HumanoidDash");
+            var walk = Step(_soldier);
+            _soldier.transform.position = Vector3.zero;
+            _monster.transform.position = new Vector3(0f, 0f, 1.5f);
+            var life = _monster.Damageable.CurrentLife;
+
+            _soldier.HandleInput(Fire(2), true);
+            Assert.Equal(life, _monster.Damageable.CurrentLife);
+            EngineLoop.RunFrames(2); // past the warm-up
+
+            Assert.True(_monster.Damageable.CurrentLife < life);
+            Assert.Equal(10f * walk, Step(_soldier), 3);
+            Tick(_soldier, 10);
+            Assert.Equal(walk, Step(_soldier), 3);
+        }
+    }
+}
