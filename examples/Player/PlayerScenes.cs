@@ -24,6 +24,7 @@ using Assets.Scripts.UI;
 using Assets.Scripts.UI.Lobby;
 using Assets.Scripts.UI.MetaTopBar;
 using Assets.Scripts.UI.Social;
+using Assets.Scripts.Utils;
 using Cobra.Scripts.UI.Leaderboards;
 using Cobra.Scripts.UI.Store;
 using UnityEngine;
@@ -225,6 +226,10 @@ public static class PlayerScenes
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
         var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
         Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
+        // The three ability buttons of the controls (each shows its ability's cooldown and a spawn ability's count).
+        SetField(controls, "_abilityButtons", Enumerable.Range(0, 3)
+            .Select(i => Add<AbilityCooldownButton>(Inactive("AbilityButton" + i, controls.transform), ("_buttonIndex", i))).ToArray());
+        Get<AbilityCooldownButton[]>(controls, "_abilityButtons").ToList().ForEach(button => button.gameObject.SetActive(true));
         controls.gameObject.SetActive(true);
         canvas.SetActive(true);
     }

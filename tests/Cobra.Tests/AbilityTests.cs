@@ -7,6 +7,7 @@ using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
+using Assets.Scripts.Weapons;
 using UnityEngine;
 using Xunit;
 
@@ -145,6 +146,34 @@ namespace Cobra.Tests
             Assert.Equal(10f * walk, Step(_soldier), 3);
             Tick(_soldier, 10);
             Assert.Equal(walk, Step(_soldier), 3);
+        }
+    
+        // SpawnAbility → AutoTurret: the soldier places a machine-gun turret where it stands; the server spawns it and it
+        // shoots the monster in its range. The ability keeps at most two turrets: a third one replaces the oldest, and
+        // the server tells the player's ability button how many stand.
+        [Fact]
+        public void PlacedTurretShootsTheMonsterInRangeAndAtMostTwoStand()
+        {
+            PlayTheSoldierWith("M16", "MachineGunAutoTurret", "StimPack");
+            _monster.transform.position = new Vector3(0f, 0f, 6f);
+            var life = _monster.Damageable.CurrentLife;
+
+            _soldier.HandleInput(Fire(1), true);
+            var first = UnitManager.Spawnables.OfType<AutoTurret>().Single();
+            Assert.True(first.isServer);
+            EngineLoop.RunFrames(4);
+            Assert.True(_monster.Damageable.CurrentLife < life);
+
+            Tick(_soldier, TicksPerSecond);
+            _soldier.HandleInput(Fire(1), true);
+            Tick(_soldier, TicksPerSecond);
+            _soldier.HandleInput(Fire(1), true);
+            EngineLoop.RunFrames(1);
+
+            Assert.Equal(2, UnitManager.Spawnables.OfType<AutoTurret>().Count());
+            Assert.False(first);
+            Assert.Equal("2", ControlManager.instance.AbilityButtons[1].AbilityNumberCurrent.text);
+            Assert.Equal("2", ControlManager.instance.AbilityButtons[1].AbilityNumberMax.text);
         }
     }
 }

@@ -75,7 +75,7 @@ namespace UnityEngine
         }
 
         // A field holding an engine object: JsonUtility writes its instance id and leaves it as it is when reading;
-        // a Resources asset names another asset by its path, or holds a ScriptableObject inline.
+        // a Resources asset names another asset by its path (a prefab's own objects by "./path"), or holds a ScriptableObject inline.
         sealed class ObjectReference : JsonConverter
         {
             readonly bool m_resources;
@@ -92,7 +92,7 @@ namespace UnityEngine
             {
                 var token = JToken.Load(reader);
                 if (!m_resources) return existingValue;
-                if (token.Type == JTokenType.String) return Resources.Load((string)token, objectType);
+                if (token.Type == JTokenType.String) return Resources.Reference((string)token, objectType);
                 if (token is JObject jo) return Resources.FromJObject(jo, objectType, objectType.Name);
                 return null;
             }

@@ -2,7 +2,7 @@
 // that ships with the game: `Resources/` beside the running assembly (src/Resources/ copied to the output). A path
 // "A/B" resolves, ignoring case, to Resources/A/B.json, .txt or .bytes. A .json file holding an object is a
 // ScriptableObject asset (its class named by a "$type" member, full or short name, or by the type asked for),
-// made with ScriptableObject.CreateInstance and filled with Unity's field rules; an engine-object field in it
+// made with ScriptableObject.CreateInstance and filled with Unity's field rules; an engine-object field in it (or in a prefab)
 // names another asset by path; a .json file holding "Components" is a prefab (see Prefab). Any file also loads as a TextAsset. A missing ScriptableObject or TextAsset gives
 // null; a missing art asset (Sprite, Texture, Material, AudioClip, a prefab GameObject or component...) gives a
 // blank placeholder named after the path (a prefab placeholder is outside every scene and wakes only when
@@ -183,9 +183,37 @@ namespace UnityEngine
         }
 
         // A prefab: {"Layer": 8, "Components": [{"$type": "Soldier", "_field": value, ...}, ...], "Children": [{"Name": "Gun", "Components": ...}]},
-        // its components added in order (with the ones they require) and their serialized fields set, built outside
-        // every scene: it wakes only in the copies Instantiate makes.
+        // its components added in order (with the ones they require) and their serialized fields set once its whole tree
+        // is built (a field may name an object of that tree: "./Model/Gun"), built outside every scene: it wakes only in
+        // the copies Instantiate makes.
         static GameObject Prefab(JObject jo, string name, Transform parent)
+        {
+            var fields = new List<(Component, JObject)>();
+            var go = Build(jo, name, parent, fields);
+            var outer = s_prefabRoot;
+            s_prefabRoot = go.transform;
+            try
+            {
+                foreach (var (component, data) in fields)
+                    using (var reader = data.CreateReader())
+                        JsonSerializer.Create(UnityJson.ForResources).Populate(reader, component);
+            }
+            finally { s_prefabRoot = outer; }
+            return go;
+        }
+
+        [ThreadStatic] static Transform s_prefabRoot;
+
+        // An engine-object field's value: an asset path, or "./A/B" for an object of the prefab being built.
+        internal static Object Reference(string path, Type type)
+        {
+            if (!path.StartsWith("./")) return Load(path, type);
+            var t = s_prefabRoot != null ? s_prefabRoot.Find(path.Substring(2)) : null;
+            if (t == null) return null;
+            return type == typeof(GameObject) ? t.gameObject : typeof(Transform).IsAssignableFrom(type) ? t : (Object)t.GetComponent(type);
+        }
+
+        static GameObject Build(JObject jo, string name, Transform parent, List<(Component, JObject)> fields)
         {
             var go = new GameObject((string)jo["Name"] ?? name, new Transform(), false) { m_activeSelf = parent != null && ((bool?)jo["Active"] ?? true) };
             if (parent != null) go.transform.SetParent(parent, false);
@@ -199,15 +227,14 @@ namespace UnityEngine
                 listed.Add(component);
                 var data = (JObject)part.DeepClone();
                 data.Remove("$type");
-                using (var reader = data.CreateReader())
-                    JsonSerializer.Create(UnityJson.ForResources).Populate(reader, component);
+                fields.Add((component, data));
             }
             // The components wake in the order the prefab lists them (the ones added for [RequireComponent] after them).
             var order = go.m_components.OrderBy(c => c is Transform ? -1 : listed.Contains(c) ? listed.IndexOf(c) : listed.Count).ToList();
             go.m_components.Clear();
             go.m_components.AddRange(order);
             foreach (var child in (jo["Children"] as JArray ?? new JArray()).OfType<JObject>())
-                Prefab(child, (string)child["Name"] ?? "Child", go.transform);
+                Build(child, (string)child["Name"] ?? "Child", go.transform, fields);
             return go;
         }
 
