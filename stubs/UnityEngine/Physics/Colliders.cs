@@ -8,6 +8,7 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
+        static Collider() => PhysicsContacts.Register();
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public Bounds bounds => WorldShape().Bounds;

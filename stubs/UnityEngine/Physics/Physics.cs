@@ -1,8 +1,8 @@
 // Stand-in for Unity's UnityEngine.Physics queries and RaycastHit (the engine's physics
 // is not run): casts and overlaps are real but simple tests against the enabled colliders of active GameObjects
 // (box, sphere and capsule shapes from each collider and its transform), filtered by layer mask (1 << layer)
-// and sorted by distance; a ray ignores colliders it starts inside, as the engine's does. No simulation, no
-// trigger or collision messages.
+// and sorted by distance; a ray ignores colliders it starts inside, as the engine's does. No simulation; the
+// trigger and collision messages are in Contacts.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
