@@ -149,8 +149,8 @@ namespace Cobra.Tests
         }
     
         // SpawnAbility → AutoTurret: the soldier places a machine-gun turret where it stands; the server spawns it and it
-        // shoots the monster in its range. The ability keeps at most two turrets: a third one replaces the oldest, and
-        // the server tells the player's ability button how many stand.
+        // shoots the monster in its range. The ability keeps at most two turrets: a third one replaces the oldest; one
+        // the monsters destroy leaves the count; the server tells the player's ability button how many stand.
         [Fact]
         public void PlacedTurretShootsTheMonsterInRangeAndAtMostTwoStand()
         {
@@ -174,6 +174,11 @@ namespace Cobra.Tests
             Assert.False(first);
             Assert.Equal("2", ControlManager.instance.AbilityButtons[1].AbilityNumberCurrent.text);
             Assert.Equal("2", ControlManager.instance.AbilityButtons[1].AbilityNumberMax.text);
+
+            DamageManager.ApplyDamage(null, _monster, UnitManager.Spawnables.OfType<AutoTurret>().First().Damageable, 1000f);
+            EngineLoop.RunFrames(1);
+            Assert.Single(UnitManager.Spawnables.OfType<AutoTurret>());
+            Assert.Equal("1", ControlManager.instance.AbilityButtons[1].AbilityNumberCurrent.text);
         }
     }
 }
