@@ -83,7 +83,7 @@ namespace Cobra.Tests
             Assert.Equal(1f, SoldierStat(TemporalStatModifierType.Speed));
             Assert.Equal(1f, SoldierStat(TemporalStatModifierType.DamageDone));
         }
-    
+
         // BaseAreaOfEffectAbility: the area stun stuns the monsters within its radius (a state on the unit's states
         // handler that its stun handler turns on): a stunned monster does not move; the stun ends with its time.
         [Fact]
@@ -147,7 +147,7 @@ namespace Cobra.Tests
             Tick(_soldier, 10);
             Assert.Equal(walk, Step(_soldier), 3);
         }
-    
+
         // SpawnAbility → AutoTurret: the soldier places a machine-gun turret where it stands; the server spawns it and it
         // shoots the monster in its range. The ability keeps at most two turrets: a third one replaces the oldest; one
         // the monsters destroy leaves the count; the server tells the player's ability button how many stand.
