@@ -4,5 +4,6 @@ namespace Types
     // a theme: the value comes from the scene/level data and names the "Themes/{theme}/" resource folder.
     public enum ThemeType
     {
+        City // the theme of the level data in Resources (Themes/City/)
     }
 }

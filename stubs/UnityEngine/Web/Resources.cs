@@ -157,6 +157,19 @@ namespace UnityEngine
             return type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(bytes) { name = name } : null;
         }
 
+        // A ScriptableObject held inline in another asset is part of it: kept with the loaded assets, it outlives a reset as they do.
+        internal static Object Inline(JObject jo, Type type)
+        {
+            var asset = FromJObject(jo, type, type.Name);
+            if (asset != null)
+                lock (s_cache)
+                {
+                    if (!s_cache.TryGetValue("|inline", out var inline)) s_cache["|inline"] = inline = new List<Object>();
+                    inline.Add(asset);
+                }
+            return asset;
+        }
+
         // A ScriptableObject described by a JSON object: its class is "$type" or the type asked for. A JSON object with
         // "Components" is a prefab instead (see Prefab), asked for as a GameObject or as one of its components.
         internal static Object FromJObject(JObject jo, Type type, string name)

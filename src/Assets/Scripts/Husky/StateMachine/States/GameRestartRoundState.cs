@@ -64,7 +64,8 @@ namespace Assets.Scripts.StateMachine.States
 			}
 
 			UnitManager.ClearUnitPlayCounterDictionary();
-			MemoryCleanup();
+			if (!isServer) // the host's server cleaned up already and is spawning the segment with the theme
+				MemoryCleanup();
 		}
 
 		[Client]
