@@ -2,10 +2,13 @@ using System.Linq;
 using Assets.Scripts.Data;
 using Assets.Scripts.Game.Objectives;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Player.Controller;
+using Assets.Scripts.Score;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
+using Assets.Scripts.Units;
 using StateMachine.Base;
 using Types;
 using UnityEngine;
@@ -51,6 +54,46 @@ namespace Cobra.Tests
             Assert.True(roundOver.Value.DidMonstersWin);
             Assert.False(roundOver.Value.DidMyTeamWin);
             Assert.Equal(1, gains.StarPoints);
+        }
+
+        // Job H47 and its rule: a capture point (a cell of the block) fills only while monsters stand in it alone. With a
+        // soldier in it too it is contested: it does not fill and the soldier scores for holding it; once the monster is
+        // alone it is captured within its capture time, leaves the manager's open points and the monster scores.
+        [Fact]
+        public void MonsterAloneInACapturePointCapturesItAndAContestingSoldierHoldsIt()
+        {
+            StartHost();
+            RunUntil(() => PlayerControllerClient.Me != null && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier));
+            RunUntil(() => State == GameStateType.Running && PlayerControllerClient.Me.Unit != null && UnitManager.MonsterUnits.Count == 2, "the player's soldier and the monsters");
+            var point = Object.FindObjectOfType<CapturePoint>();
+            var monster = UnitManager.MonsterUnits[0];
+            var soldier = PlayerControllerClient.Me.Unit;
+            Assert.Contains(point, CapturePointManager.instance.CapturePoints);
+
+            void Stand(params BaseUnit[] onPoint)
+            {
+                foreach (var unit in UnitManager.AllUnits)
+                    unit.transform.position = onPoint.Contains(unit) ? point.transform.position : new Vector3(100f, 0f, -100f);
+            }
+
+            for (var frame = 0; frame < 60; frame++) // 15 seconds, more than the capture time
+            {
+                Stand(monster, soldier);
+                EngineLoop.Frame();
+            }
+            Assert.False(point.IsCaptured);
+            Assert.True(soldier.GetComponent<UnitScoreManager>().RoundScore > 0);
+
+            RunUntil(() =>
+            {
+                Stand(monster);
+                return point.IsCaptured;
+            }, "the captured point");
+            EngineLoop.Frame();
+
+            Assert.DoesNotContain(point, CapturePointManager.instance.CapturePoints);
+            Assert.True(monster.GetComponent<UnitScoreManager>().RoundScore > 0);
         }
     }
 }
