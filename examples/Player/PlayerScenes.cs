@@ -24,6 +24,7 @@ using Assets.Scripts.UI;
 using Assets.Scripts.UI.Lobby;
 using Assets.Scripts.UI.MetaTopBar;
 using Assets.Scripts.UI.Social;
+using Assets.Scripts.UI.ScoreIndication;
 using Cobra.Scripts.UI.Leaderboards;
 using Cobra.Scripts.UI.Store;
 using UnityEngine;
@@ -165,6 +166,7 @@ public static class PlayerScenes
         var prefabs = Inactive("Prefabs", null);
         var controller = Template(prefabs, "PlayerController", typeof(PlayerControllerServer), typeof(PlayerControllerClient),
             typeof(UnitSelectionControllerServer), typeof(UnitSelectionControllerClient));
+        controller.AddComponent<PlayerScoreAccumulator>(); // the player's score gains, sent to its client
         var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy));
         proxy.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
         SetField(proxy.GetComponent<PlayerProxy>(), "_controllerPrefab", controller.GetComponent<NetworkIdentity>());
@@ -224,6 +226,7 @@ public static class PlayerScenes
         canvas.AddComponent<CanvasGroup>();
         Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
+        Add<ScoreIndicationView>(Inactive("ScoreIndication", canvas.transform)).gameObject.SetActive(true);
         var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
         Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
         controls.gameObject.SetActive(true);

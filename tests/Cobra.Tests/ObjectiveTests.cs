@@ -1,17 +1,21 @@
 using System.Linq;
+using System.Reflection;
 using Assets.Scripts.Data;
 using Assets.Scripts.Game.Objectives;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
+using Assets.Scripts.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Score;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
+using Assets.Scripts.UI.ScoreIndication;
 using Assets.Scripts.Units;
 using StateMachine.Base;
 using Types;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Cobra.Tests
@@ -27,6 +31,22 @@ namespace Cobra.Tests
         {
             StartHost();
             RunUntil(() => State == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the monsters in the running round");
+        }
+
+        // What the armory's unit selection does when the player, on the army side, picks the soldier; the round runs.
+        private static BaseUnit StartRoundWithThePlayersSoldier()
+        {
+            RunUntil(() => PlayerControllerClient.Me != null && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier));
+            RunUntil(() => State == GameStateType.Running && PlayerControllerClient.Me.Unit != null && UnitManager.MonsterUnits.Count == 2, "the player's soldier and the monsters");
+            return PlayerControllerClient.Me.Unit;
+        }
+
+        // Puts these units on the capture point and all others far from it.
+        private static void Stand(CapturePoint point, params BaseUnit[] onPoint)
+        {
+            foreach (var unit in UnitManager.AllUnits)
+                unit.transform.position = onPoint.Contains(unit) ? point.transform.position : new Vector3(100f, 0f, -100f);
         }
 
         // Jobs H46 and H48: the segment's buildings fall (the player's command that kills them all), each adds its
@@ -63,23 +83,14 @@ namespace Cobra.Tests
         public void MonsterAloneInACapturePointCapturesItAndAContestingSoldierHoldsIt()
         {
             StartHost();
-            RunUntil(() => PlayerControllerClient.Me != null && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
-            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier));
-            RunUntil(() => State == GameStateType.Running && PlayerControllerClient.Me.Unit != null && UnitManager.MonsterUnits.Count == 2, "the player's soldier and the monsters");
+            var soldier = StartRoundWithThePlayersSoldier();
             var point = Object.FindObjectOfType<CapturePoint>();
             var monster = UnitManager.MonsterUnits[0];
-            var soldier = PlayerControllerClient.Me.Unit;
             Assert.Contains(point, CapturePointManager.instance.CapturePoints);
-
-            void Stand(params BaseUnit[] onPoint)
-            {
-                foreach (var unit in UnitManager.AllUnits)
-                    unit.transform.position = onPoint.Contains(unit) ? point.transform.position : new Vector3(100f, 0f, -100f);
-            }
 
             for (var frame = 0; frame < 60; frame++) // 15 seconds, more than the capture time
             {
-                Stand(monster, soldier);
+                Stand(point, monster, soldier);
                 EngineLoop.Frame();
             }
             Assert.False(point.IsCaptured);
@@ -87,7 +98,7 @@ namespace Cobra.Tests
 
             RunUntil(() =>
             {
-                Stand(monster);
+                Stand(point, monster);
                 return point.IsCaptured;
             }, "the captured point");
             EngineLoop.Frame();
@@ -95,5 +106,30 @@ namespace Cobra.Tests
             Assert.DoesNotContain(point, CapturePointManager.instance.CapturePoints);
             Assert.True(monster.GetComponent<UnitScoreManager>().RoundScore > 0);
         }
+
+        // Job H49 on the client: the score the player's soldier gains on the server (for contesting a capture point) is
+        // gathered by the player's score accumulator, sent to its client and shown as the combo score popup.
+        [Fact]
+        public void ScoreThePlayersUnitGainsReachesItsClientAsAScorePopup()
+        {
+            StartHost();
+            var soldier = StartRoundWithThePlayersSoldier();
+            float gained = 0;
+            PlayerScoreAccumulator.ScoreGained += (source, type, amount) => gained += amount;
+            var point = Object.FindObjectOfType<CapturePoint>();
+
+            for (var frame = 0; frame < 8; frame++)
+            {
+                Stand(point, UnitManager.MonsterUnits[0], soldier);
+                EngineLoop.Frame();
+            }
+
+            Assert.True(gained > 0);
+            var popup = Field(Field(Object.FindObjectOfType<ScoreIndicationView>(), "_scoreIndicationTypeComponent"), "_currentComboScoreText");
+            Assert.True(int.Parse(((Text)popup).text) > 0);
+        }
+
+        private static object Field(object target, string name) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 }
