@@ -227,6 +227,7 @@ public static class PlayerScenes
         Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
         Add<ScoreIndicationView>(Inactive("ScoreIndication", canvas.transform)).gameObject.SetActive(true);
+        Add<MountableUnitButton>(Inactive("MountableUnitButton", canvas.transform)).gameObject.SetActive(true);
         var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
         Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
         controls.gameObject.SetActive(true);
