@@ -1,0 +1,135 @@
+using System.Linq;
+using System.Reflection;
+using Assets.Scripts.Data;
+using Assets.Scripts.Game.Objectives;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking.Meta.Data;
+using Assets.Scripts.Networking.Meta.Objects;
+using Assets.Scripts.Player;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.Score;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.Types;
+using Assets.Scripts.UI.ScoreIndication;
+using Assets.Scripts.Units;
+using StateMachine.Base;
+using Types;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs H46-H49: the round's objectives as the map's data sets them (District_13: the monsters destroy the city, the
+    // army kills the monsters), the city's buildings spawned from the block's cells, capture points and the score they
+    // give, in a host round.
+    public class ObjectiveTests : LaunchTest
+    {
+        private static GameStateType State => CobraStateMachine.Instance.GameState;
+
+        private void StartRunningRound()
+        {
+            StartHost();
+            RunUntil(() => State == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the monsters in the running round");
+        }
+
+        // What the armory's unit selection does when the player, on the army side, picks the soldier; the round runs.
+        private static BaseUnit StartRoundWithThePlayersSoldier()
+        {
+            RunUntil(() => PlayerControllerClient.Me != null && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier));
+            RunUntil(() => State == GameStateType.Running && PlayerControllerClient.Me.Unit != null && UnitManager.MonsterUnits.Count == 2, "the player's soldier and the monsters");
+            return PlayerControllerClient.Me.Unit;
+        }
+
+        // Puts these units on the capture point and all others far from it.
+        private static void Stand(CapturePoint point, params BaseUnit[] onPoint)
+        {
+            foreach (var unit in UnitManager.AllUnits)
+                unit.transform.position = onPoint.Contains(unit) ? point.transform.position : new Vector3(100f, 0f, -100f);
+        }
+
+        // Jobs H46 and H48: the segment's buildings fall (the player's command that kills them all), each adds its
+        // destruction value to the city objective, both of its steps complete, the monsters win before the time is up
+        // and the meta server hears it: the army's players get the stars the monsters did not take.
+        [Fact]
+        public void DestroyingTheCityCompletesTheMonstersObjectiveAndEndsTheRoundWithTheirWin()
+        {
+            RoundOverPlayerResult gains = null;
+            RoundOverData? roundOver = null;
+            PlayerControllerClient.ReceivedRoundOverResults += (result, mutationPoints) => gains = result;
+            BaseRoundOverState.RoundOverClient += data => roundOver = data;
+            StartRunningRound();
+            var city = Assert.IsType<DestroyCityGameObjective>(GameObjectiveManager.MonsterObjective);
+            Assert.IsType<KillAllMonstersGameObjective>(GameObjectiveManager.ArmyObjective);
+            Assert.Equal(4, Object.FindObjectsOfType<Building>().Count(building => building.DestructionValueType == DestructionValueType.Normal));
+            Assert.NotNull(Object.FindObjectOfType<DefensePoint>());
+
+            PlayerControllerClient.Me.OwningProxy.CallCmdKillAllBuildings();
+            RunUntil(() => gains != null, "the round over gains");
+
+            Assert.Equal(UnitMetaType.Monster, GameObjectiveManager.LastSideWon);
+            Assert.Equal(2, city.CurrentStep);
+            Assert.True(RoundTimeManager.Instance.RemainingTimeSyncVar > 0);
+            Assert.True(roundOver.Value.DidMonstersWin);
+            Assert.False(roundOver.Value.DidMyTeamWin);
+            Assert.Equal(1, gains.StarPoints);
+        }
+
+        // Job H47 and its rule: a capture point (a cell of the block) fills only while monsters stand in it alone. With a
+        // soldier in it too it is contested: it does not fill and the soldier scores for holding it; once the monster is
+        // alone it is captured within its capture time, leaves the manager's open points and the monster scores.
+        [Fact]
+        public void MonsterAloneInACapturePointCapturesItAndAContestingSoldierHoldsIt()
+        {
+            StartHost();
+            var soldier = StartRoundWithThePlayersSoldier();
+            var point = Object.FindObjectOfType<CapturePoint>();
+            var monster = UnitManager.MonsterUnits[0];
+            Assert.Contains(point, CapturePointManager.instance.CapturePoints);
+
+            for (var frame = 0; frame < 60; frame++) // 15 seconds, more than the capture time
+            {
+                Stand(point, monster, soldier);
+                EngineLoop.Frame();
+            }
+            Assert.False(point.IsCaptured);
+            Assert.True(soldier.GetComponent<UnitScoreManager>().RoundScore > 0);
+
+            RunUntil(() =>
+            {
+                Stand(point, monster);
+                return point.IsCaptured;
+            }, "the captured point");
+            EngineLoop.Frame();
+
+            Assert.DoesNotContain(point, CapturePointManager.instance.CapturePoints);
+            Assert.True(monster.GetComponent<UnitScoreManager>().RoundScore > 0);
+        }
+
+        // Job H49 on the client: the score the player's soldier gains on the server (for contesting a capture point) is
+        // gathered by the player's score accumulator, sent to its client and shown as the combo score popup.
+        [Fact]
+        public void ScoreThePlayersUnitGainsReachesItsClientAsAScorePopup()
+        {
+            StartHost();
+            var soldier = StartRoundWithThePlayersSoldier();
+            float gained = 0;
+            PlayerScoreAccumulator.ScoreGained += (source, type, amount) => gained += amount;
+            var point = Object.FindObjectOfType<CapturePoint>();
+
+            for (var frame = 0; frame < 8; frame++)
+            {
+                Stand(point, UnitManager.MonsterUnits[0], soldier);
+                EngineLoop.Frame();
+            }
+
+            Assert.True(gained > 0);
+            var popup = Field(Field(Object.FindObjectOfType<ScoreIndicationView>(), "_scoreIndicationTypeComponent"), "_currentComboScoreText");
+            Assert.True(int.Parse(((Text)popup).text) > 0);
+        }
+
+        private static object Field(object target, string name) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    }
+}
