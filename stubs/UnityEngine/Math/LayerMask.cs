@@ -7,7 +7,7 @@ namespace UnityEngine
     [Serializable]
     public struct LayerMask
     {
-        int m_Mask;
+        [SerializeField] int m_Mask;
 
         public int value { get => m_Mask; set => m_Mask = value; }
 

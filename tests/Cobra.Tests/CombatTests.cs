@@ -1,0 +1,66 @@
+using System.Linq;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
+using Assets.Scripts.Networking.Meta.Data;
+using Assets.Scripts.Networking.V2.Player;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.Types;
+using Assets.Scripts.Units;
+using Assets.Scripts.Utils;
+using Assets.Scripts.Weapons;
+using StateMachine.Base;
+using UnityEngine;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs F35, F39 and F40 in a host round (frames of a quarter second): the player's soldier, the bots and the
+    // round's monsters.
+    public class CombatTests : LaunchTest
+    {
+        private PlayerControllerServer HumanPlayer => ServerPlayerManager.AllHumanPlayers.SingleOrDefault();
+
+        // The host's round running with the player's soldier (picked with its equipped items) and the monsters.
+        private void RunningRoundWithTheSoldier()
+        {
+            StartHost();
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.UnitSelection
+                           && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier,
+                PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier));
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && HumanPlayer.Unit != null
+                           && UnitManager.MonsterUnits.Count == 2, "the soldier and the monsters in the running round");
+            EngineLoop.RunFrames(2); // the abilities start
+        }
+
+        // Puts the unit at the place given and every other unit of the round far off.
+        private static void Isolate(BaseUnit unit, Vector3 at, params BaseUnit[] keep)
+        {
+            unit.transform.position = at;
+            foreach (var other in UnitManager.AllUnits.Where(other => other != unit && !keep.Contains(other)))
+                other.transform.position = new Vector3(100f, 0f, -100f);
+        }
+
+        // Job F35, on the server: a soldier bot's grenade button starts listening for a tap, and its tap on a monster
+        // throws the grenade there; the server spawns it, it flies to the tapped place and explodes, damaging the monster.
+        [Fact]
+        public void GrenadeTappedOnAMonsterIsThrownThereAndDamagesIt()
+        {
+            RunningRoundWithTheSoldier();
+            var soldier = ServerPlayerManager.AllBotPlayers.Select(bot => bot.Unit).First(unit => unit != null && unit.Type == UnitType.Soldier);
+            var monster = UnitManager.MonsterUnits[0];
+            Isolate(monster, new Vector3(0f, 0f, 6f), soldier);
+            soldier.transform.position = Vector3.zero;
+            var life = monster.Damageable.CurrentLife;
+
+            soldier.HandleInput(new PlayerInputCommandInput(0, short.MaxValue) { IsFire2 = true }, true);
+            soldier.HandleInput(new PlayerInputCommandInput(0, short.MaxValue) { DidTap = true, Target = monster.transform.position.ToVector2() }, true);
+            var grenade = Object.FindObjectOfType<GrenadeProjectile>();
+            Assert.True(grenade.isServer && grenade.netId.Value != 0, "the grenade is spawned on the server");
+            RunUntil(() => grenade == null, "the grenade's explosion");
+
+            Assert.True(monster.Damageable.CurrentLife < life);
+        }
+    }
+}
