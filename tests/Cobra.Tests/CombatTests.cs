@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Data;
@@ -6,6 +7,7 @@ using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
+using Assets.Scripts.UI;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
@@ -61,6 +63,29 @@ namespace Cobra.Tests
             RunUntil(() => grenade == null, "the grenade's explosion");
 
             Assert.True(monster.Damageable.CurrentLife < life);
+        }
+
+        // Job F39: the player's soldier, brought to zero health by a monster, dies; the server shows the player the
+        // respawn countdown and, when the respawn time has passed, takes the dead soldier away and spawns a new one with
+        // the same equipment.
+        [Fact]
+        public void PlayersSoldierKilledIsShownTheRespawnAndRespawns()
+        {
+            RunningRoundWithTheSoldier();
+            var soldier = HumanPlayer.Unit;
+            var respawnScreen = (GameObject)typeof(RespawnUI).GetField("_screen", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(Object.FindObjectOfType<RespawnUI>());
+
+            DamageManager.ApplyDamage(null, UnitManager.MonsterUnits[0], soldier.Damageable, soldier.Damageable.CurrentLife);
+            EngineLoop.RunFrames(1);
+
+            Assert.False(soldier.Damageable.IsAlive);
+            Assert.True(respawnScreen.activeSelf);
+            RunUntil(() => HumanPlayer.Unit != soldier && HumanPlayer.Unit != null && HumanPlayer.Unit.Abilities.AreAbilitiesSynced(), "the respawned unit");
+            Assert.Equal(UnitType.Soldier, HumanPlayer.Unit.Type);
+            Assert.True(HumanPlayer.Unit.Damageable.IsAlive);
+            Assert.NotNull(HumanPlayer.Unit.Abilities.GetAbility<ActivatedTapArtilleryProjectileWeapon>(true)); // its equipped grenade again
+            Assert.True(soldier == null);
         }
     }
 }
