@@ -4,6 +4,7 @@ using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.V2.Player;
+using Assets.Scripts.Serialization;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
@@ -13,6 +14,7 @@ using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using StateMachine.Base;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 namespace Cobra.Tests
@@ -86,6 +88,33 @@ namespace Cobra.Tests
             Assert.True(HumanPlayer.Unit.Damageable.IsAlive);
             Assert.NotNull(HumanPlayer.Unit.Abilities.GetAbility<ActivatedTapArtilleryProjectileWeapon>(true)); // its equipped grenade again
             Assert.True(soldier == null);
+        }
+
+        // Job F40: a power crate the server has spawned (as a spawn ability places it) can be picked up once its
+        // opening has played, and only by the army: a monster walking into it gets nothing; the soldier walking into it
+        // gets the crate's buff and the crate goes away.
+        [Fact]
+        public void SoldierWalkingIntoAPowerCrateGetsItsBuffAndTheCrateGoes()
+        {
+            RunningRoundWithTheSoldier();
+            var soldier = HumanPlayer.Unit;
+            var monster = UnitManager.MonsterUnits[0];
+            Isolate(soldier, Vector3.zero, monster);
+            monster.transform.position = new Vector3(-10f, 0f, 10f);
+            var crate = GameResourceSerializationManager.InstansiateSpawnable(SpawnableType.PowerCrate);
+            crate.transform.position = new Vector3(10f, 0f, 10f);
+            NetworkServer.Spawn(crate.gameObject);
+            EngineLoop.RunFrames(12); // the crate's opening (2.36 s)
+            monster.transform.position = crate.transform.position;
+            EngineLoop.RunFrames(1);
+            monster.transform.position = new Vector3(-10f, 0f, 10f);
+            Assert.Equal(1f, monster.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageDone));
+
+            soldier.transform.position = crate.transform.position;
+            EngineLoop.RunFrames(1);
+
+            Assert.Equal(1.5f, soldier.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageDone));
+            RunUntil(() => crate == null, "the picked crate's removal");
         }
     }
 }

@@ -10,7 +10,8 @@ namespace UnityEngine
     {
         static Collider() => PhysicsContacts.Register();
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
+        [SerializeField] bool m_IsTrigger; // the name a prefab's data gives it
+        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public Bounds bounds => WorldShape().Bounds;
 
         internal virtual PhysShape WorldShape() => PhysShape.Point(transform.position, 0f);
