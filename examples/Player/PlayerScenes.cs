@@ -215,6 +215,7 @@ public static class PlayerScenes
         SetField(director, "_botAmount", 4);
         SetField(director, "_botPlayerPrefab", botProxy.GetComponent<PlayerProxy>());
         managers.ForEach(manager => manager.gameObject.SetActive(true));
+        Networked(typeof(LootGoblinManager)).gameObject.SetActive(true);
 
         // The game's canvas (GameUIManager fades it through the root's CanvasGroup); the top bar's badge counter, which
         // the host's own meta login updates when the round starts without the lobby (-t Host).

@@ -214,6 +214,12 @@ namespace MetaServer
             lock (_sync) MatchmakeData(FindPlayer(player) ?? throw new ArgumentException("No player " + player), null);
         }
 
+        // When the player last met a loot goblin (the internal login's TimeSinceLastLG counts from it).
+        public void SetLastLootGoblin(string player, DateTime when)
+        {
+            lock (_sync) (FindPlayer(player) ?? throw new ArgumentException("No player " + player)).LastLootGoblin = when;
+        }
+
         #endregion
     }
 }

@@ -10,6 +10,7 @@ using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI;
 using Assets.Scripts.Units;
+using Assets.Scripts.Units.Monster;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using StateMachine.Base;
@@ -115,6 +116,29 @@ namespace Cobra.Tests
 
             Assert.Equal(1.5f, soldier.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageDone));
             RunUntil(() => crate == null, "the picked crate's removal");
+        }
+
+        // Job F40: a player who has not met a loot goblin for days gets one in the round, near the soldier; the player is
+        // told, and when the player's soldier kills it the server reports the kill to the meta server, which gives the
+        // player the loot goblin's chest.
+        [Fact]
+        public void LootGoblinSpawnsForAPlayerLongWithoutOneAndItsKillIsReported()
+        {
+            MetaServer.AddPlayer(SystemInfo.deviceUniqueIdentifier, "Hunter");
+            MetaServer.SetLastLootGoblin(SystemInfo.deviceUniqueIdentifier, System.DateTime.UtcNow.AddDays(-5));
+            RunningRoundWithTheSoldier();
+            RunUntil(() => UnitManager.MinionUnits.Any(unit => unit.Type == UnitType.LootGoblin), "the loot goblin");
+            var goblin = (LootGoblin)UnitManager.MinionUnits.First(unit => unit.Type == UnitType.LootGoblin);
+            var popup = (GameObject)typeof(GameUIManager).GetField("_lootGoblinSpawnedPopup", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(GameUIManager.instance);
+
+            Assert.Same(HumanPlayer.OwningProxy, goblin.OwnerPlayerProxy);
+            Assert.True(popup.activeSelf);
+            Assert.False((bool)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["HasLGChest"]);
+
+            DamageManager.ApplyDamage(null, HumanPlayer.Unit, goblin.Damageable, 2 * goblin.Damageable.CurrentLife);
+            RunUntil(() => (bool)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["HasLGChest"], "the loot goblin's chest");
+            Assert.Contains("v1/update_lg", MetaServer.ReceivedPaths);
         }
     }
 }
