@@ -48,15 +48,18 @@ namespace Cobra.Tests
         }
 
         // Job F35, on the server: a soldier bot's grenade button starts listening for a tap, and its tap on a monster
-        // throws the grenade there; the server spawns it, it flies to the tapped place and explodes, damaging the monster.
+        // throws the grenade there; the server spawns it, it flies to the tapped place and explodes, damaging the monster
+        // but not the player's soldier beside it (the grenade's damage layers are the monsters').
         [Fact]
         public void GrenadeTappedOnAMonsterIsThrownThereAndDamagesIt()
         {
             RunningRoundWithTheSoldier();
             var soldier = ServerPlayerManager.AllBotPlayers.Select(bot => bot.Unit).First(unit => unit != null && unit.Type == UnitType.Soldier);
             var monster = UnitManager.MonsterUnits[0];
-            Isolate(monster, new Vector3(0f, 0f, 6f), soldier);
+            var ally = HumanPlayer.Unit;
+            Isolate(monster, new Vector3(0f, 0f, 6f), soldier, ally);
             soldier.transform.position = Vector3.zero;
+            ally.transform.position = new Vector3(1f, 0f, 6f);
             var life = monster.Damageable.CurrentLife;
 
             soldier.HandleInput(new PlayerInputCommandInput(0, short.MaxValue) { IsFire2 = true }, true);
@@ -66,6 +69,7 @@ namespace Cobra.Tests
             RunUntil(() => grenade == null, "the grenade's explosion");
 
             Assert.True(monster.Damageable.CurrentLife < life);
+            Assert.Equal(ally.Damageable.StartingLife, ally.Damageable.CurrentLife);
         }
 
         // Job F39: the player's soldier, brought to zero health by a monster, dies; the server shows the player the
