@@ -10,6 +10,7 @@ using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI;
 using Assets.Scripts.Units;
+using Assets.Scripts.Units.Monster;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using StateMachine.Base;
@@ -47,15 +48,18 @@ namespace Cobra.Tests
         }
 
         // Job F35, on the server: a soldier bot's grenade button starts listening for a tap, and its tap on a monster
-        // throws the grenade there; the server spawns it, it flies to the tapped place and explodes, damaging the monster.
+        // throws the grenade there; the server spawns it, it flies to the tapped place and explodes, damaging the monster
+        // but not the player's soldier beside it (the grenade's damage layers are the monsters').
         [Fact]
         public void GrenadeTappedOnAMonsterIsThrownThereAndDamagesIt()
         {
             RunningRoundWithTheSoldier();
             var soldier = ServerPlayerManager.AllBotPlayers.Select(bot => bot.Unit).First(unit => unit != null && unit.Type == UnitType.Soldier);
             var monster = UnitManager.MonsterUnits[0];
-            Isolate(monster, new Vector3(0f, 0f, 6f), soldier);
+            var ally = HumanPlayer.Unit;
+            Isolate(monster, new Vector3(0f, 0f, 6f), soldier, ally);
             soldier.transform.position = Vector3.zero;
+            ally.transform.position = new Vector3(1f, 0f, 6f);
             var life = monster.Damageable.CurrentLife;
 
             soldier.HandleInput(new PlayerInputCommandInput(0, short.MaxValue) { IsFire2 = true }, true);
@@ -65,6 +69,7 @@ namespace Cobra.Tests
             RunUntil(() => grenade == null, "the grenade's explosion");
 
             Assert.True(monster.Damageable.CurrentLife < life);
+            Assert.Equal(ally.Damageable.StartingLife, ally.Damageable.CurrentLife);
         }
 
         // Job F39: the player's soldier, brought to zero health by a monster, dies; the server shows the player the
@@ -115,6 +120,29 @@ namespace Cobra.Tests
 
             Assert.Equal(1.5f, soldier.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageDone));
             RunUntil(() => crate == null, "the picked crate's removal");
+        }
+
+        // Job F40: a player who has not met a loot goblin for days gets one in the round, near the soldier; the player is
+        // told, and when the player's soldier kills it the server reports the kill to the meta server, which gives the
+        // player the loot goblin's chest.
+        [Fact]
+        public void LootGoblinSpawnsForAPlayerLongWithoutOneAndItsKillIsReported()
+        {
+            MetaServer.AddPlayer(SystemInfo.deviceUniqueIdentifier, "Hunter");
+            MetaServer.SetLastLootGoblin(SystemInfo.deviceUniqueIdentifier, System.DateTime.UtcNow.AddDays(-5));
+            RunningRoundWithTheSoldier();
+            RunUntil(() => UnitManager.MinionUnits.Any(unit => unit.Type == UnitType.LootGoblin), "the loot goblin");
+            var goblin = (LootGoblin)UnitManager.MinionUnits.First(unit => unit.Type == UnitType.LootGoblin);
+            var popup = (GameObject)typeof(GameUIManager).GetField("_lootGoblinSpawnedPopup", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(GameUIManager.instance);
+
+            Assert.Same(HumanPlayer.OwningProxy, goblin.OwnerPlayerProxy);
+            Assert.True(popup.activeSelf);
+            Assert.False((bool)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["HasLGChest"]);
+
+            DamageManager.ApplyDamage(null, HumanPlayer.Unit, goblin.Damageable, 2 * goblin.Damageable.CurrentLife);
+            RunUntil(() => (bool)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["HasLGChest"], "the loot goblin's chest");
+            Assert.Contains("v1/update_lg", MetaServer.ReceivedPaths);
         }
     }
 }
