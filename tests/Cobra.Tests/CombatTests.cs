@@ -1,0 +1,148 @@
+using System.Linq;
+using System.Reflection;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
+using Assets.Scripts.Networking.Meta.Data;
+using Assets.Scripts.Networking.V2.Player;
+using Assets.Scripts.Serialization;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.Types;
+using Assets.Scripts.UI;
+using Assets.Scripts.Units;
+using Assets.Scripts.Units.Monster;
+using Assets.Scripts.Utils;
+using Assets.Scripts.Weapons;
+using StateMachine.Base;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs F35, F39 and F40 in a host round (frames of a quarter second): the player's soldier, the bots and the
+    // round's monsters.
+    public class CombatTests : LaunchTest
+    {
+        private PlayerControllerServer HumanPlayer => ServerPlayerManager.AllHumanPlayers.SingleOrDefault();
+
+        // The host's round running with the player's soldier (picked with its equipped items) and the monsters.
+        private void RunningRoundWithTheSoldier()
+        {
+            StartHost();
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.UnitSelection
+                           && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier,
+                PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier));
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && HumanPlayer.Unit != null
+                           && UnitManager.MonsterUnits.Count == 2, "the soldier and the monsters in the running round");
+            EngineLoop.RunFrames(2); // the abilities start
+        }
+
+        // Puts the unit at the place given and every other unit of the round far off.
+        private static void Isolate(BaseUnit unit, Vector3 at, params BaseUnit[] keep)
+        {
+            unit.transform.position = at;
+            foreach (var other in UnitManager.AllUnits.Where(other => other != unit && !keep.Contains(other)))
+                other.transform.position = new Vector3(100f, 0f, -100f);
+        }
+
+        // Job F35, on the server: a soldier bot's grenade button starts listening for a tap, and its tap on a monster
+        // throws the grenade there; the server spawns it, it flies to the tapped place and explodes, damaging the monster
+        // but not the player's soldier beside it (the grenade's damage layers are the monsters').
+        [Fact]
+        public void GrenadeTappedOnAMonsterIsThrownThereAndDamagesIt()
+        {
+            RunningRoundWithTheSoldier();
+            var soldier = ServerPlayerManager.AllBotPlayers.Select(bot => bot.Unit).First(unit => unit != null && unit.Type == UnitType.Soldier);
+            var monster = UnitManager.MonsterUnits[0];
+            var ally = HumanPlayer.Unit;
+            Isolate(monster, new Vector3(0f, 0f, 6f), soldier, ally);
+            soldier.transform.position = Vector3.zero;
+            ally.transform.position = new Vector3(1f, 0f, 6f);
+            var life = monster.Damageable.CurrentLife;
+
+            soldier.HandleInput(new PlayerInputCommandInput(0, short.MaxValue) { IsFire2 = true }, true);
+            soldier.HandleInput(new PlayerInputCommandInput(0, short.MaxValue) { DidTap = true, Target = monster.transform.position.ToVector2() }, true);
+            var grenade = Object.FindObjectOfType<GrenadeProjectile>();
+            Assert.True(grenade.isServer && grenade.netId.Value != 0, "the grenade is spawned on the server");
+            RunUntil(() => grenade == null, "the grenade's explosion");
+
+            Assert.True(monster.Damageable.CurrentLife < life);
+            Assert.Equal(ally.Damageable.StartingLife, ally.Damageable.CurrentLife);
+        }
+
+        // Job F39: the player's soldier, brought to zero health by a monster, dies; the server shows the player the
+        // respawn countdown and, when the respawn time has passed, takes the dead soldier away and spawns a new one with
+        // the same equipment.
+        [Fact]
+        public void PlayersSoldierKilledIsShownTheRespawnAndRespawns()
+        {
+            RunningRoundWithTheSoldier();
+            var soldier = HumanPlayer.Unit;
+            var respawnScreen = (GameObject)typeof(RespawnUI).GetField("_screen", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(Object.FindObjectOfType<RespawnUI>());
+
+            DamageManager.ApplyDamage(null, UnitManager.MonsterUnits[0], soldier.Damageable, soldier.Damageable.CurrentLife);
+            EngineLoop.RunFrames(1);
+
+            Assert.False(soldier.Damageable.IsAlive);
+            Assert.True(respawnScreen.activeSelf);
+            RunUntil(() => HumanPlayer.Unit != soldier && HumanPlayer.Unit != null && HumanPlayer.Unit.Abilities.AreAbilitiesSynced(), "the respawned unit");
+            Assert.Equal(UnitType.Soldier, HumanPlayer.Unit.Type);
+            Assert.True(HumanPlayer.Unit.Damageable.IsAlive);
+            Assert.NotNull(HumanPlayer.Unit.Abilities.GetAbility<ActivatedTapArtilleryProjectileWeapon>(true)); // its equipped grenade again
+            Assert.True(soldier == null);
+        }
+
+        // Job F40: a power crate the server has spawned (as a spawn ability places it) can be picked up once its
+        // opening has played, and only by the army: a monster walking into it gets nothing; the soldier walking into it
+        // gets the crate's buff and the crate goes away.
+        [Fact]
+        public void SoldierWalkingIntoAPowerCrateGetsItsBuffAndTheCrateGoes()
+        {
+            RunningRoundWithTheSoldier();
+            var soldier = HumanPlayer.Unit;
+            var monster = UnitManager.MonsterUnits[0];
+            Isolate(soldier, Vector3.zero, monster);
+            monster.transform.position = new Vector3(-10f, 0f, 10f);
+            var crate = GameResourceSerializationManager.InstansiateSpawnable(SpawnableType.PowerCrate);
+            crate.transform.position = new Vector3(10f, 0f, 10f);
+            NetworkServer.Spawn(crate.gameObject);
+            EngineLoop.RunFrames(12); // the crate's opening (2.36 s)
+            monster.transform.position = crate.transform.position;
+            EngineLoop.RunFrames(1);
+            monster.transform.position = new Vector3(-10f, 0f, 10f);
+            Assert.Equal(1f, monster.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageDone));
+
+            soldier.transform.position = crate.transform.position;
+            EngineLoop.RunFrames(1);
+
+            Assert.Equal(1.5f, soldier.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageDone));
+            RunUntil(() => crate == null, "the picked crate's removal");
+        }
+
+        // Job F40: a player who has not met a loot goblin for days gets one in the round, near the soldier; the player is
+        // told, and when the player's soldier kills it the server reports the kill to the meta server, which gives the
+        // player the loot goblin's chest.
+        [Fact]
+        public void LootGoblinSpawnsForAPlayerLongWithoutOneAndItsKillIsReported()
+        {
+            MetaServer.AddPlayer(SystemInfo.deviceUniqueIdentifier, "Hunter");
+            MetaServer.SetLastLootGoblin(SystemInfo.deviceUniqueIdentifier, System.DateTime.UtcNow.AddDays(-5));
+            RunningRoundWithTheSoldier();
+            RunUntil(() => UnitManager.MinionUnits.Any(unit => unit.Type == UnitType.LootGoblin), "the loot goblin");
+            var goblin = (LootGoblin)UnitManager.MinionUnits.First(unit => unit.Type == UnitType.LootGoblin);
+            var popup = (GameObject)typeof(GameUIManager).GetField("_lootGoblinSpawnedPopup", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(GameUIManager.instance);
+
+            Assert.Same(HumanPlayer.OwningProxy, goblin.OwnerPlayerProxy);
+            Assert.True(popup.activeSelf);
+            Assert.False((bool)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["HasLGChest"]);
+
+            DamageManager.ApplyDamage(null, HumanPlayer.Unit, goblin.Damageable, 2 * goblin.Damageable.CurrentLife);
+            RunUntil(() => (bool)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["HasLGChest"], "the loot goblin's chest");
+            Assert.Contains("v1/update_lg", MetaServer.ReceivedPaths);
+        }
+    }
+}
