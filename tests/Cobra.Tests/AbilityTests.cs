@@ -180,5 +180,29 @@ namespace Cobra.Tests
             Assert.Single(UnitManager.Spawnables.OfType<AutoTurret>());
             Assert.Equal("1", ControlManager.instance.AbilityButtons[1].AbilityNumberCurrent.text);
         }
+    
+        // SpawnAbility → Mine (a trap; the Humvee's item, equipped on the soldier here): the mine laid behind the soldier
+        // lies still until a monster steps on it (its trigger), then blows up under the monster and is gone.
+        [Fact]
+        public void MineBlowsUpUnderTheMonsterThatStepsOnIt()
+        {
+            PlayTheSoldierWith("M16", "Mine", "StimPack");
+            _monster.transform.position = new Vector3(0f, 0f, 8f);
+            var life = _monster.Damageable.CurrentLife;
+
+            _soldier.HandleInput(Fire(1), true);
+            var mine = UnitManager.Spawnables.OfType<Mine>().Single();
+            Assert.Equal(new Vector3(0f, 0f, -4f), mine.transform.position);
+            EngineLoop.RunFrames(2);
+            Assert.True(mine);
+            Assert.Equal(life, _monster.Damageable.CurrentLife);
+
+            _monster.transform.position = new Vector3(0f, 0f, -4f);
+            EngineLoop.RunFrames(2);
+
+            Assert.True(_monster.Damageable.CurrentLife < life);
+            Assert.False(mine);
+            Assert.Empty(UnitManager.Spawnables.OfType<Mine>());
+        }
     }
 }
