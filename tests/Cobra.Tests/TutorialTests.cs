@@ -57,10 +57,11 @@ namespace Cobra.Tests
             Assert.False(PlayButton.interactable);
         }
 
-        // I53, the chest: a player back from the first tutorial round is pointed at the tutorial chest; pressing it opens
-        // the begin unlock popup, whose confirm (where the next step points) starts the unlock on the meta server.
+        // I53: a player back from the first tutorial round is pointed at the tutorial chest: its unlock begins, then the
+        // chest (tapped again) is opened with gems and its cards shown; the phase is saved and the next one points at
+        // the armory, the ability and its upgrade, which is saved on the meta server with the upgrade phase.
         [Fact]
-        public void TheFirstLobbyPhasePointsAtTheTutorialChestAndStartsItsUnlock()
+        public void TheFirstLobbyPhaseUnlocksTheTutorialChestWithGemsThenUpgradesAnAbility()
         {
             MetaServer.StartingArmyChests = new[] { "Tutorial" };
             LaunchIntoTheLobby(LobbyTutorialPhase.New, (int)GameTutorialPhase.PlaySoldier);
@@ -70,18 +71,15 @@ namespace Cobra.Tests
             Field<Button>(chest, "_chestButton").onClick.Invoke();
             RunUntil(InStep<LobbyPhaseBeginUnlockTutorialChestPopupStep>, "the begin unlock step");
             PressConfirm();
-            RunUntil(() => chest.IsBeingUnlocked, "the chest unlocking");
-
-            Assert.NotNull(MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["Chests"][0]["OpenEndTime"]);
-        }
-
-        // I53, the armory: with the chest phase saved, the steps point at the armory, the ability and its upgrade; the
-        // upgrade is saved on the meta server with the upgrade phase.
-        [Fact]
-        public void TheFirstLobbyPhaseUpgradesAnAbilityInTheArmoryAndSavesThePhase()
-        {
-            LaunchIntoTheLobby(LobbyTutorialPhase.UnlockTutorialChest, (int)GameTutorialPhase.PlaySoldier);
-            RunUntil(InStep<LobbyPhaseMetaArmoryPointerStep>, "the armory pointer step");
+            RunUntil(() => chest.IsBeingUnlocked && InStep<LobbyPhaseTutorialChestPointerStep>(), "the chest unlocking");
+            Field<Button>(chest, "_chestButton").onClick.Invoke();
+            RunUntil(InStep<LobbyPhaseUnlockTutorialChestWithGemsPopupStep>, "the unlock with gems step");
+            PressConfirm();
+            RunUntil(InStep<LobbyPhaseTutorialChestUnlockingStep>, "the chest opening step");
+            var opening = MonoSingleton<ChestUnlockUi>.instance;
+            RunUntil(() => { opening.OnClick(); return InStep<LobbyPhaseMetaArmoryPointerStep>(); }, "the armory pointer step");
+            Assert.Equal("1", Saved("TutorialLobbyPhase"));
+            Assert.Empty(MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["Chests"]);
 
             MonoSingleton<MetaTopBarUIManager>.instance.transform.Find(MetaScreenType.Armory + "Button").GetComponent<Button>().onClick.Invoke();
             RunUntil(InStep<LobbyPhaseSelectUpgradeableAbilityPointerStep>, "the select ability step");
