@@ -15,6 +15,7 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.StateMachine.States;
+using Assets.Scripts.StateMachine.Tutorial_States;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Tutorial;
@@ -190,6 +191,8 @@ public static class PlayerScenes
         var cameras = Inactive("CameraManager", null);
         Inactive("CameraRig", cameras.transform).AddComponent<Animator>().gameObject.SetActive(true);
         Add<CameraManager>(cameras, ("_unitDatas", new List<CameraData> { new CameraData { UnitType = UnitType.Soldier } })).gameObject.SetActive(true);
+        cameras.GetComponentInChildren<Animator>(true).runtimeAnimatorController = CameraCinematics();
+        Add<ObjectivePointsManager>(Inactive("ObjectivePointsManager", null)).gameObject.SetActive(true);
         var stateMachine = Networked<CobraStateMachine>("GameFlow", null);
         var gameStates = Inactive("GameStates", stateMachine.transform);
         var holder = Add<StatesHolder>(gameStates, ("_states", new BaseNetworkedGameState[]
@@ -203,6 +206,7 @@ public static class PlayerScenes
         foreach (var state in holder.States)
             state.gameObject.SetActive(true);
         gameStates.SetActive(true);
+        BuildTutorialStates(stateMachine);
         stateMachine.gameObject.SetActive(true);
 
         Add<AstarPath>(Inactive("A*", null)).gameObject.SetActive(true);
@@ -222,11 +226,56 @@ public static class PlayerScenes
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<CanvasGroup>();
         Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
+        Add<UI.GoIndicatorUI>(Inactive("GoIndicator", canvas.transform)).gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
         var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
         Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
         controls.gameObject.SetActive(true);
         canvas.SetActive(true);
+    }
+
+    // The tutorial round's states, which the state machine runs when the client is in the tutorial.
+    private static void BuildTutorialStates(CobraStateMachine stateMachine)
+    {
+        var tutorialStates = Inactive("TutorialStates", stateMachine.transform);
+        var states = new[] { typeof(TutorialIdleGameServerState), typeof(TutorialRoundInitializationState), typeof(TutorialUnitSelectionState),
+            typeof(TutorialRunningState), typeof(TutorialRestartRoundState) }.Select(type =>
+        {
+            var go = Inactive(type.Name, tutorialStates.transform);
+            go.AddComponent<NetworkIdentity>();
+            return (BaseNetworkedGameState)go.AddComponent(type);
+        }).ToArray();
+        SetField(stateMachine, "_tutorialStatesHolder", Add<StatesHolder>(tutorialStates, ("_states", states)));
+        Array.ForEach(states, state => state.gameObject.SetActive(true));
+        tutorialStates.SetActive(true);
+    }
+
+    // The camera rig's cinematics: each trigger plays its shot for a second, which tells the camera manager on its
+    // exit (CameraOnExitStateMachineBehaviour) that the cinematic is over; ForceEmpty cuts back to the empty state.
+    private static RuntimeAnimatorController CameraCinematics()
+    {
+        var controller = ScriptableObject.CreateInstance<RuntimeAnimatorController>();
+        var layer = new RuntimeAnimatorController.Layer { defaultState = "Empty" };
+        layer.states.Add(new RuntimeAnimatorController.State { name = "Empty" });
+        layer.anyStateTransitions.Add(new RuntimeAnimatorController.Transition
+        {
+            destination = "Empty", canTransitionToSelf = false,
+            conditions = { new RuntimeAnimatorController.Condition { parameter = "ForceEmpty" } },
+        });
+        foreach (var shot in new[] { "RoundStartArmy", "RoundStartMonster", "ArmyWon", "MonstersWon" })
+        {
+            var state = new RuntimeAnimatorController.State { name = shot, length = 1f };
+            state.behaviours.Add(ScriptableObject.CreateInstance<Assets.Scripts.AnimatorScripts.CameraOnExitStateMachineBehaviour>());
+            state.transitions.Add(new RuntimeAnimatorController.Transition { destination = "Empty", hasExitTime = true });
+            layer.states.Add(state);
+            layer.states[0].transitions.Add(new RuntimeAnimatorController.Transition
+            {
+                destination = shot, conditions = { new RuntimeAnimatorController.Condition { parameter = shot } },
+            });
+        }
+
+        controller.layers.Add(layer);
+        return controller;
     }
 
     // A prefab: an object under the (inactive) prefab holder with a NetworkIdentity and the given components.

@@ -13,6 +13,10 @@ using Assets.Scripts.UI.MetaTopBar;
 using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Networking.Meta.Types;
 using Tutorial.Phases.Lobby_Phase_2;
+using Assets.Scripts.Tutorial.Phases.Game_Phase_1;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.Networking.V2.Player;
+using Assets.Scripts.Units;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -133,6 +137,57 @@ namespace Cobra.Tests
 
             Assert.Equal(Completed.ToString(), Saved("TutorialLobbyPhase"));
             Assert.False(PlayerStart.IsLoaded(MetaScenes.Tutorial));
+        }
+
+        // I51, the first game phase: a new player's login goes to the tutorial round, whose host runs the tutorial
+        // states: the narrator's popups (tapped through), the soldier and the training monster spawned, the joystick
+        // step (the soldier walks left past the waypoint), the main ability step (its shots take the monster to half
+        // its life), the secondary ability step (until the monster dies: the debug panel's kill stands in for the
+        // grenade, whose projectile the data lacks) and the closing popup, which saves the phase.
+        [Fact]
+        public void TheFirstGamePhaseTrainsTheSoldierOnTheMonsterAndSavesThePhase()
+        {
+            StaticConfigurationManager.SharedConfiguration.DebugMode = true;
+            try
+            {
+                Launch(tutorialEnabled: true);
+                RunUntil(InStep<GamePhaseWelcomeToGamePopupStep>, "the welcome popup");
+                RunUntil(() => Tap() && InStep<GamePhaseSpawnSoldierAndMonster>(), "the soldier and the monster");
+                RunUntil(InStep<GamePhaseIntroduceJoystickAndMoveToWaypointStep>, "the joystick step");
+
+                var soldier = PlayerControllerClient.Me.Unit;
+                var monster = UnitManager.MonsterUnits.Single();
+                Assert.Equal(UnitType.DummyMonster, monster.Type);
+                RunUntil(() => Input(soldier, new PlayerInputCommandInput(270, short.MaxValue)) && InStep<GamePhaseIntroduceMainAbilityAndDamageMonsterStep>(), "the waypoint");
+                soldier.transform.rotation = Quaternion.identity;
+                monster.transform.position = soldier.transform.position + new Vector3(0f, 0f, 5f);
+                RunUntil(() => Input(soldier, new PlayerInputCommandInput(short.MaxValue, short.MaxValue) { IsFire1 = true }) && InStep<GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep>(), "half the monster's life");
+                Assert.True(monster.Damageable.LifeRatio <= 0.5f && monster.Damageable.IsAlive);
+
+                PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
+                RunUntil(InStep<GamePhaseCompletedFirstPhasePopupStep>, "the completed phase popup");
+                RunUntil(() => Tap() && Saved("TutorialGamePhase") == "1", "the saved phase");
+            }
+            finally
+            {
+                StaticConfigurationManager.SharedConfiguration.DebugMode = false;
+            }
+        }
+
+        // A tap on the screen (what the narrator's popups wait for).
+        private static bool Tap()
+        {
+            UnityEngine.Input.SetMouseButton(0, true);
+            EngineLoop.Frame();
+            UnityEngine.Input.SetMouseButton(0, false);
+            return true;
+        }
+
+        // The player's input for this frame, as the host's unit takes it.
+        private static bool Input(BaseUnit unit, PlayerInputCommandInput input)
+        {
+            unit.HandleInput(input, true);
+            return true;
         }
 
         // Saving a phase while the meta server is down shows the tutorial error popup, whose OK goes back to the

@@ -68,6 +68,16 @@ namespace UnityEngine
             m_done = true;
             try { m_completed?.Invoke(this); } catch (Exception e) { Debug.LogException(e); }
         }
+
+        // A scene load or unload: the coroutines waiting on it go on as it completes, before the loaded scene's
+        // objects Start (as in Unity, where code after `yield return LoadSceneAsync(...)` runs before their Start).
+        internal System.Collections.Generic.List<Coroutine> m_waiters;
+        internal void ResumeWaiters()
+        {
+            var waiters = m_waiters;
+            m_waiters = null;
+            if (waiters != null) foreach (var w in waiters) w.ResumeAfter(this);
+        }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -114,6 +124,12 @@ namespace UnityEngine
                 m_child.Step();
             }
             if (m_wait is Coroutine c && !c.m_done) (c.m_waiters ??= new System.Collections.Generic.List<Coroutine>()).Add(this);
+            if (m_wait is AsyncOperation op && !op.isDone) (op.m_waiters ??= new System.Collections.Generic.List<Coroutine>()).Add(this);
+        }
+
+        internal void ResumeAfter(AsyncOperation op)
+        {
+            if (!m_done && m_wait == op) Step();
         }
 
         // A coroutine that waited on this one continues in the same frame this one ends.

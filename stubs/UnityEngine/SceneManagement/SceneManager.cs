@@ -148,6 +148,7 @@ namespace UnityEngine.SceneManagement
                 s_pending.RemoveAt(0);
                 if (p.unload != null) UnloadNow(p.unload); else LoadNow(p.buildIndex, p.mode);
                 p.op?.Complete();
+                p.op?.ResumeWaiters();
             }
         }
 

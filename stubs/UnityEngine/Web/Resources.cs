@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -184,13 +185,15 @@ namespace UnityEngine
 
         // A prefab: {"Layer": 8, "Components": [{"$type": "Soldier", "_field": value, ...}, ...], "Children": [{"Name": "Gun", "Components": ...}]},
         // its components added in order (with the ones they require) and their serialized fields set, built outside
-        // every scene: it wakes only in the copies Instantiate makes.
+        // every scene: it wakes only in the copies Instantiate makes. A field set to {"Child": "Gun/Barrel"} refers to
+        // that child of the prefab (the GameObject or its component of the field's type), as copies refer to their own.
         static GameObject Prefab(JObject jo, string name, Transform parent)
         {
             var go = new GameObject((string)jo["Name"] ?? name, new Transform(), false) { m_activeSelf = parent != null && ((bool?)jo["Active"] ?? true) };
             if (parent != null) go.transform.SetParent(parent, false);
             go.layer = (int?)jo["Layer"] ?? 0;
             var listed = new List<Component>();
+            var links = new List<(Component component, string field, string child)>();
             foreach (var part in ((JArray)jo["Components"]).OfType<JObject>())
             {
                 var type = FindType((string)part["$type"]);
@@ -199,6 +202,11 @@ namespace UnityEngine
                 listed.Add(component);
                 var data = (JObject)part.DeepClone();
                 data.Remove("$type");
+                foreach (var link in data.Properties().Where(p => p.Value is JObject o && o.Count == 1 && o["Child"] != null).ToList())
+                {
+                    links.Add((component, link.Name, (string)link.Value["Child"]));
+                    link.Remove();
+                }
                 using (var reader = data.CreateReader())
                     JsonSerializer.Create(UnityJson.ForResources).Populate(reader, component);
             }
@@ -208,6 +216,15 @@ namespace UnityEngine
             go.m_components.AddRange(order);
             foreach (var child in (jo["Children"] as JArray ?? new JArray()).OfType<JObject>())
                 Prefab(child, (string)child["Name"] ?? "Child", go.transform);
+            foreach (var (component, field, child) in links)
+            {
+                FieldInfo info = null;
+                for (var t = component.GetType(); info == null && t != null; t = t.BaseType)
+                    info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                var target = go.transform.Find(child);
+                if (info == null || target == null) { Debug.LogError($"Resources: prefab {name} has no field {field} or child {child}"); continue; }
+                info.SetValue(component, info.FieldType == typeof(GameObject) ? target.gameObject : (object)target.GetComponent(info.FieldType));
+            }
             return go;
         }
 
