@@ -4,6 +4,10 @@ using Assets.Scripts.Analytics.Events;
 using Assets.Scripts.Analytics.Events.Meta;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Units;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.Types;
 using UnityEngine;
 using MideRel.Analytics.Configuration;
 using Xunit;
@@ -82,6 +86,31 @@ namespace Cobra.Tests
             var death = Newtonsoft.Json.Linq.JArray.Parse((string)heatmap["Deaths"]).Single();
             Assert.Equal("Soldier", (string)death["UnitType"]);
             Assert.Equal(new[] { 3f, 4f }, death["Position"].Select(v => (float)v));
+        }
+
+        // J56 in a round: the host's idle state starts the game server's analytics; the round's start and, when the army
+        // has killed every monster (the debug panel's kill), its end with the winner go to the analytics service,
+        // followed by the round's heatmap.
+        [Fact]
+        public void TheHostsRoundSendsItsStartAndItsEndToAnalytics()
+        {
+            StaticConfigurationManager.SharedConfiguration.DebugMode = true;
+            try
+            {
+                StartHost();
+                RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running, "the running round");
+                PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
+                RunUntil(() => Analytics.EventNamesAt("track").Contains("Heatmap_Round"), "the round's heatmap");
+
+                var events = Analytics.EventsAt("track").Where(e => ((string)e["event"]).StartsWith("Server_Round")).ToList();
+                Assert.Equal(new[] { "Server_Round_Start", "Server_Round_End" }, events.Select(e => (string)e["event"]));
+                Assert.Equal(1, (int)events[0]["properties"]["ArmyPlayersInRound"] + (int)events[0]["properties"]["MonsterPlayersInRound"]);
+                Assert.Equal("Army", (string)events[1]["properties"]["WinningTeam"]);
+            }
+            finally
+            {
+                StaticConfigurationManager.SharedConfiguration.DebugMode = false;
+            }
         }
 
         // The preloader's steps as the analytics service got them, in the order the client numbered them.

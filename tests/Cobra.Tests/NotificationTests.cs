@@ -20,23 +20,27 @@ namespace Cobra.Tests
         private static object Reminder(int secondsFromNow, string text, int number) =>
             new { SecondsFromNow = secondsFromNow, Title = "Come back!", Text = text, EventType = DailyReminder, Number = number };
 
-        // K60: the server's reminders from the login are scheduled on pause; a click on one is sent to analytics.
+        // K60: on pause the server's reminders from the login are scheduled with the game's own daily reminders (come
+        // back in 1, 2, 3 and 7 days); a click on one is sent to analytics.
         [Fact]
-        public void PausingSchedulesTheLoginsRemindersAndAClickIsSentToAnalytics()
+        public void PausingSchedulesTheLoginsAndTheDailyRemindersAndAClickIsSentToAnalytics()
         {
-            MetaServer.FutureNotifications.Add(Reminder(86400, "The city needs your help!", 1));
+            MetaServer.FutureNotifications.Add(Reminder(43200, "The city needs you tonight!", 5));
             Launch();
             RunUntil(PlayerStart.IsLobbyUp, "the lobby");
 
             EngineLoop.Pause(true);
-            var reminder = Scheduled.Single(n => n.id == DailyReminder + 1);
-            Assert.Equal("The city needs your help!", reminder.text);
+            var reminder = Scheduled.Single(n => n.id == DailyReminder + 5);
+            Assert.Equal("The city needs you tonight!", reminder.text);
             Assert.Equal("Cobra", reminder.userData["notification_group_summary"]);
+            var daily = Manager.Instance.ScheduledNotifications.Where(n => n.Value.id > DailyReminder && n.Value.id < DailyReminder + 5).OrderBy(n => n.Value.id).ToArray();
+            Assert.Equal(new[] { 1, 2, 3, 7 }, daily.Select(n => (int)Math.Round((n.Key - DateTime.Now).TotalDays)));
+            Assert.Equal("The city needs your help!", daily[0].Value.text);
 
-            Assert.True(Manager.Instance.TestClickNotification(DailyReminder + 1));
+            Assert.True(Manager.Instance.TestClickNotification(DailyReminder + 5));
             RunUntil(() => Analytics.EventNamesAt("track").Contains("Notification_Click"), "the click event");
             var click = Analytics.EventsAt("track").Single(e => (string)e["event"] == "Notification_Click")["properties"];
-            Assert.Equal(DailyReminder + 1, (int)click["NotificationId"]);
+            Assert.Equal(DailyReminder + 5, (int)click["NotificationId"]);
         }
 
         // A reminder in the past is dropped; a chest reminder within 5 minutes of another merges into it; each pause
@@ -44,8 +48,8 @@ namespace Cobra.Tests
         [Fact]
         public void PastRemindersAreDroppedAndCloseOnesMerge()
         {
-            MetaServer.FutureNotifications.Add(Reminder(-60, "Too late", 1));
-            MetaServer.FutureNotifications.Add(Reminder(3660, "Monsters are attacking the city!", 2));
+            MetaServer.FutureNotifications.Add(Reminder(-60, "Too late", 5));
+            MetaServer.FutureNotifications.Add(Reminder(3660, "Monsters are attacking the city!", 6));
             Launch();
             RunUntil(PlayerStart.IsLobbyUp, "the lobby");
             NotificationManager.RegisterNotificationEvent(new FreeChestNotificationEvent(0, 3600));
@@ -55,9 +59,9 @@ namespace Cobra.Tests
             EngineLoop.Pause(true);
 
             Assert.DoesNotContain(Scheduled, n => n.text == "Too late");
-            Assert.Equal("Monsters are attacking the city!\nYou received a free chest!", Scheduled.Single(n => n.id == DailyReminder + 2).text);
+            Assert.Equal("Monsters are attacking the city!\nYou received a free chest!", Scheduled.Single(n => n.id == DailyReminder + 6).text);
             Assert.Equal("You received a free chest!", Scheduled.Single(n => n.id == 3).text);
-            Assert.Equal(2, Scheduled.Length);
+            Assert.Equal(2 + 4, Scheduled.Length); // with the four daily reminders
         }
     
         // K61: the top bar's badges as the lobby updates them: the waiting free chest lights the chest badge (an icon),

@@ -34,6 +34,7 @@ public static class NotificationManager
     static NotificationManager()
     {
         NotificationEvents = new List<BaseNotificationEvent>();
+        RegisterNotificationEvent(new DailyReminderNotificationEvent());
 
         _localNotificationFallback = new Dictionary<NotificationTextKey, NotificationText>
         {
