@@ -15,7 +15,6 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.StateMachine.States;
-using Assets.Scripts.StateMachine.Tutorial_States;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Tutorial;
@@ -32,6 +31,7 @@ using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using TutorialStates = Assets.Scripts.StateMachine.Tutorial_States;
 
 public static class PlayerScenes
 {
@@ -158,88 +158,16 @@ public static class PlayerScenes
         Add<TutorialCompletionPopup>(Inactive("TutorialCompletionPopup", null)).gameObject.SetActive(true);
     }
 
-    // Scene 2: the round. The network manager (no automatic player: the handshake adds it) with its player prefab,
-    // the round's state machine with the game's states, and the round's managers. Prefabs are templates kept under
-    // an inactive holder (not in play; Instantiate makes live copies of them).
-    private static void BuildGame(Scene scene)
+    // What the round's scene holds for the tutorial round: the state machine's tutorial states (run when the client is
+    // in the tutorial), the camera rig's cinematics, the waypoints' manager and the go indicator its steps play.
+    private static void BuildTutorialRound(CobraStateMachine stateMachine, GameObject cameras, GameObject canvas)
     {
-        var prefabs = Inactive("Prefabs", null);
-        var controller = Template(prefabs, "PlayerController", typeof(PlayerControllerServer), typeof(PlayerControllerClient),
-            typeof(UnitSelectionControllerServer), typeof(UnitSelectionControllerClient));
-        var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy));
-        proxy.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
-        SetField(proxy.GetComponent<PlayerProxy>(), "_controllerPrefab", controller.GetComponent<NetworkIdentity>());
-
-        // A bot: a player proxy whose controller carries the bot's brain and its own unit selection.
-        var botController = Template(prefabs, "BotPlayerController", typeof(PlayerControllerServer), typeof(PlayerControllerClient),
-            typeof(BotSelectionController), typeof(UnitSelectionControllerClient), typeof(BotController));
-        var botProxy = Template(prefabs, "BotPlayerProxy", typeof(PlayerProxy));
-        SetField(botProxy.GetComponent<PlayerProxy>(), "_controllerPrefab", botController.GetComponent<NetworkIdentity>());
-
-        var network = Inactive("NetworkManager", null);
-        var manager = Add<WelrenexNetworkManager>(network);
-        manager.autoCreatePlayer = false;
-        manager.playerPrefab = proxy;
-        manager.spawnPrefabs.AddRange(new[] { controller, botController, botProxy });
-        network.SetActive(true);
-
-        Add<GlobalConfigManager>(Inactive("GlobalConfigManager", null)).gameObject.SetActive(true);
-        Add<WallsController>(Inactive("Walls", null)).gameObject.SetActive(true);
-        Add<SegmentUnitSpawnManager>(Inactive("UnitSpawnManager", null)).gameObject.SetActive(true);
-        Add<DynamicVariableManager>(Inactive("DynamicVariableManager", null)).gameObject.SetActive(true);
-        Add<CapturePointManager>(Inactive("CapturePointManager", null)).gameObject.SetActive(true);
-        var cameras = Inactive("CameraManager", null);
-        Inactive("CameraRig", cameras.transform).AddComponent<Animator>().gameObject.SetActive(true);
-        Add<CameraManager>(cameras, ("_unitDatas", new List<CameraData> { new CameraData { UnitType = UnitType.Soldier } })).gameObject.SetActive(true);
         cameras.GetComponentInChildren<Animator>(true).runtimeAnimatorController = CameraCinematics();
         Add<ObjectivePointsManager>(Inactive("ObjectivePointsManager", null)).gameObject.SetActive(true);
-        var stateMachine = Networked<CobraStateMachine>("GameFlow", null);
-        var gameStates = Inactive("GameStates", stateMachine.transform);
-        var holder = Add<StatesHolder>(gameStates, ("_states", new BaseNetworkedGameState[]
-        {
-            Networked<GameIdleGameServerState>("Idle", gameStates.transform), Networked<GameRoundInitializationState>("RoundInitialization", gameStates.transform),
-            Networked<GameUnitSelectionState>("UnitSelection", gameStates.transform), Networked<GameRunningState>("Running", gameStates.transform),
-            Networked<GameRoundOverState>("RoundOver", gameStates.transform), Networked<IntermissionState>("Intermission", gameStates.transform),
-            Networked<GameRestartRoundState>("RestartRound", gameStates.transform),
-        }));
-        SetField(stateMachine, "_gameStatesHolder", holder);
-        foreach (var state in holder.States)
-            state.gameObject.SetActive(true);
-        gameStates.SetActive(true);
-        BuildTutorialStates(stateMachine);
-        stateMachine.gameObject.SetActive(true);
-
-        Add<AstarPath>(Inactive("A*", null)).gameObject.SetActive(true);
-        Add<InfluenceMapManager>(Inactive("InfluenceMapManager", null)).gameObject.SetActive(true);
-        var managers = new[] { typeof(GameDirector), typeof(MonsterSpawnManager), typeof(NetworkedSegmentManager), typeof(NetworkedBuildingManager),
-            typeof(RoundTimeManager), typeof(ScoreManager), typeof(SessionFriendsManager), typeof(NetworkedPlayerStateManager) }.Select(type => Networked(type)).ToList();
-
-        // The round is filled with bots up to four players, who come from the bot prefab.
-        var director = (GameDirector)managers[0];
-        SetField(director, "_botAmount", 4);
-        SetField(director, "_botPlayerPrefab", botProxy.GetComponent<PlayerProxy>());
-        managers.ForEach(manager => manager.gameObject.SetActive(true));
-
-        // The game's canvas (GameUIManager fades it through the root's CanvasGroup); the top bar's badge counter, which
-        // the host's own meta login updates when the round starts without the lobby (-t Host).
-        var canvas = Inactive("GameCanvas", null);
-        canvas.AddComponent<Canvas>();
-        canvas.AddComponent<CanvasGroup>();
-        Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
         Add<UI.GoIndicatorUI>(Inactive("GoIndicator", canvas.transform)).gameObject.SetActive(true);
-        Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
-        var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
-        Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
-        controls.gameObject.SetActive(true);
-        canvas.SetActive(true);
-    }
-
-    // The tutorial round's states, which the state machine runs when the client is in the tutorial.
-    private static void BuildTutorialStates(CobraStateMachine stateMachine)
-    {
         var tutorialStates = Inactive("TutorialStates", stateMachine.transform);
-        var states = new[] { typeof(TutorialIdleGameServerState), typeof(TutorialRoundInitializationState), typeof(TutorialUnitSelectionState),
-            typeof(TutorialRunningState), typeof(TutorialRestartRoundState) }.Select(type =>
+        var states = new[] { typeof(TutorialStates.TutorialIdleGameServerState), typeof(TutorialStates.TutorialRoundInitializationState),
+            typeof(TutorialStates.TutorialUnitSelectionState), typeof(TutorialStates.TutorialRunningState), typeof(TutorialStates.TutorialRestartRoundState) }.Select(type =>
         {
             var go = Inactive(type.Name, tutorialStates.transform);
             go.AddComponent<NetworkIdentity>();
@@ -276,6 +204,79 @@ public static class PlayerScenes
 
         controller.layers.Add(layer);
         return controller;
+    }
+
+    // Scene 2: the round. The network manager (no automatic player: the handshake adds it) with its player prefab,
+    // the round's state machine with the game's states, and the round's managers. Prefabs are templates kept under
+    // an inactive holder (not in play; Instantiate makes live copies of them).
+    private static void BuildGame(Scene scene)
+    {
+        var prefabs = Inactive("Prefabs", null);
+        var controller = Template(prefabs, "PlayerController", typeof(PlayerControllerServer), typeof(PlayerControllerClient),
+            typeof(UnitSelectionControllerServer), typeof(UnitSelectionControllerClient));
+        var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy));
+        proxy.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
+        SetField(proxy.GetComponent<PlayerProxy>(), "_controllerPrefab", controller.GetComponent<NetworkIdentity>());
+
+        // A bot: a player proxy whose controller carries the bot's brain and its own unit selection.
+        var botController = Template(prefabs, "BotPlayerController", typeof(PlayerControllerServer), typeof(PlayerControllerClient),
+            typeof(BotSelectionController), typeof(UnitSelectionControllerClient), typeof(BotController));
+        var botProxy = Template(prefabs, "BotPlayerProxy", typeof(PlayerProxy));
+        SetField(botProxy.GetComponent<PlayerProxy>(), "_controllerPrefab", botController.GetComponent<NetworkIdentity>());
+
+        var network = Inactive("NetworkManager", null);
+        var manager = Add<WelrenexNetworkManager>(network);
+        manager.autoCreatePlayer = false;
+        manager.playerPrefab = proxy;
+        manager.spawnPrefabs.AddRange(new[] { controller, botController, botProxy });
+        network.SetActive(true);
+
+        Add<GlobalConfigManager>(Inactive("GlobalConfigManager", null)).gameObject.SetActive(true);
+        Add<WallsController>(Inactive("Walls", null)).gameObject.SetActive(true);
+        Add<SegmentUnitSpawnManager>(Inactive("UnitSpawnManager", null)).gameObject.SetActive(true);
+        Add<DynamicVariableManager>(Inactive("DynamicVariableManager", null)).gameObject.SetActive(true);
+        Add<CapturePointManager>(Inactive("CapturePointManager", null)).gameObject.SetActive(true);
+        var cameras = Inactive("CameraManager", null);
+        Inactive("CameraRig", cameras.transform).AddComponent<Animator>().gameObject.SetActive(true);
+        Add<CameraManager>(cameras, ("_unitDatas", new List<CameraData> { new CameraData { UnitType = UnitType.Soldier } })).gameObject.SetActive(true);
+        var stateMachine = Networked<CobraStateMachine>("GameFlow", null);
+        var gameStates = Inactive("GameStates", stateMachine.transform);
+        var holder = Add<StatesHolder>(gameStates, ("_states", new BaseNetworkedGameState[]
+        {
+            Networked<GameIdleGameServerState>("Idle", gameStates.transform), Networked<GameRoundInitializationState>("RoundInitialization", gameStates.transform),
+            Networked<GameUnitSelectionState>("UnitSelection", gameStates.transform), Networked<GameRunningState>("Running", gameStates.transform),
+            Networked<GameRoundOverState>("RoundOver", gameStates.transform), Networked<IntermissionState>("Intermission", gameStates.transform),
+            Networked<GameRestartRoundState>("RestartRound", gameStates.transform),
+        }));
+        SetField(stateMachine, "_gameStatesHolder", holder);
+        foreach (var state in holder.States)
+            state.gameObject.SetActive(true);
+        gameStates.SetActive(true);
+        stateMachine.gameObject.SetActive(true);
+
+        Add<AstarPath>(Inactive("A*", null)).gameObject.SetActive(true);
+        Add<InfluenceMapManager>(Inactive("InfluenceMapManager", null)).gameObject.SetActive(true);
+        var managers = new[] { typeof(GameDirector), typeof(MonsterSpawnManager), typeof(NetworkedSegmentManager), typeof(NetworkedBuildingManager),
+            typeof(RoundTimeManager), typeof(ScoreManager), typeof(SessionFriendsManager), typeof(NetworkedPlayerStateManager) }.Select(type => Networked(type)).ToList();
+
+        // The round is filled with bots up to four players, who come from the bot prefab.
+        var director = (GameDirector)managers[0];
+        SetField(director, "_botAmount", 4);
+        SetField(director, "_botPlayerPrefab", botProxy.GetComponent<PlayerProxy>());
+        managers.ForEach(manager => manager.gameObject.SetActive(true));
+
+        // The game's canvas (GameUIManager fades it through the root's CanvasGroup); the top bar's badge counter, which
+        // the host's own meta login updates when the round starts without the lobby (-t Host).
+        var canvas = Inactive("GameCanvas", null);
+        canvas.AddComponent<Canvas>();
+        canvas.AddComponent<CanvasGroup>();
+        Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
+        Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
+        var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
+        Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
+        controls.gameObject.SetActive(true);
+        canvas.SetActive(true);
+        BuildTutorialRound(stateMachine, cameras, canvas);
     }
 
     // A prefab: an object under the (inactive) prefab holder with a NetworkIdentity and the given components.
