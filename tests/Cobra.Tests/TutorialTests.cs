@@ -140,9 +140,9 @@ namespace Cobra.Tests
         }
 
         // I51, the first game phase: a new player's login goes to the tutorial round, whose host runs the tutorial
-        // states: the narrator's popups (tapped through), the soldier and the training monster spawned, the joystick
-        // step (the soldier walks left past the waypoint), the main ability step (its shots take the monster to half
-        // its life), the secondary ability step (until the monster dies: the debug panel's kill stands in for the
+        // states on the tutorial's segment: the narrator's popups (tapped through), the soldier and the training monster
+        // spawned at their spawn points, the joystick step (the soldier walks left past the waypoint), the main ability
+        // step (walking on at the monster, its shots take it to half its life), the secondary ability step (until the monster dies: the debug panel's kill stands in for the
         // grenade, whose projectile the data lacks) and the closing popup, which saves the phase.
         [Fact]
         public void TheFirstGamePhaseTrainsTheSoldierOnTheMonsterAndSavesThePhase()
@@ -152,16 +152,18 @@ namespace Cobra.Tests
             {
                 Launch(tutorialEnabled: true);
                 RunUntil(InStep<GamePhaseWelcomeToGamePopupStep>, "the welcome popup");
+                EngineLoop.DeltaTime = 0.25f; // the round's frames a quarter second, as the round tests run them
                 RunUntil(() => Tap() && InStep<GamePhaseSpawnSoldierAndMonster>(), "the soldier and the monster");
                 RunUntil(InStep<GamePhaseIntroduceJoystickAndMoveToWaypointStep>, "the joystick step");
 
                 var soldier = PlayerControllerClient.Me.Unit;
                 var monster = UnitManager.MonsterUnits.Single();
                 Assert.Equal(UnitType.DummyMonster, monster.Type);
-                RunUntil(() => Input(soldier, new PlayerInputCommandInput(270, short.MaxValue)) && InStep<GamePhaseIntroduceMainAbilityAndDamageMonsterStep>(), "the waypoint");
-                soldier.transform.rotation = Quaternion.identity;
-                monster.transform.position = soldier.transform.position + new Vector3(0f, 0f, 5f);
-                RunUntil(() => Input(soldier, new PlayerInputCommandInput(short.MaxValue, short.MaxValue) { IsFire1 = true }) && InStep<GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep>(), "half the monster's life");
+                var left = new PlayerInputCommandInput(270, short.MaxValue);
+                RunUntil(() => Input(soldier, left) && InStep<GamePhaseIntroduceMainAbilityAndDamageMonsterStep>(), "the waypoint");
+                Assert.True(soldier.transform.position.x < 0f && monster.transform.position.x < soldier.transform.position.x);
+                left.IsFire1 = true; // on toward the monster, firing
+                RunUntil(() => Input(soldier, left) && InStep<GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep>(), "half the monster's life");
                 Assert.True(monster.Damageable.LifeRatio <= 0.5f && monster.Damageable.IsAlive);
 
                 PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
