@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.JsonUtility over Newtonsoft.Json, with Unity's serialization rules: public
 // fields and [SerializeField] non-public fields (base class first), no properties, no static/readonly/[NonSerialized]
 // fields; ISerializationCallbackReceiver is called; engine object references are written as {"instanceID":n};
-// collections are replaced, not appended to. The same rules load JSON assets for Resources.
+// collections are replaced, not appended to. The same rules load JSON assets for Resources, where an engine component
+// (a collider...) also takes its public properties.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,7 +37,8 @@ namespace UnityEngine
         };
 
         readonly ObjectReference m_reference;
-        UnityJson(bool resources) { m_reference = new ObjectReference(resources); }
+        readonly bool m_resources;
+        UnityJson(bool resources) { m_reference = new ObjectReference(resources); m_resources = resources; }
 
         protected override List<MemberInfo> GetSerializableMembers(Type objectType)
         {
@@ -47,14 +49,19 @@ namespace UnityEngine
                     .Where(f => !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.Name.Contains("<") && !typeof(Delegate).IsAssignableFrom(f.FieldType)
                                 && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && seen.Add(f.Name))
                     .Cast<MemberInfo>().ToList());
-            return levels.SelectMany(l => l).ToList();
+            var members = levels.SelectMany(l => l).ToList();
+            // An engine component in a prefab asset takes the values the engine keeps behind its properties (isTrigger, radius...).
+            if (m_resources && typeof(Component).IsAssignableFrom(objectType) && objectType.Assembly == typeof(Object).Assembly)
+                members.AddRange(objectType.GetProperties(BindingFlags.Instance | BindingFlags.Public)
+                    .Where(p => p.GetSetMethod() != null && p.GetIndexParameters().Length == 0 && p.DeclaringType != typeof(Object) && seen.Add(p.Name)));
+            return members;
         }
 
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
         {
             var p = base.CreateProperty(member, memberSerialization);
             p.Readable = p.Writable = true;
-            var type = ((FieldInfo)member).FieldType;
+            var type = member is PropertyInfo property ? property.PropertyType : ((FieldInfo)member).FieldType;
             var element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
             if (typeof(Object).IsAssignableFrom(type)) p.Converter = m_reference;
             else if (element != null && typeof(Object).IsAssignableFrom(element)) p.ItemConverter = m_reference;
@@ -75,7 +82,7 @@ namespace UnityEngine
         }
 
         // A field holding an engine object: JsonUtility writes its instance id and leaves it as it is when reading;
-        // a Resources asset names another asset by its path, or holds a ScriptableObject inline.
+        // a Resources asset names another asset by its path (a prefab's own objects by "./path"), or holds a ScriptableObject inline.
         sealed class ObjectReference : JsonConverter
         {
             readonly bool m_resources;
@@ -92,8 +99,8 @@ namespace UnityEngine
             {
                 var token = JToken.Load(reader);
                 if (!m_resources) return existingValue;
-                if (token.Type == JTokenType.String) return Resources.Load((string)token, objectType);
-                if (token is JObject jo) return Resources.FromJObject(jo, objectType, objectType.Name);
+                if (token.Type == JTokenType.String) return Resources.Reference((string)token, objectType);
+                if (token is JObject jo) return Resources.Inline(jo, objectType);
                 return null;
             }
         }

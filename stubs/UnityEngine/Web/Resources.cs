@@ -2,7 +2,7 @@
 // that ships with the game: `Resources/` beside the running assembly (src/Resources/ copied to the output). A path
 // "A/B" resolves, ignoring case, to Resources/A/B.json, .txt or .bytes. A .json file holding an object is a
 // ScriptableObject asset (its class named by a "$type" member, full or short name, or by the type asked for),
-// made with ScriptableObject.CreateInstance and filled with Unity's field rules; an engine-object field in it
+// made with ScriptableObject.CreateInstance and filled with Unity's field rules; an engine-object field in it (or in a prefab)
 // names another asset by path; a .json file holding "Components" is a prefab (see Prefab). Any file also loads as a TextAsset. A missing ScriptableObject or TextAsset gives
 // null; a missing art asset (Sprite, Texture, Material, AudioClip, a prefab GameObject or component...) gives a
 // blank placeholder named after the path (a prefab placeholder is outside every scene and wakes only when
@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -158,6 +157,19 @@ namespace UnityEngine
             return type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(bytes) { name = name } : null;
         }
 
+        // A ScriptableObject held inline in another asset is part of it: kept with the loaded assets, it outlives a reset as they do.
+        internal static Object Inline(JObject jo, Type type)
+        {
+            var asset = FromJObject(jo, type, type.Name);
+            if (asset != null)
+                lock (s_cache)
+                {
+                    if (!s_cache.TryGetValue("|inline", out var inline)) s_cache["|inline"] = inline = new List<Object>();
+                    inline.Add(asset);
+                }
+            return asset;
+        }
+
         // A ScriptableObject described by a JSON object: its class is "$type" or the type asked for. A JSON object with
         // "Components" is a prefab instead (see Prefab), asked for as a GameObject or as one of its components.
         internal static Object FromJObject(JObject jo, Type type, string name)
@@ -184,10 +196,37 @@ namespace UnityEngine
         }
 
         // A prefab: {"Layer": 8, "Components": [{"$type": "Soldier", "_field": value, ...}, ...], "Children": [{"Name": "Gun", "Components": ...}]},
-        // its components added in order (with the ones they require) and their serialized fields set, built outside
-        // every scene: it wakes only in the copies Instantiate makes. A field set to {"Child": "Gun/Barrel"} refers to
-        // that child of the prefab (the GameObject or its component of the field's type), as copies refer to their own.
+        // its components added in order (with the ones they require) and their serialized fields set once its whole tree
+        // is built (a field may name an object of that tree: "./Model/Gun"), built outside every scene: it wakes only in
+        // the copies Instantiate makes.
         static GameObject Prefab(JObject jo, string name, Transform parent)
+        {
+            var fields = new List<(Component, JObject)>();
+            var go = Build(jo, name, parent, fields);
+            var outer = s_prefabRoot;
+            s_prefabRoot = go.transform;
+            try
+            {
+                foreach (var (component, data) in fields)
+                    using (var reader = data.CreateReader())
+                        JsonSerializer.Create(UnityJson.ForResources).Populate(reader, component);
+            }
+            finally { s_prefabRoot = outer; }
+            return go;
+        }
+
+        [ThreadStatic] static Transform s_prefabRoot;
+
+        // An engine-object field's value: an asset path, or "./A/B" for an object of the prefab being built.
+        internal static Object Reference(string path, Type type)
+        {
+            if (!path.StartsWith("./")) return Load(path, type);
+            var t = s_prefabRoot != null ? s_prefabRoot.Find(path.Substring(2)) : null;
+            if (t == null) return null;
+            return type == typeof(GameObject) ? t.gameObject : typeof(Transform).IsAssignableFrom(type) ? t : (Object)t.GetComponent(type);
+        }
+
+        static GameObject Build(JObject jo, string name, Transform parent, List<(Component, JObject)> fields)
         {
             var go = new GameObject((string)jo["Name"] ?? name, new Transform(), false) { m_activeSelf = parent != null && ((bool?)jo["Active"] ?? true) };
             if (parent != null) go.transform.SetParent(parent, false);
@@ -202,29 +241,14 @@ namespace UnityEngine
                 listed.Add(component);
                 var data = (JObject)part.DeepClone();
                 data.Remove("$type");
-                foreach (var link in data.Properties().Where(p => p.Value is JObject o && o.Count == 1 && o["Child"] != null).ToList())
-                {
-                    links.Add((component, link.Name, (string)link.Value["Child"]));
-                    link.Remove();
-                }
-                using (var reader = data.CreateReader())
-                    JsonSerializer.Create(UnityJson.ForResources).Populate(reader, component);
+                fields.Add((component, data));
             }
             // The components wake in the order the prefab lists them (the ones added for [RequireComponent] after them).
             var order = go.m_components.OrderBy(c => c is Transform ? -1 : listed.Contains(c) ? listed.IndexOf(c) : listed.Count).ToList();
             go.m_components.Clear();
             go.m_components.AddRange(order);
             foreach (var child in (jo["Children"] as JArray ?? new JArray()).OfType<JObject>())
-                Prefab(child, (string)child["Name"] ?? "Child", go.transform);
-            foreach (var (component, field, child) in links)
-            {
-                FieldInfo info = null;
-                for (var t = component.GetType(); info == null && t != null; t = t.BaseType)
-                    info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                var target = go.transform.Find(child);
-                if (info == null || target == null) { Debug.LogError($"Resources: prefab {name} has no field {field} or child {child}"); continue; }
-                info.SetValue(component, info.FieldType == typeof(GameObject) ? target.gameObject : (object)target.GetComponent(info.FieldType));
-            }
+                Build(child, (string)child["Name"] ?? "Child", go.transform, fields);
             return go;
         }
 
