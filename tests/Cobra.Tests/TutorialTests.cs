@@ -142,8 +142,9 @@ namespace Cobra.Tests
         // I51, the first game phase: a new player's login goes to the tutorial round, whose host runs the tutorial
         // states on the tutorial's segment: the narrator's popups (tapped through), the soldier and the training monster
         // spawned at their spawn points, the joystick step (the soldier walks left past the waypoint), the main ability
-        // step (walking on at the monster, its shots take it to half its life), the secondary ability step (until the monster dies: the debug panel's kill stands in for the
-        // grenade, whose projectile the data lacks) and the closing popup, which saves the phase.
+        // step (walking on at the monster, its shots take it to half its life), the secondary ability step (until the
+        // monster dies: the debug panel's kill stands in for the grenade's throw) and the closing popup, which saves
+        // the phase on the meta server.
         [Fact]
         public void TheFirstGamePhaseTrainsTheSoldierOnTheMonsterAndSavesThePhase()
         {
