@@ -33,6 +33,7 @@ using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using TutorialStates = Assets.Scripts.StateMachine.Tutorial_States;
 
 public static class PlayerScenes
 {
@@ -159,6 +160,54 @@ public static class PlayerScenes
         Add<TutorialCompletionPopup>(Inactive("TutorialCompletionPopup", null)).gameObject.SetActive(true);
     }
 
+    // What the round's scene holds for the tutorial round: the state machine's tutorial states (run when the client is
+    // in the tutorial), the camera rig's cinematics, the waypoints' manager and the go indicator its steps play.
+    private static void BuildTutorialRound(CobraStateMachine stateMachine, GameObject cameras, GameObject canvas)
+    {
+        cameras.GetComponentInChildren<Animator>(true).runtimeAnimatorController = CameraCinematics();
+        Add<ObjectivePointsManager>(Inactive("ObjectivePointsManager", null)).gameObject.SetActive(true);
+        Add<UI.GoIndicatorUI>(Inactive("GoIndicator", canvas.transform)).gameObject.SetActive(true);
+        var tutorialStates = Inactive("TutorialStates", stateMachine.transform);
+        var states = new[] { typeof(TutorialStates.TutorialIdleGameServerState), typeof(TutorialStates.TutorialRoundInitializationState),
+            typeof(TutorialStates.TutorialUnitSelectionState), typeof(TutorialStates.TutorialRunningState), typeof(TutorialStates.TutorialRestartRoundState) }.Select(type =>
+        {
+            var go = Inactive(type.Name, tutorialStates.transform);
+            go.AddComponent<NetworkIdentity>();
+            return (BaseNetworkedGameState)go.AddComponent(type);
+        }).ToArray();
+        SetField(stateMachine, "_tutorialStatesHolder", Add<StatesHolder>(tutorialStates, ("_states", states)));
+        Array.ForEach(states, state => state.gameObject.SetActive(true));
+        tutorialStates.SetActive(true);
+    }
+
+    // The camera rig's cinematics: each trigger plays its shot for a second, which tells the camera manager on its
+    // exit (CameraOnExitStateMachineBehaviour) that the cinematic is over; ForceEmpty cuts back to the empty state.
+    private static RuntimeAnimatorController CameraCinematics()
+    {
+        var controller = ScriptableObject.CreateInstance<RuntimeAnimatorController>();
+        var layer = new RuntimeAnimatorController.Layer { defaultState = "Empty" };
+        layer.states.Add(new RuntimeAnimatorController.State { name = "Empty" });
+        layer.anyStateTransitions.Add(new RuntimeAnimatorController.Transition
+        {
+            destination = "Empty", canTransitionToSelf = false,
+            conditions = { new RuntimeAnimatorController.Condition { parameter = "ForceEmpty" } },
+        });
+        foreach (var shot in new[] { "RoundStartArmy", "RoundStartMonster", "ArmyWon", "MonstersWon" })
+        {
+            var state = new RuntimeAnimatorController.State { name = shot, length = 1f };
+            state.behaviours.Add(ScriptableObject.CreateInstance<Assets.Scripts.AnimatorScripts.CameraOnExitStateMachineBehaviour>());
+            state.transitions.Add(new RuntimeAnimatorController.Transition { destination = "Empty", hasExitTime = true });
+            layer.states.Add(state);
+            layer.states[0].transitions.Add(new RuntimeAnimatorController.Transition
+            {
+                destination = shot, conditions = { new RuntimeAnimatorController.Condition { parameter = shot } },
+            });
+        }
+
+        controller.layers.Add(layer);
+        return controller;
+    }
+
     // Scene 2: the round. The network manager (no automatic player: the handshake adds it) with its player prefab,
     // the round's state machine with the game's states, and the round's managers. Prefabs are templates kept under
     // an inactive holder (not in play; Instantiate makes live copies of them).
@@ -238,6 +287,7 @@ public static class PlayerScenes
         Get<AbilityCooldownButton[]>(controls, "_abilityButtons").ToList().ForEach(button => button.gameObject.SetActive(true));
         controls.gameObject.SetActive(true);
         canvas.SetActive(true);
+        BuildTutorialRound(stateMachine, cameras, canvas);
     }
 
     // A prefab: an object under the (inactive) prefab holder with a NetworkIdentity and the given components.

@@ -13,6 +13,10 @@ using Assets.Scripts.UI.MetaTopBar;
 using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Networking.Meta.Types;
 using Tutorial.Phases.Lobby_Phase_2;
+using Assets.Scripts.Tutorial.Phases.Game_Phase_1;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.Networking.V2.Player;
+using Assets.Scripts.Units;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -57,10 +61,11 @@ namespace Cobra.Tests
             Assert.False(PlayButton.interactable);
         }
 
-        // I53, the chest: a player back from the first tutorial round is pointed at the tutorial chest; pressing it opens
-        // the begin unlock popup, whose confirm (where the next step points) starts the unlock on the meta server.
+        // I53: a player back from the first tutorial round is pointed at the tutorial chest: its unlock begins, then the
+        // chest (tapped again) is opened with gems and its cards shown; the phase is saved and the next one points at
+        // the armory, the ability and its upgrade, which is saved on the meta server with the upgrade phase.
         [Fact]
-        public void TheFirstLobbyPhasePointsAtTheTutorialChestAndStartsItsUnlock()
+        public void TheFirstLobbyPhaseUnlocksTheTutorialChestWithGemsThenUpgradesAnAbility()
         {
             MetaServer.StartingArmyChests = new[] { "Tutorial" };
             LaunchIntoTheLobby(LobbyTutorialPhase.New, (int)GameTutorialPhase.PlaySoldier);
@@ -70,18 +75,15 @@ namespace Cobra.Tests
             Field<Button>(chest, "_chestButton").onClick.Invoke();
             RunUntil(InStep<LobbyPhaseBeginUnlockTutorialChestPopupStep>, "the begin unlock step");
             PressConfirm();
-            RunUntil(() => chest.IsBeingUnlocked, "the chest unlocking");
-
-            Assert.NotNull(MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["Chests"][0]["OpenEndTime"]);
-        }
-
-        // I53, the armory: with the chest phase saved, the steps point at the armory, the ability and its upgrade; the
-        // upgrade is saved on the meta server with the upgrade phase.
-        [Fact]
-        public void TheFirstLobbyPhaseUpgradesAnAbilityInTheArmoryAndSavesThePhase()
-        {
-            LaunchIntoTheLobby(LobbyTutorialPhase.UnlockTutorialChest, (int)GameTutorialPhase.PlaySoldier);
-            RunUntil(InStep<LobbyPhaseMetaArmoryPointerStep>, "the armory pointer step");
+            RunUntil(() => chest.IsBeingUnlocked && InStep<LobbyPhaseTutorialChestPointerStep>(), "the chest unlocking");
+            Field<Button>(chest, "_chestButton").onClick.Invoke();
+            RunUntil(InStep<LobbyPhaseUnlockTutorialChestWithGemsPopupStep>, "the unlock with gems step");
+            PressConfirm();
+            RunUntil(InStep<LobbyPhaseTutorialChestUnlockingStep>, "the chest opening step");
+            var opening = MonoSingleton<ChestUnlockUi>.instance;
+            RunUntil(() => { opening.OnClick(); return InStep<LobbyPhaseMetaArmoryPointerStep>(); }, "the armory pointer step");
+            Assert.Equal("1", Saved("TutorialLobbyPhase"));
+            Assert.Empty(MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["Chests"]);
 
             MonoSingleton<MetaTopBarUIManager>.instance.transform.Find(MetaScreenType.Armory + "Button").GetComponent<Button>().onClick.Invoke();
             RunUntil(InStep<LobbyPhaseSelectUpgradeableAbilityPointerStep>, "the select ability step");
@@ -135,6 +137,60 @@ namespace Cobra.Tests
 
             Assert.Equal(Completed.ToString(), Saved("TutorialLobbyPhase"));
             Assert.False(PlayerStart.IsLoaded(MetaScenes.Tutorial));
+        }
+
+        // I51, the first game phase: a new player's login goes to the tutorial round, whose host runs the tutorial
+        // states on the tutorial's segment: the narrator's popups (tapped through), the soldier and the training monster
+        // spawned at their spawn points, the joystick step (the soldier walks left past the waypoint), the main ability
+        // step (walking on at the monster, its shots take it to half its life), the secondary ability step (until the
+        // monster dies: the debug panel's kill stands in for the grenade's throw) and the closing popup, which saves
+        // the phase on the meta server.
+        [Fact]
+        public void TheFirstGamePhaseTrainsTheSoldierOnTheMonsterAndSavesThePhase()
+        {
+            StaticConfigurationManager.SharedConfiguration.DebugMode = true;
+            try
+            {
+                Launch(tutorialEnabled: true);
+                RunUntil(InStep<GamePhaseWelcomeToGamePopupStep>, "the welcome popup");
+                EngineLoop.DeltaTime = 0.25f; // the round's frames a quarter second, as the round tests run them
+                RunUntil(() => Tap() && InStep<GamePhaseSpawnSoldierAndMonster>(), "the soldier and the monster");
+                RunUntil(InStep<GamePhaseIntroduceJoystickAndMoveToWaypointStep>, "the joystick step");
+
+                var soldier = PlayerControllerClient.Me.Unit;
+                var monster = UnitManager.MonsterUnits.Single();
+                Assert.Equal(UnitType.DummyMonster, monster.Type);
+                var left = new PlayerInputCommandInput(270, short.MaxValue);
+                RunUntil(() => Input(soldier, left) && InStep<GamePhaseIntroduceMainAbilityAndDamageMonsterStep>(), "the waypoint");
+                Assert.True(soldier.transform.position.x < 0f && monster.transform.position.x < soldier.transform.position.x);
+                left.IsFire1 = true; // on toward the monster, firing
+                RunUntil(() => Input(soldier, left) && InStep<GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep>(), "half the monster's life");
+                Assert.True(monster.Damageable.LifeRatio <= 0.5f && monster.Damageable.IsAlive);
+
+                PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
+                RunUntil(InStep<GamePhaseCompletedFirstPhasePopupStep>, "the completed phase popup");
+                RunUntil(() => Tap() && Saved("TutorialGamePhase") == "1", "the saved phase");
+            }
+            finally
+            {
+                StaticConfigurationManager.SharedConfiguration.DebugMode = false;
+            }
+        }
+
+        // A tap on the screen (what the narrator's popups wait for).
+        private static bool Tap()
+        {
+            UnityEngine.Input.SetMouseButton(0, true);
+            EngineLoop.Frame();
+            UnityEngine.Input.SetMouseButton(0, false);
+            return true;
+        }
+
+        // The player's input for this frame, as the host's unit takes it.
+        private static bool Input(BaseUnit unit, PlayerInputCommandInput input)
+        {
+            unit.HandleInput(input, true);
+            return true;
         }
 
         // Saving a phase while the meta server is down shows the tutorial error popup, whose OK goes back to the
