@@ -1,7 +1,7 @@
 // Stand-in for UNet's NetworkIdentity: the networked object's id and its server/client roles. On the server it
 // keeps the object's observers (ready connections that see it; behaviours may choose them through
 // OnRebuildObservers/OnCheckObserver), shows it to them with a spawn message carrying every behaviour's
-// OnSerialize state, and sends the dirty state once its behaviours' send interval has passed. Runtime state is
+// OnSerialize state (the host's local client gets none: the object's client side starts at once), and sends the dirty state once its behaviours' send interval has passed. Runtime state is
 // kept in an object of its own, so a copy made by Instantiate starts un-spawned as in Unity.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -119,6 +119,12 @@ namespace UnityEngine.Networking
             if (conn.m_IsLocal && r.isClient)
             {
                 if (r.hiddenLocally) { r.hiddenLocally = false; Each(b => b.OnSetLocalVisibility(true), "OnSetLocalVisibility"); }
+                return;
+            }
+            // The host's local client shares the object: no spawn message, its client side starts here and now.
+            if (conn.m_IsLocal && conn.m_Peer?.m_Client is NetworkClient local)
+            {
+                using (NetContext.Client(local)) StartClient(local, r.netId);
                 return;
             }
             bool scene = !m_SceneId.IsEmpty();

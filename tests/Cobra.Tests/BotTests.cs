@@ -24,8 +24,6 @@ namespace Cobra.Tests
             EngineLoop.RunFrames(2);
             var soldier = ServerPlayerManager.AllBotPlayers.Select(p => p.Unit).Single(u => u != null && u.Type == UnitType.Soldier);
             var monster = UnitManager.MonsterUnits[0];
-            // The host's client hides army units until their state reaches it; the server's unit is the same object.
-            soldier.gameObject.SetActive(true);
             foreach (var other in UnitManager.AllUnits.Where(unit => unit != soldier && unit != monster))
                 other.transform.position = new Vector3(100f, 0f, -100f);
             soldier.transform.position = Vector3.zero;

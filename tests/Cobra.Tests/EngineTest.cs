@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using Assets.Scripts.AI.Behaviors;
 using Assets.Scripts.Analytics;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
@@ -24,7 +25,8 @@ namespace Cobra.Tests
         }
 
         // What a new process of the game starts with where the game keeps it in statics that outlive the engine's reset:
-        // the settings read again from their asset, no meta login, the game server's analytics not set up yet.
+        // the settings read again from their asset, no meta login, the game server's analytics not set up yet, the bots'
+        // monster list not yet gathered.
         private static void FreshGameStatics()
         {
             typeof(ConfigurationSettings).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -33,6 +35,7 @@ namespace Cobra.Tests
             typeof(PlayerMetaStateClientManager).GetProperty(nameof(PlayerMetaStateClientManager.ClientInstance)).SetValue(null, null);
             typeof(ServerAnalyticsManager).GetField("_analyticsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(HeatmapManager).GetProperty(nameof(HeatmapManager.Instance)).SetValue(null, null);
+            typeof(AiTools).GetField("_bakeTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1f);
         }
 
         // Adds T to an inactive object, sets its serialized fields by name, then wakes it.

@@ -4,6 +4,10 @@ using Assets.Scripts.Data;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
+using Assets.Scripts.Networking.Meta.Data;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.Units;
 using Assets.Scripts.Types;
 using MideRel.Utils;
 using StateMachine.Base;
@@ -75,6 +79,16 @@ namespace Cobra.Tests
             PlayerScenes.Register();
             SceneManager.LoadScene(Scenes.Game);
             EngineLoop.Frame();
+        }
+
+        // What the armory's unit selection does when the host's player picks a unit with its equipped items; returns
+        // the unit the server spawns for it.
+        protected static BaseUnit PlayAs(UnitType type)
+        {
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.UnitSelection && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(type, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(type));
+            RunUntil(() => PlayerControllerClient.Me.Unit != null, "the player's unit");
+            return PlayerControllerClient.Me.Unit;
         }
 
         protected static void RunUntil(Func<bool> done, string what)

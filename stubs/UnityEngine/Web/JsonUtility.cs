@@ -92,7 +92,7 @@ namespace UnityEngine
             {
                 var token = JToken.Load(reader);
                 if (!m_resources) return existingValue;
-                if (token.Type == JTokenType.String) return Resources.Load((string)token, objectType);
+                if (token.Type == JTokenType.String) return Resources.Reference((string)token, objectType);
                 if (token is JObject jo) return Resources.FromJObject(jo, objectType, objectType.Name);
                 return null;
             }

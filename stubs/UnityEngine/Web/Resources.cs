@@ -3,7 +3,7 @@
 // "A/B" resolves, ignoring case, to Resources/A/B.json, .txt or .bytes. A .json file holding an object is a
 // ScriptableObject asset (its class named by a "$type" member, full or short name, or by the type asked for),
 // made with ScriptableObject.CreateInstance and filled with Unity's field rules; an engine-object field in it
-// names another asset by path; a .json file holding "Components" is a prefab (see Prefab). Any file also loads as a TextAsset. A missing ScriptableObject or TextAsset gives
+// names another asset by path ("./Child" an object of the same prefab); a .json file holding "Components" is a prefab (see Prefab). Any file also loads as a TextAsset. A missing ScriptableObject or TextAsset gives
 // null; a missing art asset (Sprite, Texture, Material, AudioClip, a prefab GameObject or component...) gives a
 // blank placeholder named after the path (a prefab placeholder is outside every scene and wakes only when
 // instantiated). Loaded assets are kept, so the same path gives the same object.
@@ -191,6 +191,7 @@ namespace UnityEngine
             if (parent != null) go.transform.SetParent(parent, false);
             go.layer = (int?)jo["Layer"] ?? 0;
             var listed = new List<Component>();
+            var fields = new List<JObject>();
             foreach (var part in ((JArray)jo["Components"]).OfType<JObject>())
             {
                 var type = FindType((string)part["$type"]);
@@ -199,8 +200,7 @@ namespace UnityEngine
                 listed.Add(component);
                 var data = (JObject)part.DeepClone();
                 data.Remove("$type");
-                using (var reader = data.CreateReader())
-                    JsonSerializer.Create(UnityJson.ForResources).Populate(reader, component);
+                fields.Add(data);
             }
             // The components wake in the order the prefab lists them (the ones added for [RequireComponent] after them).
             var order = go.m_components.OrderBy(c => c is Transform ? -1 : listed.Contains(c) ? listed.IndexOf(c) : listed.Count).ToList();
@@ -208,7 +208,29 @@ namespace UnityEngine
             go.m_components.AddRange(order);
             foreach (var child in (jo["Children"] as JArray ?? new JArray()).OfType<JObject>())
                 Prefab(child, (string)child["Name"] ?? "Child", go.transform);
+            // The fields are set once the children stand, so that "./Child/Path" can name an object of this prefab.
+            var outer = s_building;
+            s_building = go;
+            try
+            {
+                for (int i = 0; i < listed.Count; i++)
+                    using (var reader = fields[i].CreateReader())
+                        JsonSerializer.Create(UnityJson.ForResources).Populate(reader, listed[i]);
+            }
+            finally { s_building = outer; }
             return go;
+        }
+
+        [ThreadStatic] static GameObject s_building;
+
+        // A field's asset path; "./A/B" names the object at that path below the prefab being built (its copies then
+        // hold their own), asked for as a GameObject or as one of its components.
+        internal static Object Reference(string path, Type type)
+        {
+            if (s_building == null || !path.StartsWith("./")) return Load(path, type);
+            var found = s_building.transform.Find(path.Substring(2));
+            if (found == null) { Debug.LogError("Resources: no object " + path + " in prefab " + s_building.name); return null; }
+            return type == typeof(GameObject) ? found.gameObject : typeof(Component).IsAssignableFrom(type) ? found.GetComponent(type) : null;
         }
 
         static Type FindType(string name)
