@@ -13,11 +13,11 @@ namespace Cobra.Tests
     // (Resources/Behaviors/<UnitType>.json, its tasks the game's own), in a round hosted as `-t Host` hosts it.
     public class BotTests : LaunchTest
     {
-        // The soldier bot's tree finds the monsters (MonsterDetectorAction), aims its main weapon by moving at the
-        // nearest one (FireAction) and feeds that to its unit as input (InputAction): it turns to the monster and
-        // walks toward it.
+        // The soldier bot's tree finds the monsters (MonsterDetectorAction), and once the nearest is in its main weapon's
+        // range (IsEnemyInRange) aims the weapon by moving at it (FireAction) and fires, feeding that to its unit as
+        // input (InputAction): it turns to the monster, walks toward it and its shots take the monster's life.
         [Fact]
-        public void SoldierBotTurnsToTheNearestMonsterAndWalksTowardIt()
+        public void SoldierBotTurnsToTheNearestMonsterInRangeWalksTowardItAndShootsIt()
         {
             StartHost();
             RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the monsters in the running round");
@@ -27,13 +27,15 @@ namespace Cobra.Tests
             foreach (var other in UnitManager.AllUnits.Where(unit => unit != soldier && unit != monster))
                 other.transform.position = new Vector3(100f, 0f, -100f);
             soldier.transform.position = Vector3.zero;
-            monster.transform.position = new Vector3(1.5f, 0f, 15f);
+            monster.transform.position = new Vector3(2.4f, 0f, 3.2f);
             var distance = Vector3.Distance(soldier.transform.position, monster.transform.position);
+            var life = monster.Damageable.CurrentLife;
 
             EngineLoop.RunFrames(20);
 
             Assert.Equal(Vector3.Angle(Vector3.forward, monster.transform.position), soldier.transform.eulerAngles.y, 0);
             Assert.True(Vector3.Distance(soldier.transform.position, monster.transform.position) < distance - 0.2f);
+            RunUntil(() => monster.Damageable.CurrentLife < life, "the bot's shot hitting the monster");
         }
     }
 }
