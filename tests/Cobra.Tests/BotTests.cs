@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs G41 and G42: a bot's unit runs the behaviour tree that BotController loads for its unit type
+    // Jobs G41, G42 and G45: a bot's unit runs the behaviour tree that BotController loads for its unit type
     // (Resources/Behaviors/<UnitType>.json, its tasks the game's own), in a round hosted as `-t Host` hosts it.
     public class BotTests : LaunchTest
     {
@@ -36,6 +36,30 @@ namespace Cobra.Tests
             Assert.Equal(Vector3.Angle(Vector3.forward, monster.transform.position), soldier.transform.eulerAngles.y, 0);
             Assert.True(Vector3.Distance(soldier.transform.position, monster.transform.position) < distance - 0.2f);
             RunUntil(() => monster.Damageable.CurrentLife < life, "the bot's shot hitting the monster");
+        }
+
+        // A monster bot's tree finds the army units (ArmyDetectorAction) and walks to the nearest along the A* path its
+        // Seeker finds over the round's grid graph (GoToNearestEnemy, the graph from InfluenceMapManager): step by step
+        // between the grid's neighbouring nodes, so it first heads straight north instead of at the soldier.
+        [Fact]
+        public void MonsterBotWalksTowardTheNearestArmyUnitAlongItsGridPath()
+        {
+            StartHost();
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the monsters in the running round");
+            EngineLoop.RunFrames(2);
+            var soldier = ServerPlayerManager.AllBotPlayers.Select(p => p.Unit).Single(u => u != null && u.Type == UnitType.Soldier);
+            var monster = UnitManager.MonsterUnits[0];
+            foreach (var other in UnitManager.AllUnits.Where(unit => unit != soldier && unit != monster))
+                other.transform.position = new Vector3(100f, 0f, -100f);
+            soldier.transform.position = new Vector3(20.5f, 0f, 10.5f);
+            monster.transform.position = new Vector3(5.5f, 0f, -9.5f);
+            var distance = Vector3.Distance(soldier.transform.position, monster.transform.position);
+
+            EngineLoop.RunFrames(20);
+
+            Assert.Equal(5.5f, monster.transform.position.x, 3);
+            Assert.True(monster.transform.position.z > -9.3f);
+            Assert.True(Vector3.Distance(soldier.transform.position, monster.transform.position) < distance - 0.2f);
         }
     }
 }
