@@ -165,7 +165,7 @@ public static class PlayerScenes
         var prefabs = Inactive("Prefabs", null);
         var controller = Template(prefabs, "PlayerController", typeof(PlayerControllerServer), typeof(PlayerControllerClient),
             typeof(UnitSelectionControllerServer), typeof(UnitSelectionControllerClient));
-        var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy));
+        var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy), typeof(Assets.Scripts.Networking.V2.CobraPlayerEntity));
         proxy.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
         SetField(proxy.GetComponent<PlayerProxy>(), "_controllerPrefab", controller.GetComponent<NetworkIdentity>());
 
@@ -223,7 +223,9 @@ public static class PlayerScenes
         canvas.AddComponent<CanvasGroup>();
         Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
-        var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
+        // The ability buttons under the controls: one per ability slot.
+        var abilityButtons = Enumerable.Range(0, 3).Select(i => Add<Assets.Scripts.Utils.AbilityCooldownButton>(Inactive("AbilityButton" + i, canvas.transform))).ToArray();
+        var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform), ("_abilityButtons", (object)abilityButtons));
         Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
         controls.gameObject.SetActive(true);
         canvas.SetActive(true);

@@ -6,6 +6,7 @@ using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using Xunit;
 
@@ -35,6 +36,31 @@ namespace Cobra.Tests
             bot.transform.position = mine.transform.position + new Vector3(80f, 0f, 0f);
             EngineLoop.RunFrames(2);
             Assert.DoesNotContain(player, state.observers);
+        }
+
+        // The player's movement joystick drives its unit: while the stick is pushed up, the client's input controller
+        // (MobilePlayerInputController, read by the player's CobraPlayerEntity each fixed tick) gives north as the
+        // movement angle and the unit walks north on the server (on a host the client's prediction is the server's
+        // unit itself); released, the unit stands.
+        [Fact]
+        public void PushingTheMovementJoystickWalksThePlayersUnitUntilReleased()
+        {
+            StartHost();
+            var unit = PlayAs(UnitType.Soldier);
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running, "the running round");
+            var stick = MonoSingleton<ControlManager>.instance.MovementJoystick;
+            var start = unit.transform.position;
+
+            ((IBeginDragHandler)stick).OnBeginDrag(new PointerEventData(EventSystem.current) { position = (Vector2)stick.transform.position + Vector2.up });
+            RunUntil(() => unit.transform.position.z > start.z + 0.5f, "the unit walking north");
+            Assert.Equal(start.x, unit.transform.position.x, 3);
+            Assert.Equal(0f, unit.transform.eulerAngles.y, 3);
+
+            ((IEndDragHandler)stick).OnEndDrag(new PointerEventData(EventSystem.current));
+            EngineLoop.RunFrames(1);
+            var stopped = unit.transform.position;
+            EngineLoop.RunFrames(5);
+            Assert.Equal(stopped, unit.transform.position);
         }
     }
 }
