@@ -217,7 +217,7 @@ public static class PlayerScenes
         var controller = Template(prefabs, "PlayerController", typeof(PlayerControllerServer), typeof(PlayerControllerClient),
             typeof(UnitSelectionControllerServer), typeof(UnitSelectionControllerClient));
         controller.AddComponent<PlayerScoreAccumulator>(); // the player's score gains, sent to its client
-        var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy));
+        var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy), typeof(Assets.Scripts.Networking.V2.CobraPlayerEntity));
         proxy.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
         SetField(proxy.GetComponent<PlayerProxy>(), "_controllerPrefab", controller.GetComponent<NetworkIdentity>());
 
