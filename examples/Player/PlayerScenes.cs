@@ -229,7 +229,9 @@ public static class PlayerScenes
         Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
         Add<ScoreIndicationView>(Inactive("ScoreIndication", canvas.transform)).gameObject.SetActive(true);
-        Add<MountableUnitButton>(Inactive("MountableUnitButton", canvas.transform)).gameObject.SetActive(true);
+        var mountButton = Add<MountableUnitButton>(Inactive("MountableUnitButton", canvas.transform));
+        Get<GameObject>(mountButton, "_buttonGameobject").SetActive(false); // shown when a mountable unit is near
+        mountButton.gameObject.SetActive(true);
         var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
         Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
         // The three ability buttons of the controls (each shows its ability's cooldown and a spawn ability's count).

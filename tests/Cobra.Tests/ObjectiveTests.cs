@@ -5,6 +5,7 @@ using Assets.Scripts.Game.Objectives;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
+using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Score;
@@ -127,6 +128,39 @@ namespace Cobra.Tests
             Assert.True(gained > 0);
             var popup = Field(Field(Object.FindObjectOfType<ScoreIndicationView>(), "_scoreIndicationTypeComponent"), "_currentComboScoreText");
             Assert.True(int.Parse(((Text)popup).text) > 0);
+        }
+
+        // Job F38: the player's soldier comes up to the gatling turret (a cell of the block); its mount detector finds the
+        // free turret and shows the mount button. Pressing it asks the server, which swaps the soldier for the turret's
+        // gunner: the turret is taken and turns with the gunner. Pressing it again leaves: the soldier is back, the turret free.
+        [Fact]
+        public void PlayerMountsTheGatlingTurretByItsButtonAndTheTurretTurnsWithTheGunner()
+        {
+            StartHost();
+            var soldier = StartRoundWithThePlayersSoldier();
+            var turret = Object.FindObjectOfType<GatlingTurret>();
+            var button = (GameObject)Field(MountableUnitButton.instance, "_buttonGameobject");
+            RunUntil(() =>
+            {
+                soldier.transform.position = turret.transform.position + Vector3.right * 1.5f;
+                return button.activeSelf;
+            }, "the mount button");
+
+            MountableUnitButton.instance.Clicked();
+            RunUntil(() => PlayerControllerClient.Me.Unit is GatlingTurretGunner, "the player's gunner");
+            var gunner = PlayerControllerClient.Me.Unit;
+            Assert.False(turret.NetworkedMountableUnit.IsFree);
+            Assert.Same(gunner, turret.NetworkedMountableUnit.AttachedGunner);
+
+            gunner.HandleInput(new PlayerInputCommandInput(short.MaxValue, 90), true);
+            EngineLoop.Frame();
+            var turretBase = (Transform)Field(turret, "_baseTurret");
+            Assert.NotEqual(Quaternion.identity, gunner.transform.rotation);
+            Assert.Equal(gunner.transform.rotation, turretBase.rotation);
+
+            MountableUnitButton.instance.Clicked();
+            RunUntil(() => PlayerControllerClient.Me.Unit is Soldier && PlayerControllerClient.Me.Unit.Abilities.GetAbilityByType(AbilityType.M16) != null, "the player's armed soldier again");
+            Assert.True(turret.NetworkedMountableUnit.IsFree);
         }
 
         private static object Field(object target, string name) =>
