@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Data;
 using Assets.Scripts.Game.Objectives;
+using Assets.Scripts.LevelDesign;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
@@ -51,8 +52,9 @@ namespace Cobra.Tests
         }
 
         // Jobs H46 and H48: the segment's buildings fall (the player's command that kills them all), each adds its
-        // destruction value to the city objective, both of its steps complete, the monsters win before the time is up
-        // and the meta server hears it: the army's players get the stars the monsters did not take.
+        // destruction value to the city objective and knocks over the props beside it; both of the objective's steps
+        // complete, the monsters win before the time is up and the meta server hears it: the army's players get the
+        // stars the monsters did not take.
         [Fact]
         public void DestroyingTheCityCompletesTheMonstersObjectiveAndEndsTheRoundWithTheirWin()
         {
@@ -65,6 +67,7 @@ namespace Cobra.Tests
             Assert.IsType<KillAllMonstersGameObjective>(GameObjectiveManager.ArmyObjective);
             Assert.Equal(4, Object.FindObjectsOfType<Building>().Count(building => building.DestructionValueType == DestructionValueType.Normal));
             Assert.NotNull(Object.FindObjectOfType<DefensePoint>());
+            var prop = Object.FindObjectOfType<CityProp>();
 
             PlayerControllerClient.Me.OwningProxy.CallCmdKillAllBuildings();
             RunUntil(() => gains != null, "the round over gains");
@@ -75,6 +78,7 @@ namespace Cobra.Tests
             Assert.True(roundOver.Value.DidMonstersWin);
             Assert.False(roundOver.Value.DidMyTeamWin);
             Assert.Equal(1, gains.StarPoints);
+            Assert.False(prop.GetComponent<Rigidbody>().isKinematic); // knocked over by the building beside it
         }
 
         // Job H47 and its rule: a capture point (a cell of the block) fills only while monsters stand in it alone. With a
