@@ -51,10 +51,10 @@ namespace Cobra.Tests
                 unit.transform.position = onPoint.Contains(unit) ? point.transform.position : new Vector3(100f, 0f, -100f);
         }
 
-        // Jobs H46 and H48: the segment's buildings fall (the player's command that kills them all), each adds its
-        // destruction value to the city objective and knocks over the props beside it; both of the objective's steps
-        // complete, the monsters win before the time is up and the meta server hears it: the army's players get the
-        // stars the monsters did not take.
+        // Jobs H46, H48 and H49: the segment's buildings fall (the player's command that kills them all), each adds its
+        // destruction value to the city objective and knocks over the props beside it, and the monsters score for the
+        // defence point among them; both of the objective's steps complete, the monsters win before the time is up and
+        // the meta server hears it: the army's players get the stars the monsters did not take.
         [Fact]
         public void DestroyingTheCityCompletesTheMonstersObjectiveAndEndsTheRoundWithTheirWin()
         {
@@ -68,6 +68,7 @@ namespace Cobra.Tests
             Assert.Equal(4, Object.FindObjectsOfType<Building>().Count(building => building.DestructionValueType == DestructionValueType.Normal));
             Assert.NotNull(Object.FindObjectOfType<DefensePoint>());
             var prop = Object.FindObjectOfType<CityProp>();
+            var monsters = UnitManager.MonsterUnits.ToList();
 
             PlayerControllerClient.Me.OwningProxy.CallCmdKillAllBuildings();
             RunUntil(() => gains != null, "the round over gains");
@@ -79,6 +80,7 @@ namespace Cobra.Tests
             Assert.False(roundOver.Value.DidMyTeamWin);
             Assert.Equal(1, gains.StarPoints);
             Assert.False(prop.GetComponent<Rigidbody>().isKinematic); // knocked over by the building beside it
+            Assert.All(monsters, monster => Assert.True(monster.GetComponent<UnitScoreManager>().RoundScore >= 300)); // the defence point's fall
         }
 
         // Job H47 and its rule: a capture point (a cell of the block) fills only while monsters stand in it alone. With a
