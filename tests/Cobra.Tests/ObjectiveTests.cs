@@ -2,9 +2,11 @@ using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Data;
 using Assets.Scripts.Game.Objectives;
+using Assets.Scripts.LevelDesign;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
+using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Score;
@@ -49,9 +51,10 @@ namespace Cobra.Tests
                 unit.transform.position = onPoint.Contains(unit) ? point.transform.position : new Vector3(100f, 0f, -100f);
         }
 
-        // Jobs H46 and H48: the segment's buildings fall (the player's command that kills them all), each adds its
-        // destruction value to the city objective, both of its steps complete, the monsters win before the time is up
-        // and the meta server hears it: the army's players get the stars the monsters did not take.
+        // Jobs H46, H48 and H49: the segment's buildings fall (the player's command that kills them all), each adds its
+        // destruction value to the city objective and knocks over the props beside it, and the monsters score for the
+        // defence point among them; both of the objective's steps complete, the monsters win before the time is up and
+        // the meta server hears it: the army's players get the stars the monsters did not take.
         [Fact]
         public void DestroyingTheCityCompletesTheMonstersObjectiveAndEndsTheRoundWithTheirWin()
         {
@@ -64,6 +67,8 @@ namespace Cobra.Tests
             Assert.IsType<KillAllMonstersGameObjective>(GameObjectiveManager.ArmyObjective);
             Assert.Equal(4, Object.FindObjectsOfType<Building>().Count(building => building.DestructionValueType == DestructionValueType.Normal));
             Assert.NotNull(Object.FindObjectOfType<DefensePoint>());
+            var prop = Object.FindObjectOfType<CityProp>();
+            var monsters = UnitManager.MonsterUnits.ToList();
 
             PlayerControllerClient.Me.OwningProxy.CallCmdKillAllBuildings();
             RunUntil(() => gains != null, "the round over gains");
@@ -74,6 +79,8 @@ namespace Cobra.Tests
             Assert.True(roundOver.Value.DidMonstersWin);
             Assert.False(roundOver.Value.DidMyTeamWin);
             Assert.Equal(1, gains.StarPoints);
+            Assert.False(prop.GetComponent<Rigidbody>().isKinematic); // knocked over by the building beside it
+            Assert.All(monsters, monster => Assert.True(monster.GetComponent<UnitScoreManager>().RoundScore >= 300)); // the defence point's fall
         }
 
         // Job H47 and its rule: a capture point (a cell of the block) fills only while monsters stand in it alone. With a
@@ -127,6 +134,39 @@ namespace Cobra.Tests
             Assert.True(gained > 0);
             var popup = Field(Field(Object.FindObjectOfType<ScoreIndicationView>(), "_scoreIndicationTypeComponent"), "_currentComboScoreText");
             Assert.True(int.Parse(((Text)popup).text) > 0);
+        }
+
+        // Job F38: the player's soldier comes up to the gatling turret (a cell of the block); its mount detector finds the
+        // free turret and shows the mount button. Pressing it asks the server, which swaps the soldier for the turret's
+        // gunner: the turret is taken and turns with the gunner. Pressing it again leaves: the soldier is back, the turret free.
+        [Fact]
+        public void PlayerMountsTheGatlingTurretByItsButtonAndTheTurretTurnsWithTheGunner()
+        {
+            StartHost();
+            var soldier = StartRoundWithThePlayersSoldier();
+            var turret = Object.FindObjectOfType<GatlingTurret>();
+            var button = (GameObject)Field(MountableUnitButton.instance, "_buttonGameobject");
+            RunUntil(() =>
+            {
+                soldier.transform.position = turret.transform.position + Vector3.right * 1.5f;
+                return button.activeSelf;
+            }, "the mount button");
+
+            MountableUnitButton.instance.Clicked();
+            RunUntil(() => PlayerControllerClient.Me.Unit is GatlingTurretGunner, "the player's gunner");
+            var gunner = PlayerControllerClient.Me.Unit;
+            Assert.False(turret.NetworkedMountableUnit.IsFree);
+            Assert.Same(gunner, turret.NetworkedMountableUnit.AttachedGunner);
+
+            gunner.HandleInput(new PlayerInputCommandInput(short.MaxValue, 90), true);
+            EngineLoop.Frame();
+            var turretBase = (Transform)Field(turret, "_baseTurret");
+            Assert.NotEqual(Quaternion.identity, gunner.transform.rotation);
+            Assert.Equal(gunner.transform.rotation, turretBase.rotation);
+
+            MountableUnitButton.instance.Clicked();
+            RunUntil(() => PlayerControllerClient.Me.Unit is Soldier && PlayerControllerClient.Me.Unit.Abilities.GetAbilityByType(AbilityType.M16) != null, "the player's armed soldier again");
+            Assert.True(turret.NetworkedMountableUnit.IsFree);
         }
 
         private static object Field(object target, string name) =>
