@@ -5,6 +5,7 @@ using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Serialization;
+using Assets.Scripts.Spectating;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
@@ -73,8 +74,9 @@ namespace Cobra.Tests
         }
 
         // Job F39: the player's soldier, brought to zero health by a monster, dies; the server shows the player the
-        // respawn countdown and, when the respawn time has passed, takes the dead soldier away and spawns a new one with
-        // the same equipment.
+        // respawn countdown, the client spectates a monster (the dead soldier's view area on the server follows it) and,
+        // when the respawn time has passed, the server takes the dead soldier away and spawns a new one with the same
+        // equipment, which ends the spectating and hides the countdown.
         [Fact]
         public void PlayersSoldierKilledIsShownTheRespawnAndRespawns()
         {
@@ -83,12 +85,22 @@ namespace Cobra.Tests
             var respawnScreen = (GameObject)typeof(RespawnUI).GetField("_screen", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(Object.FindObjectOfType<RespawnUI>());
 
+            GameObject spectated = null;
+            SpectatingManager.StartSpectating += target => spectated = target;
+            SpectatingManager.StopSpectating += () => spectated = null;
+
             DamageManager.ApplyDamage(null, UnitManager.MonsterUnits[0], soldier.Damageable, soldier.Damageable.CurrentLife);
             EngineLoop.RunFrames(1);
 
             Assert.False(soldier.Damageable.IsAlive);
             Assert.True(respawnScreen.activeSelf);
+            RunUntil(() => spectated != null, "the spectating");
+            Assert.Contains(spectated.GetComponent<BaseUnit>(), UnitManager.MonsterUnits);
+            Assert.Same(spectated.transform, typeof(PlayerNetworkViewArea).GetField("_spectateTarget", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(soldier.NetworkViewArea));
             RunUntil(() => HumanPlayer.Unit != soldier && HumanPlayer.Unit != null && HumanPlayer.Unit.Abilities.AreAbilitiesSynced(), "the respawned unit");
+            Assert.Null(spectated);
+            Assert.False(respawnScreen.activeSelf);
             Assert.Equal(UnitType.Soldier, HumanPlayer.Unit.Type);
             Assert.True(HumanPlayer.Unit.Damageable.IsAlive);
             Assert.NotNull(HumanPlayer.Unit.Abilities.GetAbility<ActivatedTapArtilleryProjectileWeapon>(true)); // its equipped grenade again
