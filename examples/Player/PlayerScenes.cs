@@ -86,6 +86,7 @@ public static class PlayerScenes
         Art(Add<SpriteManager>(topBar));
         Add<UISoundManager>(topBar);
         topBar.SetActive(true);
+        Add<SoundManager>(Inactive("SoundManager", overlay.transform)).gameObject.SetActive(true); // the sounds of every later scene (it follows the active scene)
         overlay.SetActive(true);
     }
 
@@ -231,6 +232,17 @@ public static class PlayerScenes
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
         Add<ScoreIndicationView>(Inactive("ScoreIndication", canvas.transform)).gameObject.SetActive(true);
         Add<MountableUnitButton>(Inactive("MountableUnitButton", canvas.transform)).gameObject.SetActive(true);
+
+        // The unit selection: the armory's screen, which the player's unit selection controller shows in its selection
+        // mode (its SELECT button picks the unit shown), and the countdown to the start as the unit the server chose.
+        var armoryPrefabs = Inactive("ArmoryPrefabs", canvas.transform);
+        var armory = Add<ArmoryUiManager>(Inactive("Armory", canvas.transform));
+        Refill(Get<Component>(armory, "_armoryUnitButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryUnitButton>(armoryPrefabs, typeof(LayoutElement)));
+        Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryAbilityButton>(armoryPrefabs));
+        Get<Button>(armory, "_bigButton").onClick.AddListener(armory.OnSelectOrPreviewButtonClicked);
+        armory.gameObject.SetActive(true);
+        var starting = Inactive("StartingGameUI", canvas.transform);
+        Add<StartingGameUIController>(starting, ("_gameStartingTimer", Text(starting, "Timer").gameObject.AddComponent<TimerText>())).gameObject.SetActive(true);
         var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
         Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
         // The three ability buttons of the controls (each shows its ability's cooldown and a spawn ability's count).

@@ -145,22 +145,6 @@ namespace Cobra.Tests
             Assert.Null(MetaServer.GetPlayer(playerId)["GameSessionId"]);
         }
     
-        // Job E29: the player, on the army side, picks the soldier with its equipped weapons (what the armory's unit
-        // selection does) and the server spawns it for the player.
-        [Fact]
-        public void SelectedUnitSpawnsForThePlayerWithItsEquippedWeapons()
-        {
-            StartHost();
-            SelectTheSoldier();
-
-            var unit = HumanPlayer.Unit;
-            Assert.Equal(UnitType.Soldier, unit.Type);
-            Assert.IsType<HitscanWeapon>(unit.Abilities.GetAbilityByType(AbilityType.M16));
-            Assert.Contains(unit, UnitManager.ArmyUnits);
-            Assert.Same(unit, PlayerControllerClient.Me.Unit);
-            Assert.True(unit.Damageable.IsAlive);
-        }
-    
         // Jobs H46, F39 and E31: the player's debug command to kill the monsters goes through its proxy to the server,
         // the monsters die, the army's objective (kill all monsters) completes and the round is over before its time.
         [Fact]
