@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using Assets.Scripts.Bonus;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Data;
@@ -132,6 +133,31 @@ namespace Cobra.Tests
 
             Assert.Equal(1.5f, soldier.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageDone));
             RunUntil(() => crate == null, "the picked crate's removal");
+        }
+
+        // Job F40: a building of the block that carries bonuses (health and score) gives them to the unit that destroys
+        // it, not before it falls: the monster that brings it down heals by the bonus's share of its life and scores.
+        [Fact]
+        public void MonsterDestroyingABonusBuildingGetsItsHealthAndScore()
+        {
+            RunningRoundWithTheSoldier();
+            var building = Object.FindObjectsOfType<Building>().Single(b => b.GetComponent<HealthBonus>() != null);
+            var monster = UnitManager.MonsterUnits[0];
+            var other = UnitManager.MonsterUnits[1];
+            monster.Damageable.DamageRelative(0.6f);
+            other.Damageable.DamageRelative(0.6f);
+            var score = 0f;
+            monster.ScoreIncrease += (ability, amount, unit) => score += amount;
+
+            DamageManager.ApplyDamage(null, monster, building.Damageable, building.Damageable.CurrentLife / 2);
+            Assert.Equal(0.4f, monster.Damageable.CurrentLife / monster.Damageable.StartingLife, 3);
+
+            DamageManager.ApplyDamage(null, monster, building.Damageable, building.Damageable.StartingLife);
+
+            Assert.False(building.Damageable.IsAlive);
+            Assert.Equal(0.8f, monster.Damageable.CurrentLife / monster.Damageable.StartingLife, 3); // 0.2 of its life, twice for a building twice the default size
+            Assert.Equal(20f, score, 3);
+            Assert.Equal(0.4f, other.Damageable.CurrentLife / other.Damageable.StartingLife, 3);
         }
 
         // Job F40: a player who has not met a loot goblin for days gets one in the round, near the soldier; the player is
