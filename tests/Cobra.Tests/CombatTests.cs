@@ -1,10 +1,12 @@
 using System.Linq;
 using System.Reflection;
+using Assets.Scripts.Bonus;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Serialization;
+using Assets.Scripts.Spectating;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
@@ -73,8 +75,9 @@ namespace Cobra.Tests
         }
 
         // Job F39: the player's soldier, brought to zero health by a monster, dies; the server shows the player the
-        // respawn countdown and, when the respawn time has passed, takes the dead soldier away and spawns a new one with
-        // the same equipment.
+        // respawn countdown, the client spectates a monster (the dead soldier's view area on the server follows it) and,
+        // when the respawn time has passed, the server takes the dead soldier away and spawns a new one with the same
+        // equipment, which ends the spectating and hides the countdown.
         [Fact]
         public void PlayersSoldierKilledIsShownTheRespawnAndRespawns()
         {
@@ -83,12 +86,22 @@ namespace Cobra.Tests
             var respawnScreen = (GameObject)typeof(RespawnUI).GetField("_screen", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(Object.FindObjectOfType<RespawnUI>());
 
+            GameObject spectated = null;
+            SpectatingManager.StartSpectating += target => spectated = target;
+            SpectatingManager.StopSpectating += () => spectated = null;
+
             DamageManager.ApplyDamage(null, UnitManager.MonsterUnits[0], soldier.Damageable, soldier.Damageable.CurrentLife);
             EngineLoop.RunFrames(1);
 
             Assert.False(soldier.Damageable.IsAlive);
             Assert.True(respawnScreen.activeSelf);
+            RunUntil(() => spectated != null, "the spectating");
+            Assert.Contains(spectated.GetComponent<BaseUnit>(), UnitManager.MonsterUnits);
+            Assert.Same(spectated.transform, typeof(PlayerNetworkViewArea).GetField("_spectateTarget", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(soldier.NetworkViewArea));
             RunUntil(() => HumanPlayer.Unit != soldier && HumanPlayer.Unit != null && HumanPlayer.Unit.Abilities.AreAbilitiesSynced(), "the respawned unit");
+            Assert.Null(spectated);
+            Assert.False(respawnScreen.activeSelf);
             Assert.Equal(UnitType.Soldier, HumanPlayer.Unit.Type);
             Assert.True(HumanPlayer.Unit.Damageable.IsAlive);
             Assert.NotNull(HumanPlayer.Unit.Abilities.GetAbility<ActivatedTapArtilleryProjectileWeapon>(true)); // its equipped grenade again
@@ -120,6 +133,31 @@ namespace Cobra.Tests
 
             Assert.Equal(1.5f, soldier.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageDone));
             RunUntil(() => crate == null, "the picked crate's removal");
+        }
+
+        // Job F40: a building of the block that carries bonuses (health and score) gives them to the unit that destroys
+        // it, not before it falls: the monster that brings it down heals by the bonus's share of its life and scores.
+        [Fact]
+        public void MonsterDestroyingABonusBuildingGetsItsHealthAndScore()
+        {
+            RunningRoundWithTheSoldier();
+            var building = Object.FindObjectsOfType<Building>().Single(b => b.GetComponent<HealthBonus>() != null);
+            var monster = UnitManager.MonsterUnits[0];
+            var other = UnitManager.MonsterUnits[1];
+            monster.Damageable.DamageRelative(0.6f);
+            other.Damageable.DamageRelative(0.6f);
+            var score = 0f;
+            monster.ScoreIncrease += (ability, amount, unit) => score += amount;
+
+            DamageManager.ApplyDamage(null, monster, building.Damageable, building.Damageable.CurrentLife / 2);
+            Assert.Equal(0.4f, monster.Damageable.CurrentLife / monster.Damageable.StartingLife, 3);
+
+            DamageManager.ApplyDamage(null, monster, building.Damageable, building.Damageable.StartingLife);
+
+            Assert.False(building.Damageable.IsAlive);
+            Assert.Equal(0.8f, monster.Damageable.CurrentLife / monster.Damageable.StartingLife, 3); // 0.2 of its life, twice for a building twice the default size
+            Assert.Equal(20f, score, 3);
+            Assert.Equal(0.4f, other.Damageable.CurrentLife / other.Damageable.StartingLife, 3);
         }
 
         // Job F40: a player who has not met a loot goblin for days gets one in the round, near the soldier; the player is
