@@ -271,6 +271,7 @@ public static class PlayerScenes
         var armory = Add<ArmoryUiManager>(Inactive("Armory", canvas.transform));
         Refill(Get<Component>(armory, "_armoryUnitButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryUnitButton>(prefabs, typeof(LayoutElement)));
         Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryAbilityButton>(prefabs));
+        SetFieldValue(Get<Component>(armory, "_armoryUnitDisplay"), "_displayData", Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Select(unit => new UnitDisplayData { UnitType = unit }).ToArray());
         armory.gameObject.SetActive(true);
         Add<UpgradeAbilityPopup>(Inactive("UpgradeAbilityPopup", canvas.transform)).gameObject.SetActive(true);
 

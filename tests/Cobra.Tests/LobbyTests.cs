@@ -129,21 +129,21 @@ namespace Cobra.Tests
             Assert.Null(MetaServerWrapper.LoginResponse.Name);
         }
 
-        // The armory's ability row for the soldier's primary slot: the buttons the row made for its abilities.
-        private static ArmoryAbilityButton OpenPrimaryAbilityRow()
+        // The armory's ability row for the soldier's primary slot: the buttons the row made for its abilities (M16, RailGun).
+        private static ArmoryAbilityButton[] OpenPrimaryAbilityRow()
         {
             PressTopBar(MetaScreenType.Armory);
             var armory = MonoSingleton<ArmoryUiManager>.instance;
             Assert.Equal(Assets.Scripts.Units.UnitType.Soldier, armory.CurrentDisplayedUnitType);
             armory.MainAbilityDisplay.OnClickedChange();
-            return armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().First(b => b.name.EndsWith("(Clone)")); // M16, the first
+            return armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().Where(b => b.name.EndsWith("(Clone)")).ToArray();
         }
 
         [Fact]
         public void UpgradingAnAbilityTakesItsPriceAndRaisesItsLevel()
         {
             EnterLobby();
-            var button = OpenPrimaryAbilityRow();
+            var button = OpenPrimaryAbilityRow()[0];
             Assert.True(Field<Button>(button, "_upgradeButton").interactable);
 
             button.OnUpgradeClicked();
@@ -161,7 +161,7 @@ namespace Cobra.Tests
         {
             MetaServer.StartingCash = 50;
             EnterLobby();
-            var button = OpenPrimaryAbilityRow();
+            var button = OpenPrimaryAbilityRow()[0];
             Assert.False(Field<Button>(button, "_upgradeButton").interactable);
 
             button.OnUpgradeClicked(); // pressed anyway: the meta server refuses it
@@ -305,19 +305,30 @@ namespace Cobra.Tests
         }
 
         [Fact]
-        public void EquippingAnotherAbilitySendsTheUnitsSlotsToTheMetaServer()
+        public void EquippingAnotherAbilityInTheArmorySendsTheUnitsSlotsToTheMetaServer()
         {
             MetaServer.StartingSpareItems = new[] { "RailGun" };
             EnterLobby();
 
-            // What the armory's ability row leads to (ArmoryUiManager.OnSelectedAbilityTypeChanged); the row's own buttons
-            // stop at their ability attributes while the abilities' prefabs (Resources/Abilities) are missing.
-            State.SetUnitEquippedItem(Assets.Scripts.Units.UnitType.Soldier, AbilityType.RailGun, 0, isArmory: true);
+            OpenPrimaryAbilityRow()[1].OnClicked();
             RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/set_equipped_items"), "the equipment sent");
             EngineLoop.RunFrames(5);
 
             var soldier = Player["EquippedItems"].Single(u => (string)u["UnitType"] == "Soldier");
             Assert.Equal(new[] { "RailGun", "Grenade", "StimPack" }, soldier["Abilities"].Select(a => (string)a));
+            Assert.Equal(AbilityType.RailGun, State.GetEquippedItems(Assets.Scripts.Units.UnitType.Soldier)[0]);
+        }
+
+        [Fact]
+        public void AnAbilityNotOwnedIsOnlyPreviewedInTheArmory()
+        {
+            EnterLobby();
+
+            OpenPrimaryAbilityRow()[1].OnClicked();
+            EngineLoop.RunFrames(5);
+
+            Assert.DoesNotContain("v1/set_equipped_items", MetaServer.ReceivedPaths);
+            Assert.Equal(AbilityType.M16, State.GetEquippedItems(Assets.Scripts.Units.UnitType.Soldier)[0]);
         }
 
         [Fact]
