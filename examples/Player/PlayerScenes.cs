@@ -293,7 +293,17 @@ public static class PlayerScenes
         store.GetChestPopup.gameObject.SetActive(false);
         store.gameObject.SetActive(true);
         Add<GlobalLeaderboards>(Inactive("GlobalLeaderboards", canvas.transform)).gameObject.SetActive(true);
-        Add<LeaderboardsScreenView>(Inactive("LeaderboardsScreen", canvas.transform)).gameObject.SetActive(true);
+        var leaderboards = Inactive("LeaderboardsScreen", canvas.transform);
+        var tab = Add<LeaderboardsTableTab>(Inactive("LocalTab", leaderboards.transform));
+        tab.gameObject.SetActive(true);
+        var view = Add<LeaderboardsScreenView>(leaderboards, ("_leaderboardsTabs", new[] { tab }),
+            ("_rowPrefab", Prefab<LeaderboardsTableRow>(prefabs).gameObject), ("_localPlayerRowPrefab", Prefab<LeaderboardsTableRow>(prefabs).gameObject));
+        foreach (var row in prefabs.GetComponentsInChildren<LeaderboardsTableRow>(true).Concat(new[] { Get<LeaderboardsTableRow>(view, "_topFrozenRow"), Get<LeaderboardsTableRow>(view, "_bottomFrozenRow") }))
+        {
+            SetFieldValue(row, "_firstPlacesTextures", new[] { Blank(), Blank(), Blank() });
+        }
+
+        leaderboards.SetActive(true);
     }
 
     // A store group prefab whose item prefabs are the store's item views.
@@ -420,7 +430,7 @@ public static class PlayerScenes
                 keyField?.SetValue(entry, keys.GetValue(i));
                 foreach (var spriteField in entryType.GetFields().Where(f => f.FieldType == typeof(Sprite)))
                 {
-                    spriteField.SetValue(entry, Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
+                    spriteField.SetValue(entry, Blank());
                 }
 
                 entries.SetValue(entry, i);
@@ -430,6 +440,11 @@ public static class PlayerScenes
         }
 
         return manager;
+    }
+
+    private static Sprite Blank()
+    {
+        return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
     }
 
     #endregion

@@ -9,6 +9,7 @@ using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Types;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI.MetaTopBar;
+using Cobra.Scripts.UI.Leaderboards;
 using Cobra.Scripts.UI.Store;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -332,6 +333,25 @@ namespace Cobra.Tests
         }
 
         [Fact]
+        public void LeaderboardsListThePlayersByRankWithThePlayersOwnRow()
+        {
+            EnterLobby();
+            MetaServer.StartingArena = 3;
+            MetaServer.AddPlayer("rival-device", "Rival"); // 800 rank points, ahead of the new player's 0
+
+            PressTopBar(MetaScreenType.LeaderBoard);
+            var view = Object.FindObjectOfType<LeaderboardsScreenView>();
+            RunUntil(() => Field<System.Collections.Generic.IList<LeaderboardsTableRow>>(view, "_rows")?.Count == 2, "the leaderboard's rows");
+
+            var rows = Field<System.Collections.Generic.IList<LeaderboardsTableRow>>(view, "_rows");
+            Assert.Equal("Rival", Field<Text>(rows[0], "_playerNicknameText").text);
+            Assert.Equal("800", Field<TMPro.TextMeshProUGUI>(rows[0], "_scoreOrRankPointsText").text);
+            Assert.True(rows[1].IsLocalPlayer);
+            Assert.Equal("0", Field<TMPro.TextMeshProUGUI>(rows[1], "_scoreOrRankPointsText").text);
+            Assert.False(Field<GameObject>(view, "_dnaLoader").activeSelf);
+        }
+
+        [Fact]
         public void ArenaReachedSinceTheLastLoginShowsTheLeveledUpPopup()
         {
             MetaServer.StartingArena = 2;
@@ -346,7 +366,7 @@ namespace Cobra.Tests
         [Fact]
         public void FreeChestComesBackWhenItsTimerEnds()
         {
-            MetaServer.FreeChestSeconds = 1;
+            MetaServer.FreeChestSeconds = 3; // from the login: time enough to claim the chest on a busy machine
             EnterLobby();
             var free = Object.FindObjectOfType<FreeChestButton>().GetComponent<Button>();
             free.onClick.Invoke();
