@@ -15,6 +15,8 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.StateMachine.States;
+using Assets.Scripts.StateMachine.Tutorial_States;
+using Assets.Scripts.StateMachine.UnitPreviewStates;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Tutorial;
@@ -203,6 +205,7 @@ public static class PlayerScenes
         foreach (var state in holder.States)
             state.gameObject.SetActive(true);
         gameStates.SetActive(true);
+        UnitPreviewStates(stateMachine);
         stateMachine.gameObject.SetActive(true);
 
         Add<AstarPath>(Inactive("A*", null)).gameObject.SetActive(true);
@@ -223,10 +226,27 @@ public static class PlayerScenes
         canvas.AddComponent<CanvasGroup>();
         Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
-        var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
+        var controlsObject = Inactive("ControlManager", canvas.transform);
+        var controls = Add<ControlManager>(controlsObject, ("_abilityButtons", Enumerable.Range(0, 3)
+            .Select(slot => (Assets.Scripts.Utils.AbilityCooldownButton)Made(typeof(Assets.Scripts.Utils.AbilityCooldownButton), controlsObject.transform, "AbilityButton" + slot, FieldDepth)).ToArray()));
         Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
         controls.gameObject.SetActive(true);
         canvas.SetActive(true);
+    }
+
+    // The unit preview's states (the armory's preview round on a local host): start, restart with the testing facility, running.
+    private static void UnitPreviewStates(CobraStateMachine stateMachine)
+    {
+        var previewStates = Inactive("UnitPreviewStates", stateMachine.transform);
+        var holder = Add<StatesHolder>(previewStates, ("_states", new BaseNetworkedGameState[]
+        {
+            Networked<UnitPreviewServerStartState>("Start", previewStates.transform), Networked<UnitPreviewRestartRoundState>("RestartRound", previewStates.transform),
+            Networked<UnitPreviewRunningState>("Running", previewStates.transform),
+        }));
+        SetField(stateMachine, "_unitPreviewStatesHolder", holder);
+        foreach (var state in holder.States)
+            state.gameObject.SetActive(true);
+        previewStates.SetActive(true);
     }
 
     // A prefab: an object under the (inactive) prefab holder with a NetworkIdentity and the given components.
@@ -272,6 +292,7 @@ public static class PlayerScenes
         Refill(Get<Component>(armory, "_armoryUnitButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryUnitButton>(prefabs, typeof(LayoutElement)));
         Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryAbilityButton>(prefabs));
         SetFieldValue(Get<Component>(armory, "_armoryUnitDisplay"), "_displayData", Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Select(unit => new UnitDisplayData { UnitType = unit }).ToArray());
+        Get<Button>(armory, "_bigButton").onClick.AddListener(armory.OnSelectOrPreviewButtonClicked);
         armory.gameObject.SetActive(true);
         Add<UpgradeAbilityPopup>(Inactive("UpgradeAbilityPopup", canvas.transform)).gameObject.SetActive(true);
 

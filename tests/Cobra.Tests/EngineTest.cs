@@ -24,7 +24,7 @@ namespace Cobra.Tests
         }
 
         // What a new process of the game starts with where the game keeps it in statics that outlive the engine's reset:
-        // the settings read again from their asset, no meta login, the game server's analytics not set up yet.
+        // the settings read again from their asset, no meta login, the game server's analytics not set up yet, no scene loading.
         private static void FreshGameStatics()
         {
             typeof(ConfigurationSettings).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -33,6 +33,7 @@ namespace Cobra.Tests
             typeof(PlayerMetaStateClientManager).GetProperty(nameof(PlayerMetaStateClientManager.ClientInstance)).SetValue(null, null);
             typeof(ServerAnalyticsManager).GetField("_analyticsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(HeatmapManager).GetProperty(nameof(HeatmapManager.Instance)).SetValue(null, null);
+            ((System.Collections.IDictionary)typeof(Assets.Scripts.Utils.SceneUtil).GetField("PendingLoads", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 
         // Adds T to an inactive object, sets its serialized fields by name, then wakes it.

@@ -7,12 +7,15 @@ using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Types;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI.MetaTopBar;
 using Cobra.Scripts.UI.Leaderboards;
 using Cobra.Scripts.UI.Store;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 
@@ -349,6 +352,29 @@ namespace Cobra.Tests
             Assert.True(rows[1].IsLocalPlayer);
             Assert.Equal("0", Field<TMPro.TextMeshProUGUI>(rows[1], "_scoreOrRankPointsText").text);
             Assert.False(Field<GameObject>(view, "_dnaLoader").activeSelf);
+        }
+
+        [Fact]
+        public void PreviewFromTheArmoryRunsTheUnitInASandboxRoundOnALocalHost()
+        {
+            EnterLobby();
+            PressTopBar(MetaScreenType.Armory);
+
+            Field<Button>(MonoSingleton<ArmoryUiManager>.instance, "_bigButton").onClick.Invoke();
+            RunUntil(() => CobraStateMachine.Instance != null && CobraStateMachine.Instance.GameState == GameStateType.Running, "the preview round");
+            var player = PlayerControllerClient.Me.ServerController;
+            RunUntil(() => player.Unit != null && Object.FindObjectsOfType<World.TrainingTarget>().Length == 5, "the soldier and its training targets");
+
+            Assert.Equal(Assets.Scripts.Units.UnitType.Soldier, player.Unit.Type);
+            Assert.NotNull(player.Unit.Abilities.GetAbilityByType(AbilityType.M16));
+            Assert.True(NetworkServer.active && NetworkClient.active);
+            Assert.Equal(ClientStateType.UnitPreview, Assets.Scripts.Managers.GameManager.ClientState);
+            Assert.False(MonoSingleton<ArmoryUiManager>.instance.IsVisible);
+
+            MonoSingleton<GameUIManager>.instance.ReturnToLobby(); // back to the armory, without the popup a round asks with
+            RunUntil(() => MonoSingleton<ArmoryUiManager>.instance.IsVisible && !PlayerStart.IsLoaded(Scenes.Game), "the armory again");
+            Assert.Equal(ClientStateType.Regular, Assets.Scripts.Managers.GameManager.ClientState);
+            Assert.Null(ShownPopup);
         }
 
         [Fact]
