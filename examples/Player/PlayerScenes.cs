@@ -193,19 +193,12 @@ public static class PlayerScenes
         Inactive("CameraRig", cameras.transform).AddComponent<Animator>().gameObject.SetActive(true);
         Add<CameraManager>(cameras, ("_unitDatas", new List<CameraData> { new CameraData { UnitType = UnitType.Soldier } })).gameObject.SetActive(true);
         var stateMachine = Networked<CobraStateMachine>("GameFlow", null);
-        var gameStates = Inactive("GameStates", stateMachine.transform);
-        var holder = Add<StatesHolder>(gameStates, ("_states", new BaseNetworkedGameState[]
-        {
-            Networked<GameIdleGameServerState>("Idle", gameStates.transform), Networked<GameRoundInitializationState>("RoundInitialization", gameStates.transform),
-            Networked<GameUnitSelectionState>("UnitSelection", gameStates.transform), Networked<GameRunningState>("Running", gameStates.transform),
-            Networked<GameRoundOverState>("RoundOver", gameStates.transform), Networked<IntermissionState>("Intermission", gameStates.transform),
-            Networked<GameRestartRoundState>("RestartRound", gameStates.transform),
-        }));
-        SetField(stateMachine, "_gameStatesHolder", holder);
-        foreach (var state in holder.States)
-            state.gameObject.SetActive(true);
-        gameStates.SetActive(true);
-        UnitPreviewStates(stateMachine);
+        SetField(stateMachine, "_gameStatesHolder", States(stateMachine, "GameStates", typeof(GameIdleGameServerState), typeof(GameRoundInitializationState),
+            typeof(GameUnitSelectionState), typeof(GameRunningState), typeof(GameRoundOverState), typeof(IntermissionState), typeof(GameRestartRoundState)));
+
+        // The unit preview's states (the armory's preview round on a local host): start, restart with the testing facility, running.
+        SetField(stateMachine, "_unitPreviewStatesHolder", States(stateMachine, "UnitPreviewStates", typeof(UnitPreviewServerStartState),
+            typeof(UnitPreviewRestartRoundState), typeof(UnitPreviewRunningState)));
         stateMachine.gameObject.SetActive(true);
 
         Add<AstarPath>(Inactive("A*", null)).gameObject.SetActive(true);
@@ -226,27 +219,21 @@ public static class PlayerScenes
         canvas.AddComponent<CanvasGroup>();
         Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
-        var controlsObject = Inactive("ControlManager", canvas.transform);
-        var controls = Add<ControlManager>(controlsObject, ("_abilityButtons", Enumerable.Range(0, 3)
-            .Select(slot => (Assets.Scripts.Utils.AbilityCooldownButton)Made(typeof(Assets.Scripts.Utils.AbilityCooldownButton), controlsObject.transform, "AbilityButton" + slot, FieldDepth)).ToArray()));
+        var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
         Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();
         controls.gameObject.SetActive(true);
         canvas.SetActive(true);
     }
 
-    // The unit preview's states (the armory's preview round on a local host): start, restart with the testing facility, running.
-    private static void UnitPreviewStates(CobraStateMachine stateMachine)
+    // A holder of the state machine's states: each state a networked object under it.
+    private static StatesHolder States(CobraStateMachine stateMachine, string name, params Type[] states)
     {
-        var previewStates = Inactive("UnitPreviewStates", stateMachine.transform);
-        var holder = Add<StatesHolder>(previewStates, ("_states", new BaseNetworkedGameState[]
-        {
-            Networked<UnitPreviewServerStartState>("Start", previewStates.transform), Networked<UnitPreviewRestartRoundState>("RestartRound", previewStates.transform),
-            Networked<UnitPreviewRunningState>("Running", previewStates.transform),
-        }));
-        SetField(stateMachine, "_unitPreviewStatesHolder", holder);
+        var go = Inactive(name, stateMachine.transform);
+        var holder = Add<StatesHolder>(go, ("_states", states.Select(type => (BaseNetworkedGameState)Networked(type, go.transform)).ToArray()));
         foreach (var state in holder.States)
             state.gameObject.SetActive(true);
-        previewStates.SetActive(true);
+        go.SetActive(true);
+        return holder;
     }
 
     // A prefab: an object under the (inactive) prefab holder with a NetworkIdentity and the given components.
@@ -268,9 +255,9 @@ public static class PlayerScenes
         return Add<T>(go);
     }
 
-    private static Component Networked(Type type)
+    private static Component Networked(Type type, Transform parent = null)
     {
-        var go = Inactive(type.Name, null);
+        var go = Inactive(type.Name, parent);
         go.AddComponent<NetworkIdentity>();
         var component = go.AddComponent(type);
         Fill(component, FieldDepth);
