@@ -9,6 +9,7 @@ using System.Reflection;
 using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Lobby.Chest_Buttons;
 using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.Lobby.Store;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Player;
 using Assets.Scripts.Player.Controller;
@@ -49,6 +50,7 @@ public static class PlayerScenes
         EngineLoop.RegisterScene(Scenes.UnlockChest, "UnlockChest", BuildUnlockChest);
         EngineLoop.RegisterScene(Scenes.LobbyScreenExtras, "LobbyScreenExtras", BuildLobbyScreenExtras);
         EngineLoop.RegisterScene(Scenes.StoreAnimations, "StoreAnimations", BuildStoreAnimations);
+        EngineLoop.RegisterScene(Scenes.Store, "Store", BuildStore);
 
         // The round's scenes, which the flow loads for the rounds (and the tutorial round).
         EngineLoop.RegisterScene(Scenes.Game, "Game", BuildGame);
@@ -407,6 +409,20 @@ public static class PlayerScenes
     private static void BuildStoreAnimations(Scene scene)
     {
         Add<StoreAnimationsManager>(Inactive("StoreAnimationsManager", null)).gameObject.SetActive(true);
+    }
+
+    // Scene 4 (SceneLayer.Shop): the older store screen, its buttons made from their prefabs, and the special offers' timer.
+    private static void BuildStore(Scene scene)
+    {
+        var canvas = Inactive("StoreCanvas", null);
+        canvas.AddComponent<Canvas>();
+        var prefabs = Inactive("Prefabs", canvas.transform);
+        var timer = Inactive("SpecialOfferTimer", canvas.transform);
+        Add<StoreUiManager>(Inactive("StoreUiManager", canvas.transform), ("_internalStoreButtonPrefab", Prefab<InternalStoreButton>(prefabs)),
+            ("_specialOfferStoreButtonPrefab", Prefab<SpecialOfferStoreButton>(prefabs)), ("_iapStoreButtonPrefab", Prefab<IAPStoreButton>(prefabs)),
+            ("_specialOfferTimer", Add<SpecialOfferTimer>(timer, ("_text", timer.AddComponent<Text>())))).gameObject.SetActive(true);
+        timer.SetActive(true);
+        canvas.SetActive(true);
     }
 
     // Scene 8: the armory's art (a blank placeholder sprite for every ability and unit).

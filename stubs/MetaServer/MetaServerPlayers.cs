@@ -116,6 +116,9 @@ namespace MetaServer
         // How long a free chest takes to come back.
         public int FreeChestSeconds { get; set; } = 4 * 3600;
 
+        // How long the special offers last (0: until the next UTC midnight).
+        public int SpecialOffersSeconds { get; set; }
+
         // A new player's arena (over 1: reached in its last round, so its first login announces it).
         public int StartingArena { get; set; } = 1;
 
@@ -183,7 +186,7 @@ namespace MetaServer
             public readonly ArmyChest[] ArmyChests = new ArmyChest[ArmyChestSlots];
             public readonly List<string> Friends = new List<string>(), FriendRequests = new List<string>(), SquadInvites = new List<string>();
             public readonly Dictionary<string, Offer> Offers = new Dictionary<string, Offer>();
-            public DateTime OffersDay;
+            public DateTime OffersUntil;
 
             public int Arena => Math.Min(MaxArena, 1 + Rank / ArenaRankStep);
             public Item Item(string id) => Items.FirstOrDefault(item => item.Id == id);
@@ -325,19 +328,20 @@ namespace MetaServer
         private static JArray Store(IEnumerable<StorePackage> packages) =>
             new JArray(packages.Select(p => PackageData(p, p.Price, p.ChestType ?? p.Content, false)));
 
-        // Daily deals: cards of three of the player's items, for coins; they change every day (UTC).
+        // Daily deals: cards of three of the player's items, for coins; they change every day (UTC), or every
+        // SpecialOffersSeconds.
         private JObject SpecialOffers(Player p)
         {
-            if (p.OffersDay != DateTime.UtcNow.Date)
+            if (DateTime.UtcNow >= p.OffersUntil)
             {
-                p.OffersDay = DateTime.UtcNow.Date;
+                p.OffersUntil = SpecialOffersSeconds > 0 ? DateTime.UtcNow.AddSeconds(SpecialOffersSeconds) : DateTime.UtcNow.Date.AddDays(1);
                 p.Offers.Clear();
                 foreach (var item in p.Items.OrderBy(_ => _random.Next()).Take(3))
                     p.Offers["offer_" + item.Id] = new Offer { Ability = item.Id, Amount = 10, Price = 200 };
             }
             return new JObject
             {
-                ["TimeUntilRefresh"] = (int)(DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow).TotalSeconds,
+                ["TimeUntilRefresh"] = (int)Math.Ceiling((p.OffersUntil - DateTime.UtcNow).TotalSeconds),
                 ["Packages"] = new JArray(p.Offers.Select(o => OfferData(p, o.Key, o.Value))),
             };
         }

@@ -1,4 +1,5 @@
 using System.Linq;
+using Assets.Scripts.Lobby.Store;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
@@ -6,6 +7,8 @@ using Assets.Scripts.UI.MetaTopBar;
 using Cobra.Scripts.UI.Store;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using UnityEngine.Purchasing;
 using Xunit;
 
@@ -98,6 +101,24 @@ namespace Cobra.Tests
 
             Assert.Equal(cards + 10, (int)Player["Items"].Single(i => (string)i["Id"] == ability)["Amount"]);
             Assert.Equal(800, (int)Player["PlayerData"]["Cash"]);
+        }
+
+        [Fact]
+        public void SpecialOffersTimerEndBringsTheNextOffers()
+        {
+            MetaServer.SpecialOffersSeconds = 2;
+            EnterLobby();
+            SceneManager.LoadScene(Scenes.Store, LoadSceneMode.Additive); // the shop's scene (SceneLayer.Shop), with the lobby
+            EngineLoop.RunFrames(2);
+            var store = MonoSingleton<StoreUiManager>.instance;
+            var offers = Field<System.Collections.IList>(store, "_specialOfferStoreButtonList").Cast<Object>().ToList();
+            Assert.Equal(3, offers.Count);
+
+            RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/reprocess_special_offer_packages"), "the timer's end asking for the next offers");
+            RunUntil(() => offers.All(offer => offer == null), "the offers replaced");
+
+            Assert.Equal(3, Field<System.Collections.IList>(store, "_specialOfferStoreButtonList").Count);
+            Assert.True(Field<Text>(Field<SpecialOfferTimer>(store, "_specialOfferTimer"), "_text").enabled); // counting down to the next ones
         }
 
         [Fact]
