@@ -101,6 +101,9 @@ namespace MetaServer
         // While set, the preloader data says the game is under maintenance.
         public bool MaintenanceMode { get; set; }
 
+        // Endpoints that answer 503 (the server in trouble for them); none unless a test adds some.
+        public HashSet<string> Unavailable { get; } = new HashSet<string>();
+
         // The reminders the login tells the client to schedule (LoginResponse.FutureNotifications: SecondsFromNow, Title,
         // Text, EventType as a number, Number); none unless a test adds some.
         public List<object> FutureNotifications { get; } = new List<object>();
@@ -121,6 +124,12 @@ namespace MetaServer
                 {
                     httpStatus = 404;
                     return "{\"error\":\"unknown endpoint " + path + "\"}";
+                }
+
+                if (Unavailable.Contains(path))
+                {
+                    httpStatus = 503;
+                    return "{\"error\":\"unavailable\"}";
                 }
 
                 JObject request;

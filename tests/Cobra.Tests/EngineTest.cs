@@ -25,7 +25,7 @@ namespace Cobra.Tests
 
         // What a new process of the game starts with where the game keeps it in statics that outlive the engine's reset:
         // the settings read again from their asset, no meta login, the game server's analytics not set up yet, no scene loading.
-        private static void FreshGameStatics()
+        protected static void FreshGameStatics()
         {
             typeof(ConfigurationSettings).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(StaticConfigurationManager).TypeInitializer.Invoke(null, null);

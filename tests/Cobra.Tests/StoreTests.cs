@@ -148,5 +148,40 @@ namespace Cobra.Tests
             Assert.Equal(1, MetaServer.ReceivedPaths.Count(p => p == "v1/process_transaction"));
             Assert.False(StoreManager.IsIapTransactionInProgress);
         }
+        // The game started again in a new process: a fresh engine and game statics, the billing set up again; the store
+        // keeps its unfinished orders.
+        private void Relaunch()
+        {
+            EngineLoop.Reset();
+            FreshGameStatics();
+            var statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+            typeof(StoreManager).GetField("_billingManager", statics).SetValue(null, new MideRel.Billing.BillingManager());
+            foreach (var name in new[] { "_transactionIdToProcessTransactionResponsesDictionary", "_baseStorePackageDatas", "_inprogressIAPTransactionDatas" })
+            {
+                var kept = typeof(StoreManager).GetField(name, statics).GetValue(null);
+                (kept as System.Collections.IDictionary)?.Clear();
+                (kept as System.Collections.IList)?.Clear();
+            }
+            EnterLobby();
+        }
+
+        [Fact]
+        public void PaidGemPackLeftUnprocessedIsRestoredAtTheNextLaunchAndGrantedOnce()
+        {
+            UnityPurchasing.TestSetStorePays(true);
+            var store = OpenStore();
+            MetaServer.Unavailable.UnionWith(new[] { "v1/process_transaction", "v1/cancel_transaction" }); // in trouble once the store took payment
+            store.GetComponentsInChildren<StoreGemsItemView>()[0].ItemViewClicked(null);
+            RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/cancel_transaction") && !StoreManager.IsIapTransactionInProgress, "the purchase given up");
+            Assert.Equal(50, (int)Player["PlayerData"]["Gems"]);
+
+            MetaServer.Unavailable.Clear();
+            Relaunch();
+            RunUntil(() => Balance.Gems == 130, "the restored purchase's gems");
+            EngineLoop.RunFrames(10);
+
+            Assert.Equal(130, (int)Player["PlayerData"]["Gems"]);
+            Assert.Equal(1, MetaServer.ReceivedPaths.Count(p => p == "v1/start_transaction"));
+        }
     }
 }

@@ -69,14 +69,14 @@ namespace Assets.Scripts.Billing
                         if (!response.IsOk || !response.ResponseData.IsOk)
                         {
                             Debug.LogErrorFormat("TransactionId: {0}, StatusCode: {1}, Error: {2}",
-                                response.ResponseData.TransactionId, response.ResponseData.StatusCode, response.ResponseData.Error);
+                                response.ResponseData?.TransactionId, response.ResponseData?.StatusCode, response.ResponseData?.Error);
 
                             var errorCode =
-                                response.ResponseData.StatusCode == StatusCodeType.IapFailed
+                                response.ResponseData?.StatusCode == StatusCodeType.IapFailed
                                     ? PurchaseProgressStateType.VerificationServiceErrorIapFailed
                                     : PurchaseProgressStateType.VerificationError;
 
-                            resolve.Invoke(new VerificationResult(transactionProduct, errorCode, response.ResponseData.Error));
+                            resolve.Invoke(new VerificationResult(transactionProduct, errorCode, response.ResponseData?.Error));
                             return;
                         }
 
