@@ -169,7 +169,7 @@ public static class PlayerScenes
         var prefabs = Inactive("Prefabs", null);
         var controller = Template(prefabs, "PlayerController", typeof(PlayerControllerServer), typeof(PlayerControllerClient),
             typeof(UnitSelectionControllerServer), typeof(UnitSelectionControllerClient));
-        var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy));
+        var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy), typeof(Assets.Scripts.Networking.JoinSquadHandshakeProcess));
         proxy.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
         SetField(proxy.GetComponent<PlayerProxy>(), "_controllerPrefab", controller.GetComponent<NetworkIdentity>());
 
@@ -219,7 +219,9 @@ public static class PlayerScenes
         var canvas = Inactive("GameCanvas", null);
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<CanvasGroup>();
-        Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
+        var gameUi = Add<GameUIManager>(Inactive("GameUIManager", canvas.transform));
+        Get<InGameSquadInvitePopup>(gameUi, "_inGameSquadInvitePopup").gameObject.SetActive(false); // hidden until an invite comes
+        gameUi.gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
         var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
         Get<GameObject>(controls, "_mobileControls").AddComponent<Canvas>();

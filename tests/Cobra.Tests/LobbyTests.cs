@@ -62,6 +62,14 @@ namespace Cobra.Tests
         }
 
         protected static string PopupTitle => MonoSingleton<PopupManager>.instance?.TitleText.text;
+
+        // From the lobby into the armory's preview round (the soldier on a local host), as the armory's big button leads.
+        protected static void EnterPreviewRound()
+        {
+            PressTopBar(MetaScreenType.Armory);
+            Field<Button>(MonoSingleton<ArmoryUiManager>.instance, "_bigButton").onClick.Invoke();
+            RunUntil(() => CobraStateMachine.Instance != null && CobraStateMachine.Instance.GameState == GameStateType.Running, "the preview round");
+        }
     }
 
     // Jobs B6-B13: the lobby's meta screens, from the buttons the player presses to the meta server stand-in.
@@ -358,10 +366,7 @@ namespace Cobra.Tests
         public void PreviewFromTheArmoryRunsTheUnitInASandboxRoundOnALocalHost()
         {
             EnterLobby();
-            PressTopBar(MetaScreenType.Armory);
-
-            Field<Button>(MonoSingleton<ArmoryUiManager>.instance, "_bigButton").onClick.Invoke();
-            RunUntil(() => CobraStateMachine.Instance != null && CobraStateMachine.Instance.GameState == GameStateType.Running, "the preview round");
+            EnterPreviewRound();
             var player = PlayerControllerClient.Me.ServerController;
             RunUntil(() => player.Unit != null && Object.FindObjectsOfType<World.TrainingTarget>().Length == 5, "the soldier and its training targets");
 

@@ -9,6 +9,7 @@ using Assets.Scripts.UI.Social;
 using Assets.Scripts.Utils;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 
@@ -44,11 +45,12 @@ namespace Cobra.Tests
         private static FriendRowElement Row(string name) => Rows.Single(r => Field<TextAdapter>(r, "_name").text == name);
 
         // What the friend's own client sends to the meta server.
-        private void AsFriend(string endpoint, JObject request)
+        private JObject AsFriend(string endpoint, JObject request)
         {
             request["SessionToken"] = (string)MetaServer.GetPlayer(_friend)["SessionToken"];
             using var client = new HttpClient();
-            client.PostAsync(MetaServer.Url + endpoint + "/", new StringContent(request.ToString(), Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+            var answer = client.PostAsync(MetaServer.Url + endpoint + "/", new StringContent(request.ToString(), Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+            return JObject.Parse(answer.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]
@@ -117,6 +119,30 @@ namespace Cobra.Tests
             RunUntil(() => ShownPopup == "SquadRequestRejected", "the rejection over the realtime channel");
 
             Assert.False(MonoSingleton<WaitingCanvas>.instance.gameObject.activeSelf);
+        }
+
+        // An invite that reaches the player in a game (here the armory's preview round): the game's popup answers it.
+        private InGameSquadInvitePopup InviteArrivingInAGame()
+        {
+            EnterLobbyWithAFriend();
+            EnterPreviewRound();
+            AsFriend("v1/squad_invite", new JObject { ["PublicId"] = (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PublicId"] });
+            var popup = Field<InGameSquadInvitePopup>(MonoSingleton<GameUIManager>.instance, "_inGameSquadInvitePopup");
+            RunUntil(() => popup.gameObject.activeSelf && Field<bool>(popup, "_isActive"), "the squad invite popup");
+            Assert.Equal(string.Format(Field<string>(popup, "_textFormat"), "Buddy"), Field<TextAdapter>(popup, "_inviteText").text);
+            return popup;
+        }
+
+        [Fact]
+        public void SquadInviteRefusedInAGameTellsTheMetaServerAndStaysInTheGame()
+        {
+            var popup = InviteArrivingInAGame();
+
+            popup.RespondToSquadInvite(false);
+            RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/squad_message") && !popup.gameObject.activeSelf, "the refusal");
+
+            Assert.Equal(3, (int)AsFriend("v1/get_friends", new JObject())["Friends"].Single()["Status"]); // online, in no squad
+            Assert.Equal(Assets.Scripts.Types.GameStateType.Running, Assets.Scripts.StateMachine.CobraStateMachine.Instance.GameState);
         }
 
         private static SettingsPanelUI OpenSettings()
