@@ -12,6 +12,7 @@ namespace UnityEngine
         internal Transform m_transform;
         internal bool m_activeSelf = true;
         internal int m_sceneHandle;
+        internal bool m_asset; // a prefab asset (Resources), outside every scene
         string m_tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Object (the engine is not rebuilt): instance ids, names, Unity's "fake null"
-// for destroyed objects, Instantiate (clones a GameObject tree with its components), deferred Destroy,
+// for destroyed objects, Instantiate (clones a GameObject tree with its components), deferred Destroy (refused for assets),
 // FindObjectOfType(s) and DontDestroyOnLoad.
 using System;
 using System.Collections.Generic;
@@ -88,14 +88,23 @@ namespace UnityEngine
         public static void Destroy(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj, float t)
         {
-            if (!obj) return;
+            if (!obj || IsAsset(obj)) return;
             EngineLoop.QueueDestroy(obj, t);
         }
         public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
-            if (!obj) return;
+            if (!obj || !allowDestroyingAssets && IsAsset(obj)) return;
             EngineLoop.DestroyNow(obj);
+        }
+
+        // As Unity: an asset (a loaded prefab or a part of it) is not destroyed at run time.
+        static bool IsAsset(Object obj)
+        {
+            var go = obj as GameObject ?? (obj as Component)?.gameObject;
+            if (go == null || !go.m_asset) return false;
+            Debug.LogError("Destroying assets is not permitted to avoid data loss: " + obj.name);
+            return true;
         }
 
         public static void DontDestroyOnLoad(Object target)

@@ -187,7 +187,7 @@ namespace UnityEngine
         // every scene: it wakes only in the copies Instantiate makes.
         static GameObject Prefab(JObject jo, string name, Transform parent)
         {
-            var go = new GameObject((string)jo["Name"] ?? name, new Transform(), false) { m_activeSelf = parent != null && ((bool?)jo["Active"] ?? true) };
+            var go = new GameObject((string)jo["Name"] ?? name, new Transform(), false) { m_activeSelf = parent != null && ((bool?)jo["Active"] ?? true), m_asset = true };
             if (parent != null) go.transform.SetParent(parent, false);
             go.layer = (int?)jo["Layer"] ?? 0;
             var listed = new List<Component>();
@@ -244,7 +244,7 @@ namespace UnityEngine
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract) return null;
-                var go = new GameObject(name, new Transform(), false) { m_activeSelf = false };
+                var go = new GameObject(name, new Transform(), false) { m_activeSelf = false, m_asset = true };
                 var part = type == typeof(GameObject) ? null : typeof(Transform).IsAssignableFrom(type) ? go.transform : go.AddComponent(type);
                 go.m_activeSelf = true;
                 return (Object)part ?? go;
