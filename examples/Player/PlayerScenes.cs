@@ -9,12 +9,15 @@ using System.Reflection;
 using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Lobby.Chest_Buttons;
 using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.Lobby.Store;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.StateMachine.States;
+using Assets.Scripts.StateMachine.Tutorial_States;
+using Assets.Scripts.StateMachine.UnitPreviewStates;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Tutorial;
@@ -50,6 +53,7 @@ public static class PlayerScenes
         EngineLoop.RegisterScene(Scenes.UnlockChest, "UnlockChest", BuildUnlockChest);
         EngineLoop.RegisterScene(Scenes.LobbyScreenExtras, "LobbyScreenExtras", BuildLobbyScreenExtras);
         EngineLoop.RegisterScene(Scenes.StoreAnimations, "StoreAnimations", BuildStoreAnimations);
+        EngineLoop.RegisterScene(Scenes.Store, "Store", BuildStore);
 
         // The round's scenes, which the flow loads for the rounds (and the tutorial round).
         EngineLoop.RegisterScene(Scenes.Game, "Game", BuildGame);
@@ -168,17 +172,9 @@ public static class PlayerScenes
         cameras.GetComponentInChildren<Animator>(true).runtimeAnimatorController = CameraCinematics();
         Add<ObjectivePointsManager>(Inactive("ObjectivePointsManager", null)).gameObject.SetActive(true);
         Add<UI.GoIndicatorUI>(Inactive("GoIndicator", canvas.transform)).gameObject.SetActive(true);
-        var tutorialStates = Inactive("TutorialStates", stateMachine.transform);
-        var states = new[] { typeof(TutorialStates.TutorialIdleGameServerState), typeof(TutorialStates.TutorialRoundInitializationState),
-            typeof(TutorialStates.TutorialUnitSelectionState), typeof(TutorialStates.TutorialRunningState), typeof(TutorialStates.TutorialRestartRoundState) }.Select(type =>
-        {
-            var go = Inactive(type.Name, tutorialStates.transform);
-            go.AddComponent<NetworkIdentity>();
-            return (BaseNetworkedGameState)go.AddComponent(type);
-        }).ToArray();
-        SetField(stateMachine, "_tutorialStatesHolder", Add<StatesHolder>(tutorialStates, ("_states", states)));
-        Array.ForEach(states, state => state.gameObject.SetActive(true));
-        tutorialStates.SetActive(true);
+        SetField(stateMachine, "_tutorialStatesHolder", States(stateMachine, "TutorialStates", typeof(TutorialStates.TutorialIdleGameServerState),
+            typeof(TutorialStates.TutorialRoundInitializationState), typeof(TutorialStates.TutorialUnitSelectionState),
+            typeof(TutorialStates.TutorialRunningState), typeof(TutorialStates.TutorialRestartRoundState)));
     }
 
     // The camera rig's cinematics: each trigger plays its shot for a second, which tells the camera manager on its
@@ -218,7 +214,8 @@ public static class PlayerScenes
         var controller = Template(prefabs, "PlayerController", typeof(PlayerControllerServer), typeof(PlayerControllerClient),
             typeof(UnitSelectionControllerServer), typeof(UnitSelectionControllerClient));
         controller.AddComponent<PlayerScoreAccumulator>(); // the player's score gains, sent to its client
-        var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy), typeof(Assets.Scripts.Networking.V2.CobraPlayerEntity));
+        var proxy = Template(prefabs, "PlayerProxy", typeof(PlayerProxy), typeof(Assets.Scripts.Networking.V2.CobraPlayerEntity),
+            typeof(Assets.Scripts.Networking.JoinSquadHandshakeProcess));
         proxy.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
         SetField(proxy.GetComponent<PlayerProxy>(), "_controllerPrefab", controller.GetComponent<NetworkIdentity>());
 
@@ -245,18 +242,12 @@ public static class PlayerScenes
         Inactive("CameraRig", cameras.transform).AddComponent<Animator>().gameObject.SetActive(true);
         Add<CameraManager>(cameras, ("_unitDatas", new List<CameraData> { new CameraData { UnitType = UnitType.Soldier } })).gameObject.SetActive(true);
         var stateMachine = Networked<CobraStateMachine>("GameFlow", null);
-        var gameStates = Inactive("GameStates", stateMachine.transform);
-        var holder = Add<StatesHolder>(gameStates, ("_states", new BaseNetworkedGameState[]
-        {
-            Networked<GameIdleGameServerState>("Idle", gameStates.transform), Networked<GameRoundInitializationState>("RoundInitialization", gameStates.transform),
-            Networked<GameUnitSelectionState>("UnitSelection", gameStates.transform), Networked<GameRunningState>("Running", gameStates.transform),
-            Networked<GameRoundOverState>("RoundOver", gameStates.transform), Networked<IntermissionState>("Intermission", gameStates.transform),
-            Networked<GameRestartRoundState>("RestartRound", gameStates.transform),
-        }));
-        SetField(stateMachine, "_gameStatesHolder", holder);
-        foreach (var state in holder.States)
-            state.gameObject.SetActive(true);
-        gameStates.SetActive(true);
+        SetField(stateMachine, "_gameStatesHolder", States(stateMachine, "GameStates", typeof(GameIdleGameServerState), typeof(GameRoundInitializationState),
+            typeof(GameUnitSelectionState), typeof(GameRunningState), typeof(GameRoundOverState), typeof(IntermissionState), typeof(GameRestartRoundState)));
+
+        // The unit preview's states (the armory's preview round on a local host): start, restart with the testing facility, running.
+        SetField(stateMachine, "_unitPreviewStatesHolder", States(stateMachine, "UnitPreviewStates", typeof(UnitPreviewServerStartState),
+            typeof(UnitPreviewRestartRoundState), typeof(UnitPreviewRunningState)));
         stateMachine.gameObject.SetActive(true);
 
         Add<AstarPath>(Inactive("A*", null)).gameObject.SetActive(true);
@@ -277,7 +268,9 @@ public static class PlayerScenes
         var canvas = Inactive("GameCanvas", null);
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<CanvasGroup>();
-        Add<GameUIManager>(Inactive("GameUIManager", canvas.transform)).gameObject.SetActive(true);
+        var gameUi = Add<GameUIManager>(Inactive("GameUIManager", canvas.transform));
+        Get<InGameSquadInvitePopup>(gameUi, "_inGameSquadInvitePopup").gameObject.SetActive(false); // hidden until an invite comes
+        gameUi.gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
         Add<ScoreIndicationView>(Inactive("ScoreIndication", canvas.transform)).gameObject.SetActive(true);
         var mountButton = Add<MountableUnitButton>(Inactive("MountableUnitButton", canvas.transform));
@@ -305,6 +298,17 @@ public static class PlayerScenes
         BuildTutorialRound(stateMachine, cameras, canvas);
     }
 
+    // A holder of the state machine's states: each state a networked object under it.
+    private static StatesHolder States(CobraStateMachine stateMachine, string name, params Type[] states)
+    {
+        var go = Inactive(name, stateMachine.transform);
+        var holder = Add<StatesHolder>(go, ("_states", states.Select(type => (BaseNetworkedGameState)Networked(type, go.transform)).ToArray()));
+        foreach (var state in holder.States)
+            state.gameObject.SetActive(true);
+        go.SetActive(true);
+        return holder;
+    }
+
     // A prefab: an object under the (inactive) prefab holder with a NetworkIdentity and the given components.
     private static GameObject Template(GameObject holder, string name, params Type[] components)
     {
@@ -324,9 +328,9 @@ public static class PlayerScenes
         return Add<T>(go);
     }
 
-    private static Component Networked(Type type)
+    private static Component Networked(Type type, Transform parent = null)
     {
-        var go = Inactive(type.Name, null);
+        var go = Inactive(type.Name, parent);
         go.AddComponent<NetworkIdentity>();
         var component = go.AddComponent(type);
         Fill(component, FieldDepth);
@@ -347,6 +351,8 @@ public static class PlayerScenes
         var armory = Add<ArmoryUiManager>(Inactive("Armory", canvas.transform));
         Refill(Get<Component>(armory, "_armoryUnitButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryUnitButton>(prefabs, typeof(LayoutElement)));
         Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryAbilityButton>(prefabs));
+        SetFieldValue(Get<Component>(armory, "_armoryUnitDisplay"), "_displayData", Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Select(unit => new UnitDisplayData { UnitType = unit }).ToArray());
+        Get<Button>(armory, "_bigButton").onClick.AddListener(armory.OnSelectOrPreviewButtonClicked);
         armory.gameObject.SetActive(true);
         Add<UpgradeAbilityPopup>(Inactive("UpgradeAbilityPopup", canvas.transform)).gameObject.SetActive(true);
 
@@ -368,7 +374,17 @@ public static class PlayerScenes
         store.GetChestPopup.gameObject.SetActive(false);
         store.gameObject.SetActive(true);
         Add<GlobalLeaderboards>(Inactive("GlobalLeaderboards", canvas.transform)).gameObject.SetActive(true);
-        Add<LeaderboardsScreenView>(Inactive("LeaderboardsScreen", canvas.transform)).gameObject.SetActive(true);
+        var leaderboards = Inactive("LeaderboardsScreen", canvas.transform);
+        var tab = Add<LeaderboardsTableTab>(Inactive("LocalTab", leaderboards.transform));
+        tab.gameObject.SetActive(true);
+        var view = Add<LeaderboardsScreenView>(leaderboards, ("_leaderboardsTabs", new[] { tab }),
+            ("_rowPrefab", Prefab<LeaderboardsTableRow>(prefabs).gameObject), ("_localPlayerRowPrefab", Prefab<LeaderboardsTableRow>(prefabs).gameObject));
+        foreach (var row in prefabs.GetComponentsInChildren<LeaderboardsTableRow>(true).Concat(new[] { Get<LeaderboardsTableRow>(view, "_topFrozenRow"), Get<LeaderboardsTableRow>(view, "_bottomFrozenRow") }))
+        {
+            SetFieldValue(row, "_firstPlacesTextures", new[] { Blank(), Blank(), Blank() });
+        }
+
+        leaderboards.SetActive(true);
     }
 
     // A store group prefab whose item prefabs are the store's item views.
@@ -466,6 +482,20 @@ public static class PlayerScenes
         Add<StoreAnimationsManager>(Inactive("StoreAnimationsManager", null)).gameObject.SetActive(true);
     }
 
+    // Scene 4 (SceneLayer.Shop): the older store screen, its buttons made from their prefabs, and the special offers' timer.
+    private static void BuildStore(Scene scene)
+    {
+        var canvas = Inactive("StoreCanvas", null);
+        canvas.AddComponent<Canvas>();
+        var prefabs = Inactive("Prefabs", canvas.transform);
+        var timer = Inactive("SpecialOfferTimer", canvas.transform);
+        Add<StoreUiManager>(Inactive("StoreUiManager", canvas.transform), ("_internalStoreButtonPrefab", Prefab<InternalStoreButton>(prefabs)),
+            ("_specialOfferStoreButtonPrefab", Prefab<SpecialOfferStoreButton>(prefabs)), ("_iapStoreButtonPrefab", Prefab<IAPStoreButton>(prefabs)),
+            ("_specialOfferTimer", Add<SpecialOfferTimer>(timer, ("_text", timer.AddComponent<Text>())))).gameObject.SetActive(true);
+        timer.SetActive(true);
+        canvas.SetActive(true);
+    }
+
     // Scene 8: the armory's art (a blank placeholder sprite for every ability and unit).
     private static void BuildArmorySprites(Scene scene)
     {
@@ -495,7 +525,7 @@ public static class PlayerScenes
                 keyField?.SetValue(entry, keys.GetValue(i));
                 foreach (var spriteField in entryType.GetFields().Where(f => f.FieldType == typeof(Sprite)))
                 {
-                    spriteField.SetValue(entry, Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
+                    spriteField.SetValue(entry, Blank());
                 }
 
                 entries.SetValue(entry, i);
@@ -505,6 +535,11 @@ public static class PlayerScenes
         }
 
         return manager;
+    }
+
+    private static Sprite Blank()
+    {
+        return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
     }
 
     #endregion

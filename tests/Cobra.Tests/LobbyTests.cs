@@ -7,11 +7,15 @@ using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Types;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI.MetaTopBar;
+using Cobra.Scripts.UI.Leaderboards;
 using Cobra.Scripts.UI.Store;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 
@@ -58,6 +62,14 @@ namespace Cobra.Tests
         }
 
         protected static string PopupTitle => MonoSingleton<PopupManager>.instance?.TitleText.text;
+
+        // From the lobby into the armory's preview round (the soldier on a local host), as the armory's big button leads.
+        protected static void EnterPreviewRound()
+        {
+            PressTopBar(MetaScreenType.Armory);
+            Field<Button>(MonoSingleton<ArmoryUiManager>.instance, "_bigButton").onClick.Invoke();
+            RunUntil(() => CobraStateMachine.Instance != null && CobraStateMachine.Instance.GameState == GameStateType.Running, "the preview round");
+        }
     }
 
     // Jobs B6-B13: the lobby's meta screens, from the buttons the player presses to the meta server stand-in.
@@ -129,21 +141,21 @@ namespace Cobra.Tests
             Assert.Null(MetaServerWrapper.LoginResponse.Name);
         }
 
-        // The armory's ability row for the soldier's primary slot: the buttons the row made for its abilities.
-        private static ArmoryAbilityButton OpenPrimaryAbilityRow()
+        // The armory's ability row for the soldier's primary slot: the buttons the row made for its abilities (M16, RailGun).
+        private static ArmoryAbilityButton[] OpenPrimaryAbilityRow()
         {
             PressTopBar(MetaScreenType.Armory);
             var armory = MonoSingleton<ArmoryUiManager>.instance;
             Assert.Equal(Assets.Scripts.Units.UnitType.Soldier, armory.CurrentDisplayedUnitType);
             armory.MainAbilityDisplay.OnClickedChange();
-            return armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().First(b => b.name.EndsWith("(Clone)")); // M16, the first
+            return armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().Where(b => b.name.EndsWith("(Clone)")).ToArray();
         }
 
         [Fact]
         public void UpgradingAnAbilityTakesItsPriceAndRaisesItsLevel()
         {
             EnterLobby();
-            var button = OpenPrimaryAbilityRow();
+            var button = OpenPrimaryAbilityRow()[0];
             Assert.True(Field<Button>(button, "_upgradeButton").interactable);
 
             button.OnUpgradeClicked();
@@ -161,7 +173,7 @@ namespace Cobra.Tests
         {
             MetaServer.StartingCash = 50;
             EnterLobby();
-            var button = OpenPrimaryAbilityRow();
+            var button = OpenPrimaryAbilityRow()[0];
             Assert.False(Field<Button>(button, "_upgradeButton").interactable);
 
             button.OnUpgradeClicked(); // pressed anyway: the meta server refuses it
@@ -305,19 +317,69 @@ namespace Cobra.Tests
         }
 
         [Fact]
-        public void EquippingAnotherAbilitySendsTheUnitsSlotsToTheMetaServer()
+        public void EquippingAnotherAbilityInTheArmorySendsTheUnitsSlotsToTheMetaServer()
         {
             MetaServer.StartingSpareItems = new[] { "RailGun" };
             EnterLobby();
 
-            // What the armory's ability row leads to (ArmoryUiManager.OnSelectedAbilityTypeChanged); the row's own buttons
-            // stop at their ability attributes while the abilities' prefabs (Resources/Abilities) are missing.
-            State.SetUnitEquippedItem(Assets.Scripts.Units.UnitType.Soldier, AbilityType.RailGun, 0, isArmory: true);
+            OpenPrimaryAbilityRow()[1].OnClicked();
             RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/set_equipped_items"), "the equipment sent");
             EngineLoop.RunFrames(5);
 
             var soldier = Player["EquippedItems"].Single(u => (string)u["UnitType"] == "Soldier");
             Assert.Equal(new[] { "RailGun", "Grenade", "StimPack" }, soldier["Abilities"].Select(a => (string)a));
+            Assert.Equal(AbilityType.RailGun, State.GetEquippedItems(Assets.Scripts.Units.UnitType.Soldier)[0]);
+        }
+
+        [Fact]
+        public void AnAbilityNotOwnedIsOnlyPreviewedInTheArmory()
+        {
+            EnterLobby();
+
+            OpenPrimaryAbilityRow()[1].OnClicked();
+            EngineLoop.RunFrames(5);
+
+            Assert.DoesNotContain("v1/set_equipped_items", MetaServer.ReceivedPaths);
+            Assert.Equal(AbilityType.M16, State.GetEquippedItems(Assets.Scripts.Units.UnitType.Soldier)[0]);
+        }
+
+        [Fact]
+        public void LeaderboardsListThePlayersByRankWithThePlayersOwnRow()
+        {
+            EnterLobby();
+            MetaServer.StartingArena = 3;
+            MetaServer.AddPlayer("rival-device", "Rival"); // 800 rank points, ahead of the new player's 0
+
+            PressTopBar(MetaScreenType.LeaderBoard);
+            var view = Object.FindObjectOfType<LeaderboardsScreenView>();
+            RunUntil(() => Field<System.Collections.Generic.IList<LeaderboardsTableRow>>(view, "_rows")?.Count == 2, "the leaderboard's rows");
+
+            var rows = Field<System.Collections.Generic.IList<LeaderboardsTableRow>>(view, "_rows");
+            Assert.Equal("Rival", Field<Text>(rows[0], "_playerNicknameText").text);
+            Assert.Equal("800", Field<TMPro.TextMeshProUGUI>(rows[0], "_scoreOrRankPointsText").text);
+            Assert.True(rows[1].IsLocalPlayer);
+            Assert.Equal("0", Field<TMPro.TextMeshProUGUI>(rows[1], "_scoreOrRankPointsText").text);
+            Assert.False(Field<GameObject>(view, "_dnaLoader").activeSelf);
+        }
+
+        [Fact]
+        public void PreviewFromTheArmoryRunsTheUnitInASandboxRoundOnALocalHost()
+        {
+            EnterLobby();
+            EnterPreviewRound();
+            var player = PlayerControllerClient.Me.ServerController;
+            RunUntil(() => player.Unit != null && Object.FindObjectsOfType<World.TrainingTarget>().Length == 5, "the soldier and its training targets");
+
+            Assert.Equal(Assets.Scripts.Units.UnitType.Soldier, player.Unit.Type);
+            Assert.NotNull(player.Unit.Abilities.GetAbilityByType(AbilityType.M16));
+            Assert.True(NetworkServer.active && NetworkClient.active);
+            Assert.Equal(ClientStateType.UnitPreview, Assets.Scripts.Managers.GameManager.ClientState);
+            Assert.False(MonoSingleton<ArmoryUiManager>.instance.IsVisible);
+
+            MonoSingleton<GameUIManager>.instance.ReturnToLobby(); // back to the armory, without the popup a round asks with
+            RunUntil(() => MonoSingleton<ArmoryUiManager>.instance.IsVisible && !PlayerStart.IsLoaded(Scenes.Game), "the armory again");
+            Assert.Equal(ClientStateType.Regular, Assets.Scripts.Managers.GameManager.ClientState);
+            Assert.Null(ShownPopup);
         }
 
         [Fact]
@@ -335,7 +397,7 @@ namespace Cobra.Tests
         [Fact]
         public void FreeChestComesBackWhenItsTimerEnds()
         {
-            MetaServer.FreeChestSeconds = 1;
+            MetaServer.FreeChestSeconds = 3; // from the login: time enough to claim the chest on a busy machine
             EnterLobby();
             var free = Object.FindObjectOfType<FreeChestButton>().GetComponent<Button>();
             free.onClick.Invoke();

@@ -1,4 +1,5 @@
 using System.Linq;
+using Assets.Scripts.Lobby.Store;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
@@ -6,6 +7,8 @@ using Assets.Scripts.UI.MetaTopBar;
 using Cobra.Scripts.UI.Store;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using UnityEngine.Purchasing;
 using Xunit;
 
@@ -101,6 +104,24 @@ namespace Cobra.Tests
         }
 
         [Fact]
+        public void SpecialOffersTimerEndBringsTheNextOffers()
+        {
+            MetaServer.SpecialOffersSeconds = 2;
+            EnterLobby();
+            SceneManager.LoadScene(Scenes.Store, LoadSceneMode.Additive); // the shop's scene (SceneLayer.Shop), with the lobby
+            EngineLoop.RunFrames(2);
+            var store = MonoSingleton<StoreUiManager>.instance;
+            var offers = Field<System.Collections.IList>(store, "_specialOfferStoreButtonList").Cast<Object>().ToList();
+            Assert.Equal(3, offers.Count);
+
+            RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/reprocess_special_offer_packages"), "the timer's end asking for the next offers");
+            RunUntil(() => offers.All(offer => offer == null), "the offers replaced");
+
+            Assert.Equal(3, Field<System.Collections.IList>(store, "_specialOfferStoreButtonList").Count);
+            Assert.True(Field<Text>(Field<SpecialOfferTimer>(store, "_specialOfferTimer"), "_text").enabled); // counting down to the next ones
+        }
+
+        [Fact]
         public void UnpaidGemPackIsCancelledAndGrantsNothing()
         {
             var store = OpenStore();
@@ -126,6 +147,41 @@ namespace Cobra.Tests
             Assert.Equal(130, (int)Player["PlayerData"]["Gems"]);
             Assert.Equal(1, MetaServer.ReceivedPaths.Count(p => p == "v1/process_transaction"));
             Assert.False(StoreManager.IsIapTransactionInProgress);
+        }
+        // The game started again in a new process: a fresh engine and game statics, the billing set up again; the store
+        // keeps its unfinished orders.
+        private void Relaunch()
+        {
+            EngineLoop.Reset();
+            FreshGameStatics();
+            var statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+            typeof(StoreManager).GetField("_billingManager", statics).SetValue(null, new MideRel.Billing.BillingManager());
+            foreach (var name in new[] { "_transactionIdToProcessTransactionResponsesDictionary", "_baseStorePackageDatas", "_inprogressIAPTransactionDatas" })
+            {
+                var kept = typeof(StoreManager).GetField(name, statics).GetValue(null);
+                (kept as System.Collections.IDictionary)?.Clear();
+                (kept as System.Collections.IList)?.Clear();
+            }
+            EnterLobby();
+        }
+
+        [Fact]
+        public void PaidGemPackLeftUnprocessedIsRestoredAtTheNextLaunchAndGrantedOnce()
+        {
+            UnityPurchasing.TestSetStorePays(true);
+            var store = OpenStore();
+            MetaServer.Unavailable.UnionWith(new[] { "v1/process_transaction", "v1/cancel_transaction" }); // in trouble once the store took payment
+            store.GetComponentsInChildren<StoreGemsItemView>()[0].ItemViewClicked(null);
+            RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/cancel_transaction") && !StoreManager.IsIapTransactionInProgress, "the purchase given up");
+            Assert.Equal(50, (int)Player["PlayerData"]["Gems"]);
+
+            MetaServer.Unavailable.Clear();
+            Relaunch();
+            RunUntil(() => Balance.Gems == 130, "the restored purchase's gems");
+            EngineLoop.RunFrames(10);
+
+            Assert.Equal(130, (int)Player["PlayerData"]["Gems"]);
+            Assert.Equal(1, MetaServer.ReceivedPaths.Count(p => p == "v1/start_transaction"));
         }
     }
 }
