@@ -1,14 +1,20 @@
 using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Data;
+using Assets.Scripts.Bonus;
 using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
+using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
+using Assets.Scripts.UI.MiniMap;
 using Assets.Scripts.Units;
 using Assets.Scripts.Weapons;
 using MideRel.Utils;
+using StateMachine.Base;
+using UI.MiniMap;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -16,7 +22,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Issue #11 (rounds), on the player's client in a host round: the unit selection screen (E29).
+    // Issue #11 (rounds), on the player's client in a host round: the unit selection screen (E29) and the mini-map (H47).
     public class RoundUiTests : LaunchTest
     {
         private PlayerControllerServer HumanPlayer => ServerPlayerManager.AllHumanPlayers.SingleOrDefault();
@@ -64,6 +70,37 @@ namespace Cobra.Tests
             Assert.Contains(unit, UnitManager.ArmyUnits);
             Assert.Same(unit, PlayerControllerClient.Me.Unit);
             Assert.Equal("STARTING GAME AS SOLDIER IN:", Field<Text>(StartingGameUIController.instance, "_gameStartingText").text);
+        }
+
+        private static Vector2 MapPosition(Component indicator) => indicator.GetComponent<RectTransform>().anchoredPosition;
+
+        // Job H47 on the client's mini-map: once the segment is up the map marks the capture point, the city's buildings
+        // (the bonus building as a health building) and the defence point, and the units as they show; the marker of the
+        // player's unit follows it (on the capture point it stands on the point's marker), and a fallen building leaves.
+        [Fact]
+        public void MiniMapMarksTheRoundsPlacesAndFollowsThePlayersUnit()
+        {
+            StartHost();
+            RunUntil(() => PlayerControllerClient.Me != null && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier));
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && PlayerControllerClient.Me.Unit != null && UnitManager.MonsterUnits.Count == 2, "the player's soldier and the monsters");
+            var soldier = PlayerControllerClient.Me.Unit;
+            var point = Object.FindObjectOfType<CapturePoint>();
+            var markers = Object.FindObjectsOfType<MiniMapBaseIndicator>();
+            var pointMarker = markers.OfType<MiniMapCapturePointIndicator>().First();
+            var healthBuildingMarker = markers.Single(marker => marker.Type == MiniMapUnitType.HealthBuilding);
+            Assert.Equal(4, markers.Count(marker => marker.Type == MiniMapUnitType.NormalBuilding));
+            Assert.Single(markers, marker => marker.Type == MiniMapUnitType.DefensePoint);
+            Assert.Contains(markers.OfType<MiniMapUnitIndicator>(), marker => marker.BaseUnit == UnitManager.MonsterUnits[0]);
+            var soldierMarker = markers.OfType<MiniMapUnitIndicator>().Single(marker => marker.BaseUnit == soldier);
+
+            soldier.transform.position = point.transform.position;
+            EngineLoop.Frame();
+            Assert.Equal(MapPosition(pointMarker), MapPosition(soldierMarker));
+
+            var building = Object.FindObjectsOfType<Building>().Single(b => b.GetComponent<HealthBonus>() != null);
+            DamageManager.ApplyDamage(null, UnitManager.MonsterUnits[0], building.Damageable, building.Damageable.StartingLife);
+            RunUntil(() => healthBuildingMarker == null, "the fallen building's marker gone");
         }
     }
 }
