@@ -191,7 +191,7 @@ public static class PlayerScenes
         Add<SegmentUnitSpawnManager>(Inactive("UnitSpawnManager", null)).gameObject.SetActive(true);
         Add<DynamicVariableManager>(Inactive("DynamicVariableManager", null)).gameObject.SetActive(true);
         Add<UnitVisualsManager>(Inactive("UnitVisualsManager", null)).gameObject.SetActive(true); // the units' affiliation colours
-        Add<ObjectivePointsManager>(Inactive("ObjectivePointsManager", null)).gameObject.SetActive(true);
+        Add<ObjectivePointsManager>(Inactive("ObjectivePointsManager", null)).gameObject.SetActive(true); // the objective points (the mini-map marks them)
         Add<CapturePointManager>(Inactive("CapturePointManager", null)).gameObject.SetActive(true);
         var cameras = Inactive("CameraManager", null);
         Inactive("CameraRig", cameras.transform).AddComponent<Animator>().gameObject.SetActive(true);
