@@ -28,7 +28,7 @@ namespace Cobra.Tests
 
         // What a new process of the game starts with where the game keeps it in statics that outlive the engine's reset:
         // the settings read again from their asset, no meta login, the game server's analytics not set up yet, no scene load
-        // under way, the bots' monster list not yet gathered.
+        // or return to the preloader under way, the bots' monster list not yet gathered.
         protected static void FreshGameStatics()
         {
             typeof(ConfigurationSettings).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -39,6 +39,8 @@ namespace Cobra.Tests
             typeof(HeatmapManager).GetProperty(nameof(HeatmapManager.Instance)).SetValue(null, null);
             ((IDictionary)typeof(SceneUtil).GetField("PendingLoads", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             typeof(AiTools).GetField("_bakeTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1f);
+            foreach (var flag in new[] { "_isReturningToPreloader", "_isLoadingGame" })
+                typeof(Scenes).GetField(flag, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         }
 
         // Adds T to an inactive object, sets its serialized fields by name, then wakes it.
