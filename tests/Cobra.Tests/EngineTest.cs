@@ -5,6 +5,7 @@ using Assets.Scripts.Analytics;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
+using Assets.Scripts.Utils;
 using MideRel.Configuration.Data;
 using UnityEngine;
 using Xunit;
@@ -26,7 +27,7 @@ namespace Cobra.Tests
 
         // What a new process of the game starts with where the game keeps it in statics that outlive the engine's reset:
         // the settings read again from their asset, no meta login, the game server's analytics not set up yet, the bots'
-        // monster list not yet gathered.
+        // monster list not yet gathered, no scene load pending.
         private static void FreshGameStatics()
         {
             typeof(ConfigurationSettings).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -36,6 +37,7 @@ namespace Cobra.Tests
             typeof(ServerAnalyticsManager).GetField("_analyticsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(HeatmapManager).GetProperty(nameof(HeatmapManager.Instance)).SetValue(null, null);
             typeof(AiTools).GetField("_bakeTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1f);
+            ((System.Collections.IDictionary)typeof(SceneUtil).GetField("PendingLoads", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 
         // Adds T to an inactive object, sets its serialized fields by name, then wakes it.
