@@ -138,8 +138,8 @@ namespace MetaServer
             ["Soldier"] = new[] { "M16", "Grenade", "StimPack" },
             ["Helicopter"] = new[] { "Minigun", "RocketBarrage", "Boosters" },
             ["Humvee"] = new[] { "GattlingVulcan", "Mine", "Shield" },
-            ["Bruiser"] = new[] { "Swipe", "Bite", "Smash" },
-            ["Crawler"] = new[] { "AcidSpit", "Burrow", "CrawlBall" },
+            ["Bruiser"] = new[] { "Swipe", "FlameBreath", "Smash" },
+            ["Crawler"] = new[] { "Bite", "Burrow", "CrawlBall" },
         };
 
         // Unit type name -> the arena that unlocks it.

@@ -1,0 +1,103 @@
+using System.Linq;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking.Meta.Data;
+using Assets.Scripts.Networking.V2.Player;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.Types;
+using Assets.Scripts.Units;
+using Assets.Scripts.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Cobra.Tests
+{
+    // Jobs F36, F37 and G45 on the monster side: a host round where the human plays a monster (the monster-override
+    // option the armory sends before the round), its abilities fired through the unit's input on the server's army
+    // units. Input ticks are 0.02 s; frames are a quarter second.
+    public class MonsterTests : LaunchTest
+    {
+        private static GameStateType State => CobraStateMachine.Instance.GameState;
+
+        private BaseUnit _monster;
+
+        // The player asks to be a monster and picks the given one with its equipped abilities; the round runs. The monster
+        // stands at the origin facing +z, every other unit far away.
+        private void PlayTheMonster(UnitType type)
+        {
+            StartHost();
+            RunUntil(() => PlayerControllerClient.Me != null && PlayerControllerClient.Me.OwningProxy != null, "the local player");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SetMonsterOverride();
+            RunUntil(() => State == GameStateType.UnitSelection && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            Assert.True(PlayerControllerClient.Me.UnitSelectionControllerClient.IsMonsterSelection);
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(type, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(type));
+            RunUntil(() => State == GameStateType.Running && PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.Abilities.AreAbilitiesSynced()
+                && ArmyUnits.Length == 2, "the monster and the soldiers in the running round");
+            EngineLoop.RunFrames(2);
+            _monster = PlayerControllerClient.Me.Unit;
+            Assert.Equal(type, _monster.Type);
+            foreach (var other in UnitManager.AllUnits.Where(unit => unit != _monster))
+                other.transform.position = new Vector3(100f, 0f, -100f);
+            // The host's client hides the army units from its monster player (BaseUnit.OnStartClientWithLocalPlayerControllerAssigned)
+            // and so from its server too, until the units branch shows them again on the host (as the server's spawn does).
+            foreach (var soldier in ArmyUnits.Where(unit => !unit.gameObject.activeSelf))
+                soldier.SetVisibility(true);
+            _monster.transform.position = Vector3.zero;
+            _monster.transform.rotation = Quaternion.identity;
+            Random.InitState(7); // the hits' rolls (a monster's rare double-damage hit) are the same each run
+        }
+
+        private static PlayerInputCommandInput Fire(int slot) =>
+            new PlayerInputCommandInput(short.MaxValue, short.MaxValue) { IsFire1 = slot == 0, IsFire2 = slot == 1, IsFire3 = slot == 2 };
+
+        private static void Tick(BaseUnit unit, int ticks)
+        {
+            for (var tick = 0; tick < ticks; tick++)
+                unit.HandleInput(new PlayerInputCommandInput(short.MaxValue, short.MaxValue), true);
+        }
+
+        private static BaseUnit[] ArmyUnits => UnitManager.AllUnits.Where(unit => unit.Type.IsArmyUnitType()).ToArray();
+
+        // MonsterSwipeAbility: the bruiser's swipe lands after its hit delay on the soldier in front of it and knocks it back;
+        // the soldier behind it is not hit.
+        [Fact]
+        public void SwipeHitsAndKnocksBackTheSoldierInFrontOfTheBruiser()
+        {
+            PlayTheMonster(UnitType.Bruiser);
+            var front = ArmyUnits[0];
+            var behind = ArmyUnits[1];
+            front.transform.position = new Vector3(0f, 0f, 2f);
+            behind.transform.position = new Vector3(0f, 0f, -2f);
+            var life = front.Damageable.CurrentLife;
+
+            _monster.HandleInput(Fire(0), true);
+            Assert.Equal(life, front.Damageable.CurrentLife);
+            Tick(_monster, 20);
+
+            Assert.True(front.Damageable.CurrentLife < life);
+            EngineLoop.RunFrames(2);
+            Assert.True(front.transform.position.z > 2.5f); // knocked back (a bot soldier walks a quarter metre a frame)
+            Assert.Equal(1f, behind.Damageable.LifeRatio);
+        }
+
+        // MonsterSmashAbility: after its wind-up the bruiser's smash blows up the ground in a line of blasts ahead of it, each
+        // weaker than the one before: the soldier at the first blast loses the whole damage, the one at the second a fifth less.
+        [Fact]
+        public void SmashBlastsTheSoldiersAheadInALineOfWeakeningBlasts()
+        {
+            PlayTheMonster(UnitType.Bruiser);
+            var near = ArmyUnits[0];
+            var far = ArmyUnits[1];
+            near.transform.position = new Vector3(0f, 0f, 3f);
+            far.transform.position = new Vector3(0f, 0f, 9.5f);
+
+            _monster.HandleInput(Fire(2), true);
+            EngineLoop.RunFrames(3); // 0.75 s
+            Assert.Equal(1f, near.Damageable.LifeRatio);
+
+            EngineLoop.RunFrames(4);
+            Assert.InRange(1f - near.Damageable.LifeRatio, 0.5f, 0.55f); // a monster's hit is up to a tenth stronger
+            Assert.InRange(1f - far.Damageable.LifeRatio, 0.4f, 0.44f);
+        }
+    }
+}
