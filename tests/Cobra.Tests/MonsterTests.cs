@@ -7,6 +7,7 @@ using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
+using BehaviorDesigner.Runtime;
 using UnityEngine;
 using Xunit;
 
@@ -99,5 +100,33 @@ namespace Cobra.Tests
             Assert.InRange(1f - near.Damageable.LifeRatio, 0.5f, 0.55f); // a monster's hit is up to a tenth stronger
             Assert.InRange(1f - far.Damageable.LifeRatio, 0.4f, 0.44f);
         }
+
+        // MonsterPassiveSpawnBugMinionAbility → BugMinion (G45): the crawler hatches a bug minion at its side every few
+        // seconds; the minion's tree (BugMinionFollowParentAction) keeps it near its parent: when the crawler moves away
+        // it picks a spot beside the crawler (within its leash) and walks there; left far behind, it jumps back to it.
+        [Fact]
+        public void CrawlerHatchesBugMinionsThatFollowIt()
+        {
+            PlayTheMonster(UnitType.Crawler);
+            RunUntil(() => Minions.Any(), "a bug minion");
+            var minion = Minions.First();
+            Assert.Equal(UnitType.BugMinion, minion.Type);
+            Assert.Same(_monster, minion.ParentMonster);
+            Assert.Contains(minion, ((BaseMonster)_monster).Minions);
+            Assert.True(minion.Abilities.AreAbilitiesSynced());
+
+            _monster.transform.position = new Vector3(12f, 0f, 0f);
+            minion.transform.position = Vector3.zero;
+            EngineLoop.RunFrames(8);
+            var target = (Vector3)minion.GetComponent<BehaviorTree>().GetVariable("Target").GetValue();
+            Assert.InRange(Vector3.Distance(target, _monster.transform.position), 0f, 4f);
+            Assert.True(minion.transform.position.x > 0.1f); // walking there (the tree steps its input once a frame)
+
+            minion.transform.position = new Vector3(-40f, 0f, 0f);
+            EngineLoop.RunFrames(1);
+            Assert.True(Vector3.Distance(minion.transform.position, _monster.transform.position) < 5f);
+        }
+
+        private BugMinion[] Minions => UnitManager.AllUnits.OfType<BugMinion>().Where(minion => minion.ParentMonster == _monster).ToArray();
     }
 }
