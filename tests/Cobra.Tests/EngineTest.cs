@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Reflection;
+using Assets.Scripts.AI.Behaviors;
 using Assets.Scripts.Analytics;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
@@ -36,6 +37,7 @@ namespace Cobra.Tests
             typeof(PlayerMetaStateClientManager).GetProperty(nameof(PlayerMetaStateClientManager.ClientInstance)).SetValue(null, null);
             typeof(ServerAnalyticsManager).GetField("_analyticsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(HeatmapManager).GetProperty(nameof(HeatmapManager.Instance)).SetValue(null, null);
+            typeof(AiTools).GetField("_bakeTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1f);
             ((IDictionary)typeof(SceneUtil).GetField("PendingLoads", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 

@@ -45,7 +45,6 @@ namespace Cobra.Tests
                 soldier.SetVisibility(true);
             _monster.transform.position = Vector3.zero;
             _monster.transform.rotation = Quaternion.identity;
-            Random.InitState(7); // the hits' rolls (a monster's rare double-damage hit) are the same each run
         }
 
         private static PlayerInputCommandInput Fire(int slot) =>
@@ -92,13 +91,21 @@ namespace Cobra.Tests
             near.transform.position = new Vector3(0f, 0f, 3f);
             far.transform.position = new Vector3(0f, 0f, 9.5f);
 
-            _monster.HandleInput(Fire(2), true);
-            EngineLoop.RunFrames(3); // 0.75 s
-            Assert.Equal(1f, near.Damageable.LifeRatio);
+            Random.InitState(7); // the hits' rolls fixed (a monster's hit is up to a tenth stronger, rarely double)
+            try
+            {
+                _monster.HandleInput(Fire(2), true);
+                EngineLoop.RunFrames(3); // 0.75 s
+                Assert.Equal(1f, near.Damageable.LifeRatio);
 
-            EngineLoop.RunFrames(4);
-            Assert.InRange(1f - near.Damageable.LifeRatio, 0.5f, 0.55f); // a monster's hit is up to a tenth stronger
-            Assert.InRange(1f - far.Damageable.LifeRatio, 0.4f, 0.44f);
+                EngineLoop.RunFrames(4);
+                Assert.InRange(1f - near.Damageable.LifeRatio, 0.5f, 0.55f);
+                Assert.InRange(1f - far.Damageable.LifeRatio, 0.4f, 0.44f);
+            }
+            finally
+            {
+                Random.InitState(System.Environment.TickCount);
+            }
         }
 
         // MonsterPassiveSpawnBugMinionAbility → BugMinion (G45): the crawler hatches a bug minion at its side every few
@@ -125,6 +132,34 @@ namespace Cobra.Tests
             minion.transform.position = new Vector3(-40f, 0f, 0f);
             EngineLoop.RunFrames(1);
             Assert.True(Vector3.Distance(minion.transform.position, _monster.transform.position) < 5f);
+        }
+
+        // MonsterBurrowAbility: the crawler goes underground (out of the army's reach: its own layer) with its minions; after
+        // its time it shows where it will come up, then bursts out, hurting the soldiers around, its minions beside it.
+        [Fact]
+        public void CrawlerBurrowsWithItsMinionsAndBurstsOutHurtingTheSoldiersAround()
+        {
+            PlayTheMonster(UnitType.Crawler);
+            RunUntil(() => Minions.Any(), "a bug minion");
+            var minion = Minions.First();
+            var soldier = ArmyUnits[0];
+            soldier.transform.position = new Vector3(0f, 0f, 3f);
+            var crawler = (BaseMonster)_monster;
+
+            _monster.HandleInput(Fire(1), true);
+            Assert.True(crawler.IsBurrowed);
+            Assert.Equal(23, _monster.gameObject.layer);
+            Assert.Equal(23, minion.gameObject.layer);
+
+            Tick(_monster, 4 * 50); // in for 1 s, under for 3 s
+            Assert.True(crawler.IsBurrowed);
+            minion.transform.position = new Vector3(20f, 0f, 0f);
+            EngineLoop.RunFrames(5); // the 1 s tell, then out
+            Assert.False(crawler.IsBurrowed);
+            Assert.Equal(8, _monster.gameObject.layer);
+            Assert.True(soldier.Damageable.LifeRatio < 1f);
+            Assert.Equal(_monster.transform.position, minion.transform.position);
+            Assert.Equal(24, minion.gameObject.layer);
         }
 
         private BugMinion[] Minions => UnitManager.AllUnits.OfType<BugMinion>().Where(minion => minion.ParentMonster == _monster).ToArray();
