@@ -170,6 +170,8 @@ namespace Cobra.Tests
                 PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
                 RunUntil(InStep<GamePhaseCompletedFirstPhasePopupStep>, "the completed phase popup");
                 RunUntil(() => Tap() && Saved("TutorialGamePhase") == "1", "the saved phase");
+                RunUntil(() => PlayerStart.IsLoaded(Scenes.Preloader), "the preloader");
+                RunUntil(InStep<LobbyPhaseTutorialChestPointerStep>, "the lobby's first tutorial phase");
             }
             finally
             {
