@@ -162,6 +162,21 @@ namespace Cobra.Tests
             Assert.Equal(24, minion.gameObject.layer);
         }
 
+        // The bug minion's tree finds the army units (ArmyDetectorAction) and, with one within its reach (CanFireConditional),
+        // fires its swipe at it (SimpleFireAction → InputAction): the soldier beside it is bitten.
+        [Fact]
+        public void BugMinionBitesTheSoldierBesideIt()
+        {
+            PlayTheMonster(UnitType.Crawler);
+            RunUntil(() => Minions.Any(), "a bug minion");
+            var minion = Minions.First();
+            var soldier = ArmyUnits[0];
+            soldier.transform.position = minion.transform.position + minion.transform.forward;
+
+            RunUntil(() => soldier.Damageable.LifeRatio < 1f, "the minion's bite"); // its hit delay counts the tree's input ticks, one a frame
+            Assert.True(((bool[])minion.GetComponent<BehaviorTree>().GetVariable("IsFiring").GetValue())[0]);
+        }
+
         private BugMinion[] Minions => UnitManager.AllUnits.OfType<BugMinion>().Where(minion => minion.ParentMonster == _monster).ToArray();
     }
 }
