@@ -111,7 +111,7 @@ public static class PlayerScenes
     }
 
     // Scene 3: what the lobby and the game share, here the popups: the manager over its container, whose shared
-    // buttons call the manager, and the basic text popup among the container's popups.
+    // buttons call the manager, and the basic text and connection lost popups among the container's popups.
     private static void BuildSharedElements(Scene scene)
     {
         var root = Inactive("PopupCanvas", null);
@@ -120,6 +120,7 @@ public static class PlayerScenes
         Add<BasicTextPopup>(Inactive("BasicTextPopup", container.transform));
         Add<BeginChestUnlockPopup>(Inactive("BeginChestUnlockPopup", container.transform));
         Add<OpenArmyChestWithGemsPopup>(Inactive("OpenArmyChestWithGemsPopup", container.transform));
+        Add<ConnectionLostPopup>(Inactive("ConnectionLostPopup", container.transform));
         var leveledUp = Add<LeveledUpPopup>(Inactive("LeveledUpPopup", root.transform));
         Refill(leveledUp, "PopupContainer", Inactive("PopupContainer", leveledUp.transform).AddComponent<RectTransform>().gameObject);
         Get<GameObject>(leveledUp, "PopupContainer").SetActive(true);

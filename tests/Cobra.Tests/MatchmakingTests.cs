@@ -6,15 +6,16 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Job E25 from the lobby.
+    // Job E25 from the lobby, and the client's side of E32.
     public class MatchmakingTests : LobbyTest
     {
         // The Battle button asks the meta server for a game server (v1/matchmake); the client loads the Game scene and
         // connects to the address and port it was given, in the session it was put in. No game server listens there (a
         // dedicated server runs its own Game scene, which can't stand beside the client's in one process), so the
-        // connection attempt times out and the client learns it is disconnected from the game server.
+        // connection attempt times out: the connection lost popup shows, and its OK takes the game back to the
+        // preloader, which logs in again and opens the lobby.
         [Fact]
-        public void BattleConnectsToTheMatchmadeGameServer()
+        public void BattleConnectsToTheMatchmadeGameServerAndALostConnectionLeadsBackToTheLobby()
         {
             MetaServer.GameServerPort = 7941;
             EnterLobby();
@@ -30,6 +31,11 @@ namespace Cobra.Tests
             Assert.Equal(7941, WelrenexNetworkManager.Instance.networkPort);
             Assert.StartsWith("gsess-", WelrenexNetworkManager.GameSessionId);
             RunUntil(() => disconnected, "the failed connection");
+
+            var popup = UnityEngine.Object.FindObjectOfType<ConnectionLostPopup>();
+            Assert.True(popup.IsDisplayed);
+            PressConfirm();
+            RunUntil(PlayerStart.IsLobbyUp, "the lobby again");
         }
     }
 }
