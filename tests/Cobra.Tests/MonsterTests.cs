@@ -39,10 +39,6 @@ namespace Cobra.Tests
             Assert.Equal(type, _monster.Type);
             foreach (var other in UnitManager.AllUnits.Where(unit => unit != _monster))
                 other.transform.position = new Vector3(100f, 0f, -100f);
-            // The host's client hides the army units from its monster player (BaseUnit.OnStartClientWithLocalPlayerControllerAssigned)
-            // and so from its server too, until the units branch shows them again on the host (as the server's spawn does).
-            foreach (var soldier in ArmyUnits.Where(unit => !unit.gameObject.activeSelf))
-                soldier.SetVisibility(true);
             _monster.transform.position = Vector3.zero;
             _monster.transform.rotation = Quaternion.identity;
         }
