@@ -172,6 +172,9 @@ public static class PlayerScenes
         cameras.GetComponentInChildren<Animator>(true).runtimeAnimatorController = CameraCinematics();
         Add<ObjectivePointsManager>(Inactive("ObjectivePointsManager", null)).gameObject.SetActive(true);
         Add<UI.GoIndicatorUI>(Inactive("GoIndicator", canvas.transform)).gameObject.SetActive(true);
+        var outOfScreen = Add<Assets.Scripts.UI.OutOfScreenIndicatorManager>(Inactive("OutOfScreenIndicators", canvas.transform));
+        Refill(outOfScreen, "_outOfScreenIndicatorPrefab", Prefab<Assets.Scripts.UI.OutOfScreenIndicator>(Inactive("OutOfScreenIndicatorPrefabs", canvas.transform)));
+        outOfScreen.gameObject.SetActive(true);
         SetField(stateMachine, "_tutorialStatesHolder", States(stateMachine, "TutorialStates", typeof(TutorialStates.TutorialIdleGameServerState),
             typeof(TutorialStates.TutorialRoundInitializationState), typeof(TutorialStates.TutorialUnitSelectionState),
             typeof(TutorialStates.TutorialRunningState), typeof(TutorialStates.TutorialRestartRoundState)));

@@ -14,6 +14,7 @@ using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Networking.Meta.Types;
 using Tutorial.Phases.Lobby_Phase_2;
 using Assets.Scripts.Tutorial.Phases.Game_Phase_1;
+using Tutorial.Phases.Game_Phase_3;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units;
@@ -144,7 +145,8 @@ namespace Cobra.Tests
         // spawned at their spawn points, the joystick step (the soldier walks left past the waypoint), the main ability
         // step (walking on at the monster, its shots take it to half its life), the secondary ability step (until the
         // monster dies: the debug panel's kill stands in for the grenade's throw) and the closing popup, which saves
-        // the phase on the meta server.
+        // the phase on the meta server and goes back to the preloader, whose login (the phase saved) opens the lobby's
+        // first tutorial phase.
         [Fact]
         public void TheFirstGamePhaseTrainsTheSoldierOnTheMonsterAndSavesThePhase()
         {
@@ -177,6 +179,41 @@ namespace Cobra.Tests
             {
                 StaticConfigurationManager.SharedConfiguration.DebugMode = false;
             }
+        }
+
+        // I52, the third game phase (defend the city), as far as it runs: a player back from the first round with a rare
+        // soldier ability (here a spare RailGun) presses Battle; the tutorial round of the third segment spawns the dummy
+        // monster and shows the unit selection, where the steps point at the soldier, its main ability display and the
+        // epic ability, whose equipping is saved on the meta server, then at SELECT. (The SELECT press stops there: the
+        // round's GameUIManager took the lobby's armory, still loaded when it started, for the unit selection's.)
+        [Fact]
+        public void TheDefendTheCityPhaseHasTheEpicAbilityEquippedForTheRound()
+        {
+            MetaServer.StartingSpareItems = new[] { "RailGun" };
+            IntoTheNextTutorialRound(GameTutorialPhase.PlaySoldier);
+            RunUntil(InStep<GamePhaseDefendCitySelectEpicAbilityDisplay>, "the epic ability display step");
+            Assert.Equal(UnitType.DummyMonster, UnitManager.MonsterUnits.Single().Type);
+
+            var armory = MonoSingleton<ArmoryUiManager>.instance;
+            armory.MainAbilityDisplay.OnClickedChange();
+            RunUntil(InStep<GamePhaseDefendCitySelectEpicAbility>, "the select epic ability step");
+            armory.ArmoryAbilityButtonRow.GetBaseArmoryButton(AbilityType.RailGun).OnClicked();
+            RunUntil(InStep<GamePhaseDefendCitySelectUnit>, "the select unit step");
+            RunUntil(() => (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["EquippedItems"]
+                .Single(u => (string)u["UnitType"] == "Soldier")["Abilities"][0] == "RailGun", "the saved equipment");
+        }
+
+        // A player with the given game phases done comes back, sets the name and presses Battle: the next tutorial round.
+        private void IntoTheNextTutorialRound(GameTutorialPhase saved)
+        {
+            LaunchIntoTheLobby(LobbyTutorialPhase.WaitingForGamePhaseCompletion, (int)saved);
+            RunUntil(InStep<LobbyPhaseSetName>, "the set name step");
+            var nameCanvas = MonoSingleton<LobbyUiManager>.instance.EnterNameCanvas;
+            Field<InputField>(nameCanvas, "_nameInputField").text = "Ranger";
+            nameCanvas.OnClickedSaveName();
+            RunUntil(InStep<LobbyPhaseClickBattle>, "the click Battle step");
+            PlayButton.onClick.Invoke();
+            EngineLoop.DeltaTime = 0.25f;
         }
 
         // A tap on the screen (what the narrator's popups wait for).
