@@ -175,6 +175,7 @@ public static class PlayerScenes
         var outOfScreen = Add<Assets.Scripts.UI.OutOfScreenIndicatorManager>(Inactive("OutOfScreenIndicators", canvas.transform));
         Refill(outOfScreen, "_outOfScreenIndicatorPrefab", Prefab<Assets.Scripts.UI.OutOfScreenIndicator>(Inactive("OutOfScreenIndicatorPrefabs", canvas.transform)));
         outOfScreen.gameObject.SetActive(true);
+        Networked(typeof(PortalsManager)).gameObject.SetActive(true);
         SetField(stateMachine, "_tutorialStatesHolder", States(stateMachine, "TutorialStates", typeof(TutorialStates.TutorialIdleGameServerState),
             typeof(TutorialStates.TutorialRoundInitializationState), typeof(TutorialStates.TutorialUnitSelectionState),
             typeof(TutorialStates.TutorialRunningState), typeof(TutorialStates.TutorialRestartRoundState)));

@@ -15,6 +15,7 @@ using Assets.Scripts.Networking.Meta.Types;
 using Tutorial.Phases.Lobby_Phase_2;
 using Assets.Scripts.Tutorial.Phases.Game_Phase_1;
 using Tutorial.Phases.Game_Phase_3;
+using Tutorial.Phases.Game_Phase_4;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units;
@@ -201,6 +202,20 @@ namespace Cobra.Tests
             RunUntil(InStep<GamePhaseDefendCitySelectUnit>, "the select unit step");
             RunUntil(() => (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["EquippedItems"]
                 .Single(u => (string)u["UnitType"] == "Soldier")["Abilities"][0] == "RailGun", "the saved equipment");
+        }
+
+        // I52, the fourth game phase (play the monster), as far as it runs: after the city's defence the next tutorial round
+        // (the fourth segment) makes the player the monster: a Bruiser spawned for the host's player. (Its first step
+        // stops there: it reads the player's unit in the frame it asks the server for it, before the host's client has it.)
+        [Fact]
+        public void ThePlayTheMonsterPhaseSpawnsThePlayerAsTheMonster()
+        {
+            IntoTheNextTutorialRound(GameTutorialPhase.DefendCity);
+            RunUntil(InStep<GamePhasePlayMonsterInitialize>, "the play the monster phase");
+            RunUntil(() => PlayerControllerClient.Me.Unit != null, "the player's unit");
+
+            Assert.Equal(UnitType.Bruiser, PlayerControllerClient.Me.Unit.Type);
+            Assert.Equal(GameTutorialPhase.PlayMonster, TutorialFlowManager.CurrentTutorialGamePhase);
         }
 
         // A player with the given game phases done comes back, sets the name and presses Battle: the next tutorial round.
