@@ -78,7 +78,7 @@ namespace Cobra.Tests
         // respawn countdown, the client spectates a monster (the dead soldier's view area on the server follows it) and,
         // when the respawn time has passed, the server takes the dead soldier away and spawns a new one with the same
         // equipment, which ends the spectating and hides the countdown.
-        [Fact(Skip = "Open (issue 11): since the monsters' abilities came in, the dead soldier is often not respawned within the round")]
+        [Fact]
         public void PlayersSoldierKilledIsShownTheRespawnAndRespawns()
         {
             RunningRoundWithTheSoldier();
