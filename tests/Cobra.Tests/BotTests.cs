@@ -45,6 +45,31 @@ namespace Cobra.Tests
             RunUntil(() => monster.Damageable.CurrentLife < life, "the bot's shot hitting the monster");
         }
 
+        // Job G43: the soldier bot's tree walks it to its post at the round's defence point (GoToDefensePoint, the point
+        // NetworkedBuildingManager registers): along its A* path to the spot 15 units off the point on its own side,
+        // where it stops, while its other branch shoots any monster that comes in range.
+        [Fact]
+        public void SoldierBotWalksToItsPostAtTheDefencePointAndStopsThere()
+        {
+            var (soldier, _) = SoldierBotFacingMonster(Vector3.zero, new Vector3(100f, 0f, -100f));
+            var point = NetworkedBuildingManager.Instance.DefensePoints.Single().transform.position;
+            soldier.transform.position = point + new Vector3(-17f, 0f, 0f);
+
+            RunUntil(() => Vector3.Distance(soldier.transform.position, point) < 16f, "the soldier near its post");
+            RunUntil(() =>
+            {
+                var before = soldier.transform.position;
+                EngineLoop.Frame();
+                return soldier.transform.position == before;
+            }, "the soldier standing");
+            var post = soldier.transform.position;
+            EngineLoop.RunFrames(10);
+
+            Assert.Equal(15f, Vector3.Distance(post, point), 0);
+            Assert.Equal(point.z, post.z, 1);
+            Assert.Equal(post, soldier.transform.position);
+        }
+
         // A monster bot's tree finds the army units (ArmyDetectorAction) and walks to the nearest along the A* path its
         // Seeker finds over the round's grid graph (GoToNearestEnemy, the graph from InfluenceMapManager): step by step
         // between the grid's neighbouring nodes, so it first heads straight north instead of at the soldier.
@@ -54,7 +79,11 @@ namespace Cobra.Tests
             var (soldier, monster) = SoldierBotFacingMonster(new Vector3(20.5f, 0f, 10.5f), new Vector3(5.5f, 0f, -9.5f));
             var distance = Vector3.Distance(soldier.transform.position, monster.transform.position);
 
-            EngineLoop.RunFrames(20);
+            for (var frame = 0; frame < 20; frame++) // the soldier held where it stands, off its way to its post
+            {
+                soldier.transform.position = new Vector3(20.5f, 0f, 10.5f);
+                EngineLoop.Frame();
+            }
 
             Assert.Equal(5.5f, monster.transform.position.x, 3);
             Assert.True(monster.transform.position.z > -9.3f);
