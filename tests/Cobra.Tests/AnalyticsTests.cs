@@ -102,10 +102,13 @@ namespace Cobra.Tests
                 PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
                 RunUntil(() => Analytics.EventNamesAt("track").Contains("Heatmap_Round"), "the round's heatmap");
 
+                // Each event goes out in a request of its own, so they may arrive in either order.
                 var events = Analytics.EventsAt("track").Where(e => ((string)e["event"]).StartsWith("Server_Round")).ToList();
-                Assert.Equal(new[] { "Server_Round_Start", "Server_Round_End" }, events.Select(e => (string)e["event"]));
-                Assert.Equal(1, (int)events[0]["properties"]["ArmyPlayersInRound"] + (int)events[0]["properties"]["MonsterPlayersInRound"]);
-                Assert.Equal("Army", (string)events[1]["properties"]["WinningTeam"]);
+                var start = Assert.Single(events, e => (string)e["event"] == "Server_Round_Start");
+                var end = Assert.Single(events, e => (string)e["event"] == "Server_Round_End");
+                Assert.Equal(2, events.Count);
+                Assert.Equal(1, (int)start["properties"]["ArmyPlayersInRound"] + (int)start["properties"]["MonsterPlayersInRound"]);
+                Assert.Equal("Army", (string)end["properties"]["WinningTeam"]);
             }
             finally
             {
