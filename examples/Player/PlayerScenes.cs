@@ -283,14 +283,8 @@ public static class PlayerScenes
         Get<GameObject>(mountButton, "_buttonGameobject").SetActive(false); // shown when a mountable unit is near
         mountButton.gameObject.SetActive(true);
 
-        // The unit selection: the armory's screen, which the player's unit selection controller shows in its selection
-        // mode (its SELECT button picks the unit shown), and the countdown to the start as the unit the server chose.
-        var armoryPrefabs = Inactive("ArmoryPrefabs", canvas.transform);
-        var armory = Add<ArmoryUiManager>(Inactive("Armory", canvas.transform));
-        Refill(Get<Component>(armory, "_armoryUnitButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryUnitButton>(armoryPrefabs, typeof(LayoutElement)));
-        Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryAbilityButton>(armoryPrefabs));
-        Get<Button>(armory, "_bigButton").onClick.AddListener(armory.OnSelectOrPreviewButtonClicked);
-        armory.gameObject.SetActive(true);
+        // The unit selection: the armory's screen (scene 8, which the network manager loads), which the player's unit
+        // selection controller shows in its selection mode, and the countdown to the start as the unit the server chose.
         var starting = Inactive("StartingGameUI", canvas.transform);
         Add<StartingGameUIController>(starting, ("_gameStartingTimer", Text(starting, "Timer").gameObject.AddComponent<TimerText>())).gameObject.SetActive(true);
         var controls = Add<ControlManager>(Inactive("ControlManager", canvas.transform));
@@ -349,17 +343,11 @@ public static class PlayerScenes
     }
     #region Lobby screens
 
-    // The lobby's screens: the armory (with its upgrade popup), the chest slots and daily chest buttons, and the other
+    // The lobby's screens: the armory's upgrade popup (the armory itself is scene 8's), the chest slots and daily chest buttons, and the other
     // meta screens the top bar switches (store, leaderboards). Prefabs are templates under an inactive holder.
     private static void BuildLobbyScreens(GameObject canvas)
     {
         var prefabs = Inactive("Prefabs", canvas.transform);
-        var armory = Add<ArmoryUiManager>(Inactive("Armory", canvas.transform));
-        Refill(Get<Component>(armory, "_armoryUnitButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryUnitButton>(prefabs, typeof(LayoutElement)));
-        Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryAbilityButton>(prefabs));
-        SetFieldValue(Get<Component>(armory, "_armoryUnitDisplay"), "_displayData", Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Select(unit => new UnitDisplayData { UnitType = unit }).ToArray());
-        Get<Button>(armory, "_bigButton").onClick.AddListener(armory.OnSelectOrPreviewButtonClicked);
-        armory.gameObject.SetActive(true);
         Add<UpgradeAbilityPopup>(Inactive("UpgradeAbilityPopup", canvas.transform)).gameObject.SetActive(true);
 
         // The chests: the army chest slots (buttons made from a prefab) and the daily chest buttons, each clicking its handler.
@@ -502,12 +490,24 @@ public static class PlayerScenes
         canvas.SetActive(true);
     }
 
-    // Scene 8: the armory's art (a blank placeholder sprite for every ability and unit).
+    // Scene 8 (SceneType.ArmoryUI): the armory's art (a blank placeholder sprite for every ability and unit) and the
+    // armory's screen, one for the lobby and the round: the scene stays loaded from the lobby into the game (only the
+    // return to the preloader unloads it), and the armory follows the game scene's events while it is the active one.
     private static void BuildArmorySprites(Scene scene)
     {
         var go = Inactive("ArmorySpriteManager", null);
         Art(Add<ArmorySpriteManager>(go));
         go.SetActive(true);
+        var canvas = Inactive("ArmoryCanvas", null);
+        canvas.AddComponent<Canvas>();
+        var prefabs = Inactive("Prefabs", canvas.transform);
+        var armory = Add<ArmoryUiManager>(Inactive("Armory", canvas.transform));
+        Refill(Get<Component>(armory, "_armoryUnitButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryUnitButton>(prefabs, typeof(LayoutElement)));
+        Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryAbilityButton>(prefabs));
+        SetFieldValue(Get<Component>(armory, "_armoryUnitDisplay"), "_displayData", Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Select(unit => new UnitDisplayData { UnitType = unit }).ToArray());
+        Get<Button>(armory, "_bigButton").onClick.AddListener(armory.OnSelectOrPreviewButtonClicked);
+        armory.gameObject.SetActive(true);
+        canvas.SetActive(true);
     }
 
     // The art a sprite manager holds: each array of image entries gets one entry per value of the entry's enum field

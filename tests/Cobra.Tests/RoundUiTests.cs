@@ -37,6 +37,7 @@ namespace Cobra.Tests
             GameManager.ClientState = ClientStateType.Regular;
             DalbeNia.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
             EngineLoop.DeltaTime = 0.25f;
+            SceneManager.LoadScene(Scenes.ArmorySprites, LoadSceneMode.Additive); // the armory's scene, which a logged-in client has loaded
             SceneManager.LoadScene(Scenes.Game, LoadSceneMode.Additive);
             EngineLoop.Frame();
             SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(Scenes.Game));

@@ -185,8 +185,8 @@ namespace Cobra.Tests
         // I52, the third game phase (defend the city), as far as it runs: a player back from the first round with a rare
         // soldier ability (here a spare RailGun) presses Battle; the tutorial round of the third segment spawns the dummy
         // monster and shows the unit selection, where the steps point at the soldier, its main ability display and the
-        // epic ability, whose equipping is saved on the meta server, then at SELECT. (The SELECT press stops there: the
-        // round's GameUIManager took the lobby's armory, still loaded when it started, for the unit selection's.)
+        // epic ability, whose equipping is saved on the meta server, then at SELECT, which spawns the soldier with it for
+        // the mini-map step. (The phase stops there: the dummy monster's health guard restores it, so it cannot die.)
         [Fact]
         public void TheDefendTheCityPhaseHasTheEpicAbilityEquippedForTheRound()
         {
@@ -202,6 +202,13 @@ namespace Cobra.Tests
             RunUntil(InStep<GamePhaseDefendCitySelectUnit>, "the select unit step");
             RunUntil(() => (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["EquippedItems"]
                 .Single(u => (string)u["UnitType"] == "Soldier")["Abilities"][0] == "RailGun", "the saved equipment");
+
+            Field<Button>(armory, "_bigButton").onClick.Invoke();
+            RunUntil(InStep<GamePhaseDefendCityIntroduceMiniMapAndMoveToWaypoint>, "the mini-map step");
+            var soldier = PlayerControllerClient.Me.Unit;
+            Assert.Equal(UnitType.Soldier, soldier.Type);
+            Assert.NotNull(soldier.Abilities.GetAbilityByType(AbilityType.RailGun));
+            Assert.False(armory.IsVisible);
         }
 
         // I52, the fourth game phase (play the monster), as far as it runs: after the city's defence the next tutorial round
