@@ -49,6 +49,9 @@ namespace BehaviorDesigner.Runtime.Tasks
         internal virtual TaskStatus Execute() => OnUpdate();
 
         internal virtual void Visit(System.Action<Task> action) => action(this);
+
+        // Ends this task and those under it that are active.
+        internal void End() => Visit(t => { if (t.m_active) { t.m_active = false; t.OnEnd(); } });
     }
 
     public abstract class Action : Task { }
@@ -79,23 +82,59 @@ namespace BehaviorDesigner.Runtime.Tasks
         }
     }
 
+    // How a composite's conditional tasks are watched once it has moved on: with LowerPriority, while a later branch of
+    // the selector above it runs, its leading conditionals are checked each tick and, once they all hold, the running
+    // branch is ended and this composite runs again.
+    public enum AbortType { None, LowerPriority }
+
     // The composites a tree's asset names (the game's code names none): Sequence runs its children in turn while they
-    // succeed; Parallel ticks every unfinished child each tick, failing as soon as one fails and succeeding once all
-    // have; Repeater runs its child again each time it ends.
+    // succeed; Selector runs them in turn until one succeeds (a running child goes on running); Parallel ticks every
+    // unfinished child each tick, failing as soon as one fails and succeeding once all have; Repeater runs its child
+    // again each time it ends.
     public class Sequence : ParentTask
     {
-        [NonSerialized] int m_index;
+        public AbortType AbortType;
+        [NonSerialized] internal int m_index;
 
         public override void OnStart() => m_index = 0;
+
+        // The status on which it moves on to the next child, and answers once all are done.
+        internal virtual TaskStatus Next => TaskStatus.Success;
 
         internal override TaskStatus Execute()
         {
             for (; m_index < Children.Count; m_index++)
             {
                 var status = Children[m_index].Tick();
-                if (status != TaskStatus.Success) return status;
+                if (status != Next) return status;
             }
-            return TaskStatus.Success;
+            return Next;
+        }
+
+        internal bool ConditionsHold()
+        {
+            foreach (var child in Children)
+            {
+                if (!(child is Conditional)) break;
+                if (child.OnUpdate() != TaskStatus.Success) return false;
+            }
+            return true;
+        }
+    }
+
+    public class Selector : Sequence
+    {
+        internal override TaskStatus Next => TaskStatus.Failure;
+
+        internal override TaskStatus Execute()
+        {
+            for (var branch = 0; branch < m_index && m_index < Children.Count; branch++)
+            {
+                if (!(Children[branch] is Sequence watched) || watched.AbortType != AbortType.LowerPriority || !watched.ConditionsHold()) continue;
+                Children[m_index].End();
+                m_index = branch;
+            }
+            return base.Execute();
         }
     }
 
@@ -113,7 +152,7 @@ namespace BehaviorDesigner.Runtime.Tasks
                 var status = child.Tick();
                 if (status == TaskStatus.Failure)
                 {
-                    foreach (var other in Children) other.Visit(t => { if (t.m_active) { t.m_active = false; t.OnEnd(); } });
+                    foreach (var other in Children) other.End();
                     return TaskStatus.Failure;
                 }
                 if (status == TaskStatus.Success) m_done.Add(child);

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs G41, G42 and G45: a bot's unit runs the behaviour tree that BotController loads for its unit type
+    // Jobs G41, G42, G43 and G45: a bot's unit runs the behaviour tree that BotController loads for its unit type
     // (Resources/Behaviors/<UnitType>.json, its tasks the game's own), in a round hosted as `-t Host` hosts it.
     public class BotTests : LaunchTest
     {
@@ -88,6 +88,24 @@ namespace Cobra.Tests
             Assert.Equal(5.5f, monster.transform.position.x, 3);
             Assert.True(monster.transform.position.z > -9.3f);
             Assert.True(Vector3.Distance(soldier.transform.position, monster.transform.position) < distance - 0.2f);
+        }
+
+        // Job G43 on the monster side: the monster bot's influence map (InfluenceMapDirectives, scanned by the round's
+        // InfluenceMapManager) peaks at the open capture point (its CapturePointPosition mask). With that peak in range
+        // (IsHighestInfluenceInRange) the tree leaves the army units be and walks it there (GoToHighestInfluenceAction),
+        // and once it is in the point (IsInCapturePoint) it stands there until the point is captured.
+        [Fact]
+        public void MonsterBotWalksIntoTheCapturePointNearItAndStandsThereUntilItIsCaptured()
+        {
+            var (_, monster) = SoldierBotFacingMonster(new Vector3(100f, 0f, -100f), Vector3.zero);
+            var point = Object.FindObjectOfType<CapturePoint>();
+            monster.transform.position = point.transform.position + new Vector3(-2f, 0f, -1f);
+
+            RunUntil(() => point.IsMonsterInPoint(monster), "the monster in the capture point");
+            var standing = monster.transform.position;
+            RunUntil(() => point.IsCaptured, "the captured point");
+
+            Assert.True(Vector3.Distance(standing, monster.transform.position) < 0.05f);
         }
     }
 }
