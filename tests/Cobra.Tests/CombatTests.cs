@@ -41,6 +41,16 @@ namespace Cobra.Tests
             EngineLoop.RunFrames(2); // the abilities start
         }
 
+        // The running round of a player who has not met a loot goblin for days, with the goblin that comes for the player.
+        private LootGoblin RunningRoundWithALootGoblin()
+        {
+            MetaServer.AddPlayer(SystemInfo.deviceUniqueIdentifier, "Hunter");
+            MetaServer.SetLastLootGoblin(SystemInfo.deviceUniqueIdentifier, System.DateTime.UtcNow.AddDays(-5));
+            RunningRoundWithTheSoldier();
+            RunUntil(() => UnitManager.MinionUnits.Any(unit => unit.Type == UnitType.LootGoblin), "the loot goblin");
+            return (LootGoblin)UnitManager.MinionUnits.First(unit => unit.Type == UnitType.LootGoblin);
+        }
+
         // Puts the unit at the place given and every other unit of the round far off.
         private static void Isolate(BaseUnit unit, Vector3 at, params BaseUnit[] keep)
         {
@@ -165,11 +175,7 @@ namespace Cobra.Tests
         [Fact]
         public void LootGoblinSpawnsForAPlayerLongWithoutOneAndItsKillIsReported()
         {
-            MetaServer.AddPlayer(SystemInfo.deviceUniqueIdentifier, "Hunter");
-            MetaServer.SetLastLootGoblin(SystemInfo.deviceUniqueIdentifier, System.DateTime.UtcNow.AddDays(-5));
-            RunningRoundWithTheSoldier();
-            RunUntil(() => UnitManager.MinionUnits.Any(unit => unit.Type == UnitType.LootGoblin), "the loot goblin");
-            var goblin = (LootGoblin)UnitManager.MinionUnits.First(unit => unit.Type == UnitType.LootGoblin);
+            var goblin = RunningRoundWithALootGoblin();
             var popup = (GameObject)typeof(GameUIManager).GetField("_lootGoblinSpawnedPopup", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(GameUIManager.instance);
 
@@ -180,6 +186,19 @@ namespace Cobra.Tests
             DamageManager.ApplyDamage(null, HumanPlayer.Unit, goblin.Damageable, 2 * goblin.Damageable.CurrentLife);
             RunUntil(() => (bool)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["HasLGChest"], "the loot goblin's chest");
             Assert.Contains("v1/update_lg", MetaServer.ReceivedPaths);
+        }
+
+        // Job G44: the loot goblin's tree (in its prefab) runs from the unit of the player it came for: CalculateEscapeTarget
+        // sets a spot a set distance straight away from that unit and GoToSetTarget walks the goblin there by A* path.
+        [Fact]
+        public void LootGoblinRunsAwayFromThePlayersSoldier()
+        {
+            var goblin = RunningRoundWithALootGoblin();
+            Isolate(goblin, new Vector3(20.5f, 0f, 0.5f), HumanPlayer.Unit);
+            HumanPlayer.Unit.transform.position = new Vector3(15.5f, 0f, 0.5f);
+
+            RunUntil(() => goblin.transform.position.x > 21.5f, "the goblin running off");
+            Assert.Equal(0.5f, goblin.transform.position.z, 1);
         }
     }
 }
