@@ -107,5 +107,21 @@ namespace Cobra.Tests
 
             Assert.True(Vector3.Distance(standing, monster.transform.position) < 0.05f);
         }
+
+        // Job G45 on the monster side: the monster bot's tree finds the army units (ArmyDetectorAction), and with one
+        // there (AreThereEnemiesConditional) in its first ability's reach (IsEnemyInRange) uses that ability on it
+        // (FireAction, through InputAction): the swipe or bite hits the soldier beside it.
+        [Fact]
+        public void MonsterBotAttacksTheArmyUnitInItsReach()
+        {
+            var (soldier, _) = SoldierBotFacingMonster(new Vector3(100f, 0f, -100f), Vector3.zero);
+            var monster = UnitManager.MonsterUnits.First(unit => unit.Type != UnitType.Mechazoid); // a monster with its ability prefabs
+            monster.transform.position = new Vector3(20.5f, 0f, 0.5f);
+            soldier.transform.position = new Vector3(22f, 0f, 0.5f);
+            var life = soldier.Damageable.CurrentLife;
+
+            RunUntil(() => !monster.Abilities.GetAbilityByIndex(0).Cooldown.IsReady, "the monster's attack");
+            RunUntil(() => soldier.Damageable.CurrentLife < life, "the attack's hit on the soldier");
+        }
     }
 }
