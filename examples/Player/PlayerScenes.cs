@@ -269,6 +269,15 @@ public static class PlayerScenes
         Networked(typeof(Assets.Scripts.Game.Objectives.GameObjectiveNetworkSyncronizer)).gameObject.SetActive(true);
         Networked(typeof(LootGoblinManager)).gameObject.SetActive(true);
 
+        // The effects (Game Scene > Networked Logic > EffectManager): a blank effect prefab for every effect type (the
+        // cocoon's, the icicles' and the shields' of the classes the game plays them as) and blank bullet trail materials.
+        var effects = (EffectManager)Networked(typeof(EffectManager));
+        SetField(effects, "_effectPrefabs", Enum.GetValues(typeof(EffectType)).Cast<EffectType>().Where(type => type != EffectType.None)
+            .Select(type => new EffectManager.EffectContainer { Type = type, Prefab = EffectPrefab(prefabs, type) }).ToList());
+        foreach (var material in new[] { "_remoteBulletMaterial", "_localBulletMaterial", "_remoteRailBulletMaterial", "_localRailBulletMaterial" })
+            SetField(effects, material, new Material((Shader)null));
+        effects.gameObject.SetActive(true);
+
         // The game's canvas (GameUIManager fades it through the root's CanvasGroup); the top bar's badge counter, which
         // the host's own meta login updates when the round starts without the lobby (-t Host).
         var canvas = Inactive("GameCanvas", null);
@@ -296,6 +305,18 @@ public static class PlayerScenes
         controls.gameObject.SetActive(true);
         canvas.SetActive(true);
         BuildTutorialRound(stateMachine, cameras, canvas);
+    }
+
+    private static Assets.Scripts.FX.BaseEffect EffectPrefab(GameObject holder, EffectType type)
+    {
+        switch (type)
+        {
+            case EffectType.Cocoon: return Prefab<CocoonController>(holder);
+            case EffectType.Icicles: return Prefab<IciclesEffect>(holder);
+            case EffectType.UnitShield:
+            case EffectType.MechShield: return Prefab<PersonalShieldEffect>(holder);
+            default: return Prefab<Assets.Scripts.FX.BaseEffect>(holder);
+        }
     }
 
     // A holder of the state machine's states: each state a networked object under it.
