@@ -91,7 +91,6 @@ public static class PlayerScenes
         Art(Add<SpriteManager>(topBar));
         Add<UISoundManager>(topBar);
         topBar.SetActive(true);
-        Add<SoundManager>(Inactive("SoundManager", overlay.transform)).gameObject.SetActive(true); // the sounds of every later scene (it follows the active scene)
         overlay.SetActive(true);
     }
 
@@ -238,6 +237,8 @@ public static class PlayerScenes
         network.SetActive(true);
 
         Add<GlobalConfigManager>(Inactive("GlobalConfigManager", null)).gameObject.SetActive(true);
+        // The round's sounds (every caller is a round object, and its effect volumes read the round's state machine).
+        Add<SoundManager>(Inactive("SoundManager", null)).gameObject.SetActive(true);
         Add<WallsController>(Inactive("Walls", null)).gameObject.SetActive(true);
         Add<SegmentUnitSpawnManager>(Inactive("UnitSpawnManager", null)).gameObject.SetActive(true);
         Add<DynamicVariableManager>(Inactive("DynamicVariableManager", null)).gameObject.SetActive(true);
