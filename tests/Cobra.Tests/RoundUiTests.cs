@@ -28,7 +28,7 @@ namespace Cobra.Tests
         private PlayerControllerServer HumanPlayer => ServerPlayerManager.AllHumanPlayers.SingleOrDefault();
 
         // A host round (as StartHost) on a client that went through the preloader's client start: the touch trap scene it
-        // loads first (the meta top bar, the sounds) stays, and the game loads the Game scene beside it.
+        // loads first (the meta top bar) stays, and the game loads the Game scene beside it.
         private void StartHostAfterTheClientStart()
         {
             Configure();
