@@ -167,7 +167,8 @@ public static class PlayerScenes
     }
 
     // What the round's scene holds for the tutorial round: the state machine's tutorial states (run when the client is
-    // in the tutorial), the camera rig's cinematics, the waypoints' manager and the go indicator its steps play.
+    // in the tutorial), the camera rig's cinematics, the waypoints' manager, the go indicator its steps play and the
+    // indicators they put over a unit or a building to defend.
     private static void BuildTutorialRound(CobraStateMachine stateMachine, GameObject cameras, GameObject canvas)
     {
         cameras.GetComponentInChildren<Animator>(true).runtimeAnimatorController = CameraCinematics();
@@ -176,10 +177,15 @@ public static class PlayerScenes
         var outOfScreen = Add<Assets.Scripts.UI.OutOfScreenIndicatorManager>(Inactive("OutOfScreenIndicators", canvas.transform));
         Refill(outOfScreen, "_outOfScreenIndicatorPrefab", Prefab<Assets.Scripts.UI.OutOfScreenIndicator>(Inactive("OutOfScreenIndicatorPrefabs", canvas.transform)));
         outOfScreen.gameObject.SetActive(true);
+        var indicators = Add<Tutorial.Indicators.TutorialIndicatorManager>(Inactive("TutorialIndicators", null));
+        var indicatorPrefabs = Inactive("TutorialIndicatorPrefabs", canvas.transform);
+        Refill(indicators, "_worldIndicatorPrefab", Prefab<Tutorial.Indicators.TutorialWorldIndiactor>(indicatorPrefabs));
+        Refill(indicators, "_defendFollowWorldObject", Prefab<CanvasFollowWorldObject>(indicatorPrefabs, typeof(RectTransform)));
+        indicators.gameObject.SetActive(true);
         Networked(typeof(PortalsManager)).gameObject.SetActive(true);
         SetField(stateMachine, "_tutorialStatesHolder", States(stateMachine, "TutorialStates", typeof(TutorialStates.TutorialIdleGameServerState),
             typeof(TutorialStates.TutorialRoundInitializationState), typeof(TutorialStates.TutorialUnitSelectionState),
-            typeof(TutorialStates.TutorialRunningState), typeof(TutorialStates.TutorialRestartRoundState)));
+            typeof(TutorialStates.TutorialRunningState), typeof(GameRoundOverState), typeof(TutorialStates.TutorialRestartRoundState)));
     }
 
     // The camera rig's cinematics: each trigger plays its shot for a second, which tells the camera manager on its

@@ -79,10 +79,41 @@ namespace BehaviorDesigner.Runtime.Tasks
         }
     }
 
+    public enum AbortType { None, Self, LowerPriority, Both }
+
     // The composites a tree's asset names (the game's code names none): Sequence runs its children in turn while they
-    // succeed; Parallel ticks every unfinished child each tick, failing as soon as one fails and succeeding once all
-    // have; Repeater runs its child again each time it ends.
+    // succeed (with abortType Self it checks its conditionals again each tick while a later child runs, and fails
+    // once one fails); Selector runs them in turn until one succeeds; Parallel ticks every unfinished child each
+    // tick, failing as soon as one fails and succeeding once all have; Repeater runs its child again each time it
+    // ends; Inverter turns its child's success into failure and back.
     public class Sequence : ParentTask
+    {
+        public AbortType abortType;
+        [NonSerialized] int m_index;
+
+        public override void OnStart() => m_index = 0;
+
+        internal override TaskStatus Execute()
+        {
+            if (abortType == AbortType.Self || abortType == AbortType.Both)
+                for (var i = 0; i < m_index; i++)
+                    if (IsConditional(Children[i]) && Children[i].Tick() == TaskStatus.Failure)
+                    {
+                        foreach (var child in Children) child.Visit(t => { if (t.m_active) { t.m_active = false; t.OnEnd(); } });
+                        return TaskStatus.Failure;
+                    }
+            for (; m_index < Children.Count; m_index++)
+            {
+                var status = Children[m_index].Tick();
+                if (status != TaskStatus.Success) return status;
+            }
+            return TaskStatus.Success;
+        }
+
+        static bool IsConditional(Task task) => task is Conditional || task is Decorator d && d.Children.Count == 1 && IsConditional(d.Children[0]);
+    }
+
+    public class Selector : ParentTask
     {
         [NonSerialized] int m_index;
 
@@ -93,9 +124,18 @@ namespace BehaviorDesigner.Runtime.Tasks
             for (; m_index < Children.Count; m_index++)
             {
                 var status = Children[m_index].Tick();
-                if (status != TaskStatus.Success) return status;
+                if (status != TaskStatus.Failure) return status;
             }
-            return TaskStatus.Success;
+            return TaskStatus.Failure;
+        }
+    }
+
+    public class Inverter : Decorator
+    {
+        internal override TaskStatus Execute()
+        {
+            var status = base.Execute();
+            return status == TaskStatus.Success ? TaskStatus.Failure : status == TaskStatus.Failure ? TaskStatus.Success : status;
         }
     }
 

@@ -182,13 +182,16 @@ namespace Cobra.Tests
             }
         }
 
-        // I52, the third game phase (defend the city), as far as it runs: a player back from the first round with a rare
-        // soldier ability (here a spare RailGun) presses Battle; the tutorial round of the third segment spawns the dummy
-        // monster and shows the unit selection, where the steps point at the soldier, its main ability display and the
-        // epic ability, whose equipping is saved on the meta server, then at SELECT, which spawns the soldier with it for
-        // the mini-map step. (The phase stops there: the dummy monster's health guard restores it, so it cannot die.)
+        // I52, the third game phase (defend the city): a player back from the first round with a rare soldier ability
+        // (here a spare RailGun) presses Battle; the tutorial round of the third segment spawns the dummy monster and shows
+        // the unit selection, where the steps point at the soldier, its main ability display and the epic ability, whose
+        // equipping is saved on the meta server, then at SELECT, which spawns the soldier with it for the mini-map step.
+        // The soldier walks left to the waypoint; the monster's tutorial tree walks it over the next points, then comes at
+        // the soldier, whose death (the dummy has no abilities to strike with: the test kills it) ends the attack; the
+        // soldier respawns to defend the hero buildings, and the monster's death (the debug panel's kill) saves the phase
+        // and ends the round, whose restart begins the next phase.
         [Fact]
-        public void TheDefendTheCityPhaseHasTheEpicAbilityEquippedForTheRound()
+        public void TheDefendTheCityPhaseIsPlayedWithTheEpicAbilityAndSaved()
         {
             MetaServer.StartingSpareItems = new[] { "RailGun" };
             IntoTheNextTutorialRound(GameTutorialPhase.PlaySoldier);
@@ -209,11 +212,23 @@ namespace Cobra.Tests
             Assert.Equal(UnitType.Soldier, soldier.Type);
             Assert.NotNull(soldier.Abilities.GetAbilityByType(AbilityType.RailGun));
             Assert.False(armory.IsVisible);
+
+            var left = new PlayerInputCommandInput(270, short.MaxValue);
+            RunUntil(() => Input(soldier, left) && InStep<GamePhaseDefendCitySpectateMonster>(), "the waypoint");
+            var monster = UnitManager.MonsterUnits.Single();
+            RunUntil(InStep<GamePhaseDefendCityMonsterKillsPlayer>, "the monster's walk over its points");
+            RunUntil(() => Vector3.Distance(monster.transform.position, soldier.transform.position) <= 3.5f, "the monster at the soldier");
+            soldier.Damageable.Kill(); // stands in for the monster's blows: the dummy has no abilities
+            RunUntil(() => InStep<GamePhaseDefendCityDestroyMonsterAttackingHeroBuildings>() && PlayerControllerClient.Me.Unit != soldier
+                && PlayerControllerClient.Me.Unit.Damageable.IsInvulnerable, "the respawned soldier defending the hero buildings");
+            KillTheMonsters();
+            RunUntil(() => Saved("TutorialGamePhase") == "3", "the saved phase");
+            RunUntil(InStep<GamePhasePlayMonsterInitialize>, "the next phase's round");
         }
 
         // I52, the fourth game phase (play the monster), as far as it runs: after the city's defence the next tutorial round
         // (the fourth segment) makes the player the monster: a Bruiser spawned for the host's player. (Its first step
-        // stops there: it reads the player's unit in the frame it asks the server for it, before the host's client has it.)
+        // stops there: it waits out the spawn lock its unit's spawn controller gives, and the Bruiser prefab has none.)
         [Fact]
         public void ThePlayTheMonsterPhaseSpawnsThePlayerAsTheMonster()
         {
@@ -252,6 +267,20 @@ namespace Cobra.Tests
         {
             unit.HandleInput(input, true);
             return true;
+        }
+
+        // The debug panel's kill of the monsters.
+        private static void KillTheMonsters()
+        {
+            StaticConfigurationManager.SharedConfiguration.DebugMode = true;
+            try
+            {
+                PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
+            }
+            finally
+            {
+                StaticConfigurationManager.SharedConfiguration.DebugMode = false;
+            }
         }
 
         // Saving a phase while the meta server is down shows the tutorial error popup, whose OK goes back to the
