@@ -19,6 +19,7 @@ using Tutorial.Phases.Game_Phase_4;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units;
+using Assets.Scripts.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -188,8 +189,8 @@ namespace Cobra.Tests
         // equipping is saved on the meta server, then at SELECT, which spawns the soldier with it for the mini-map step.
         // The soldier walks left to the waypoint; the monster's tutorial tree walks it over the next points, then comes at
         // the soldier, whose death (the dummy has no abilities to strike with: the test kills it) ends the attack; the
-        // soldier respawns to defend the hero buildings, and the monster's death (the debug panel's kill) saves the phase
-        // and ends the round, whose restart begins the next phase.
+        // soldier respawns to defend the hero buildings, the monster's health guard is lifted and the RailGun's shots kill
+        // it, which saves the phase and ends the round, whose restart begins the next phase.
         [Fact]
         public void TheDefendTheCityPhaseIsPlayedWithTheEpicAbilityAndSaved()
         {
@@ -221,8 +222,10 @@ namespace Cobra.Tests
             soldier.Damageable.Kill(); // stands in for the monster's blows: the dummy has no abilities
             RunUntil(() => InStep<GamePhaseDefendCityDestroyMonsterAttackingHeroBuildings>() && PlayerControllerClient.Me.Unit != soldier
                 && PlayerControllerClient.Me.Unit.Damageable.IsInvulnerable, "the respawned soldier defending the hero buildings");
-            KillTheMonsters();
-            RunUntil(() => Saved("TutorialGamePhase") == "3", "the saved phase");
+            var defender = PlayerControllerClient.Me.Unit;
+            EngineLoop.Frame(); // its weapon's start
+            RunUntil(() => Input(defender, new PlayerInputCommandInput(short.MaxValue, (monster.transform.position - defender.transform.position).AsShortAngle()) { IsFire1 = true })
+                && Saved("TutorialGamePhase") == "3", "the monster shot down and the saved phase");
             RunUntil(InStep<GamePhasePlayMonsterInitialize>, "the next phase's round");
         }
 
@@ -267,20 +270,6 @@ namespace Cobra.Tests
         {
             unit.HandleInput(input, true);
             return true;
-        }
-
-        // The debug panel's kill of the monsters.
-        private static void KillTheMonsters()
-        {
-            StaticConfigurationManager.SharedConfiguration.DebugMode = true;
-            try
-            {
-                PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
-            }
-            finally
-            {
-                StaticConfigurationManager.SharedConfiguration.DebugMode = false;
-            }
         }
 
         // Saving a phase while the meta server is down shows the tutorial error popup, whose OK goes back to the
