@@ -82,18 +82,18 @@ namespace BehaviorDesigner.Runtime.Tasks
         }
     }
 
-    // How a composite's conditional tasks are watched once it has moved on: with LowerPriority, while a later branch of
-    // the selector above it runs, its leading conditionals are checked each tick and, once they all hold, the running
-    // branch is ended and this composite runs again.
-    public enum AbortType { None, LowerPriority }
+    // How a sequence's leading conditional tasks are watched once it has moved past them: Self checks them again each
+    // tick and fails the sequence once one fails; LowerPriority, while a later branch of the selector above it runs,
+    // checks them each tick and, once they all hold, ends the running branch and runs this sequence again.
+    public enum AbortType { None, Self, LowerPriority, Both }
 
     // The composites a tree's asset names (the game's code names none): Sequence runs its children in turn while they
     // succeed; Selector runs them in turn until one succeeds (a running child goes on running); Parallel ticks every
     // unfinished child each tick, failing as soon as one fails and succeeding once all have; Repeater runs its child
-    // again each time it ends.
+    // again each time it ends; Inverter turns its child's success into failure and back.
     public class Sequence : ParentTask
     {
-        public AbortType AbortType;
+        public AbortType abortType;
         [NonSerialized] internal int m_index;
 
         public override void OnStart() => m_index = 0;
@@ -103,6 +103,11 @@ namespace BehaviorDesigner.Runtime.Tasks
 
         internal override TaskStatus Execute()
         {
+            if ((abortType == AbortType.Self || abortType == AbortType.Both) && !ConditionsHold(m_index))
+            {
+                End();
+                return TaskStatus.Failure;
+            }
             for (; m_index < Children.Count; m_index++)
             {
                 var status = Children[m_index].Tick();
@@ -111,15 +116,15 @@ namespace BehaviorDesigner.Runtime.Tasks
             return Next;
         }
 
-        internal bool ConditionsHold()
+        // Whether the conditional tasks among its first children (up to count) all hold.
+        internal bool ConditionsHold(int count)
         {
-            foreach (var child in Children)
-            {
-                if (!(child is Conditional)) break;
-                if (child.OnUpdate() != TaskStatus.Success) return false;
-            }
+            for (var i = 0; i < count && i < Children.Count && IsConditional(Children[i]); i++)
+                if (Children[i].Tick() != TaskStatus.Success) return false;
             return true;
         }
+
+        static bool IsConditional(Task task) => task is Conditional || task is Decorator d && d.Children.Count == 1 && IsConditional(d.Children[0]);
     }
 
     public class Selector : Sequence
@@ -130,11 +135,21 @@ namespace BehaviorDesigner.Runtime.Tasks
         {
             for (var branch = 0; branch < m_index && m_index < Children.Count; branch++)
             {
-                if (!(Children[branch] is Sequence watched) || watched.AbortType != AbortType.LowerPriority || !watched.ConditionsHold()) continue;
+                if (!(Children[branch] is Sequence watched) || (watched.abortType != AbortType.LowerPriority && watched.abortType != AbortType.Both)
+                    || !watched.ConditionsHold(watched.Children.Count)) continue;
                 Children[m_index].End();
                 m_index = branch;
             }
             return base.Execute();
+        }
+    }
+
+    public class Inverter : Decorator
+    {
+        internal override TaskStatus Execute()
+        {
+            var status = base.Execute();
+            return status == TaskStatus.Success ? TaskStatus.Failure : status == TaskStatus.Failure ? TaskStatus.Success : status;
         }
     }
 

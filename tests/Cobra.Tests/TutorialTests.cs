@@ -19,6 +19,7 @@ using Tutorial.Phases.Game_Phase_4;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units;
+using Assets.Scripts.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -182,13 +183,16 @@ namespace Cobra.Tests
             }
         }
 
-        // I52, the third game phase (defend the city), as far as it runs: a player back from the first round with a rare
-        // soldier ability (here a spare RailGun) presses Battle; the tutorial round of the third segment spawns the dummy
-        // monster and shows the unit selection, where the steps point at the soldier, its main ability display and the
-        // epic ability, whose equipping is saved on the meta server, then at SELECT, which spawns the soldier with it for
-        // the mini-map step. (The phase stops there: the dummy monster's health guard restores it, so it cannot die.)
+        // I52, the third game phase (defend the city): a player back from the first round with a rare soldier ability
+        // (here a spare RailGun) presses Battle; the tutorial round of the third segment spawns the dummy monster and shows
+        // the unit selection, where the steps point at the soldier, its main ability display and the epic ability, whose
+        // equipping is saved on the meta server, then at SELECT, which spawns the soldier with it for the mini-map step.
+        // The soldier walks left to the waypoint; the monster's tutorial tree walks it over the next points, then comes at
+        // the soldier, whose death (the dummy has no abilities to strike with: the test kills it) ends the attack; the
+        // soldier respawns to defend the hero buildings, the monster's health guard is lifted and the RailGun's shots kill
+        // it, which saves the phase and ends the round, whose restart begins the next phase.
         [Fact]
-        public void TheDefendTheCityPhaseHasTheEpicAbilityEquippedForTheRound()
+        public void TheDefendTheCityPhaseIsPlayedWithTheEpicAbilityAndSaved()
         {
             MetaServer.StartingSpareItems = new[] { "RailGun" };
             IntoTheNextTutorialRound(GameTutorialPhase.PlaySoldier);
@@ -209,11 +213,25 @@ namespace Cobra.Tests
             Assert.Equal(UnitType.Soldier, soldier.Type);
             Assert.NotNull(soldier.Abilities.GetAbilityByType(AbilityType.RailGun));
             Assert.False(armory.IsVisible);
+
+            var left = new PlayerInputCommandInput(270, short.MaxValue);
+            RunUntil(() => Input(soldier, left) && InStep<GamePhaseDefendCitySpectateMonster>(), "the waypoint");
+            var monster = UnitManager.MonsterUnits.Single();
+            RunUntil(InStep<GamePhaseDefendCityMonsterKillsPlayer>, "the monster's walk over its points");
+            RunUntil(() => Vector3.Distance(monster.transform.position, soldier.transform.position) <= 3.5f, "the monster at the soldier");
+            soldier.Damageable.Kill(); // stands in for the monster's blows: the dummy has no abilities
+            RunUntil(() => InStep<GamePhaseDefendCityDestroyMonsterAttackingHeroBuildings>() && PlayerControllerClient.Me.Unit != soldier
+                && PlayerControllerClient.Me.Unit.Damageable.IsInvulnerable, "the respawned soldier defending the hero buildings");
+            var defender = PlayerControllerClient.Me.Unit;
+            EngineLoop.Frame(); // its weapon's start
+            RunUntil(() => Input(defender, new PlayerInputCommandInput(short.MaxValue, (monster.transform.position - defender.transform.position).AsShortAngle()) { IsFire1 = true })
+                && Saved("TutorialGamePhase") == "3", "the monster shot down and the saved phase");
+            RunUntil(InStep<GamePhasePlayMonsterInitialize>, "the next phase's round");
         }
 
         // I52, the fourth game phase (play the monster), as far as it runs: after the city's defence the next tutorial round
         // (the fourth segment) makes the player the monster: a Bruiser spawned for the host's player. (Its first step
-        // stops there: it reads the player's unit in the frame it asks the server for it, before the host's client has it.)
+        // stops there: it waits out the spawn lock its unit's spawn controller gives, and the Bruiser prefab has none.)
         [Fact]
         public void ThePlayTheMonsterPhaseSpawnsThePlayerAsTheMonster()
         {
