@@ -8,6 +8,8 @@ using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Utils;
 using MideRel.Configuration.Data;
+using MideRel.InfraClient.Logging;
+using Managers;
 using UnityEngine;
 using Xunit;
 
@@ -28,7 +30,8 @@ namespace Cobra.Tests
 
         // What a new process of the game starts with where the game keeps it in statics that outlive the engine's reset:
         // the settings read again from their asset, no meta login, the game server's analytics not set up yet, no scene load
-        // or return to the preloader under way, the bots' monster list not yet gathered.
+        // or return to the preloader under way, the bots' monster list not yet gathered, no client log shipping (the last
+        // one's sources unhooked, so its queue of reports doesn't hold up the next launch's).
         protected static void FreshGameStatics()
         {
             typeof(ConfigurationSettings).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -41,6 +44,10 @@ namespace Cobra.Tests
             typeof(AiTools).GetField("_bakeTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1f);
             foreach (var flag in new[] { "_isReturningToPreloader", "_isLoadingGame" })
                 typeof(Scenes).GetField(flag, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            var logging = typeof(InfraClientLoggingManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic);
+            if (logging.GetValue(null) is InfraClientLoggingManager oldLogging)
+                ((InfraLoggingService)typeof(InfraClientLoggingManager).GetField("_service", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(oldLogging)).UnregisterAllLogSources();
+            logging.SetValue(null, null);
         }
 
         // Adds T to an inactive object, sets its serialized fields by name, then wakes it.
