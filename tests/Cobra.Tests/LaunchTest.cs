@@ -79,7 +79,14 @@ namespace Cobra.Tests
             PlayerScenes.Register();
             SceneManager.LoadScene(Scenes.Game);
             EngineLoop.Frame();
+            if (!SpawnLocks)
+                foreach (var field in new[] { "_monsterSpawnInputLockTime", "_armyUnitSpawnDelay", "_armySpawnInvulnerabilityTime" })
+                    SetField(GlobalConfigManager.instance, field, 0);
         }
+
+        // Whether the round keeps the game's spawn locks (GlobalConfigManager's: a monster's input locked 9.5 s, an army
+        // unit's 2 s, then shielded 3 s). The round tests set them to 0 in the scene, as only the spawn tests wait them out.
+        protected bool SpawnLocks;
 
         // What the armory's unit selection does when the host's player picks a unit with its equipped items; returns
         // the unit the server spawns for it.

@@ -76,6 +76,28 @@ namespace Cobra.Tests
             Assert.Equal(1f, behind.Damageable.LifeRatio);
         }
 
+        // UnitSpawnController: the monster spawned for its player (with the game's spawn locks) can neither walk nor use its
+        // abilities until its input lock (9.5 s) ends; then it can.
+        [Fact]
+        public void SpawnedMonsterCannotMoveOrUseAbilitiesUntilItsInputLockEnds()
+        {
+            SpawnLocks = true;
+            PlayTheMonster(UnitType.Bruiser);
+            var swipe = _monster.Abilities.GetAbilityByIndex(0);
+            var walk = new PlayerInputCommandInput(0, short.MaxValue);
+
+            _monster.HandleInput(walk, true);
+            _monster.HandleInput(Fire(0), true);
+            Assert.Equal(Vector3.zero, _monster.transform.position);
+            Assert.True(swipe.Cooldown.IsReady);
+
+            EngineLoop.RunFrames(40); // 10 s
+            _monster.HandleInput(walk, true);
+            _monster.HandleInput(Fire(0), true);
+            Assert.True(_monster.transform.position.z > 0f);
+            Assert.False(swipe.Cooldown.IsReady);
+        }
+
         // MonsterSmashAbility: after its wind-up the bruiser's smash blows up the ground in a line of blasts ahead of it, each
         // weaker than the one before: the soldier at the first blast loses the whole damage, the one at the second a fifth less.
         [Fact]
