@@ -252,7 +252,9 @@ public static class PlayerScenes
         Add<ObjectivePointsManager>(Inactive("ObjectivePointsManager", null)).gameObject.SetActive(true); // the objective points (the mini-map marks them)
         Add<CapturePointManager>(Inactive("CapturePointManager", null)).gameObject.SetActive(true);
         var cameras = Inactive("CameraManager", null);
-        Inactive("CameraRig", cameras.transform).AddComponent<Animator>().gameObject.SetActive(true);
+        var rig = Inactive("CameraRig", cameras.transform);
+        rig.AddComponent<Animator>();
+        Add<CameraShake>(rig).gameObject.SetActive(true); // the shake pivot (a building falling near the player's unit shakes it)
         Add<CameraManager>(cameras, ("_unitDatas", new List<CameraData> { new CameraData { UnitType = UnitType.Soldier } })).gameObject.SetActive(true);
         var stateMachine = Networked<CobraStateMachine>("GameFlow", null);
         SetField(stateMachine, "_gameStatesHolder", States(stateMachine, "GameStates", typeof(GameIdleGameServerState), typeof(GameRoundInitializationState),

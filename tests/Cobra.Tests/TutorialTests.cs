@@ -20,6 +20,7 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
+using Types;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -229,18 +230,37 @@ namespace Cobra.Tests
             RunUntil(InStep<GamePhasePlayMonsterInitialize>, "the next phase's round");
         }
 
-        // I52, the fourth game phase (play the monster), as far as it runs: after the city's defence the next tutorial round
-        // (the fourth segment) makes the player the monster: a Bruiser spawned for the host's player. (Its first step
-        // stops there: it waits out the spawn lock its unit's spawn controller gives, and the Bruiser prefab has none.)
+        // I52, the fourth game phase (play the monster): after the city's defence the next tutorial round (the fourth
+        // segment) makes the player a Bruiser, whose first step waits out its spawn lock. The monster walks right past the
+        // waypoint, swipes down the buildings there, burns the army the next step spawns with its flame breath (the step's
+        // ability), swipes the helicopter down, then turns and swipes down the city's last building: the monsters' win
+        // saves the phase, and then the game phases as done.
         [Fact]
-        public void ThePlayTheMonsterPhaseSpawnsThePlayerAsTheMonster()
+        public void ThePlayTheMonsterPhaseIsPlayedToTheMonstersWinAndSaved()
         {
             IntoTheNextTutorialRound(GameTutorialPhase.DefendCity);
             RunUntil(InStep<GamePhasePlayMonsterInitialize>, "the play the monster phase");
             RunUntil(() => PlayerControllerClient.Me.Unit != null, "the player's unit");
-
-            Assert.Equal(UnitType.Bruiser, PlayerControllerClient.Me.Unit.Type);
+            var monster = PlayerControllerClient.Me.Unit;
+            Assert.Equal(UnitType.Bruiser, monster.Type);
             Assert.Equal(GameTutorialPhase.PlayMonster, TutorialFlowManager.CurrentTutorialGamePhase);
+
+            var swipe = new PlayerInputCommandInput(short.MaxValue, short.MaxValue) { IsFire1 = true };
+            var flame = new PlayerInputCommandInput(short.MaxValue, short.MaxValue) { IsFire2 = true };
+            RunUntil(InStep<GamePhasePlayMonsterReachWaypoint>, "the waypoint step");
+            RunUntil(() => Input(monster, new PlayerInputCommandInput(90, short.MaxValue)) && InStep<GamePhasePlayMonsterDestroyBuildings>(), "the waypoint");
+            RunUntil(() => Input(monster, swipe) && InStep<GamePhasePlayMonsterDestroyArmyUsingAbility>(), "the buildings down");
+            RunUntil(() => Input(monster, flame) && InStep<GamePhasePlayMonsterDestroyHelicopter>(), "the army burnt");
+            RunUntil(() => Input(monster, swipe) && !InStep<GamePhasePlayMonsterDestroyHelicopter>(), "the helicopter down");
+            Assert.Equal(1, Object.FindObjectsOfType<Building>().Count(b => b.DestructionValueType == DestructionValueType.Normal && b.Damageable.IsAlive));
+
+            var saves = MetaServer.ReceivedPaths.Count(path => path == "v1/update_tutorial_phase");
+            for (var tick = 0; tick < 5; tick++)
+                Input(monster, new PlayerInputCommandInput(270, short.MaxValue)); // turns to the last building, behind it
+            RunUntil(() => Input(monster, swipe) && Saved("TutorialGamePhase") == Completed.ToString(), "the monsters' win and the saved phase");
+            Assert.Equal(UnitMetaType.Monster, GameObjectiveManager.LastSideWon);
+            RunUntil(() => MetaServer.ReceivedPaths.Count(path => path == "v1/update_tutorial_phase") == saves + 2, "the game phases saved as done");
+            Assert.Equal(GameTutorialPhase.Completed, TutorialFlowManager.CurrentTutorialGamePhase);
         }
 
         // A player with the given game phases done comes back, sets the name and presses Battle: the next tutorial round.
