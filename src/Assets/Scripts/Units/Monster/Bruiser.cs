@@ -23,13 +23,14 @@ public class Bruiser : BaseMonster
 
     private void OnAbilityRegistered(BaseAbility ability, int index)
     {
-        _ability = ability as DurationFlamethrowerWeapon;
+        var flamethrower = ability as DurationFlamethrowerWeapon;
 
-        if (_ability == null)
+        if (flamethrower == null)
         {
             return;
         }
 
+        _ability = flamethrower;
         _ability.ActivatedClientEffects += ActivateMonsterFireBreathAnimation;
         Damageable.Died += DeactivateMonsterFireBreathAnimation;
     }
