@@ -21,7 +21,6 @@ using Assets.Scripts.StateMachine.UnitPreviewStates;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Tutorial;
-using Assets.Scripts.Units;
 using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Lobby;
