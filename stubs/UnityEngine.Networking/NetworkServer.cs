@@ -297,9 +297,11 @@ namespace UnityEngine.Networking
             Deliver();
         }
 
+        // Delivers what is on the wire now; a message sent while delivering waits for the next delivery (as UNet hands
+        // a host's local client its messages on its next update).
         static void Deliver()
         {
-            for (int guard = 0; s_Queue.Count > 0 && guard < 100000; guard++)
+            for (int count = s_Queue.Count; count > 0; count--)
             {
                 var p = s_Queue.Dequeue();
                 try

@@ -267,6 +267,10 @@ namespace Assets.Scripts.Units.Network.Remote
         [ClientRpc(channel = 0)]
         private void RpcUnitStateChanged(bool didAdd, UnitState unitState)
         {
+            if (isServer)
+            {
+                return;
+            }
             if (didAdd)
             {
                 BaseUnit.StatesHandler.AddUnitState(unitState.Type, unitState.AffectingAbility,
