@@ -1,8 +1,10 @@
 using System.Linq;
 using Assets.Scripts.Managers;
+using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.UnitSpawn;
 using Assets.Scripts.Units;
+using StateMachine.Base;
 using UnityEngine;
 using Xunit;
 
@@ -11,6 +13,23 @@ namespace Cobra.Tests
     // Issue #11, a -t Host round: the segment's spawn points place each side's units (SegmentUnitSpawnManager).
     public class HostRoundTests : LaunchTest
     {
+        // Issue #18: with the game's spawn locks the army bot's soldier is shielded after its spawn delay, a state change
+        // the server sends to the host's client, which observes that unit; the shield ends and the round goes on to its end.
+        [Fact]
+        public void ArmyBotsSpawnShieldReachesTheHostsClientAndTheRoundGoesOnToItsEnd()
+        {
+            SpawnLocks = true;
+            StartHost();
+            var soldier = PlayAs(UnitType.Soldier);
+            RunUntil(() => UnitManager.ArmyUnits.Count == 2, "the army bot's unit");
+            var bot = UnitManager.ArmyUnits.Single(unit => unit != soldier);
+
+            RunUntil(() => bot.StatesHandler.GetActiveUnitStatesCount(UnitStateType.Shielded) == 1, "the bot's spawn shield");
+            RunUntil(() => bot.StatesHandler.GetActiveUnitStatesCount(UnitStateType.Shielded) == 0, "the shield's end");
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.RoundOver, "the round over");
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running, "the next round");
+        }
+
         [Fact]
         public void UnitsSpawnAtTheirSidesSpawnPointOfTheSegment()
         {
