@@ -85,7 +85,10 @@ public static class PlayerScenes
             NewButton(topBar, screen + "Button", () => topBarManager.OnClickedMetaScreenButton((int)screen));
         }
 
-        Add<MetaTopBarNotificationManager>(topBar);
+        // The notification dots start hidden: the game shows each one once it counts something for it.
+        var dots = Add<MetaTopBarNotificationManager>(topBar);
+        foreach (var dot in new[] { "_monsterUprgadesNotification", "_monsterNewNotification", "_armyUprgadesNotification", "_armyNewNotification", "_chestsNotification" })
+            Get<NotificationUI>(dots, dot).gameObject.SetActive(false);
         Add<DisplayNameManager>(topBar);
         Art(Add<SpriteManager>(topBar));
         Add<UISoundManager>(topBar);
@@ -100,6 +103,7 @@ public static class PlayerScenes
         canvas.AddComponent<Canvas>();
         var lobbyUiManager = Add<LobbyUiManager>(Inactive("LobbyUiManager", canvas.transform));
         Get<Button>(lobbyUiManager.EnterNameCanvas, "_confirmButton").onClick.AddListener(lobbyUiManager.EnterNameCanvas.OnClickedSaveName);
+        lobbyUiManager.EnterNameCanvas.gameObject.SetActive(false); // shown by the lobby when the player has no name
         lobbyUiManager.gameObject.SetActive(true);
         var lobbyUi = Add<LobbyUI>(Inactive("LobbyUI", canvas.transform));
         Get<Button>(lobbyUi, "_playButton").onClick.AddListener(lobbyUi.OnClickedBattle);

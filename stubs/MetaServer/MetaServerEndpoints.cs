@@ -37,12 +37,13 @@ namespace MetaServer
         {
             if ((int?)request["GameVersion"] < MinGameVersion) return Answer(Status.InvalidGameVersion, "Game version is too old");
 
-            string deviceId = null, facebookId = null;
+            string deviceId = null, facebookId = null, gameServicesId = null;
             foreach (var externalId in request["ExternalIds"] as JArray ?? new JArray())
             {
                 string type = (string)externalId["Type"], id = (string)externalId["Id"];
                 if (type == "0" || type == "UDID" || type == "Device") deviceId = id;
                 else if (type == "2" || type == "FBID" || type == "Facebook") facebookId = id;
+                else if (type == "1" || type == "GDID" || type == "Twitter") gameServicesId = id;
             }
             if (string.IsNullOrEmpty(deviceId) && string.IsNullOrEmpty(facebookId)) return Answer(Status.GeneralError, "No device or Facebook id");
 
@@ -50,6 +51,7 @@ namespace MetaServer
                          ?? (deviceId == null ? null : _players.FirstOrDefault(p => p.DeviceId == deviceId))
                          ?? NewPlayer(deviceId);
             if (facebookId != null) player.FacebookId = facebookId;
+            player.GameServicesId = gameServicesId;
             player.SessionToken = Guid.NewGuid().ToString("N");
             player.DeviceToken = (string)request["DeviceToken"] ?? player.DeviceToken;
             player.LastSeen = DateTime.UtcNow;

@@ -174,7 +174,7 @@ namespace MetaServer
 
         private class Player
         {
-            public string PlayerId, PublicId, DeviceId, FacebookId, Name, SessionToken, DeviceToken;
+            public string PlayerId, PublicId, DeviceId, FacebookId, GameServicesId, Name, SessionToken, DeviceToken, ClientMessage;
             public int Cash, Gems, Rank, CrownPoints, MonsterWins, FreeChests, LobbyPhase, GamePhase, RoundChests, PendingArena;
             public DateTime FreeChestNext, LastLootGoblin, LastSeen;
             public bool HasLootGoblinChest, MissedLootGoblin, IsFirstLogin = true;
@@ -282,7 +282,7 @@ namespace MetaServer
                 if (chest == null) continue;
                 chests.Add(new JObject
                 {
-                    ["Index"] = i, ["ChestType"] = ChestTypes[chest.Type], ["Arena"] = chest.Arena, ["OpenEndTime"] = SecondsLeft(chest.UnlockEnd),
+                    ["Index"] = i, ["ChestType"] = ChestTypes[chest.Type], ["Arena"] = chest.Arena, ["OpenEndTime"] = chest.UnlockEnd == null ? Chests[chest.Type].UnlockSeconds : SecondsLeft(chest.UnlockEnd),
                     ["Gems"] = OpenNowGems(chest), ["IsActive"] = chest.UnlockEnd != null,
                 });
             }
@@ -362,6 +362,7 @@ namespace MetaServer
             data["PlayerId"] = p.PlayerId;
             data["PublicId"] = p.PublicId;
             data["Name"] = p.Name;
+            data["ClientMessage"] = p.ClientMessage;
             data["TimeUntilQuestsRefresh"] = 0;
             data["CurrentArenaMaxRank"] = p.Arena * ArenaRankStep;
             data["PrevArenaMaxRank"] = (p.Arena - 1) * ArenaRankStep;

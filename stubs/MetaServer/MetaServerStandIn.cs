@@ -193,6 +193,15 @@ namespace MetaServer
         // The Facebook user a player logged in with (null when none).
         public string FacebookIdOf(string player) { lock (_sync) return FindPlayer(player)?.FacebookId; }
 
+        // The game services (Play Games / Game Center) user the player's last login named (null when none).
+        public string GameServicesIdOf(string player) { lock (_sync) return FindPlayer(player)?.GameServicesId; }
+
+        // The message from HQ the player's logins carry (null: none).
+        public void SetClientMessage(string player, string message)
+        {
+            lock (_sync) (FindPlayer(player) ?? throw new ArgumentException("No player " + player)).ClientMessage = message;
+        }
+
         // A player who logged in on another device and is in the lobby; its player id.
         public string AddPlayer(string deviceId, string name)
         {

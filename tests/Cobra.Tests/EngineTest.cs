@@ -48,6 +48,16 @@ namespace Cobra.Tests
             if (logging.GetValue(null) is InfraClientLoggingManager oldLogging)
                 ((InfraLoggingService)typeof(InfraClientLoggingManager).GetField("_service", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(oldLogging)).UnregisterAllLogSources();
             logging.SetValue(null, null);
+            // the billing not set up yet (the login sets it up with the store's products as a fresh store answers them)
+            var statics = BindingFlags.Static | BindingFlags.NonPublic;
+            typeof(StoreManager).GetField("_billingManager", statics).SetValue(null, new MideRel.Billing.BillingManager());
+            typeof(StoreManager).GetProperty(nameof(StoreManager.IsBillingEngineSuccessfullyInitialized)).SetValue(null, false);
+            foreach (var name in new[] { "_transactionIdToProcessTransactionResponsesDictionary", "_baseStorePackageDatas", "_inprogressIAPTransactionDatas" })
+            {
+                var kept = typeof(StoreManager).GetField(name, statics).GetValue(null);
+                (kept as IDictionary)?.Clear();
+                (kept as IList)?.Clear();
+            }
         }
 
         // Adds T to an inactive object, sets its serialized fields by name, then wakes it.

@@ -63,6 +63,16 @@ namespace Cobra.Tests
 
         protected static string PopupTitle => MonoSingleton<PopupManager>.instance?.TitleText.text;
 
+        // The armory's ability row for the soldier's primary slot: the buttons the row made for its abilities (M16, RailGun).
+        protected static ArmoryAbilityButton[] OpenPrimaryAbilityRow()
+        {
+            PressTopBar(MetaScreenType.Armory);
+            var armory = MonoSingleton<ArmoryUiManager>.instance;
+            Assert.Equal(Assets.Scripts.Units.UnitType.Soldier, armory.CurrentDisplayedUnitType);
+            armory.MainAbilityDisplay.OnClickedChange();
+            return armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().Where(b => b.name.EndsWith("(Clone)")).ToArray();
+        }
+
         // From the lobby into the armory's preview round (the soldier on a local host), as the armory's big button leads.
         protected static void EnterPreviewRound()
         {
@@ -141,16 +151,6 @@ namespace Cobra.Tests
             Assert.Null(MetaServerWrapper.LoginResponse.Name);
         }
 
-        // The armory's ability row for the soldier's primary slot: the buttons the row made for its abilities (M16, RailGun).
-        private static ArmoryAbilityButton[] OpenPrimaryAbilityRow()
-        {
-            PressTopBar(MetaScreenType.Armory);
-            var armory = MonoSingleton<ArmoryUiManager>.instance;
-            Assert.Equal(Assets.Scripts.Units.UnitType.Soldier, armory.CurrentDisplayedUnitType);
-            armory.MainAbilityDisplay.OnClickedChange();
-            return armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().Where(b => b.name.EndsWith("(Clone)")).ToArray();
-        }
-
         [Fact]
         public void UpgradingAnAbilityTakesItsPriceAndRaisesItsLevel()
         {
@@ -194,9 +194,12 @@ namespace Cobra.Tests
             var chest = MonoSingleton<ArmyChestButtonRow>.instance[0];
             Assert.Equal(ChestType.Rare, chest.ChestData.ChestType);
             var chestButton = Field<Button>(chest, "_chestButton");
+            Assert.Equal("08:00:00", Field<TMPro.TextMeshProUGUI>(chest, "_lockedText").text); // a rare chest's unlock time
+            Assert.Equal(1, PlayerMetaStateClientManager.ChestsAvailable); // the free chest only: the locked one isn't ready
 
             chestButton.onClick.Invoke();
             RunUntil(() => PopupTitle == "Begin unlocking chest?", "the unlock popup");
+            Assert.Equal("It will take 8 Hours to unlock", MonoSingleton<PopupManager>.instance.ContentText.text);
             PressConfirm();
             RunUntil(() => chest.IsBeingUnlocked, "the chest unlocking");
             Assert.NotNull(Player["Chests"][0]["OpenEndTime"]);

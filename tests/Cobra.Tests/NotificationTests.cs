@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Assets.Scripts.Networking.Meta;
+using Assets.Scripts.Notifications;
 using Assets.Scripts.Notifications.Events;
 using Assets.Scripts.Utils;
 using UnityEngine;
@@ -11,7 +12,7 @@ namespace Cobra.Tests
 {
     // Jobs K60-K61: push registration, the local reminders scheduled when the app goes to the background, notification
     // clicks, and the top bar's badges.
-    public class NotificationTests : LaunchTest
+    public class NotificationTests : LobbyTest
     {
         private const int DailyReminder = 100;
 
@@ -64,27 +65,47 @@ namespace Cobra.Tests
             Assert.Equal(2 + 4, Scheduled.Length); // with the four daily reminders
         }
     
-        // K61: the top bar's badges as the lobby updates them: the waiting free chest lights the chest badge (an icon),
-        // and each side's upgrade badge counts that side's abilities with the cards and coins for an upgrade (all of
-        // a new player's).
+        // K60: a chest whose unlock started gets its chest-ready reminder, due when the meta server said it unlocks.
         [Fact]
-        public void TheTopBarBadgesShowTheWaitingChestAndTheUpgradesPerSide()
+        public void UnlockingAnArmyChestSchedulesItsReadyReminder()
         {
-            Launch();
-            RunUntil(PlayerStart.IsLobbyUp, "the lobby");
-            var badges = MonoSingleton<MetaTopBarNotificationManager>.instance;
+            MetaServer.StartingArmyChests = new[] { "Rare" };
+            EnterLobby();
+            var chest = MonoSingleton<ArmyChestButtonRow>.instance[0];
+            Field<UnityEngine.UI.Button>(chest, "_chestButton").onClick.Invoke();
+            RunUntil(() => PopupTitle == "Begin unlocking chest?", "the unlock popup");
+            PressConfirm();
+            RunUntil(() => chest.IsBeingUnlocked, "the chest unlocking");
 
-            badges.UpdateNotifications();
+            EngineLoop.Pause(true);
+            var ready = Manager.Instance.ScheduledNotifications.Single(n => n.Value.id == (int)NotificationEventType.ArmyChest + 2);
+            Assert.Equal("Rare ready!", ready.Value.title);
+            Assert.InRange((ready.Key - DateTime.Now).TotalSeconds, 8 * 3600 - 60, 8 * 3600);
+        }
+
+        // K61: the top bar's badges start hidden at lobby entry; once the lobby counts (here after an upgrade in the
+        // armory) the waiting free chest lights the chest badge (an icon), and each side's upgrade badge counts that
+        // side's abilities with the cards and coins for an upgrade.
+        [Fact]
+        public void TheTopBarBadgesStartHiddenAndShowTheWaitingChestAndTheUpgradesPerSide()
+        {
+            EnterLobby();
+            var badges = MonoSingleton<MetaTopBarNotificationManager>.instance;
+            var all = new[] { "_monsterUprgadesNotification", "_monsterNewNotification", "_armyUprgadesNotification", "_armyNewNotification", "_chestsNotification" };
+            Assert.All(all, badge => Assert.False(Badge(badges, badge).gameObject.activeSelf));
+
+            var upgrade = OpenPrimaryAbilityRow()[0];
+            upgrade.OnUpgradeClicked();
+            UpgradeAbilityPopup.Instance.Upgrade();
+            RunUntil(() => Badge(badges, "_armyUprgadesNotification").gameObject.activeSelf, "the upgrade badge");
 
             Assert.True(Field<GameObject>(Badge(badges, "_chestsNotification"), "_notificationIcon").activeSelf);
             var monsters = MetaServerWrapper.LoginResponse.Items.Count(i => DynamicAbilityMetadataManager.GetDynamicAbilityMetadataById(i.Id).UnitType.IsMonsterUnitType());
-            Assert.Equal((MetaServerWrapper.LoginResponse.Items.Length - monsters).ToString(), Field<TMPro.TextMeshProUGUI>(Badge(badges, "_armyUprgadesNotification"), "_notificationNumber").text);
+            Assert.Equal((MetaServerWrapper.LoginResponse.Items.Length - monsters - 1).ToString(), Field<TMPro.TextMeshProUGUI>(Badge(badges, "_armyUprgadesNotification"), "_notificationNumber").text);
             Assert.Equal(monsters.ToString(), Field<TMPro.TextMeshProUGUI>(Badge(badges, "_monsterUprgadesNotification"), "_notificationNumber").text);
+            Assert.False(Badge(badges, "_armyNewNotification").gameObject.activeSelf);
         }
 
         private static NotificationUI Badge(MetaTopBarNotificationManager badges, string field) => Field<NotificationUI>(badges, field);
-
-        private static T Field<T>(object target, string field) =>
-            (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
     }
 }

@@ -203,6 +203,37 @@ namespace Cobra.Tests
             Assert.True(Field<Button>(MonoSingleton<SettingsPanelUI>.instance, "_socialConnectButton").interactable);
         }
 
+        // D24: a player signed in to Play Games connects from the settings: the game keeps the user, reloads, and its
+        // next login names it; disconnecting forgets it.
+        [Fact]
+        public void GameServicesConnectLogsInWithTheUserAndDisconnectForgetsIt()
+        {
+            GooglePlayGames.PlayGamesPlatform.TestSetSignedInUser("g-2002", "Play Player");
+            try
+            {
+                EnterLobby();
+                OpenSettings().SocialConnectClicked();
+                RunUntil(() => MetaServer.ReceivedPaths.Count(p => p == "v2/login") == 2, "the second login");
+                RunUntil(PlayerStart.IsLobbyUp, "the lobby again");
+
+                Assert.Equal("g-2002", Assets.Scripts.Managers.CobraSocialGameServicesManager.LocalUser.Id);
+                Assert.Equal("g-2002", MetaServer.GameServicesIdOf(SystemInfo.deviceUniqueIdentifier));
+
+                OpenSettings().SocialConnectClicked(); // now its disconnect button
+                RunUntil(() => MetaServer.ReceivedPaths.Count(p => p == "v2/login") == 3, "the login after disconnecting");
+                RunUntil(PlayerStart.IsLobbyUp, "the lobby again");
+
+                Assert.Null(Assets.Scripts.Managers.CobraSocialGameServicesManager.LocalUser);
+                Assert.Null(MetaServer.GameServicesIdOf(SystemInfo.deviceUniqueIdentifier));
+            }
+            finally
+            {
+                GooglePlayGames.PlayGamesPlatform.TestSetSignedInUser(null, null); // nobody signed in for the tests after this one
+            }
+        }
+
+        // D23: inviting friends shares the login's invite link: the Android share intent (text/plain with the link),
+        // through a chooser, started from the game's activity.
         [Fact]
         public void InvitingFriendsSharesTheLoginsInviteLink()
         {
@@ -211,9 +242,17 @@ namespace Cobra.Tests
             string shared = null;
             panel.InviteFriendClicked += url => shared = url;
 
-            panel.OnInviteClicked(); // the share sheet is the phone's: the Android bridge's stand-in has no activity to show it
+            panel.OnInviteClicked();
 
-            Assert.Equal(MetaServer.Url + "invite/" + (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PublicId"], shared);
+            var link = MetaServer.Url + "invite/" + (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PublicId"];
+            Assert.Equal(link, shared);
+            var activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
+            var started = activity.TestCalls.Last();
+            Assert.Equal("startActivity", started.Key);
+            var chooser = (AndroidJavaObject)started.Value[0];
+            var intent = (AndroidJavaObject)chooser.TestArgs[0];
+            Assert.Contains(intent.TestCalls, call => call.Key == "setType" && (string)call.Value[0] == "text/plain");
+            Assert.Contains(intent.TestCalls, call => call.Key == "putExtra" && (string)call.Value[1] == link + "\nBe my friend on Monster Blasters!");
         }
     }
 }

@@ -60,6 +60,22 @@ namespace Cobra.Tests
             Assert.Equal(ClientStateType.Regular, GameManager.ClientState);
         }
 
+        // A returning player with a name goes to the lobby without the name prompt, and sees the message from HQ its
+        // login carries.
+        [Fact]
+        public void ReturningNamedPlayerSeesTheMessageFromHqAndNoNamePrompt()
+        {
+            MetaServer.AddPlayer(DeviceId, "Old Hand");
+            MetaServer.SetClientMessage(DeviceId, "Double coins this weekend!");
+            Launch();
+            RunUntil(() => ShownPopup == "ClientMessage", "the message from HQ");
+
+            Assert.Equal("Message from HQ", MonoSingleton<PopupManager>.instance.TitleText.text);
+            Assert.Equal("Double coins this weekend!", MonoSingleton<PopupManager>.instance.ContentText.text);
+            RunUntil(PlayerStart.IsLobbyUp, "the lobby");
+            Assert.False(MonoSingleton<LobbyUiManager>.instance.EnterNameCanvas.gameObject.activeInHierarchy);
+        }
+
         [Fact]
         public void LoginWithTheTutorialNotDoneGoesToTheTutorialRound()
         {

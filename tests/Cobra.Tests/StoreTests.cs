@@ -121,15 +121,19 @@ namespace Cobra.Tests
             Assert.True(Field<Text>(Field<SpecialOfferTimer>(store, "_specialOfferTimer"), "_text").enabled); // counting down to the next ones
         }
 
+        // A declined purchase has no receipt: the game shows its redeem error and grants nothing; with no transaction of
+        // the store's to name, it cancels none.
         [Fact]
-        public void UnpaidGemPackIsCancelledAndGrantsNothing()
+        public void UnpaidGemPackShowsTheErrorAndGrantsNothing()
         {
             var store = OpenStore();
             store.GetComponentsInChildren<StoreGemsItemView>()[0].ItemViewClicked(null);
-            RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/cancel_transaction"), "the cancelled transaction");
+            RunUntil(() => ShownPopup == "RedeemPackageError", "the redeem error popup");
             EngineLoop.RunFrames(5);
 
+            Assert.Contains("v1/start_transaction", MetaServer.ReceivedPaths);
             Assert.DoesNotContain("v1/process_transaction", MetaServer.ReceivedPaths);
+            Assert.DoesNotContain("v1/cancel_transaction", MetaServer.ReceivedPaths);
             Assert.Equal(50, Balance.Gems);
             Assert.Equal(50, (int)Player["PlayerData"]["Gems"]);
             Assert.False(StoreManager.IsIapTransactionInProgress);
@@ -148,20 +152,12 @@ namespace Cobra.Tests
             Assert.Equal(1, MetaServer.ReceivedPaths.Count(p => p == "v1/process_transaction"));
             Assert.False(StoreManager.IsIapTransactionInProgress);
         }
-        // The game started again in a new process: a fresh engine and game statics, the billing set up again; the store
+        // The game started again in a new process: a fresh engine and game statics (the billing set up again); the store
         // keeps its unfinished orders.
         private void Relaunch()
         {
             EngineLoop.Reset();
             FreshGameStatics();
-            var statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-            typeof(StoreManager).GetField("_billingManager", statics).SetValue(null, new MideRel.Billing.BillingManager());
-            foreach (var name in new[] { "_transactionIdToProcessTransactionResponsesDictionary", "_baseStorePackageDatas", "_inprogressIAPTransactionDatas" })
-            {
-                var kept = typeof(StoreManager).GetField(name, statics).GetValue(null);
-                (kept as System.Collections.IDictionary)?.Clear();
-                (kept as System.Collections.IList)?.Clear();
-            }
             EnterLobby();
         }
 

@@ -1,19 +1,52 @@
-// Stand-in for Unity's platform bridges: AndroidJavaObject/AndroidJavaClass (there is no Android VM here: calls
-// do nothing and return default values), UnityEngine.SocialPlatforms with Social (the default platform's local
+// Stand-in for Unity's platform bridges: AndroidJavaObject/AndroidJavaClass (there is no Android VM here: objects
+// are inert; each keeps the calls made on it (TestCalls); a call or static field of an object type answers another
+// inert object (a class's static field the same one each time), other answers are default values), UnityEngine.SocialPlatforms with Social (the default platform's local
 // user is never signed in; reports and sign-in answer false), UnityEngine.Assertions.Assert (real checks that
 // throw AssertionException), UnityEngine.Profiling.Profiler (no-op) and the UnityEngine.Analytics namespace.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) { }
-        public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) => default;
-        public T CallStatic<T>(string methodName, params object[] args) => default;
-        public T GetStatic<T>(string fieldName) => default;
+        private static readonly Dictionary<string, AndroidJavaObject> Statics = new Dictionary<string, AndroidJavaObject>();
+        private readonly string _className;
+
+        public AndroidJavaObject(string className, params object[] args)
+        {
+            _className = className;
+            TestArgs = args;
+        }
+
+        // The arguments the object was made with (its constructor's, or those of the call that answered it).
+        public object[] TestArgs { get; }
+
+        // The calls made on the object, in order: the method's name and its arguments.
+        public List<KeyValuePair<string, object[]>> TestCalls { get; } = new List<KeyValuePair<string, object[]>>();
+
+        public void Call(string methodName, params object[] args) => Answer<object>(methodName, args);
+        public T Call<T>(string methodName, params object[] args) => Answer<T>(methodName, args);
+        public T CallStatic<T>(string methodName, params object[] args) => Answer<T>(methodName, args);
+
+        public T GetStatic<T>(string fieldName)
+        {
+            if (typeof(T) != typeof(AndroidJavaObject)) return default;
+            lock (Statics)
+            {
+                var key = _className + "." + fieldName;
+                if (!Statics.TryGetValue(key, out var value)) Statics[key] = value = new AndroidJavaObject(key);
+                return (T)(object)value;
+            }
+        }
+
         public void Dispose() { }
+
+        private T Answer<T>(string methodName, object[] args)
+        {
+            lock (TestCalls) TestCalls.Add(new KeyValuePair<string, object[]>(methodName, args));
+            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(methodName, args) : default;
+        }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
