@@ -72,6 +72,7 @@ namespace Cobra.Tests
         protected void LoadGameScene()
         {
             Configure();
+            EngineLoop.Platform = RuntimePlatform.Android; // the phone the Player boots
             // What PreloaderFlow.Awake does before it loads the Game scene under -t.
             GameManager.ClientState = ClientStateType.Regular;
             DalbeNia.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
