@@ -250,11 +250,24 @@ public static class PlayerScenes
         Add<UnitVisualsManager>(Inactive("UnitVisualsManager", null)).gameObject.SetActive(true); // the units' affiliation colours
         Add<ObjectivePointsManager>(Inactive("ObjectivePointsManager", null)).gameObject.SetActive(true); // the objective points (the mini-map marks them)
         Add<CapturePointManager>(Inactive("CapturePointManager", null)).gameObject.SetActive(true);
+        // The camera rig: position pivot (follows the local unit) > rotation pivot (looks down) > distance pivot (back
+        // from the target) > shake pivot with the cinematics' animator > the main camera.
         var cameras = Inactive("CameraManager", null);
-        var rig = Inactive("CameraRig", cameras.transform);
+        var positionPivot = Inactive("PositionPivot", cameras.transform);
+        var rotationPivot = Inactive("RotationPivot", positionPivot.transform);
+        rotationPivot.transform.localEulerAngles = new Vector3(55f, 0f, 0f);
+        var distancePivot = Inactive("DistancePivot", rotationPivot.transform);
+        distancePivot.transform.localPosition = Vector3.back * 25f;
+        var rig = Inactive("CameraRig", distancePivot.transform);
         rig.AddComponent<Animator>();
         Add<CameraShake>(rig).gameObject.SetActive(true); // the shake pivot (a building falling near the player's unit shakes it)
-        Add<CameraManager>(cameras, ("_unitDatas", new List<CameraData> { new CameraData { UnitType = UnitType.Soldier } })).gameObject.SetActive(true);
+        var camera = Inactive("MainCamera", rig.transform);
+        camera.tag = "MainCamera";
+        var view = new Vector3(55f, 0f, 0f);
+        Add<CameraManager>(cameras, ("_positionPivot", positionPivot.transform), ("_rotationPivot", rotationPivot.transform), ("_distancePivot", distancePivot.transform),
+            ("_shakePivot", rig.transform), ("_camera", camera.AddComponent<Camera>()),
+            ("_unitDatas", new List<CameraData> { new CameraData { UnitType = UnitType.Soldier, CameraFollowSpeed = 20f, MonstersInRangeRotation = view, MonstersNotInRangeRotation = view } }));
+        new[] { positionPivot, rotationPivot, distancePivot, camera, cameras }.ToList().ForEach(go => go.SetActive(true));
         var stateMachine = Networked<CobraStateMachine>("GameFlow", null);
         SetField(stateMachine, "_gameStatesHolder", States(stateMachine, "GameStates", typeof(GameIdleGameServerState), typeof(GameRoundInitializationState),
             typeof(GameUnitSelectionState), typeof(GameRunningState), typeof(GameRoundOverState), typeof(IntermissionState), typeof(GameRestartRoundState)));

@@ -84,6 +84,34 @@ namespace Cobra.Tests
             Assert.Equal(ally.Damageable.StartingLife, ally.Damageable.CurrentLife);
         }
 
+        // Job F35, the tap aim on the client: the player presses the grenade's button, then taps the ground where no unit
+        // stands. The tap is a ray from the Game scene's main camera (which follows the soldier) onto the segment's
+        // ground (layer 31); the grenade is thrown at that point and explodes there.
+        [Fact]
+        public void GrenadeTappedOnTheGroundIsThrownAtThatPoint()
+        {
+            RunningRoundWithTheSoldier();
+            var soldier = HumanPlayer.Unit;
+            Isolate(soldier, soldier.transform.position);
+            EngineLoop.RunFrames(4); // the camera comes up to the soldier
+            var ground = soldier.transform.position + new Vector3(2f, -1f, 5f); // the ground's top, where the units' colliders end
+            var button = MonoSingleton<ControlManager>.instance.GetComponentsInChildren<AbilityCooldownButton>()[1];
+
+            button.Clicked();
+            EngineLoop.Frame();
+            button.Released();
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(ground));
+            Input.SetMouseButton(0, true);
+            GrenadeProjectile grenade = null;
+            RunUntil(() => (grenade = Object.FindObjectOfType<GrenadeProjectile>()) != null, "the thrown grenade");
+            Input.SetMouseButton(0, false);
+
+            var target = (Vector3)typeof(BaseProjectile).GetField("_targetSyncVar", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grenade);
+            Assert.Equal(ground.x, target.x, 1);
+            Assert.Equal(ground.z, target.z, 1);
+            RunUntil(() => grenade == null, "the grenade's explosion");
+        }
+
         // Job F39: the player's soldier, brought to zero health by a monster, dies; the server shows the player the
         // respawn countdown, the client spectates a monster (the dead soldier's view area on the server follows it) and,
         // when the respawn time has passed, the server takes the dead soldier away and spawns a new one with the same

@@ -382,6 +382,27 @@ namespace Cobra.Tests
             Assert.Null(ShownPopup);
         }
 
+        // Job B10 with another unit the player owns: the helicopter picked in the armory is previewed; it stands at the
+        // testing facility's army spawn point and its training targets at the block's monster spawn point.
+        [Fact]
+        public void HelicopterPreviewedStandsAtTheTestingFacilitysSpawnPoint()
+        {
+            EnterLobby();
+            PressTopBar(MetaScreenType.Armory);
+            Object.FindObjectsOfType<ArmoryUnitButton>()
+                .Single(button => Field<Assets.Scripts.Units.UnitType>(button, "<Type>k__BackingField") == Assets.Scripts.Units.UnitType.Helicopter).OnClicked();
+            Field<Button>(MonoSingleton<ArmoryUiManager>.instance, "_bigButton").onClick.Invoke();
+            RunUntil(() => CobraStateMachine.Instance != null && CobraStateMachine.Instance.GameState == GameStateType.Running, "the preview round");
+            var player = PlayerControllerClient.Me.ServerController;
+            RunUntil(() => player.Unit != null && Object.FindObjectsOfType<World.TrainingTarget>().Length == 5, "the helicopter and its training targets");
+
+            var spawns = Object.FindObjectsOfType<Assets.Scripts.UnitSpawn.UnitSpawnPoint>();
+            Assert.Equal(Assets.Scripts.Units.UnitType.Helicopter, player.Unit.Type);
+            Assert.Equal(spawns.Single(spawn => spawn.UnitMetaType == UnitMetaType.Army).Center, player.Unit.transform.position);
+            var targetSpawn = spawns.Single(spawn => spawn.UnitMetaType == UnitMetaType.Monster).Center;
+            Assert.All(Object.FindObjectsOfType<World.TrainingTarget>(), target => Assert.Equal(targetSpawn, target.transform.position));
+        }
+
         [Fact]
         public void ArenaReachedSinceTheLastLoginShowsTheLeveledUpPopup()
         {

@@ -17,6 +17,7 @@ using Assets.Scripts.Units;
 using StateMachine.Base;
 using Types;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 
@@ -136,6 +137,18 @@ namespace Cobra.Tests
             Assert.True(int.Parse(((Text)popup).text) > 0);
         }
 
+        // The player's soldier walks up beside the mountable until its mount detector shows the mount button.
+        private static GameObject ComeUpToTheMountButton(BaseUnit soldier, Transform mountable)
+        {
+            var button = (GameObject)Field(MountableUnitButton.instance, "_buttonGameobject");
+            RunUntil(() =>
+            {
+                soldier.transform.position = mountable.position + Vector3.right * 1.5f;
+                return button.activeSelf;
+            }, "the mount button");
+            return button;
+        }
+
         // Job F38: the player's soldier comes up to the gatling turret (a cell of the block); its mount detector finds the
         // free turret and shows the mount button. Pressing it asks the server, which swaps the soldier for the turret's
         // gunner: the turret is taken and turns with the gunner. Pressing it again leaves: the soldier is back, the turret free.
@@ -145,12 +158,7 @@ namespace Cobra.Tests
             StartHost();
             var soldier = StartRoundWithThePlayersSoldier();
             var turret = Object.FindObjectOfType<GatlingTurret>();
-            var button = (GameObject)Field(MountableUnitButton.instance, "_buttonGameobject");
-            RunUntil(() =>
-            {
-                soldier.transform.position = turret.transform.position + Vector3.right * 1.5f;
-                return button.activeSelf;
-            }, "the mount button");
+            ComeUpToTheMountButton(soldier, turret.transform);
 
             MountableUnitButton.instance.Clicked();
             RunUntil(() => PlayerControllerClient.Me.Unit is GatlingTurretGunner, "the player's gunner");
@@ -167,6 +175,35 @@ namespace Cobra.Tests
             MountableUnitButton.instance.Clicked();
             RunUntil(() => PlayerControllerClient.Me.Unit is Soldier && PlayerControllerClient.Me.Unit.Abilities.GetAbilityByType(AbilityType.M16) != null, "the player's armed soldier again");
             Assert.True(turret.NetworkedMountableUnit.IsFree);
+        }
+
+        // Job F38 with the Humvee: a bot drives a Humvee (a unit a player owns; its gunner seat is mountable). The player's
+        // soldier comes up to it and the mount button shows; pressing it makes the player the Humvee's gunner and takes
+        // the seat; pressing it again leaves: the soldier is back and the seat free.
+        [Fact]
+        public void PlayerMountsTheHumveesGunnerSeatByItsButtonAndLeavesIt()
+        {
+            StartHost();
+            var soldier = StartRoundWithThePlayersSoldier();
+            var driver = Assets.Scripts.Networking.ServerPlayerManager.AllBotPlayers.First(bot => bot.Unit != null);
+            NetworkServer.Destroy(driver.Unit.gameObject);
+            BaseUnit humvee = null;
+            driver.SpawnUnit(new UnitEquippedItems(UnitType.Humvee)).Done(unit => humvee = unit);
+            RunUntil(() => humvee != null, "the bot's Humvee");
+            var seat = ((Humvee)humvee).NetworkedMountableUnit;
+            var button = ComeUpToTheMountButton(soldier, humvee.transform);
+
+            MountableUnitButton.instance.Clicked();
+            RunUntil(() => PlayerControllerClient.Me.Unit is HumveeGunner, "the player's gunner");
+            Assert.False(seat.IsFree);
+            Assert.Same(PlayerControllerClient.Me.Unit, seat.AttachedGunner);
+            Assert.Same(humvee, ((HumveeGunner)PlayerControllerClient.Me.Unit).AttachedHumvee);
+            RunUntil(() => button.activeSelf && (MountableUnitButtonType)Field(MountableUnitButton.instance, "_buttonType") == MountableUnitButtonType.Leave, "the leave button");
+
+            MountableUnitButton.instance.Clicked();
+            RunUntil(() => PlayerControllerClient.Me.Unit is Soldier, "the player's soldier again");
+            Assert.True(seat.IsFree);
+            Assert.Null(seat.AttachedGunner);
         }
 
         private static object Field(object target, string name) =>

@@ -20,7 +20,7 @@ public class Humvee : BaseUnit
     private const int BUILDING_GRAPH_COLLIDER_SCALE_FACTOR = 6;
     public const NumNeighbours GRID_CONNECTIONS = NumNeighbours.Eight;
     
-    private HumveeModel _humveeModel;
+    private HumveeModel _humveeModel => (HumveeModel)VisualController.BaseUnitModel; // the model loads after this unit's Awake
     private HumveeGunner _attachedHumveeGunner;
     private GridGraph _graph;
     private List<Bounds> _boundsToUpdateList = new List<Bounds>();
@@ -74,8 +74,6 @@ public class Humvee : BaseUnit
 
         NetworkedMountableUnit = GetComponent<BaseNetworkedMountableUnit>();
         NetworkedMountableUnit.AttachedGunnerUnit += OnAttachedGunnerUnit;
-
-        _humveeModel = (HumveeModel)VisualController.BaseUnitModel;
     }
 
     private void SetHumveeGunner(bool isGunner)
