@@ -56,7 +56,7 @@ public static class PlayerScenes
 
         // The round's scenes, which the flow loads for the rounds (and the tutorial round).
         EngineLoop.RegisterScene(Scenes.Game, "Game", BuildGame);
-        EngineLoop.RegisterScene(Scenes.ScoreScreen, "ScoreScreen");
+        EngineLoop.RegisterScene(Scenes.ScoreScreen, "ScoreScreen", BuildScoreScreen);
 
         // The tutorial's completion popup and the lobby's extra panels.
         EngineLoop.RegisterScene(Scenes.TutorialCompletionPopup, "TutorialCompletionPopup", BuildTutorialCompletionPopup);
@@ -158,6 +158,72 @@ public static class PlayerScenes
         canvas.SetActive(true);
     }
 
+    // Scene 12: the round's score screen, hidden until a round is over: its view (whose animator's pages tell it on
+    // entry which page shows) over the leaderboards (four army lines, two monster lines, the stars), the rewards with
+    // their stats popup and DNA chain, and the unit and chest art of its lines.
+    private static void BuildScoreScreen(Scene scene)
+    {
+        var screen = Inactive("ScoreScreen", null);
+        screen.AddComponent<Canvas>();
+        var pages = screen.AddComponent<Animator>();
+        pages.runtimeAnimatorController = ScoreScreenPages();
+        var leaderboards = Inactive("Leaderboards", screen.transform);
+        Add<Assets.Scripts.UI.ScoreScreen.ScoreScreenLeaderboardsView>(leaderboards,
+            ("_stars", Enumerable.Range(0, 3).Select(i => Inactive("Star" + i, leaderboards.transform)).ToArray()),
+            ("_armyLeaderboards", LeaderboardLines(leaderboards, "Army", 4)), ("_monsterLeaderboards", LeaderboardLines(leaderboards, "Monster", 2)));
+        var rewards = Inactive("Rewards", screen.transform);
+        var dna = Inactive("DnaChain", rewards.transform);
+        dna.AddComponent<Cobra.Scripts.Dna.Views.GameObjectsChain>();
+        Add<Assets.Scripts.UI.ScoreScreen.ScoreScreenRewardsView>(rewards, ("_dnaChainView", Add<Cobra.Scripts.Dna.Views.DnaChainView>(dna)),
+            ("_mutationSoldierRenderer", Inactive("MutationSoldier", rewards.transform).AddComponent<MeshRenderer>()));
+        Add<Assets.Scripts.UI.ScoreScreen.ScoreScreenView>(screen, ("_rootCanvasGameObject", Inactive("Canvas", screen.transform)),
+            ("_leaderboardsView", leaderboards.GetComponent<Assets.Scripts.UI.ScoreScreen.ScoreScreenLeaderboardsView>()),
+            ("_rewardsView", rewards.GetComponent<Assets.Scripts.UI.ScoreScreen.ScoreScreenRewardsView>()), ("_screenAnimator", pages));
+        dna.SetActive(true);
+        leaderboards.SetActive(true);
+        rewards.SetActive(true);
+        screen.SetActive(true);
+        Art(Add<ScoreScreenSpriteManager>(Inactive("ScoreScreenSpriteManager", null))).gameObject.SetActive(true);
+    }
+
+    private static Assets.Scripts.UI.ScoreScreen.ScoreScreenLeaderboardsItemView[] LeaderboardLines(GameObject leaderboards, string side, int count)
+    {
+        return Enumerable.Range(0, count).Select(i => Add<Assets.Scripts.UI.ScoreScreen.ScoreScreenLeaderboardsItemView>(Inactive(side + "Line" + i, leaderboards.transform))).ToArray();
+    }
+
+    // The score screen's pages: the leaderboards (2 s, or a tap) hold until the rewards are applied and their delay
+    // has passed (or a swipe), then the rewards (1 s) hold; a swipe back returns to the leaderboards, the reset to none.
+    private static RuntimeAnimatorController ScoreScreenPages()
+    {
+        var controller = ScriptableObject.CreateInstance<RuntimeAnimatorController>();
+        var layer = new RuntimeAnimatorController.Layer { defaultState = "none" };
+        RuntimeAnimatorController.State Page(string name, float length, params RuntimeAnimatorController.Transition[] transitions)
+        {
+            var onEnter = ScriptableObject.CreateInstance<Assets.Scripts.AnimatorScripts.OnEnterStateMachineBehaviour>();
+            SetFieldValue(onEnter, "_eventName", name);
+            var state = new RuntimeAnimatorController.State { name = name, length = length, behaviours = { onEnter } };
+            state.transitions.AddRange(transitions);
+            layer.states.Add(state);
+            return state;
+        }
+
+        RuntimeAnimatorController.Transition To(string destination, params string[] conditions) => new RuntimeAnimatorController.Transition
+        {
+            destination = destination, canTransitionToSelf = false, hasExitTime = conditions.Length == 0,
+            conditions = conditions.Select(parameter => new RuntimeAnimatorController.Condition { parameter = parameter }).ToList(),
+        };
+
+        Page("none", 0f);
+        Page("leaderboards", 2f, To("leaderboards_hold"), To("leaderboards_hold", "FromLeaderboardsToHold"));
+        Page("leaderboards_hold", 0f, To("rewards", "RewardsModelApplied", "RewardsDelayPassed"), To("rewards", "FromLeaderboardsHoldToRewards"));
+        Page("rewards", 1f, To("rewards_hold"));
+        Page("rewards_hold", 0f, To("leaderboards", "FromRewardsHoldToLeaderboards"));
+        layer.anyStateTransitions.Add(To("leaderboards", "ShowLeaderboards"));
+        layer.anyStateTransitions.Add(To("none", "ResetScoreScreenState"));
+        controller.layers.Add(layer);
+        return controller;
+    }
+
     // Scene 9 (SceneLayer.MenuPopup): the popup that closes the tutorial.
     private static void BuildTutorialCompletionPopup(Scene scene)
     {
@@ -173,7 +239,10 @@ public static class PlayerScenes
         Add<ObjectivePointsManager>(Inactive("ObjectivePointsManager", null)).gameObject.SetActive(true);
         Add<UI.GoIndicatorUI>(Inactive("GoIndicator", canvas.transform)).gameObject.SetActive(true);
         var outOfScreen = Add<Assets.Scripts.UI.OutOfScreenIndicatorManager>(Inactive("OutOfScreenIndicators", canvas.transform));
-        Refill(outOfScreen, "_outOfScreenIndicatorPrefab", Prefab<Assets.Scripts.UI.OutOfScreenIndicator>(Inactive("OutOfScreenIndicatorPrefabs", canvas.transform)));
+        var indicator = Prefab<Assets.Scripts.UI.OutOfScreenIndicator>(Inactive("OutOfScreenIndicatorPrefabs", canvas.transform));
+        SetFieldValue(indicator, "_monsterIcons", Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Where(type => type.IsMonsterUnitType() || type == UnitType.LootGoblin)
+            .Select(type => new Assets.Scripts.UI.OutOfScreenIndicator.MonsterTypeImage { MonsterType = type, MonsterImage = Inactive(type + "Icon", indicator.transform) }).ToArray());
+        Refill(outOfScreen, "_outOfScreenIndicatorPrefab", indicator);
         outOfScreen.gameObject.SetActive(true);
         var indicators = Add<Tutorial.Indicators.TutorialIndicatorManager>(Inactive("TutorialIndicators", null));
         var indicatorPrefabs = Inactive("TutorialIndicatorPrefabs", canvas.transform);
@@ -239,6 +308,7 @@ public static class PlayerScenes
         manager.autoCreatePlayer = false;
         manager.playerPrefab = proxy;
         manager.spawnPrefabs.AddRange(new[] { controller, botController, botProxy });
+        Add<ServerLogDumperManager>(network); // the server's log dump to SQS, which starts with the server
         network.SetActive(true);
 
         Add<GlobalConfigManager>(Inactive("GlobalConfigManager", null)).gameObject.SetActive(true);

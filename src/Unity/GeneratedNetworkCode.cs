@@ -1,8 +1,10 @@
+using Assets.Scripts.Data;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Types;
 using Assets.Scripts.Networking.SyncLists;
 using Assets.Scripts.Server;
 using Assets.Scripts.Types;
+using Assets.Scripts.Units;
 using Assets.Scripts.Units.State;
 using UnityEngine.Networking;
 
@@ -94,6 +96,92 @@ namespace Unity
             {
                 syncList.Add(syncList.DeserializeItem(reader));
             }
+        }
+
+        public static void _WritePlayerScoreData_None(NetworkWriter writer, PlayerScoreData value)
+        {
+            writer.WritePackedUInt32((uint)value.UnitType);
+            writer.WritePackedUInt32(value.Score);
+            writer.Write(value.Name);
+            writer.WritePackedUInt32(value.DeathAmount);
+            writer.WritePackedUInt32((uint)value.KillAmount);
+            writer.WritePackedUInt32((uint)value.AssistAmount);
+        }
+
+        public static PlayerScoreData _ReadPlayerScoreData_None(NetworkReader reader)
+        {
+            return new PlayerScoreData((UnitType)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadString(),
+                reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        }
+
+        public static void _WriteArrayPlayerScoreData_None(NetworkWriter writer, PlayerScoreData[] value)
+        {
+            writer.WritePackedUInt32(value == null ? 0u : (uint)value.Length);
+            for (int i = 0; value != null && i < value.Length; i++)
+            {
+                _WritePlayerScoreData_None(writer, value[i]);
+            }
+        }
+
+        public static PlayerScoreData[] _ReadArrayPlayerScoreData_None(NetworkReader reader)
+        {
+            var value = new PlayerScoreData[reader.ReadPackedUInt32()];
+            for (int i = 0; i < value.Length; i++)
+            {
+                value[i] = _ReadPlayerScoreData_None(reader);
+            }
+            return value;
+        }
+
+        public static void _WriteRoundOverData_None(NetworkWriter writer, RoundOverData value)
+        {
+            _WriteArrayPlayerScoreData_None(writer, value.TopMonstersData);
+            writer.WritePackedUInt32(value.TopMonsterPlayerIds == null ? 0u : (uint)value.TopMonsterPlayerIds.Length);
+            for (int i = 0; value.TopMonsterPlayerIds != null && i < value.TopMonsterPlayerIds.Length; i++)
+            {
+                writer.Write(value.TopMonsterPlayerIds[i]);
+            }
+            _WriteArrayPlayerScoreData_None(writer, value.TopArmyData);
+            _WritePlayerScoreData_None(writer, value.LocalData);
+            writer.Write(value.TimeToNextRound);
+            writer.WritePackedUInt32((uint)value.LocalPlayerRankPosition);
+            writer.Write(value.DidMonstersWin);
+            _WriteReward_None(writer, value.GainedRewards ?? new Reward());
+            writer.Write(value.DelayScoreScreen);
+            writer.Write(value.DidMyTeamWin);
+            writer.Write(value.TotalDamage);
+            writer.Write(value.TotalDamageAbsorbed);
+            writer.Write(value.TotalFreezeAndStunInSeconds);
+            writer.Write(value.RelativeTime);
+            writer.Write(value.AverageArmyClass);
+            writer.Write(value.AverageMonsterClass);
+            writer.Write(value.ActualRoundTime);
+        }
+
+        public static RoundOverData _ReadRoundOverData_None(NetworkReader reader)
+        {
+            var value = new RoundOverData { TopMonstersData = _ReadArrayPlayerScoreData_None(reader) };
+            value.TopMonsterPlayerIds = new string[reader.ReadPackedUInt32()];
+            for (int i = 0; i < value.TopMonsterPlayerIds.Length; i++)
+            {
+                value.TopMonsterPlayerIds[i] = reader.ReadString();
+            }
+            value.TopArmyData = _ReadArrayPlayerScoreData_None(reader);
+            value.LocalData = _ReadPlayerScoreData_None(reader);
+            value.TimeToNextRound = reader.ReadSingle();
+            value.LocalPlayerRankPosition = (int)reader.ReadPackedUInt32();
+            value.DidMonstersWin = reader.ReadBoolean();
+            value.GainedRewards = _ReadReward_None(reader);
+            value.DelayScoreScreen = reader.ReadSingle();
+            value.DidMyTeamWin = reader.ReadBoolean();
+            value.TotalDamage = reader.ReadInt32();
+            value.TotalDamageAbsorbed = reader.ReadInt32();
+            value.TotalFreezeAndStunInSeconds = reader.ReadInt32();
+            value.RelativeTime = reader.ReadSingle();
+            value.AverageArmyClass = reader.ReadInt32();
+            value.AverageMonsterClass = reader.ReadInt32();
+            value.ActualRoundTime = reader.ReadInt32();
+            return value;
         }
     }
 }

@@ -31,7 +31,8 @@ namespace Cobra.Tests
         // What a new process of the game starts with where the game keeps it in statics that outlive the engine's reset:
         // the settings read again from their asset, no meta login, the game server's analytics not set up yet, no scene load
         // or return to the preloader under way, the bots' monster list not yet gathered, no client log shipping (the last
-        // one's sources unhooked, so its queue of reports doesn't hold up the next launch's).
+        // one's sources unhooked, so its queue of reports doesn't hold up the next launch's), no server log shipping (the
+        // last one's log listener unhooked).
         protected static void FreshGameStatics()
         {
             typeof(ConfigurationSettings).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -48,6 +49,11 @@ namespace Cobra.Tests
             if (logging.GetValue(null) is InfraClientLoggingManager oldLogging)
                 ((InfraLoggingService)typeof(InfraClientLoggingManager).GetField("_service", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(oldLogging)).UnregisterAllLogSources();
             logging.SetValue(null, null);
+            var serverLogs = typeof(SQSLogSender).GetField("_isInit", BindingFlags.Static | BindingFlags.NonPublic);
+            if ((bool)serverLogs.GetValue(null))
+                Application.logMessageReceived -= (Application.LogCallback)Delegate.CreateDelegate(typeof(Application.LogCallback),
+                    typeof(SQSLogSender).GetMethod("ApplicationOnLogMessageReceived", BindingFlags.Static | BindingFlags.NonPublic));
+            serverLogs.SetValue(null, false);
         }
 
         // Adds T to an inactive object, sets its serialized fields by name, then wakes it.

@@ -9,6 +9,8 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Units;
 using Assets.Scripts.Types;
+using Assets.Scripts.Utils;
+using Types;
 using MideRel.Utils;
 using StateMachine.Base;
 using UnityEngine.SceneManagement;
@@ -62,14 +64,15 @@ namespace Cobra.Tests
             Sqs.Clear();
         }
 
-        // What -t Host does: a fresh device (no meta login yet), the Game scene, then the host.
-        protected void StartHost()
+        // What -t Host does: a fresh device (no meta login yet), the Game scene, then the host. With the lobby's screens:
+        // the scenes a round entered from the lobby has (below).
+        protected void StartHost(bool withLobbysScreens = false)
         {
-            LoadGameScene();
+            LoadGameScene(withLobbysScreens);
             WelrenexNetworkManager.Instance.Host();
         }
 
-        protected void LoadGameScene()
+        protected void LoadGameScene(bool withLobbysScreens = false)
         {
             Configure();
             // What PreloaderFlow.Awake does before it loads the Game scene under -t.
@@ -77,7 +80,16 @@ namespace Cobra.Tests
             DalbeNia.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
             EngineLoop.DeltaTime = 0.25f;
             PlayerScenes.Register();
-            SceneManager.LoadScene(Scenes.Game);
+            if (withLobbysScreens)
+            {
+                // What the lobby loads for a round (Scenes.LoadScene: the popups, the score screen, the round), and the
+                // top bar the preloader loaded.
+                Scenes.LoadScene(CobraSceneType.Game);
+                RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.Game, "the game's scenes");
+                SceneUtil.TryLoadSceneAdditive(Scenes.Type.TouchTrap, false);
+            }
+            else
+                SceneManager.LoadScene(Scenes.Game);
             EngineLoop.Frame();
             if (!SpawnLocks)
                 foreach (var field in new[] { "_monsterSpawnInputLockTime", "_armyUnitSpawnDelay", "_armySpawnInvulnerabilityTime" })

@@ -1,5 +1,7 @@
 using System.Linq;
 using Assets.Scripts.Managers;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -46,25 +48,27 @@ namespace Cobra.Tests
             Assert.Equal(1000, ((string)Reports("xxx").Single()["ErrorName"]).Length);
         }
 
-        // J58 (what runs without a round): the game server's log sender, started with the server settings as the log
-        // dumper starts it when the server is up, sends the warnings and errors it buffered (not the plain logs) as
-        // one SQS message once the buffer is full.
+        // J58: in a -t Host round the log dumper starts the server's log sender when the server starts; the round's
+        // warnings and errors (not its plain logs) go to the SQS server-logs queue when the dump interval has passed.
         [Fact]
-        public void TheServersLogsGoToSqsInBatchesOfTheBufferSize()
+        public void HostRoundSendsItsWarningsAndErrorsToSqsAfterTheDumpInterval()
         {
-            Launch();
-            RunUntil(PlayerStart.IsLobbyUp, "the lobby");
-            var settings = StaticConfigurationManager.GameServerConfiguration;
-            SQSLogSender.Init(settings.SqsLogUrl, 2, 60f, settings.MinSqsLogLevel);
+            float? senderStarted = null;
+            Application.logMessageReceived += (message, stack, type) => senderStarted ??= message.StartsWith("SQS logger enabled") ? Time.time : null;
+            StartHost();
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running, "the running round");
 
             Debug.Log("Round 1 started");
             Debug.LogWarning("Player slow to answer");
-            Debug.LogWarning("Player dropped");
-            RunUntil(() => Sqs.MessagesIn("server-logs").Count > 0, "the server's log batch");
+            Debug.LogError("Player dropped");
+            RunUntil(() => Sqs.MessagesIn("server-logs").Any(m => m.Body.Contains("Player dropped")), "the server's log batch");
 
-            var batch = JArray.Parse(Sqs.MessagesIn("server-logs").Single().Body);
-            Assert.Equal(new[] { "Player slow to answer", "Player dropped" }, batch.Select(m => (string)m["Message"]));
-            Assert.All(batch, m => Assert.Equal(WelrenexNetworkManager.ServerId, (string)m["ServerId"]));
+            Assert.True(Time.time >= senderStarted + 60f);
+            var logs = Sqs.MessagesIn("server-logs").SelectMany(m => JArray.Parse(m.Body)).ToArray();
+            Assert.Contains(logs, m => (string)m["Message"] == "Player slow to answer" && (int)m["Severity"] == (int)LogSeverityLevel.Warning);
+            Assert.Contains(logs, m => (string)m["Message"] == "Player dropped" && (int)m["Severity"] == (int)LogSeverityLevel.Error);
+            Assert.DoesNotContain(logs, m => (string)m["Message"] == "Round 1 started");
+            Assert.All(logs, m => Assert.Equal(WelrenexNetworkManager.ServerId, (string)m["ServerId"]));
         }
     }
 }

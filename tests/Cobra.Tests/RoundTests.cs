@@ -10,6 +10,10 @@ using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
+using Assets.Scripts.UI.ScoreScreen;
+using Assets.Scripts.UI.RoundEnd;
+using Assets.Scripts.UI.RoundEnd.New;
+using Assets.Scripts.Utils;
 using Assets.Scripts.Units;
 using Assets.Scripts.Score;
 using Assets.Scripts.Weapons;
@@ -80,30 +84,70 @@ namespace Cobra.Tests
             Assert.Equal(3, ServerPlayerManager.AllBotPlayers.Count());
         }
 
+        private static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
+        // Job B14 through the round's end (E31): the round runs out of time and the army wins; the winner goes to the
+        // meta server, the rewards it grants reach the player; the score screen shows the round's leaderboards (the
+        // players and bots with their round scores, the player's own line), then the rewards, and the top bar the new
+        // balance and rank; the army's win sequence starts.
         [Fact]
-        public void RoundThatRunsOutOfTimeIsWonByTheArmyReportedAndRewardsReachThePlayer()
+        public void RoundThatRunsOutOfTimeIsWonByTheArmyAndTheScoreScreenShowsTheLeaderboardsThenTheRewards()
         {
             RoundOverPlayerResult gains = null;
             RoundOverData? roundOver = null;
+            ScoreScreenLeaderboardsModel leaderboards = null;
+            var armyWon = false;
+            var errors = new System.Collections.Generic.List<string>();
             PlayerControllerClient.ReceivedRoundOverResults += (result, mutationPoints) => gains = result;
+            RoundEndEventsListener.LeaderboardsModelReceived += model => leaderboards = model;
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception || message.Contains("Exception")) errors.Add(message); };
+            StartHost(withLobbysScreens: true);
             BaseRoundOverState.RoundOverClient += data => roundOver = data;
-            StartHost();
+            BaseRoundOverState.ArmyWon += () => armyWon = true;
+            CobraStateMachine.GameStateChanged += state => { if (state == GameStateType.RoundOver) errors.Clear(); }; // the round end's path
+            PlayAs(UnitType.Soldier);
             RunUntil(() => State == GameStateType.Running, "the running round");
             var cashBefore = (int)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PlayerData"]["Cash"];
+            var view = Object.FindObjectOfType<ScoreScreenView>();
 
-            RunUntil(() => gains != null, "the round over gains");
-
+            RunUntil(() => view.State == ScoreScreenState.Leaderboards, "the score screen's leaderboards");
+            Assert.True(Field<GameObject>(view, "_rootCanvasGameObject").activeSelf);
             Assert.Equal(GameStateType.RoundOver, State);
             Assert.Equal(UnitMetaType.Army, GameObjectiveManager.LastSideWon);
+            Assert.True(armyWon);
             Assert.False(roundOver.Value.DidMonstersWin);
             Assert.True(roundOver.Value.DidMyTeamWin);
+            var lines = Field<ScoreScreenLeaderboardsItemView[]>(Field<ScoreScreenLeaderboardsView>(view, "_leaderboardsView"), "_armyLeaderboards");
+            var army = leaderboards.ArmyLeaderboards.Where(line => line != null).ToArray();
+            Assert.Equal(ScoreManager.Instance.GetArmyScoreDatas().Select(data => data.PlayerScore.Name), army.Select(line => line.Nickname));
+            var mine = army.Single(line => line.IsLocalPlayer);
+            Assert.Equal(HumanPlayer.PlayerName, mine.Nickname);
+            Assert.Equal(leaderboards.LocalPlayerPosition, System.Array.IndexOf(army, mine) + 1);
+            Assert.Equal(army.Select(line => line.Nickname), lines.Where(line => line.gameObject.activeSelf).Select(line => Field<TMPro.TextMeshProUGUI>(line, "_nickNameText").text));
+            Assert.Equal(ScoreManager.Instance.GetAllMonstersData().Select(data => data.PlayerScore.Name), leaderboards.MonstersLeaderboards.Select(line => line.Nickname));
+            Assert.Equal(2, leaderboards.MonstersLeaderboards.Length);
+
+            RunUntil(() => view.State == ScoreScreenState.RewardsHold, "the score screen's rewards");
+            var cash = (int)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PlayerData"]["Cash"];
             Assert.Equal(HumanPlayer.PlayerId, gains.Id);
-            Assert.Equal((int)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PlayerData"]["Cash"], gains.Cash);
+            Assert.Equal(cash, gains.Cash);
             Assert.True(gains.Cash > cashBefore);
+            var rewards = Field<ScoreScreenRewardsView>(view, "_rewardsView");
+            Assert.Equal((gains.Cash - cashBefore).ToString(), Field<TMPro.TextMeshProUGUI>(rewards, "_coinsText").text);
+            Assert.Equal(gains.RankPoints.ToString(), Field<TMPro.TextMeshProUGUI>(rewards, "_rankText").text);
+
+            var balance = MonoSingleton<MetaTopBarUIManager>.instance.BalanceUi;
+            RunUntil(() => PlayerMetaStateClientManager.PlayerRank == gains.TotalRankPoints, "the player's new rank");
+            Assert.Equal(gains.Cash.ToString("N0"), balance.CurrencyAmountText.text);
+            Assert.StartsWith(gains.TotalRankPoints + "/", Field<UnityEngine.UI.Text>(balance, "_rankAndNextAreanRankText").text);
+            Assert.Equal(gains.Cash, PlayerMetaStateClientManager.ClientInstance.PlayerData.Cash);
+            Assert.Empty(errors);
 
             RunUntil(() => State == GameStateType.Running, "the next round");
+            Assert.False(Field<GameObject>(view, "_rootCanvasGameObject").activeSelf);
         }
-    
+
         [Fact]
         public void DedicatedServerListensOnItsPortOnceTheMetaServerConfirmsItsStart()
         {

@@ -13,6 +13,7 @@ using Assets.Scripts.Utils;
 using Assets.Scripts.Game.Objectives;
 using MideRel.ServerComms.GameServerComms;
 using StateMachine.Base;
+using Unity;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -24,7 +25,7 @@ namespace Assets.Scripts.StateMachine.States
     /// </summary>
     public class GameRoundOverState : BaseRoundOverState
     {
-        private static int kRpcRpcRoundOver;
+        private static int kTargetRpcTargetRoundOver;
 
         [Server]
         protected override void OnServerEnter()
@@ -50,9 +51,43 @@ namespace Assets.Scripts.StateMachine.States
             InternalMetaServerWrapper.RoundOver(winner, monsterStars, playersData,
                 response => OnRoundOverResponse(winner, playersData, response));
 
-            CallRpcRoundOver(didMonstersWin, GlobalConfigManager.instance.RoundOverTime,
-                didMonstersWin ? GlobalConfigManager.instance.RoundOverDelayMonstersWon : GlobalConfigManager.instance.RoundOverDelayArmyWon);
+            var delayScoreScreen = didMonstersWin ? GlobalConfigManager.instance.RoundOverDelayMonstersWon : GlobalConfigManager.instance.RoundOverDelayArmyWon;
+            foreach (var player in ServerPlayerManager.AllHumanPlayers.Where(player => player.connectionToClient != null))
+            {
+                CallTargetRoundOver(player.connectionToClient, CreateRoundOverData(player, didMonstersWin, GlobalConfigManager.instance.RoundOverTime, delayScoreScreen));
+            }
             StartCoroutine(RestartRoundAfter(GlobalConfigManager.instance.RoundOverTime));
+        }
+
+        // The round's leaderboards (the players' and bots' round scores, from the ScoreManager's round summary) and the
+        // player's own line, place on its side and totals, as the score screen reads them.
+        [Server]
+        private static RoundOverData CreateRoundOverData(PlayerControllerServer player, bool didMonstersWin, float timeToNextRound, float delayScoreScreen)
+        {
+            var scores = ScoreManager.Instance;
+            var army = scores.GetArmyScoreDatas();
+            var monsters = scores.GetAllMonstersData().ToList();
+            var local = scores.GetPlayerScoreData(player);
+            var roundTime = RoundTimeManager.Instance != null ? Time.time - RoundTimeManager.Instance.RoundStartTime : 0f;
+
+            return new RoundOverData
+            {
+                TopArmyData = army.Select(data => data.PlayerScore).ToArray(),
+                TopMonstersData = monsters.Select(data => data.PlayerScore).ToArray(),
+                TopMonsterPlayerIds = monsters.Select(data => data.PlayerControllerServer.PlayerId).ToArray(),
+                LocalData = local != null ? local.PlayerScore : default(PlayerScoreData),
+                LocalPlayerRankPosition = local == null ? 0 : (local.PlayerScore.UnitType.IsMonsterUnitType() ? monsters : army).IndexOf(local) + 1,
+                DidMonstersWin = didMonstersWin,
+                TimeToNextRound = timeToNextRound,
+                DelayScoreScreen = delayScoreScreen,
+                TotalDamage = (int)scores.GetPlayerTotalDamage(player),
+                TotalDamageAbsorbed = (int)scores.GetPlayerTotalDamageAbsorbed(player),
+                TotalFreezeAndStunInSeconds = (int)scores.GetPlayerTotalFrozeAndStunScore(player),
+                RelativeTime = roundTime > 0f ? Mathf.Clamp01(scores.GetPlayerAccumelatedPlayTime(player) / roundTime) : 0f,
+                ActualRoundTime = (int)roundTime,
+                AverageArmyClass = GameDirector.Instance.GetAverageArmyClass(),
+                AverageMonsterClass = GameDirector.Instance.GetAverageMonsterClass(),
+            };
         }
 
         [Server]
@@ -96,21 +131,15 @@ namespace Assets.Scripts.StateMachine.States
             }
         }
 
-        [ClientRpc(channel = 4)]
-        private void RpcRoundOver(bool didMonstersWin, float timeToNextRound, float delayScoreScreen)
+        [TargetRpc(channel = 4)]
+        private void TargetRoundOver(NetworkConnection connection, RoundOverData roundOverData)
         {
             var me = PlayerControllerClient.Me;
-            var didMyTeamWin = me != null && me.LastUnitType.IsMonsterUnitType() == didMonstersWin;
+            roundOverData.DidMyTeamWin = me != null && me.LastUnitType.IsMonsterUnitType() == roundOverData.DidMonstersWin;
 
-            OnRoundOverClient(new RoundOverData
-            {
-                DidMonstersWin = didMonstersWin,
-                DidMyTeamWin = didMyTeamWin,
-                TimeToNextRound = timeToNextRound,
-                DelayScoreScreen = delayScoreScreen,
-            });
+            OnRoundOverClient(roundOverData);
 
-            if (didMonstersWin)
+            if (roundOverData.DidMonstersWin)
             {
                 OnMonstersWon();
             }
@@ -121,38 +150,36 @@ namespace Assets.Scripts.StateMachine.States
         }
 
         #region Networking
-        public void CallRpcRoundOver(bool didMonstersWin, float timeToNextRound, float delayScoreScreen)
+        public void CallTargetRoundOver(NetworkConnection connection, RoundOverData roundOverData)
         {
             if (!NetworkServer.active)
             {
-                Debug.LogError("RPC Function RpcRoundOver called on client.");
+                Debug.LogError("TargetRPC Function TargetRoundOver called on client.");
                 return;
             }
             NetworkWriter networkWriter = new NetworkWriter();
             networkWriter.Write((short)0);
             networkWriter.Write((short)2);
-            networkWriter.WritePackedUInt32((uint)kRpcRpcRoundOver);
+            networkWriter.WritePackedUInt32((uint)kTargetRpcTargetRoundOver);
             networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-            networkWriter.Write(didMonstersWin);
-            networkWriter.Write(timeToNextRound);
-            networkWriter.Write(delayScoreScreen);
-            SendRPCInternal(networkWriter, 4, "RpcRoundOver");
+            GeneratedNetworkCode._WriteRoundOverData_None(networkWriter, roundOverData);
+            SendTargetRPCInternal(connection, networkWriter, 4, "TargetRoundOver");
         }
 
-        protected static void InvokeRpcRpcRoundOver(NetworkBehaviour obj, NetworkReader reader)
+        protected static void InvokeRpcTargetRoundOver(NetworkBehaviour obj, NetworkReader reader)
         {
             if (!NetworkClient.active)
             {
-                Debug.LogError("RPC RpcRoundOver called on server.");
+                Debug.LogError("TargetRPC TargetRoundOver called on server.");
                 return;
             }
-            ((GameRoundOverState)obj).RpcRoundOver(reader.ReadBoolean(), reader.ReadSingle(), reader.ReadSingle());
+            ((GameRoundOverState)obj).TargetRoundOver(ClientScene.readyConnection, GeneratedNetworkCode._ReadRoundOverData_None(reader));
         }
 
         static GameRoundOverState()
         {
-            kRpcRpcRoundOver = 1471502139;
-            NetworkBehaviour.RegisterRpcDelegate(typeof(GameRoundOverState), kRpcRpcRoundOver, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcRoundOver));
+            kTargetRpcTargetRoundOver = 1471502139;
+            NetworkBehaviour.RegisterRpcDelegate(typeof(GameRoundOverState), kTargetRpcTargetRoundOver, new NetworkBehaviour.CmdDelegate(InvokeRpcTargetRoundOver));
         }
         #endregion
 
