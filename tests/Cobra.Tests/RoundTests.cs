@@ -97,14 +97,12 @@ namespace Cobra.Tests
             RoundOverPlayerResult gains = null;
             RoundOverData? roundOver = null;
             ScoreScreenLeaderboardsModel leaderboards = null;
-            var armyWon = false;
             var errors = new System.Collections.Generic.List<string>();
             PlayerControllerClient.ReceivedRoundOverResults += (result, mutationPoints) => gains = result;
             RoundEndEventsListener.LeaderboardsModelReceived += model => leaderboards = model;
             Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception || message.Contains("Exception")) errors.Add(message); };
             StartHost(withLobbysScreens: true);
             BaseRoundOverState.RoundOverClient += data => roundOver = data;
-            BaseRoundOverState.ArmyWon += () => armyWon = true;
             CobraStateMachine.GameStateChanged += state => { if (state == GameStateType.RoundOver) errors.Clear(); }; // the round end's path
             PlayAs(UnitType.Soldier);
             RunUntil(() => State == GameStateType.Running, "the running round");
@@ -115,7 +113,7 @@ namespace Cobra.Tests
             Assert.True(Field<GameObject>(view, "_rootCanvasGameObject").activeSelf);
             Assert.Equal(GameStateType.RoundOver, State);
             Assert.Equal(UnitMetaType.Army, GameObjectiveManager.LastSideWon);
-            Assert.True(armyWon);
+            Assert.True(MonoSingleton<CameraManager>.instance.GetComponentInChildren<Animator>().GetCurrentAnimatorStateInfo(0).IsName("ArmyWon")); // the win sequence
             Assert.False(roundOver.Value.DidMonstersWin);
             Assert.True(roundOver.Value.DidMyTeamWin);
             var lines = Field<ScoreScreenLeaderboardsItemView[]>(Field<ScoreScreenLeaderboardsView>(view, "_leaderboardsView"), "_armyLeaderboards");

@@ -289,6 +289,8 @@ namespace Assets.Scripts.Managers
             Assets.Scripts.Lobby.Armory.ArmoryUiManager.VisibilityChanged += OnArmoryVisibilityChanged;
             Assets.Scripts.StateMachine.States.GameRunningState.RoundStartedClient += OnRoundStartedClient;
             PlayerControllerClient.LocalUnitSpawned += OnLocalUnitSpawned;
+            global::StateMachine.Base.BaseRoundOverState.ArmyWon += OnArmyWon;
+            global::StateMachine.Base.BaseRoundOverState.MonstersWon += OnMonstersWon;
         }
 
         private void ClearEventListeners()
@@ -300,6 +302,8 @@ namespace Assets.Scripts.Managers
             Assets.Scripts.Lobby.Armory.ArmoryUiManager.VisibilityChanged -= OnArmoryVisibilityChanged;
             Assets.Scripts.StateMachine.States.GameRunningState.RoundStartedClient -= OnRoundStartedClient;
             PlayerControllerClient.LocalUnitSpawned -= OnLocalUnitSpawned;
+            global::StateMachine.Base.BaseRoundOverState.ArmyWon -= OnArmyWon;
+            global::StateMachine.Base.BaseRoundOverState.MonstersWon -= OnMonstersWon;
         }
 
         private void OnGameStateChanged(GameStateType gameState)
