@@ -186,7 +186,7 @@ namespace Cobra.Tests
             var score = 0f;
             monster.ScoreIncrease += (ability, amount, unit) => score += amount;
 
-            DamageManager.ApplyDamage(null, monster, building.Damageable, building.Damageable.CurrentLife / 2);
+            DamageManager.ApplyDamage(null, monster, building.Damageable, building.Damageable.CurrentLife / 4); // standing even after a critical hit (twice the damage)
             Assert.Equal(0.4f, monster.Damageable.CurrentLife / monster.Damageable.StartingLife, 3);
 
             DamageManager.ApplyDamage(null, monster, building.Damageable, building.Damageable.StartingLife);
