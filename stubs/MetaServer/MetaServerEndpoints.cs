@@ -124,19 +124,20 @@ namespace MetaServer
             int? lobbyPhase = (int?)request["LobbyPhase"], gamePhase = (int?)request["GamePhase"];
             if (lobbyPhase != null)
             {
-                // LobbyTutorialPhase: New 0 (completing it gives the tutorial chest), UnlockMonsterChest 3 is the last.
+                // LobbyTutorialPhase: UnlockMonsterChest 3 is the last.
                 p.LobbyPhase = lobbyPhase == 3 ? 999 : lobbyPhase.Value;
+            }
+            if (gamePhase != null)
+            {
+                // GameTutorialPhase: playing the soldier (1) gives the tutorial chest that the first lobby phase opens;
+                // PlayMonster 4 is the last, playing the monster gives a monster chest.
+                p.GamePhase = gamePhase == 4 ? 999 : gamePhase.Value;
                 int slot = Array.IndexOf(p.ArmyChests, null);
-                if (lobbyPhase == 0 && slot >= 0 && !p.ArmyChests.Any(c => c?.Type == "Tutorial"))
+                if (gamePhase == 1 && slot >= 0 && !p.ArmyChests.Any(c => c?.Type == "Tutorial"))
                 {
                     p.ArmyChests[slot] = new ArmyChest { Type = "Tutorial", Arena = p.Arena };
                     chestType = ChestTypes["Tutorial"];
                 }
-            }
-            if (gamePhase != null)
-            {
-                // GameTutorialPhase: PlayMonster 4 is the last; playing the monster gives a monster chest.
-                p.GamePhase = gamePhase == 4 ? 999 : gamePhase.Value;
                 if (gamePhase == 4)
                 {
                     p.MonsterWins++;

@@ -65,44 +65,6 @@ namespace Cobra.Tests
             Assert.False(PlayButton.interactable);
         }
 
-        // I53: a player back from the first tutorial round is pointed at the tutorial chest: its unlock begins, then the
-        // chest (tapped again) is opened with gems and its cards shown; the phase is saved and the next one points at
-        // the armory, the ability and its upgrade, which is saved on the meta server with the upgrade phase.
-        [Fact]
-        public void TheFirstLobbyPhaseUnlocksTheTutorialChestWithGemsThenUpgradesAnAbility()
-        {
-            MetaServer.StartingArmyChests = new[] { "Tutorial" };
-            LaunchIntoTheLobby(LobbyTutorialPhase.New, (int)GameTutorialPhase.PlaySoldier);
-            RunUntil(InStep<LobbyPhaseTutorialChestPointerStep>, "the chest pointer step");
-
-            var chest = MonoSingleton<ArmyChestButtonRow>.instance[0];
-            Field<Button>(chest, "_chestButton").onClick.Invoke();
-            RunUntil(InStep<LobbyPhaseBeginUnlockTutorialChestPopupStep>, "the begin unlock step");
-            PressConfirm();
-            RunUntil(() => chest.IsBeingUnlocked && InStep<LobbyPhaseTutorialChestPointerStep>(), "the chest unlocking");
-            Field<Button>(chest, "_chestButton").onClick.Invoke();
-            RunUntil(InStep<LobbyPhaseUnlockTutorialChestWithGemsPopupStep>, "the unlock with gems step");
-            PressConfirm();
-            RunUntil(InStep<LobbyPhaseTutorialChestUnlockingStep>, "the chest opening step");
-            var opening = MonoSingleton<ChestUnlockUi>.instance;
-            RunUntil(() => { opening.OnClick(); return InStep<LobbyPhaseMetaArmoryPointerStep>(); }, "the armory pointer step");
-            Assert.Equal("1", Saved("TutorialLobbyPhase"));
-            Assert.Empty(MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["Chests"]);
-
-            MonoSingleton<MetaTopBarUIManager>.instance.transform.Find(MetaScreenType.Armory + "Button").GetComponent<Button>().onClick.Invoke();
-            RunUntil(InStep<LobbyPhaseSelectUpgradeableAbilityPointerStep>, "the select ability step");
-            var armory = MonoSingleton<ArmoryUiManager>.instance;
-            armory.MainAbilityDisplay.OnClickedChange();
-            RunUntil(InStep<LobbyPhasePerformUpgradeAbilityPointerStep>, "the perform upgrade step");
-            armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().First(b => b.name.EndsWith("(Clone)")).OnUpgradeClicked();
-            RunUntil(InStep<Tutorial.Phases.Lobby_Phase_1.LobbyPhaseUpgradeAbilityPopupStep>, "the upgrade popup step");
-            UpgradeAbilityPopup.Instance.Upgrade();
-            RunUntil(() => Saved("TutorialLobbyPhase") == "2", "the saved upgrade phase");
-
-            var player = MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier);
-            Assert.Equal(2, (int)player["Items"].Single(i => (string)i["Id"] == "M16")["Level"]);
-        }
-
         // I54: after the upgrade phase is saved (as its last step does), the next lobby phase asks for a name, points at
         // Battle and saves itself when Battle is pressed, which starts the next tutorial round.
         [Fact]
@@ -125,24 +87,6 @@ namespace Cobra.Tests
             Assert.Equal(ClientStateType.Tutorial, GameManager.ClientState);
         }
 
-        // With every game phase done after the Battle phase (saved as waiting for them), the login starts the last lobby
-        // phase, which shows the completion popup and the closing narrator popup, then saves the lobby phases as done,
-        // which ends the tutorial: the regular game, without the tutorial scene.
-        [Fact]
-        public void TheLastLobbyPhaseShowsTheCompletionPopupAndEndsTheTutorial()
-        {
-            LaunchIntoTheLobby(LobbyTutorialPhase.WaitingForGamePhaseCompletion, Completed);
-            RunUntil(InStep<LobbyPhaseTutorialCompletionPopup>, "the completion popup step");
-            RunUntil(() => MonoSingleton<TutorialCompletionPopup>.instance != null, "the completion popup");
-
-            MonoSingleton<TutorialCompletionPopup>.instance.Close();
-            RunUntil(() => GameManager.ClientState == ClientStateType.Regular, "the end of the tutorial");
-            EngineLoop.RunFrames(3);
-
-            Assert.Equal(Completed.ToString(), Saved("TutorialLobbyPhase"));
-            Assert.False(PlayerStart.IsLoaded(MetaScenes.Tutorial));
-        }
-
         // I51, the first game phase: a new player's login goes to the tutorial round, whose host runs the tutorial
         // states on the tutorial's segment: the narrator's popups (tapped through), the soldier and the training monster
         // spawned at their spawn points, the joystick step (the soldier walks left past the waypoint), the main ability
@@ -150,8 +94,11 @@ namespace Cobra.Tests
         // monster dies: the debug panel's kill stands in for the grenade's throw) and the closing popup, which saves
         // the phase on the meta server and goes back to the preloader, whose login (the phase saved) opens the lobby's
         // first tutorial phase.
+        // I53, that phase: the tutorial chest the phase's save gave is pointed at: its unlock begins, then the chest
+        // (tapped again) is opened with gems and its cards shown; the phase is saved and the next one points at the
+        // armory, the ability and its upgrade, which is saved on the meta server with the upgrade phase.
         [Fact]
-        public void TheFirstGamePhaseTrainsTheSoldierOnTheMonsterAndSavesThePhase()
+        public void TheFirstGamePhaseTrainsTheSoldierThenTheFirstLobbyPhaseOpensItsChestAndUpgrades()
         {
             StaticConfigurationManager.SharedConfiguration.DebugMode = true;
             try
@@ -182,6 +129,33 @@ namespace Cobra.Tests
             {
                 StaticConfigurationManager.SharedConfiguration.DebugMode = false;
             }
+
+            var chest = MonoSingleton<ArmyChestButtonRow>.instance[0];
+            Field<Button>(chest, "_chestButton").onClick.Invoke();
+            RunUntil(InStep<LobbyPhaseBeginUnlockTutorialChestPopupStep>, "the begin unlock step");
+            PressConfirm();
+            RunUntil(() => chest.IsBeingUnlocked && InStep<LobbyPhaseTutorialChestPointerStep>(), "the chest unlocking");
+            Field<Button>(chest, "_chestButton").onClick.Invoke();
+            RunUntil(InStep<LobbyPhaseUnlockTutorialChestWithGemsPopupStep>, "the unlock with gems step");
+            PressConfirm();
+            RunUntil(InStep<LobbyPhaseTutorialChestUnlockingStep>, "the chest opening step");
+            var opening = MonoSingleton<ChestUnlockUi>.instance;
+            RunUntil(() => { opening.OnClick(); return InStep<LobbyPhaseMetaArmoryPointerStep>(); }, "the armory pointer step");
+            Assert.Equal("1", Saved("TutorialLobbyPhase"));
+            Assert.Empty(MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["Chests"]);
+
+            MonoSingleton<MetaTopBarUIManager>.instance.transform.Find(MetaScreenType.Armory + "Button").GetComponent<Button>().onClick.Invoke();
+            RunUntil(InStep<LobbyPhaseSelectUpgradeableAbilityPointerStep>, "the select ability step");
+            var armory = MonoSingleton<ArmoryUiManager>.instance;
+            armory.MainAbilityDisplay.OnClickedChange();
+            RunUntil(InStep<LobbyPhasePerformUpgradeAbilityPointerStep>, "the perform upgrade step");
+            armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().First(b => b.name.EndsWith("(Clone)")).OnUpgradeClicked();
+            RunUntil(InStep<Tutorial.Phases.Lobby_Phase_1.LobbyPhaseUpgradeAbilityPopupStep>, "the upgrade popup step");
+            UpgradeAbilityPopup.Instance.Upgrade();
+            RunUntil(() => Saved("TutorialLobbyPhase") == "2", "the saved upgrade phase");
+
+            var player = MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier);
+            Assert.Equal(2, (int)player["Items"].Single(i => (string)i["Id"] == "M16")["Level"]);
         }
 
         // I52, the third game phase (defend the city): a player back from the first round with a rare soldier ability
@@ -234,9 +208,10 @@ namespace Cobra.Tests
         // segment) makes the player a Bruiser, whose first step waits out its spawn lock. The monster walks right past the
         // waypoint, swipes down the buildings there, burns the army the next step spawns with its flame breath (the step's
         // ability), swipes the helicopter down, then turns and swipes down the city's last building: the monsters' win
-        // saves the phase, and then the game phases as done.
+        // saves the phase, and then the game phases as done, which goes back to the preloader, whose login opens the
+        // lobby's last tutorial phase.
         [Fact]
-        public void ThePlayTheMonsterPhaseIsPlayedToTheMonstersWinAndSaved()
+        public void ThePlayTheMonsterPhaseIsWonAndSavedThenTheLastLobbyPhaseEndsTheTutorial()
         {
             IntoTheNextTutorialRound(GameTutorialPhase.DefendCity);
             RunUntil(InStep<GamePhasePlayMonsterInitialize>, "the play the monster phase");
@@ -261,6 +236,21 @@ namespace Cobra.Tests
             Assert.Equal(UnitMetaType.Monster, GameObjectiveManager.LastSideWon);
             RunUntil(() => MetaServer.ReceivedPaths.Count(path => path == "v1/update_tutorial_phase") == saves + 2, "the game phases saved as done");
             Assert.Equal(GameTutorialPhase.Completed, TutorialFlowManager.CurrentTutorialGamePhase);
+
+            // Back in the lobby, the last lobby phase shows the completion popup and the closing narrator popup, then
+            // saves the lobby phases as done, which ends the tutorial: the regular game, Battle on, no tutorial scene.
+            RunUntil(() => PlayerStart.IsLoaded(Scenes.Preloader), "the preloader");
+            RunUntil(InStep<LobbyPhaseTutorialCompletionPopup>, "the completion popup step");
+            Assert.False(PlayButton.interactable);
+            RunUntil(() => MonoSingleton<TutorialCompletionPopup>.instance != null, "the completion popup");
+            MonoSingleton<TutorialCompletionPopup>.instance.Close();
+            RunUntil(() => GameManager.ClientState == ClientStateType.Regular, "the end of the tutorial");
+            EngineLoop.RunFrames(3);
+
+            Assert.Equal(Completed.ToString(), Saved("TutorialLobbyPhase"));
+            Assert.Equal(Completed.ToString(), Saved("TutorialGamePhase"));
+            Assert.False(PlayerStart.IsLoaded(MetaScenes.Tutorial));
+            Assert.True(PlayButton.interactable);
         }
 
         // A player with the given game phases done comes back, sets the name and presses Battle: the next tutorial round.

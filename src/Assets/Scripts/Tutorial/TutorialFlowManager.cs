@@ -171,6 +171,10 @@ namespace Assets.Scripts.Tutorial
                     {
                         CompleteTutorial();
                     }
+                    else
+                    {
+                        Scenes.LoadScene(global::Types.CobraSceneType.Preloader);
+                    }
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

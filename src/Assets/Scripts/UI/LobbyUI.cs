@@ -50,10 +50,25 @@ namespace Assets.Scripts.UI
             {
                 Assets.Scripts.Utils.SceneUtil.EnsureScenesLoadAdditiveBeforeAction(() =>
                 {
+                    MonoSingleton<TutorialFlowManager>.instance.TutorialCompleted += OnTutorialCompleted;
                     MonoSingleton<TutorialFlowManager>.instance.StartLobbyFlow();
                     SetPlayButton(TutorialFlowManager.IsPlayButtonActive);
                 }, MetaScenes.Tutorial, SceneDependency.MetaUi);
             }
+        }
+
+        protected override void InternalOnDestroy()
+        {
+            if (MonoSingleton<TutorialFlowManager>.instance != null)
+            {
+                MonoSingleton<TutorialFlowManager>.instance.TutorialCompleted -= OnTutorialCompleted;
+            }
+        }
+
+        // Battle turns on when the tutorial's last phase ends it (the client is then in the regular game)
+        private void OnTutorialCompleted()
+        {
+            SetPlayButton(TutorialFlowManager.IsPlayButtonActive);
         }
 
         #endregion
