@@ -5,18 +5,26 @@ using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs G41, G42, G43 and G45: a bot's unit runs the behaviour tree that BotController loads for its unit type
+    // Jobs G41, G42, G43, G44 and G45: a bot's unit runs the behaviour tree that BotController loads for its unit type
     // (Resources/Behaviors/<UnitType>.json, its tasks the game's own), in a round hosted as `-t Host` hosts it.
     public class BotTests : LaunchTest
     {
         // A hosted round running with its bots: the soldier bot and a monster at the given places, the other units away.
-        private (BaseUnit soldier, BaseUnit monster) SoldierBotFacingMonster(Vector3 soldierAt, Vector3 monsterAt)
+        // With a monster type, the round's first monster bot picks it (the type MonsterSpawnManager leaves it to pick).
+        private (BaseUnit soldier, BaseUnit monster) SoldierBotFacingMonster(Vector3 soldierAt, Vector3 monsterAt, UnitType? monsterType = null)
         {
             StartHost();
+            if (monsterType != null)
+            {
+                RunUntil(() => MonsterSpawnManager.Instance.AllMonsterPlayerControllersServer.Count == 2, "the round's monster players");
+                foreach (var player in MonsterSpawnManager.Instance.AllMonsterPlayerControllersServer)
+                    player.UnitSelectionControllerServer.SetAutoSelectMonsterType(monsterType.Value);
+            }
             RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the monsters in the running round");
             EngineLoop.RunFrames(2);
             var soldier = ServerPlayerManager.AllBotPlayers.Select(p => p.Unit).Single(u => u != null && u.Type == UnitType.Soldier);
@@ -122,6 +130,50 @@ namespace Cobra.Tests
 
             RunUntil(() => !monster.Abilities.GetAbilityByIndex(0).Cooldown.IsReady, "the monster's attack");
             RunUntil(() => soldier.Damageable.CurrentLife < life, "the attack's hit on the soldier");
+        }
+
+        // Job G44: in a block with no defence point to guard (GoToDefensePoint finds no path), the soldier bot's tree
+        // wanders (SoldierWanderAction): it keeps walking, its heading drifting a little each step.
+        [Fact]
+        public void SoldierBotWandersWhereThereIsNoDefencePointToGuard()
+        {
+            StartHost();
+            RunUntil(() => NetworkedBuildingManager.Instance != null && NetworkedBuildingManager.Instance.DefensePoints.Count == 1, "the block's defence point");
+            NetworkServer.Destroy(NetworkedBuildingManager.Instance.DefensePoints[0].gameObject);
+            RunUntil(() => ServerPlayerManager.AllBotPlayers.Any(p => p.Unit != null && p.Unit.Type == UnitType.Soldier), "the soldier bot's unit");
+            var soldier = ServerPlayerManager.AllBotPlayers.Select(p => p.Unit).First(u => u != null && u.Type == UnitType.Soldier);
+            EngineLoop.RunFrames(4);
+
+            var headings = new System.Collections.Generic.List<float>();
+            for (var step = 0; step < 6; step++)
+            {
+                var before = soldier.transform.position;
+                EngineLoop.RunFrames(4);
+                var delta = soldier.transform.position - before;
+                Assert.True(delta.magnitude > 0.05f, "the soldier standing");
+                headings.Add((float)(System.Math.Atan2(delta.x, delta.z) * 180 / System.Math.PI));
+            }
+
+            Assert.True(headings.Max() - headings.Min() > 1f);
+        }
+
+        // Job G42 for a monster bot: a crawler bot whose life fell below its escape share (IsLifeBelowConditional) uses
+        // its burrow (SimpleFireAction on its second ability) rather than biting the soldier in its reach, and bites
+        // nothing while it is burrowed (IsBurrowedConditional).
+        [Fact]
+        public void HurtCrawlerBotBurrowsInsteadOfBitingTheSoldierInItsReach()
+        {
+            var (soldier, _) = SoldierBotFacingMonster(new Vector3(100f, 0f, -100f), Vector3.zero, UnitType.Crawler);
+            var crawler = (BaseMonster)UnitManager.MonsterUnits.Single(unit => unit.Type == UnitType.Crawler);
+            crawler.transform.position = new Vector3(20.5f, 0f, 0.5f);
+            soldier.transform.position = new Vector3(22f, 0f, 0.5f);
+            crawler.Damageable.DamageRelative(0.75f);
+
+            RunUntil(() => crawler.IsBurrowed, "the hurt crawler burrowed");
+            EngineLoop.RunFrames(4);
+
+            Assert.True(crawler.IsBurrowed);
+            Assert.True(crawler.Abilities.GetAbilityByIndex(0).Cooldown.IsReady);
         }
     }
 }
