@@ -271,6 +271,7 @@ public static class PlayerScenes
         Add<AstarPath>(Inactive("A*", null)).gameObject.SetActive(true);
         Add<InfluenceMapManager>(Inactive("InfluenceMapManager", null)).gameObject.SetActive(true);
         Add<Assets.Scripts.AI.Influence_Maps.InfluenceMaskManager>(Inactive("InfluenceMaskManager", null)).gameObject.SetActive(true); // the masks of the bots' influence maps
+        Add<Assets.Scripts.AI.Prediction.PredictionManager>(Inactive("PredictionManager", null)).gameObject.SetActive(true); // where the artillery bot leads its shots (PredictTarget)
         var managers = new[] { typeof(GameDirector), typeof(MonsterSpawnManager), typeof(NetworkedSegmentManager), typeof(NetworkedBuildingManager),
             typeof(RoundTimeManager), typeof(ScoreManager), typeof(SessionFriendsManager), typeof(NetworkedPlayerStateManager) }.Select(type => Networked(type)).ToList();
 
