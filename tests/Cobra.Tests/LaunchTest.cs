@@ -58,6 +58,7 @@ namespace Cobra.Tests
         // records start empty).
         protected void Configure(bool tutorialEnabled = false)
         {
+            EngineLoop.Platform = RuntimePlatform.Android; // the phone the Player boots
             PlayerStart.Configure(MetaServer, tutorialEnabled);
             PlayerStart.ConfigureServices(Analytics, Sqs);
             Analytics.Clear();
@@ -75,7 +76,6 @@ namespace Cobra.Tests
         protected void LoadGameScene(bool withLobbysScreens = false)
         {
             Configure();
-            EngineLoop.Platform = RuntimePlatform.Android; // the phone the Player boots
             // What PreloaderFlow.Awake does before it loads the Game scene under -t.
             GameManager.ClientState = ClientStateType.Regular;
             DalbeNia.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
