@@ -252,8 +252,6 @@ namespace Cobra.Tests
             Stick(Vector2.zero);
             var monster = UnitManager.MonsterUnits.Single();
             RunUntil(InStep<GamePhaseDefendCityMonsterKillsPlayer>, "the monster's walk over its points");
-            RunUntil(() => Vector3.Distance(monster.transform.position, soldier.transform.position) <= 3.5f, "the monster at the soldier");
-            soldier.Damageable.Kill(); // stands in for the monster's blows: the dummy has no abilities yet
             RunUntil(() => InStep<GamePhaseDefendCityDestroyMonsterAttackingHeroBuildings>() && PlayerControllerClient.Me.Unit != soldier
                 && PlayerControllerClient.Me.Unit.Damageable.IsInvulnerable, "the respawned soldier defending the hero buildings");
             Assert.False(soldier.Damageable.IsAlive);

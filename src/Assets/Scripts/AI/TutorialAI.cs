@@ -1,4 +1,5 @@
 using System;
+using Assets.Scripts.Types;
 using BehaviorDesigner.Runtime;
 using Behavior_Designer.Runtime.Variables;
 using Pathfinding;
@@ -30,6 +31,10 @@ public class TutorialAI : MonoBehaviour
     [SerializeField]
     [Tooltip("The layers that block the dummy's graph")]
     private int _graphLayerMask = -1;
+
+    [SerializeField]
+    [Tooltip("The abilities the dummy fights with (it has no player to equip it), registered on the server in order")]
+    private AbilityType[] _abilities = new AbilityType[0];
 
     private BehaviorTree _behaviorTree;
     private GridGraph _graph;
@@ -63,6 +68,24 @@ public class TutorialAI : MonoBehaviour
 
             return _behaviorTree;
         }
+    }
+
+    // Before the tree's tasks wake (they read the abilities), as a bot's are registered before its tree starts.
+    private void Awake()
+    {
+        if (!UnityEngine.Networking.NetworkServer.active)
+        {
+            return;
+        }
+
+        var unit = GetComponent<BaseUnit>();
+        foreach (var ability in _abilities)
+        {
+            unit.Abilities.RegisterAbility(ability, 1);
+        }
+
+        unit.Abilities.SetAbilityCount(unit.Abilities.Abilities.Count);
+        unit.Abilities.MarkAllAbilitiesRegistered();
     }
 
     public void SetBehaviorState(BotBehavior behavior)
