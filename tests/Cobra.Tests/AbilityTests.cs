@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta.Data;
@@ -13,7 +14,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs F36 and F37: the soldier's abilities in a host round, each equipped in the meta server's player data and
+    // Jobs F35, F36 and F37: the soldier's abilities in a host round, each equipped in the meta server's player data and
     // fired through the unit's input (UnitAbilityManager.TryActivateAbility → BaseAbility.TryActivate), on the
     // server's monsters. Input ticks are 0.02 s; frames are a quarter second.
     public class AbilityTests : LaunchTest
@@ -66,6 +67,31 @@ namespace Cobra.Tests
         }
 
         private float SoldierStat(TemporalStatModifierType stat) => _soldier.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(stat);
+
+        // Job F35, RocketBarrageProjectileWeapon (the helicopter's rockets, equipped on the soldier here): the ability button
+        // fires a barrage of five rockets one after another, spread over its firing cone; those that
+        // reach the monster ahead blow up on it.
+        [Fact]
+        public void RocketBarrageButtonFiresRocketsThatBlowUpOnTheMonsterAhead()
+        {
+            PlayTheSoldierWith("M16", "RocketBarrage", "StimPack");
+            _monster.transform.position = new Vector3(0f, 0f, 6f);
+            var life = _monster.Damageable.CurrentLife;
+            var button = ControlManager.instance.AbilityButtons[1];
+
+            button.Clicked();
+            EngineLoop.RunFrames(1);
+            button.Released();
+            var rockets = new HashSet<RocketBarrageProjectile>();
+            for (var frame = 0; frame < 12; frame++)
+            {
+                rockets.UnionWith(Object.FindObjectsOfType<RocketBarrageProjectile>());
+                EngineLoop.RunFrames(1);
+            }
+
+            Assert.Equal(5, rockets.Count);
+            Assert.True(_monster.Damageable.CurrentLife < life);
+        }
 
         // SelfBuffAbility: the stim pack raises the soldier's speed and damage for its duration, counted in input ticks.
         [Fact]

@@ -68,6 +68,10 @@ namespace UnityEngine
             return p;
         }
 
+        // A Transform (enumerable over its children) takes its properties as the other engine components do.
+        protected override JsonContract CreateContract(Type objectType) =>
+            typeof(Transform).IsAssignableFrom(objectType) ? CreateObjectContract(objectType) : base.CreateContract(objectType);
+
         protected override JsonObjectContract CreateObjectContract(Type objectType)
         {
             var c = base.CreateObjectContract(objectType);
