@@ -233,9 +233,9 @@ namespace Cobra.Tests
 
         // The defend-the-city round from its unit selection on: SELECT spawns the soldier for the mini-map step, which
         // walks left to the waypoint; the monster's tutorial tree walks it over the next points, then comes at the
-        // soldier and kills it with its abilities; the soldier respawns to defend the hero buildings, the monster's
-        // health guard is lifted and the soldier's shots kill it, which saves the phase and ends the round, whose restart
-        // begins the next phase.
+        // soldier and, raging (its inferno rage), swipes it dead; the soldier respawns to defend the hero buildings,
+        // the monster's health guard is lifted and the soldier's shots kill it, which saves the phase and ends the
+        // round, whose restart begins the next phase.
         private void PlayTheDefendTheCityPhase()
         {
             RunUntil(InStep<GamePhaseDefendCitySelectUnit>, "the select unit step");
@@ -252,6 +252,7 @@ namespace Cobra.Tests
             Stick(Vector2.zero);
             var monster = UnitManager.MonsterUnits.Single();
             RunUntil(InStep<GamePhaseDefendCityMonsterKillsPlayer>, "the monster's walk over its points");
+            RunUntil(() => monster.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageDone) > 1f, "the monster's inferno rage");
             RunUntil(() => InStep<GamePhaseDefendCityDestroyMonsterAttackingHeroBuildings>() && PlayerControllerClient.Me.Unit != soldier
                 && PlayerControllerClient.Me.Unit.Damageable.IsInvulnerable, "the respawned soldier defending the hero buildings");
             Assert.False(soldier.Damageable.IsAlive);
