@@ -157,6 +157,27 @@ namespace Cobra.Tests
             Assert.True(headings.Max() - headings.Min() > 1f);
         }
 
+        // Job G44: the soldier bot beside the free Humvee the host's player drives (its mount detector finds the seat,
+        // CanMount) mounts it (MountAction through its controller's mountable unit controls): it becomes the Humvee's
+        // gunner and runs the gunner's tree, which leaves the seat once the gunner's life falls below its escape share
+        // (IsLifeBelowConditional, UnmountAction): the bot is a soldier again.
+        [Fact]
+        public void SoldierBotMountsTheFreeHumveeBesideItAndLeavesItWhenHurt()
+        {
+            StartHost();
+            var humvee = (Humvee)PlayAs(UnitType.Humvee);
+            var bot = ServerPlayerManager.AllBotPlayers.First(p => p.Unit != null && p.Unit.Type == UnitType.Soldier);
+            bot.Unit.transform.position = humvee.transform.position + Vector3.right * 1.5f;
+
+            RunUntil(() => bot.Unit is HumveeGunner, "the bot in the Humvee's seat");
+            var gunner = (HumveeGunner)bot.Unit;
+            Assert.Same(humvee, gunner.AttachedHumvee);
+            Assert.Same(gunner, humvee.NetworkedMountableUnit.AttachedGunner);
+
+            gunner.Damageable.DamageRelative(0.75f);
+            RunUntil(() => bot.Unit is Soldier, "the bot out of the seat");
+        }
+
         // Job G42 for a monster bot: a crawler bot whose life fell below its escape share (IsLifeBelowConditional) uses
         // its burrow (SimpleFireAction on its second ability) rather than biting the soldier in its reach, and bites
         // nothing while it is burrowed (IsBurrowedConditional).
