@@ -4,6 +4,7 @@ using Assets.Scripts.Networking;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
+using Assets.Scripts.Utils;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -176,6 +177,38 @@ namespace Cobra.Tests
 
             gunner.Damageable.DamageRelative(0.75f);
             RunUntil(() => bot.Unit is Soldier, "the bot out of the seat");
+        }
+
+        // Job G42 for an army bot other than the soldier: with GameDirector's bots randomized (its scene field) and seven
+        // bots, each army bot picks the type fewest players play (BotSelectionController), so the round holds one bot of
+        // each supported type, each running its unit's tree. The helicopter bot beside a monster finds it
+        // (MonsterDetectorAction, HelicopterFireAction), turns to it and fires its minigun at it (FireAction, InputAction).
+        [Fact]
+        public void RandomizedBotsPlayEveryBotTypeAndTheHelicopterBotShootsTheMonsterBesideIt()
+        {
+            LoadGameScene();
+            SetField(GameDirector.Instance, "_randomizeBots", true);
+            SetField(GameDirector.Instance, "_botAmount", 8);
+            WelrenexNetworkManager.Instance.Host();
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && UnitManager.MonsterUnits.Count == 2
+                && ServerPlayerManager.AllBotPlayers.Count(p => p.Unit != null) == 7, "the bots' units in the running round");
+            var armyBots = ServerPlayerManager.AllBotPlayers.Select(p => p.Unit).Where(u => !u.Type.IsMonsterUnitType()).ToList();
+            Assert.Equal(new[] { UnitType.Artillery, UnitType.Helicopter, UnitType.JetFighter, UnitType.Mech, UnitType.Soldier },
+                armyBots.Select(u => u.Type).OrderBy(type => type.ToString()));
+            RunUntil(() => armyBots.All(u => u.GetComponent<BehaviorDesigner.Runtime.BehaviorTree>() != null), "each army bot's tree");
+
+            var helicopter = armyBots.Single(u => u.Type == UnitType.Helicopter);
+            var monster = UnitManager.MonsterUnits[0];
+            var life = monster.Damageable.CurrentLife;
+            RunUntil(() =>
+            {
+                foreach (var other in UnitManager.AllUnits.Where(unit => unit != helicopter && unit != monster))
+                    other.transform.position = new Vector3(100f, 0f, -100f);
+                helicopter.transform.position = new Vector3(20.5f, 0f, 0.5f);
+                monster.transform.position = new Vector3(24.5f, 0f, 0.5f);
+                return monster.Damageable.CurrentLife < life;
+            }, "the helicopter's shot hitting the monster");
+            Assert.Equal(90f, helicopter.transform.eulerAngles.y, 0);
         }
 
         // Job G42 for a monster bot: a crawler bot whose life fell below its escape share (IsLifeBelowConditional) uses
