@@ -93,6 +93,38 @@ namespace Cobra.Tests
             Assert.True(_monster.Damageable.CurrentLife < life);
         }
 
+        // Job F35 on a unit of its own: the artillery picked in a host round gets its three abilities on its buttons and
+        // stands in artillery mode (its crosshair shown); the cannon's button lobs a shell at the crosshair, which blows up
+        // on the monster standing there.
+        [Fact]
+        public void ArtilleryPickedInAHostRoundLobsItsCannonShellAtTheMonsterUnderItsCrosshair()
+        {
+            MetaServer.StartingEquipment["Artillery"] = new[] { "Cannon", "ArtilleryTurrets", "MissileStrike" };
+            StartHost();
+            var artillery = PlayAs(UnitType.Artillery);
+            RunUntil(() => State == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the running round");
+            EngineLoop.RunFrames(2);
+            var crosshair = artillery.ArtilleryController.Crosshair;
+            var monster = UnitManager.MonsterUnits[0];
+            foreach (var other in UnitManager.AllUnits.Where(unit => unit != artillery && unit != monster))
+                other.transform.position = new Vector3(-100f, 0f, 100f);
+            monster.transform.position = new Vector3(crosshair.transform.position.x, 0f, crosshair.transform.position.z);
+            var life = monster.Damageable.CurrentLife;
+            var button = ControlManager.instance.AbilityButtons[0];
+
+            Assert.Equal(new[] { AbilityType.Cannon, AbilityType.ArtilleryTurrets, AbilityType.MissileStrike }, artillery.Abilities.Abilities.Select(ability => ability.Type));
+            Assert.All(ControlManager.instance.AbilityButtons.Take(3), abilityButton => Assert.True(abilityButton.gameObject.activeSelf));
+            Assert.True(artillery.ArtilleryController.IsArtilleryMode && crosshair.gameObject.activeSelf);
+            button.Clicked();
+            EngineLoop.RunFrames(1);
+            button.Released();
+            var shell = Object.FindObjectOfType<ArtilleryProjectile>();
+            Assert.NotNull(shell);
+            RunUntil(() => shell == null, "the shell's blast");
+
+            Assert.True(monster.Damageable.CurrentLife < life);
+        }
+
         // SelfBuffAbility: the stim pack raises the soldier's speed and damage for its duration, counted in input ticks.
         [Fact]
         public void StimPackBuffsTheSoldierUntilItWearsOff()
