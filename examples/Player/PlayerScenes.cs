@@ -385,6 +385,8 @@ public static class PlayerScenes
         gameUi.gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
         Add<ScoreIndicationView>(Inactive("ScoreIndication", canvas.transform)).gameObject.SetActive(true);
+        // The acid over the army player's screen (a crawler's AcidCoverCloud shows it through a target RPC).
+        Add<AcidCover>(Inactive("AcidCover", canvas.transform)).gameObject.SetActive(true);
         var mountButton = Add<MountableUnitButton>(Inactive("MountableUnitButton", canvas.transform));
         Get<GameObject>(mountButton, "_buttonGameobject").SetActive(false); // shown when a mountable unit is near
         mountButton.gameObject.SetActive(true);
