@@ -10,6 +10,7 @@ using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Cobra.Tests
@@ -43,6 +44,21 @@ namespace Cobra.Tests
             _soldier.transform.position = Vector3.zero;
             _soldier.transform.rotation = Quaternion.identity;
             _monster.transform.position = new Vector3(0f, 0f, 3f);
+        }
+
+        // The player picks the unit with the given abilities equipped and the round runs; the other units but the first
+        // monster stand far away.
+        private (BaseUnit unit, BaseUnit monster) PlayAgainstTheMonster(UnitType type, params string[] equipment)
+        {
+            MetaServer.StartingEquipment[type.ToString()] = equipment;
+            StartHost();
+            var unit = PlayAs(type);
+            RunUntil(() => State == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the running round");
+            EngineLoop.RunFrames(2);
+            var monster = UnitManager.MonsterUnits[0];
+            foreach (var other in UnitManager.AllUnits.Where(other => other != unit && other != monster))
+                other.transform.position = new Vector3(-100f, 0f, 100f);
+            return (unit, monster);
         }
 
         private static PlayerInputCommandInput Still => new PlayerInputCommandInput(short.MaxValue, short.MaxValue);
@@ -99,15 +115,8 @@ namespace Cobra.Tests
         [Fact]
         public void ArtilleryPickedInAHostRoundLobsItsCannonShellAtTheMonsterUnderItsCrosshair()
         {
-            MetaServer.StartingEquipment["Artillery"] = new[] { "Cannon", "ArtilleryTurrets", "MissileStrike" };
-            StartHost();
-            var artillery = PlayAs(UnitType.Artillery);
-            RunUntil(() => State == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the running round");
-            EngineLoop.RunFrames(2);
+            var (artillery, monster) = PlayAgainstTheMonster(UnitType.Artillery, "Cannon", "ArtilleryTurrets", "MissileStrike");
             var crosshair = artillery.ArtilleryController.Crosshair;
-            var monster = UnitManager.MonsterUnits[0];
-            foreach (var other in UnitManager.AllUnits.Where(unit => unit != artillery && unit != monster))
-                other.transform.position = new Vector3(-100f, 0f, 100f);
             monster.transform.position = new Vector3(crosshair.transform.position.x, 0f, crosshair.transform.position.z);
             var life = monster.Damageable.CurrentLife;
             var button = ControlManager.instance.AbilityButtons[0];
@@ -261,6 +270,30 @@ namespace Cobra.Tests
             Assert.True(_monster.Damageable.CurrentLife < life);
             Assert.False(mine);
             Assert.Empty(UnitManager.Spawnables.OfType<Mine>());
+        }
+
+        // Job F35 with the dual sticks: the RpgSoldier's attack stick, pushed toward the monster, turns it there and fires
+        // its abilities together (MobilePlayerInputController: every fire input while the stick is held). Its
+        // HighExplosiveMissile extension strengthens both launchers' own projectiles: the missile and the heavy
+        // launcher's shell, lobbed at its crosshair, blow up on the monster.
+        [Fact]
+        public void RpgSoldiersAttackStickFiresItsMissileAndShellAtTheMonster()
+        {
+            var (rpgSoldier, monster) = PlayAgainstTheMonster(UnitType.RpgSoldier, "RocketMissile", "HeavyLauncher", "HighExplosiveMissile");
+            rpgSoldier.transform.position = Vector3.zero;
+            monster.transform.position = new Vector3(6f, 0f, 0f);
+            var life = monster.Damageable.CurrentLife;
+            var stick = ControlManager.instance.AttackJoystick;
+
+            ((IBeginDragHandler)stick).OnBeginDrag(new PointerEventData(EventSystem.current) { position = (Vector2)stick.transform.position + Vector2.right });
+            EngineLoop.RunFrames(1);
+            var shell = Object.FindObjectOfType<ArtilleryProjectile>();
+            Assert.NotNull(shell);
+            RunUntil(() => shell == null, "the shell's blast");
+            ((IEndDragHandler)stick).OnEndDrag(new PointerEventData(EventSystem.current));
+
+            Assert.Equal(90f, rpgSoldier.transform.eulerAngles.y, 0);
+            Assert.True(monster.Damageable.CurrentLife < life);
         }
     }
 }

@@ -160,8 +160,9 @@ namespace Cobra.Tests
 
         // Job G44: the soldier bot beside the free Humvee the host's player drives (its mount detector finds the seat,
         // CanMount) mounts it (MountAction through its controller's mountable unit controls): it becomes the Humvee's
-        // gunner and runs the gunner's tree, which leaves the seat once the gunner's life falls below its escape share
-        // (IsLifeBelowConditional, UnmountAction): the bot is a soldier again.
+        // gunner and runs the gunner's tree: it fires the seat's laser at the monster ahead (IsEnemyInRange, FireAction),
+        // and leaves the seat once the gunner's life falls below its escape share (IsLifeBelowConditional,
+        // UnmountAction): the bot is a soldier again, with its equipment.
         [Fact]
         public void SoldierBotMountsTheFreeHumveeBesideItAndLeavesItWhenHurt()
         {
@@ -174,9 +175,18 @@ namespace Cobra.Tests
             var gunner = (HumveeGunner)bot.Unit;
             Assert.Same(humvee, gunner.AttachedHumvee);
             Assert.Same(gunner, humvee.NetworkedMountableUnit.AttachedGunner);
+            var monster = UnitManager.MonsterUnits[0];
+            var life = monster.Damageable.CurrentLife;
+            RunUntil(() =>
+            {
+                foreach (var other in UnitManager.AllUnits.Where(unit => unit != humvee && unit != gunner && unit != monster))
+                    other.transform.position = new Vector3(100f, 0f, -100f);
+                monster.transform.position = humvee.transform.position + humvee.transform.forward * 6f;
+                return monster.Damageable.CurrentLife < life;
+            }, "the gunner bot's shot hitting the monster ahead");
 
             gunner.Damageable.DamageRelative(0.75f);
-            RunUntil(() => bot.Unit is Soldier, "the bot out of the seat");
+            RunUntil(() => bot.Unit is Soldier && bot.Unit.Abilities.Abilities.Any(ability => ability.Type == AbilityType.M16), "the bot out of the seat, armed");
         }
 
         // Job G42 for an army bot other than the soldier: with GameDirector's bots randomized (its scene field) and seven

@@ -179,7 +179,9 @@ namespace Cobra.Tests
 
         // Job F38 with the Humvee: a bot drives a Humvee (a unit a player owns; its gunner seat is mountable). The player's
         // soldier comes up to it and the mount button shows; pressing it makes the player the Humvee's gunner and takes
-        // the seat; pressing it again leaves: the soldier is back and the seat free.
+        // the seat, whose two weapons (the gunner's built-in abilities) are on its buttons: the laser and the cannon's
+        // rockets, fired from the Humvee's cannon, hit the monster ahead. Pressing the mount button again leaves: the
+        // soldier is back and the seat free.
         [Fact]
         public void PlayerMountsTheHumveesGunnerSeatByItsButtonAndLeavesIt()
         {
@@ -199,6 +201,20 @@ namespace Cobra.Tests
             Assert.Same(PlayerControllerClient.Me.Unit, seat.AttachedGunner);
             Assert.Same(humvee, ((HumveeGunner)PlayerControllerClient.Me.Unit).AttachedHumvee);
             RunUntil(() => button.activeSelf && (MountableUnitButtonType)Field(MountableUnitButton.instance, "_buttonType") == MountableUnitButtonType.Leave, "the leave button");
+            var monster = UnitManager.MonsterUnits[0];
+            foreach (var other in UnitManager.AllUnits.Where(unit => unit != humvee && unit != monster && !(unit is HumveeGunner)))
+                other.transform.position = new Vector3(-100f, 0f, 100f);
+            monster.transform.position = humvee.transform.position + humvee.transform.forward * 6f;
+            var life = monster.Damageable.CurrentLife;
+
+            ControlManager.instance.AbilityButtons[0].Clicked(); // the laser, held
+            RunUntil(() => monster.Damageable.CurrentLife < life, "the laser's hit");
+            ControlManager.instance.AbilityButtons[0].Released();
+            life = monster.Damageable.CurrentLife;
+            ControlManager.instance.AbilityButtons[1].Clicked(); // the cannon's rocket barrage
+            EngineLoop.RunFrames(1);
+            ControlManager.instance.AbilityButtons[1].Released();
+            RunUntil(() => monster.Damageable.CurrentLife < life, "the rockets' blasts");
 
             MountableUnitButton.instance.Clicked();
             RunUntil(() => PlayerControllerClient.Me.Unit is Soldier, "the player's soldier again");
