@@ -15,9 +15,12 @@ namespace Cobra.Tests
     {
         // Issue #18: with the game's spawn locks the army bot's soldier is shielded after its spawn delay, a state change
         // the server sends to the host's client, which observes that unit; the shield ends and the round goes on to its end.
+        // Issue #28: the restart destroys the units without an exception from the round's objectives.
         [Fact]
         public void ArmyBotsSpawnShieldReachesTheHostsClientAndTheRoundGoesOnToItsEnd()
         {
+            var objectiveErrors = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, stack, type) => { if (message.Contains("Exception") && message.Contains("Objective")) objectiveErrors.Add(message); };
             SpawnLocks = true;
             StartHost();
             var soldier = PlayAs(UnitType.Soldier);
@@ -28,6 +31,7 @@ namespace Cobra.Tests
             RunUntil(() => bot.StatesHandler.GetActiveUnitStatesCount(UnitStateType.Shielded) == 0, "the shield's end");
             RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.RoundOver, "the round over");
             RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running, "the next round");
+            Assert.Empty(objectiveErrors);
         }
 
         [Fact]

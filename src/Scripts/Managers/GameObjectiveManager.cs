@@ -31,7 +31,7 @@ namespace Assets.Scripts.Managers
 
         private static void CobraStateMachineOnGameStateChanged(GameStateType gameStateType)
         {
-            if (gameStateType == GameStateType.RestartRound)
+            if (gameStateType == GameStateType.RoundInitialization)
             {
                 CleanupObjectives();
             }
