@@ -90,7 +90,7 @@ namespace Cobra.Tests
 
         // J56 in a round: the host's idle state starts the game server's analytics; the round's start and, when the army
         // has killed every monster (the debug panel's kill), its end with the winner go to the analytics service,
-        // followed by the round's heatmap.
+        // followed by the round's heatmap, which follows the logged-in player's unit under its public id and no bot's.
         [Fact]
         public void TheHostsRoundSendsItsStartAndItsEndToAnalytics()
         {
@@ -98,9 +98,12 @@ namespace Cobra.Tests
             try
             {
                 StartHost();
+                PlayAs(UnitType.Soldier);
                 RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running, "the running round");
                 PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
                 RunUntil(() => Analytics.EventNamesAt("track").Contains("Heatmap_Round"), "the round's heatmap");
+                var heatmap = Analytics.EventsAt("track").Single(e => (string)e["event"] == "Heatmap_Round")["properties"];
+                Assert.Equal(new[] { PlayerMetaStateClientManager.PublicId }, Newtonsoft.Json.Linq.JArray.Parse((string)heatmap["Units"]).Select(unit => (string)unit["PlayerId"]));
 
                 // Each event goes out in a request of its own, so they may arrive in either order.
                 var events = Analytics.EventsAt("track").Where(e => ((string)e["event"]).StartsWith("Server_Round")).ToList();

@@ -60,8 +60,8 @@ namespace Assets.Scripts.Analytics
             }
 
             //Init runs each time the server goes idle: subscribe once, and to the current scene's managers
-            BasePlayerController.UnitSet -= OnUnitSet;
-            BasePlayerController.UnitSet += OnUnitSet;
+            BasePlayerController.UnitSet -= OnUnitSetToPlayer;
+            BasePlayerController.UnitSet += OnUnitSetToPlayer;
             PlayerControllerServer.PlayerLoggedIn -= OnPlayerLoggedIn;
             PlayerControllerServer.PlayerLoggedIn += OnPlayerLoggedIn;
             PlayerControllerServer.PlayerReconnected -= OnPlayerReconnected;
@@ -95,6 +95,25 @@ namespace Assets.Scripts.Analytics
                 capturePointManager.CapturePointCaptured -= OnCapturePointCaptured;
                 capturePointManager.CapturePointCaptured += OnCapturePointCaptured;
             }
+        }
+
+        // A player controller sets its unit before binding it (BasePlayerController.AssociateUnit): OnUnitSet waits for
+        // the unit's player controller, which tells a bot's unit and the player's public id.
+        private static void OnUnitSetToPlayer(BaseUnit unit)
+        {
+            if (unit == null || unit.PlayerController != null)
+            {
+                OnUnitSet(unit);
+                return;
+            }
+
+            Action<BasePlayerController> assigned = null;
+            assigned = controller =>
+            {
+                unit.PlayerControllerAssigned -= assigned;
+                OnUnitSet(unit);
+            };
+            unit.PlayerControllerAssigned += assigned;
         }
 
         private static IEnumerator PingHeatmapManager()
