@@ -93,6 +93,11 @@ public class ControlManager : MonoSingleton<ControlManager>
 
     #endregion
 
+    protected override void InternalInit()
+    {
+        _mobileControlsCanvas = _mobileControls.GetComponent<Canvas>();
+    }
+
     #region Player Events
 
     private void OnRoundOverClient(RoundOverData roundOverData)
@@ -310,7 +315,6 @@ public class ControlManager : MonoSingleton<ControlManager>
     {
         IsMobileControls = true;
         _mobileControls.SetActive(true);
-        _mobileControlsCanvas = _mobileControls.GetComponent<Canvas>();
         DisableMobileControls();
     }
 
