@@ -84,6 +84,8 @@ public static class PlayerScenes
         {
             NewButton(topBar, screen + "Button", () => topBarManager.OnClickedMetaScreenButton((int)screen));
         }
+        Pointable(topBar.transform.Find(MetaScreenType.Armory + "Button").gameObject, HandpointerPositionType.MetaArmoryButton);
+        Pointable(topBar.transform.Find(MetaScreenType.Lobby + "Button").gameObject, HandpointerPositionType.MetaLobbyButton);
 
         // The notification dots start hidden: the game shows each one once it counts something for it.
         var dots = Add<MetaTopBarNotificationManager>(topBar);
@@ -107,6 +109,7 @@ public static class PlayerScenes
         lobbyUiManager.gameObject.SetActive(true);
         var lobbyUi = Add<LobbyUI>(Inactive("LobbyUI", canvas.transform));
         Get<Button>(lobbyUi, "_playButton").onClick.AddListener(lobbyUi.OnClickedBattle);
+        Pointable(Get<Button>(lobbyUi, "_playButton").gameObject, HandpointerPositionType.ClashButton);
         NewButton(lobbyUi.gameObject, "FriendsButton", lobbyUi.OnClickedFriends);
         NewButton(lobbyUi.gameObject, "SettingsButton", lobbyUi.OnClickedSettings);
         lobbyUi.gameObject.SetActive(true);
@@ -139,6 +142,7 @@ public static class PlayerScenes
             ("_titleText", Text(container, "Title")), ("_contentText", Text(container, "Content")));
         Wire(popupManager, "_closeButton", popupManager.Close);
         Wire(popupManager, "_confirmButton", popupManager.ConfirmClicked);
+        Pointable(Get<GameObject>(popupManager, "_confirmButton"), HandpointerPositionType.PopupConfirmButton);
         Get<Button>(popupManager, "_bodyButton").onClick.AddListener(popupManager.Close);
         Get<Button>(popupManager, "_backgroundBody").onClick.AddListener(popupManager.BackgroundClose);
         var yesNo = Get<GameObject>(popupManager, "_yesNoButtonContainer");
@@ -231,7 +235,10 @@ public static class PlayerScenes
     // Scene 9 (SceneLayer.MenuPopup): the popup that closes the tutorial.
     private static void BuildTutorialCompletionPopup(Scene scene)
     {
-        Add<TutorialCompletionPopup>(Inactive("TutorialCompletionPopup", null)).gameObject.SetActive(true);
+        var popup = Add<TutorialCompletionPopup>(Inactive("TutorialCompletionPopup", null));
+        NewButton(popup.gameObject, "CloseButton", popup.Close);
+        Pointable(popup.transform.Find("CloseButton").gameObject, HandpointerPositionType.TutorialCompletion);
+        popup.gameObject.SetActive(true);
     }
 
     // What the round's scene holds for the tutorial round: the state machine's tutorial states (run when the client is
@@ -399,6 +406,9 @@ public static class PlayerScenes
         SetField(controls, "_abilityButtons", Enumerable.Range(0, 3)
             .Select(i => Add<AbilityCooldownButton>(Inactive("AbilityButton" + i, controls.transform), ("_buttonIndex", i))).ToArray());
         Get<AbilityCooldownButton[]>(controls, "_abilityButtons").ToList().ForEach(button => button.gameObject.SetActive(true));
+        Pointable(controls.MovementJoystick.gameObject, HandpointerPositionType.Joystick);
+        Pointable(controls.AbilityButtons[0].gameObject, HandpointerPositionType.MainAbilityButton);
+        Pointable(controls.AbilityButtons[1].gameObject, HandpointerPositionType.SecondaryAbilityButton);
         controls.gameObject.SetActive(true);
         canvas.SetActive(true);
         BuildTutorialRound(stateMachine, cameras, canvas);
@@ -466,7 +476,10 @@ public static class PlayerScenes
     private static void BuildLobbyScreens(GameObject canvas)
     {
         var prefabs = Inactive("Prefabs", canvas.transform);
-        Add<UpgradeAbilityPopup>(Inactive("UpgradeAbilityPopup", canvas.transform)).gameObject.SetActive(true);
+        var upgradePopup = Add<UpgradeAbilityPopup>(Inactive("UpgradeAbilityPopup", canvas.transform));
+        NewButton(upgradePopup.gameObject, "UpgradeButton", upgradePopup.Upgrade);
+        Pointable(upgradePopup.transform.Find("UpgradeButton").gameObject, HandpointerPositionType.UpgradePopupConfirmButton);
+        upgradePopup.gameObject.SetActive(true);
 
         // The chests: the army chest slots (buttons made from a prefab) and the daily chest buttons, each clicking its handler.
         var chestRow = Add<ArmyChestButtonRow>(Inactive("ArmyChestButtonRow", canvas.transform),
@@ -624,6 +637,7 @@ public static class PlayerScenes
         Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryAbilityButton>(prefabs));
         SetFieldValue(Get<Component>(armory, "_armoryUnitDisplay"), "_displayData", Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Select(unit => new UnitDisplayData { UnitType = unit }).ToArray());
         Get<Button>(armory, "_bigButton").onClick.AddListener(armory.OnSelectOrPreviewButtonClicked);
+        Pointable(Get<Button>(armory, "_bigButton").gameObject, HandpointerPositionType.ArmorySelectButton);
         armory.gameObject.SetActive(true);
         canvas.SetActive(true);
     }
@@ -727,6 +741,12 @@ public static class PlayerScenes
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);
         go.AddComponent<Button>().onClick.AddListener(onClick);
+    }
+
+    // The tutorial's hand pointer target on a UI element (added while the element is still asleep).
+    private static void Pointable(GameObject element, HandpointerPositionType position)
+    {
+        Add<TutorialUiPointable>(element, ("_handpointerPositionType", position));
     }
 
     // The object in a GameObject field of the component becomes a button whose click calls the handler.

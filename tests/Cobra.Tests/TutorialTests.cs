@@ -34,6 +34,14 @@ namespace Cobra.Tests
     {
         private const int Completed = 999;
 
+        // Issue #28: the steps' hand pointers that found no element (TutorialUiPointers warns of each).
+        private readonly System.Collections.Generic.List<string> _pointersWithoutElement = new System.Collections.Generic.List<string>();
+
+        public TutorialTests()
+        {
+            Application.logMessageReceived += (message, stack, type) => { if (message.StartsWith("Unable to ActivateUiPointer")) _pointersWithoutElement.Add(message); };
+        }
+
         private static bool InStep<T>() where T : TutorialStepBehaviour => TutorialStepBehaviour.Instance is T;
 
         private static Button PlayButton => Field<Button>(MonoSingleton<LobbyUI>.instance, "_playButton");
@@ -133,6 +141,8 @@ namespace Cobra.Tests
             RunUntil(InStep<LobbyPhaseTutorialCompletionPopup>, "the completion popup step");
             Assert.False(PlayButton.interactable);
             RunUntil(() => MonoSingleton<TutorialCompletionPopup>.instance != null, "the completion popup");
+            var pointer = Field<RectTransform>(MonoSingleton<TutorialUiPointers>.instance, "_handpointerContainer");
+            RunUntil(() => pointer.parent == MonoSingleton<TutorialCompletionPopup>.instance.transform.Find("CloseButton"), "the hand pointer on the popup's button");
             MonoSingleton<TutorialCompletionPopup>.instance.Close();
             RunUntil(() => GameManager.ClientState == ClientStateType.Regular, "the end of the tutorial");
             EngineLoop.RunFrames(3);
@@ -141,6 +151,7 @@ namespace Cobra.Tests
             Assert.Equal(Completed.ToString(), Saved("TutorialGamePhase"));
             Assert.False(PlayerStart.IsLoaded(MetaScenes.Tutorial));
             Assert.True(PlayButton.interactable);
+            Assert.Empty(_pointersWithoutElement);
         }
 
         // A new player's first tutorial round, played through the round's controls: the narrator's popups tapped
@@ -154,6 +165,12 @@ namespace Cobra.Tests
             EngineLoop.DeltaTime = 0.25f; // the round's frames a quarter second, as the round tests run them
             RunUntil(() => Tap() && InStep<GamePhaseSpawnSoldierAndMonster>(), "the soldier and the monster");
             RunUntil(InStep<GamePhaseIntroduceJoystickAndMoveToWaypointStep>, "the joystick step");
+            // The idle state's client enter hid the fire controls and the return to the lobby (later steps show them);
+            // the step's hand pointer is on the joystick.
+            var controls = MonoSingleton<ControlManager>.instance;
+            Assert.False(Field<GameObject>(controls, "_fireControls").activeSelf);
+            Assert.False(Field<GameObject>(MonoSingleton<GameUIManager>.instance, "_returnToLobbyButtonContainer").activeSelf);
+            Assert.Equal(controls.MovementJoystick.transform, Field<RectTransform>(MonoSingleton<TutorialUiPointers>.instance, "_handpointerContainer").parent);
 
             var soldier = PlayerControllerClient.Me.Unit;
             var monster = UnitManager.MonsterUnits.Single();
