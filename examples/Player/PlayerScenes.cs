@@ -359,6 +359,7 @@ public static class PlayerScenes
         stateMachine.gameObject.SetActive(true);
 
         Add<AstarPath>(Inactive("A*", null)).gameObject.SetActive(true);
+        Add<AgentBehavioralTreeRunner>(Inactive("BehaviorManager", null)).gameObject.SetActive(true); // ticks the bots' trees on the fixed step
         Add<InfluenceMapManager>(Inactive("InfluenceMapManager", null)).gameObject.SetActive(true);
         Add<Assets.Scripts.AI.Influence_Maps.InfluenceMaskManager>(Inactive("InfluenceMaskManager", null)).gameObject.SetActive(true); // the masks of the bots' influence maps
         Add<Assets.Scripts.AI.Prediction.PredictionManager>(Inactive("PredictionManager", null)).gameObject.SetActive(true); // where the artillery bot leads its shots (PredictTarget)

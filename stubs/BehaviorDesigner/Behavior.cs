@@ -3,8 +3,8 @@
 // BehaviorTree runs a per-object copy of it. The root is a sequence over the task list:
 // each Update ticks the current task (OnStart when it becomes active, OnUpdate, OnEnd when done) and moves on while
 // tasks succeed; the tree completes on a failure or at the end and restarts if RestartWhenComplete. A task's
-// SharedVariable field with a Name is bound to the tree's variable of that name. A BehaviorManager on the same
-// object takes the ticking over (its Tick()).
+// SharedVariable field with a Name is bound to the tree's variable of that name. While a BehaviorManager is awake,
+// the trees leave their ticking to it: its Tick() ticks every enabled tree (the game's runner calls it on the fixed step).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -147,8 +147,12 @@ namespace BehaviorDesigner.Runtime
 
         void Update()
         {
-            if (GetComponent<BehaviorManager>() == null) Tick();
+            if (BehaviorManager.instance == null) Tick();
         }
+
+        void OnEnable() => BehaviorManager.s_behaviors.Add(this);
+
+        void OnDisable() => BehaviorManager.s_behaviors.Remove(this);
 
         void OnDestroy() => DisableBehavior();
 
@@ -213,13 +217,18 @@ namespace BehaviorDesigner.Runtime
 
     public class BehaviorTree : Behavior { }
 
-    // Ticks the behaviors on its object when told to, instead of their own Update.
+    // Ticks every enabled tree when told to, instead of their own Update.
     public class BehaviorManager : MonoBehaviour
     {
+        public static BehaviorManager instance;
+        internal static readonly List<Behavior> s_behaviors = new List<Behavior>();
+
+        void Awake() => instance = this;
+
         public void Tick()
         {
-            foreach (var behavior in GetComponents<Behavior>())
-                if (behavior.isActiveAndEnabled) behavior.Tick();
+            foreach (var behavior in s_behaviors.ToArray())
+                if (behavior != null && behavior.isActiveAndEnabled) behavior.Tick();
         }
     }
 }

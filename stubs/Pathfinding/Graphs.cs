@@ -1,5 +1,6 @@
 // Stand-in for the A* Pathfinding Project's graphs (namespace Pathfinding; the asset is not rebuilt): a grid graph
-// of width x depth nodes of nodeSize around center, built on Scan (physics is plain, so every node is walkable),
+// of width x depth nodes of nodeSize around center, built on Scan (a node is unwalkable under a collider of the
+// collision mask, by its bounds),
 // nearest-node and region queries; the graph list (AstarData) with add/remove and a JSON save/load of the graphs.
 using System;
 using System.Collections.Generic;
@@ -60,6 +61,10 @@ namespace Pathfinding
         {
             var origin = Origin;
             nodes = new GridNode[Math.Max(0, width) * Math.Max(0, depth)];
+            // The colliders of the mask over the graph, once: a node is checked only under one of them.
+            var obstacles = !collision.collisionCheck || collision.mask.value == 0 ? new Collider[0]
+                : Physics.OverlapBox(center + Vector3.up * collision.height * 0.5f, new Vector3(width * nodeSize * 0.5f + 1f, collision.height * 0.5f + 1f, depth * nodeSize * 0.5f + 1f), Quaternion.identity, collision.mask);
+            var areas = Array.ConvertAll(obstacles, c => c.bounds);
             for (int z = 0; z < depth; z++)
                 for (int x = 0; x < width; x++)
                 {
@@ -70,7 +75,18 @@ namespace Pathfinding
                         NodeInGridIndex = i,
                         position = (Int3)new Vector3(origin.x + (x + 0.5f) * nodeSize, origin.y, origin.z + (z + 0.5f) * nodeSize),
                     };
+                    nodes[i].Walkable = !Blocked((Vector3)nodes[i].position, areas);
                 }
+        }
+
+        // Under a collider of the mask (its bounds) between the node and the check's height, or within the check's
+        // sphere of it.
+        bool Blocked(Vector3 position, Bounds[] areas)
+        {
+            var reach = collision.type == ColliderType.Ray ? 0f : collision.diameter * nodeSize * 0.5f;
+            var bottom = position.y + collision.collisionOffset;
+            return Array.Exists(areas, b => position.x >= b.min.x - reach && position.x <= b.max.x + reach
+                && position.z >= b.min.z - reach && position.z <= b.max.z + reach && b.max.y > bottom + 0.01f && b.min.y < bottom + collision.height);
         }
 
         // The node under the position (clamped into the grid); if it doesn't suit the constraint, the nearest that does.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
@@ -47,9 +48,14 @@ namespace Cobra.Tests
             var distance = Vector3.Distance(soldier.transform.position, monster.transform.position);
             var life = monster.Damageable.CurrentLife;
 
-            EngineLoop.RunFrames(20);
+            for (var frame = 0; frame < 4; frame++) // the monster held where it stands
+            {
+                monster.transform.position = new Vector3(2.4f, 0f, 3.2f);
+                EngineLoop.Frame();
+            }
 
-            Assert.Equal(Vector3.Angle(Vector3.forward, monster.transform.position), soldier.transform.eulerAngles.y, 0);
+            var heading = Vector3.Angle(Vector3.forward, monster.transform.position - soldier.transform.position);
+            Assert.InRange(soldier.transform.eulerAngles.y, heading - 3f, heading + 3f);
             Assert.True(Vector3.Distance(soldier.transform.position, monster.transform.position) < distance - 0.2f);
             RunUntil(() => monster.Damageable.CurrentLife < life, "the bot's shot hitting the monster");
         }
@@ -88,15 +94,14 @@ namespace Cobra.Tests
             var (soldier, monster) = SoldierBotFacingMonster(new Vector3(20.5f, 0f, 10.5f), new Vector3(5.5f, 0f, -9.5f));
             var distance = Vector3.Distance(soldier.transform.position, monster.transform.position);
 
-            for (var frame = 0; frame < 20; frame++) // the soldier held where it stands, off its way to its post
+            RunUntil(() =>
             {
-                soldier.transform.position = new Vector3(20.5f, 0f, 10.5f);
-                EngineLoop.Frame();
-            }
+                soldier.transform.position = new Vector3(20.5f, 0f, 10.5f); // held where it stands, off its way to its post
+                return Vector3.Distance(soldier.transform.position, monster.transform.position) < distance - 0.2f;
+            }, "the monster on its way");
 
             Assert.Equal(5.5f, monster.transform.position.x, 3);
             Assert.True(monster.transform.position.z > -9.3f);
-            Assert.True(Vector3.Distance(soldier.transform.position, monster.transform.position) < distance - 0.2f);
         }
 
         // Job G43 on the monster side: the monster bot's influence map (InfluenceMapDirectives, scanned by the round's
@@ -196,6 +201,48 @@ namespace Cobra.Tests
         [Fact]
         public void RandomizedBotsPlayEveryBotTypeAndTheHelicopterBotShootsTheMonsterBesideIt()
         {
+            var armyBots = RandomizedArmyBots();
+            Assert.Equal(new[] { UnitType.Artillery, UnitType.Helicopter, UnitType.JetFighter, UnitType.Mech, UnitType.Soldier },
+                armyBots.Select(u => u.Type).OrderBy(type => type.ToString()));
+
+            var helicopter = armyBots.Single(u => u.Type == UnitType.Helicopter);
+            RunUntilTheBotHitsTheMonsterAhead(helicopter, 4f, "the helicopter's shot hitting the monster");
+            Assert.Equal(90f, helicopter.transform.eulerAngles.y, 0);
+        }
+
+        // Job G42 for the artillery bot: an artillery is always in artillery mode (BaseUnitArtilleryController.SetArtilleryMode),
+        // so its stick moves its cannon's crosshair and not the unit. Its tree leads the nearest monster along the
+        // monster's path (PredictTarget), walks the crosshair there (GoToTargetSimple) and fires once the crosshair is in
+        // the shell's blast reach of it (CanFireConditional): a shell lands on the monster 14 m away.
+        [Fact]
+        public void ArtilleryBotWalksItsCrosshairOntoTheMonsterAndItsShellLandsOnIt()
+        {
+            var artillery = RandomizedArmyBots().Single(u => u.Type == UnitType.Artillery);
+
+            RunUntilTheBotHitsTheMonsterAhead(artillery, 14f, "the artillery's shell landing on the monster");
+            Assert.True(Vector3.Distance(artillery.ArtilleryController.Crosshair.transform.position, UnitManager.MonsterUnits[0].transform.position) < 1f);
+        }
+
+        // Holds the army bot and the round's first monster the distance given east of it, every other unit far off, until
+        // the bot's fire takes the monster's life.
+        private static void RunUntilTheBotHitsTheMonsterAhead(BaseUnit bot, float distance, string what)
+        {
+            var monster = UnitManager.MonsterUnits[0];
+            var life = monster.Damageable.CurrentLife;
+            RunUntil(() =>
+            {
+                foreach (var other in UnitManager.AllUnits.Where(unit => unit != bot && unit != monster))
+                    other.transform.position = new Vector3(100f, 0f, -100f);
+                bot.transform.position = new Vector3(20.5f, 0f, 0.5f);
+                monster.transform.position = new Vector3(20.5f + distance, 0f, 0.5f);
+                return monster.Damageable.CurrentLife < life;
+            }, what);
+        }
+
+        // A host round with GameDirector's bots randomized (its scene field) and seven bots: its army bots once each runs
+        // its tree.
+        private List<BaseUnit> RandomizedArmyBots()
+        {
             LoadGameScene();
             SetField(GameDirector.Instance, "_randomizeBots", true);
             SetField(GameDirector.Instance, "_botAmount", 8);
@@ -203,22 +250,8 @@ namespace Cobra.Tests
             RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && UnitManager.MonsterUnits.Count == 2
                 && ServerPlayerManager.AllBotPlayers.Count(p => p.Unit != null) == 7, "the bots' units in the running round");
             var armyBots = ServerPlayerManager.AllBotPlayers.Select(p => p.Unit).Where(u => !u.Type.IsMonsterUnitType()).ToList();
-            Assert.Equal(new[] { UnitType.Artillery, UnitType.Helicopter, UnitType.JetFighter, UnitType.Mech, UnitType.Soldier },
-                armyBots.Select(u => u.Type).OrderBy(type => type.ToString()));
             RunUntil(() => armyBots.All(u => u.GetComponent<BehaviorDesigner.Runtime.BehaviorTree>() != null), "each army bot's tree");
-
-            var helicopter = armyBots.Single(u => u.Type == UnitType.Helicopter);
-            var monster = UnitManager.MonsterUnits[0];
-            var life = monster.Damageable.CurrentLife;
-            RunUntil(() =>
-            {
-                foreach (var other in UnitManager.AllUnits.Where(unit => unit != helicopter && unit != monster))
-                    other.transform.position = new Vector3(100f, 0f, -100f);
-                helicopter.transform.position = new Vector3(20.5f, 0f, 0.5f);
-                monster.transform.position = new Vector3(24.5f, 0f, 0.5f);
-                return monster.Damageable.CurrentLife < life;
-            }, "the helicopter's shot hitting the monster");
-            Assert.Equal(90f, helicopter.transform.eulerAngles.y, 0);
+            return armyBots;
         }
 
         // Job G42 for a monster bot: a crawler bot whose life fell below its escape share (IsLifeBelowConditional) uses

@@ -72,6 +72,7 @@ namespace Cobra.Tests
             Isolate(monster, new Vector3(0f, 0f, 6f), soldier, ally);
             soldier.transform.position = Vector3.zero;
             ally.transform.position = new Vector3(1f, 0f, 6f);
+            monster.GetComponent<BehaviorDesigner.Runtime.BehaviorTree>().DisableBehavior(); // a still target: the monster bot's tree stopped, so only the grenade hurts here
             var life = monster.Damageable.CurrentLife;
 
             soldier.HandleInput(new PlayerInputCommandInput(0, short.MaxValue) { IsFire2 = true }, true);

@@ -37,8 +37,8 @@ namespace Cobra.Tests
             EngineLoop.RunFrames(2);
             _monster = PlayerControllerClient.Me.Unit;
             Assert.Equal(type, _monster.Type);
-            foreach (var other in UnitManager.AllUnits.Where(unit => unit != _monster))
-                other.transform.position = new Vector3(100f, 0f, -100f);
+            foreach (var other in UnitManager.AllUnits.Where(unit => unit != _monster)) // the monster bot away from the soldiers
+                other.transform.position = other.Type.IsMonsterUnitType() ? new Vector3(-100f, 0f, 100f) : new Vector3(100f, 0f, -100f);
             _monster.transform.position = Vector3.zero;
             _monster.transform.rotation = Quaternion.identity;
         }
@@ -145,7 +145,7 @@ namespace Cobra.Tests
             EngineLoop.RunFrames(8);
             var target = (Vector3)minion.GetComponent<BehaviorTree>().GetVariable("Target").GetValue();
             Assert.InRange(Vector3.Distance(target, _monster.transform.position), 0f, 4f);
-            Assert.True(minion.transform.position.x > 0.1f); // walking there (the tree steps its input once a frame)
+            Assert.True(minion.transform.position.x > 0.1f); // walking there
 
             minion.transform.position = new Vector3(-40f, 0f, 0f);
             EngineLoop.RunFrames(1);
@@ -189,10 +189,13 @@ namespace Cobra.Tests
             RunUntil(() => Minions.Any(), "a bug minion");
             var minion = Minions.First();
             var soldier = ArmyUnits[0];
-            soldier.transform.position = minion.transform.position + minion.transform.forward;
-
-            RunUntil(() => soldier.Damageable.LifeRatio < 1f, "the minion's bite"); // its hit delay counts the tree's input ticks, one a frame
-            Assert.True(((bool[])minion.GetComponent<BehaviorTree>().GetVariable("IsFiring").GetValue())[0]);
+            var isFiring = minion.GetComponent<BehaviorTree>().GetVariable("IsFiring"); // read after the bite, when the soldier may have shot the minion
+            RunUntil(() =>
+            {
+                soldier.transform.position = minion.transform.position + minion.transform.forward; // kept beside the minion following its crawler
+                return soldier.Damageable.LifeRatio < 1f;
+            }, "the minion's bite");
+            Assert.True(((bool[])isFiring.GetValue())[0]);
         }
 
         private BugMinion[] Minions => UnitManager.AllUnits.OfType<BugMinion>().Where(minion => minion.ParentMonster == _monster).ToArray();

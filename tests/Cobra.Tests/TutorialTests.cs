@@ -278,7 +278,11 @@ namespace Cobra.Tests
             RunUntil(() =>
             {
                 var toMonster = monster.transform.position - defender.transform.position;
-                Stick(toMonster.magnitude > 8f ? new Vector2(toMonster.x, toMonster.z).normalized : Vector2.zero);
+                var blocked = Physics.Raycast(defender.transform.position + Vector3.up, toMonster, out var hit, toMonster.magnitude)
+                    && hit.collider.GetComponentInParent<BaseUnit>() != monster; // a hero building between them: around it
+                var way = blocked ? Vector3.Cross(Vector3.up, toMonster) : toMonster;
+                var aimed = Vector3.Angle(defender.transform.forward, toMonster) < 5f;
+                Stick(blocked || toMonster.magnitude > 6f || !aimed ? new Vector2(way.x, way.z).normalized : Vector2.zero);
                 return Saved("TutorialGamePhase") == "3";
             }, "the monster shot down and the saved phase");
             Hold(0, false);
