@@ -393,6 +393,13 @@ public static class PlayerScenes
         gameUi.gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
         Add<ScoreIndicationView>(Inactive("ScoreIndication", canvas.transform)).gameObject.SetActive(true);
+        // The score popups: each score the local player's unit gains flies from where it was gained (an icon per score
+        // type) to the unit, and the coins they add up to (as a reward's do) fly to it.
+        var scorePopup = Prefab<Assets.Scripts.UI.ScoreAnimations.ScoreAnimationObject>(prefabs);
+        SetField(scorePopup, "_scoreGainTypeSpritesDictionary", Enum.GetValues(typeof(ScoreGainType)).Cast<ScoreGainType>()
+            .Select(type => new Assets.Scripts.UI.ScoreAnimations.ScoreGainIconData { ScoreGainType = type, Color = Color.white }).ToList());
+        Add<Assets.Scripts.UI.ScoreAnimations.ScoreAnimationsView>(Inactive("ScoreAnimations", canvas.transform), ("_scoreAnimationObjectPrefab", scorePopup)).gameObject.SetActive(true);
+        Add<CoinEmitter>(Inactive("CoinEmitter", null), ("_coinPrefab", Prefab<EmitableCoin>(prefabs))).gameObject.SetActive(true);
         // The acid over the army player's screen (a crawler's AcidCoverCloud shows it through a target RPC).
         Add<AcidCover>(Inactive("AcidCover", canvas.transform)).gameObject.SetActive(true);
         var mountButton = Add<MountableUnitButton>(Inactive("MountableUnitButton", canvas.transform));

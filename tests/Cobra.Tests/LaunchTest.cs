@@ -126,6 +126,16 @@ namespace Cobra.Tests
             }
         }
 
+        // Pushes the movement joystick toward the direction on screen given (zero: lets it go).
+        protected static void Stick(Vector2 direction)
+        {
+            var stick = MonoSingleton<ControlManager>.instance.MovementJoystick;
+            if (direction == Vector2.zero)
+                ((UnityEngine.EventSystems.IEndDragHandler)stick).OnEndDrag(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            else
+                ((UnityEngine.EventSystems.IBeginDragHandler)stick).OnBeginDrag(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = (Vector2)stick.transform.position + direction });
+        }
+
         // Presses the popups' shared OK button.
         protected static void PressConfirm()
         {

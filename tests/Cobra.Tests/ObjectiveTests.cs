@@ -115,6 +115,36 @@ namespace Cobra.Tests
             Assert.True(monster.GetComponent<UnitScoreManager>().RoundScore > 0);
         }
 
+        // Job H47 in play: the capture point stands on the monsters' way from their spawn (District_13). The player's
+        // monster walks onto it by the stick, the monster bots come to it (their influence maps), and with no soldier in
+        // it the point is captured within its capture time, the player's capture score reaching its client (its score popups).
+        [Fact]
+        public void MonsterPlayerWalksOntoTheCapturePointOnItsWayCapturesItAndGetsItsCaptureScore()
+        {
+            SpawnLocks = true;
+            StartHost();
+            RunUntil(() => PlayerControllerClient.Me != null && PlayerControllerClient.Me.OwningProxy != null, "the local player");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SetMonsterOverride();
+            RunUntil(() => State == GameStateType.UnitSelection && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Bruiser, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Bruiser));
+            RunUntil(() => State == GameStateType.Running && PlayerControllerClient.Me.Unit != null, "the player's monster in the running round");
+            var monster = PlayerControllerClient.Me.Unit;
+            var point = Object.FindObjectOfType<CapturePoint>();
+            float captureScore = 0;
+            PlayerScoreAccumulator.ScoreGained += (source, type, amount) => captureScore += type == ScoreGainType.CapturePoint ? amount : 0;
+
+            RunUntil(() =>
+            {
+                var toPoint = point.transform.position - monster.transform.position;
+                Stick(toPoint.magnitude > 1f ? new Vector2(toPoint.x, toPoint.z).normalized : Vector2.zero);
+                return point.IsCaptured;
+            }, "the captured point");
+            Stick(Vector2.zero);
+
+            Assert.True(point.IsMonsterInPoint(monster));
+            Assert.True(captureScore > 0);
+        }
+
         // Job H49 on the client: the score the player's soldier gains on the server (for contesting a capture point) is
         // gathered by the player's score accumulator, sent to its client and shown as the combo score popup.
         [Fact]

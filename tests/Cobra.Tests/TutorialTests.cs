@@ -301,16 +301,6 @@ namespace Cobra.Tests
             return true;
         }
 
-        // Pushes the movement joystick toward the direction on screen given (zero: lets it go).
-        private static void Stick(Vector2 direction)
-        {
-            var stick = MonoSingleton<ControlManager>.instance.MovementJoystick;
-            if (direction == Vector2.zero)
-                ((IEndDragHandler)stick).OnEndDrag(new PointerEventData(EventSystem.current));
-            else
-                ((IBeginDragHandler)stick).OnBeginDrag(new PointerEventData(EventSystem.current) { position = (Vector2)stick.transform.position + direction });
-        }
-
         // Presses (or lets go of) the controls' ability button of the index given.
         private static void Hold(int button, bool pressed)
         {
