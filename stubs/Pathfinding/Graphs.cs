@@ -61,7 +61,7 @@ namespace Pathfinding
         {
             var origin = Origin;
             nodes = new GridNode[Math.Max(0, width) * Math.Max(0, depth)];
-            // The colliders of the mask over the graph, once: a node is checked only under one of them.
+            // The colliders of the mask over the graph, read once for all its nodes.
             var obstacles = !collision.collisionCheck || collision.mask.value == 0 ? new Collider[0]
                 : Physics.OverlapBox(center + Vector3.up * collision.height * 0.5f, new Vector3(width * nodeSize * 0.5f + 1f, collision.height * 0.5f + 1f, depth * nodeSize * 0.5f + 1f), Quaternion.identity, collision.mask);
             var areas = Array.ConvertAll(obstacles, c => c.bounds);
