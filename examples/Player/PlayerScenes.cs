@@ -319,6 +319,9 @@ public static class PlayerScenes
         manager.autoCreatePlayer = false;
         manager.playerPrefab = proxy;
         manager.spawnPrefabs.AddRange(new[] { controller, botController, botProxy });
+        // and the networked prefabs of the game's resources the server spawns, which a client builds by their asset ids
+        foreach (var folder in new[] { "Units", "Network", "Projectiles", "Spawnables", "Abilities", "Themes" })
+            manager.spawnPrefabs.AddRange(Resources.LoadAll<GameObject>(folder).Where(prefab => prefab.GetComponent<NetworkIdentity>() != null));
         Add<ServerLogDumperManager>(network); // the server's log dump to SQS, which starts with the server
         network.SetActive(true);
 
@@ -765,7 +768,7 @@ public static class PlayerScenes
         Get<GameObject>(component, field).AddComponent<Button>().onClick.AddListener(onClick);
     }
 
-    private static T Get<T>(Component component, string field) where T : class
+    internal static T Get<T>(Component component, string field) where T : class
     {
         return (T)FieldOf(component.GetType(), field).GetValue(component);
     }

@@ -1,11 +1,15 @@
 // The launch the Player and the tests share: the settings pointed at the meta server stand-in, the scenes registered,
 // the game's assembly booted in the engine stand-in, and frames run paced in real time.
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Assets.Scripts.Configurations;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
+using Assets.Scripts.Networking.Meta.Data;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.Units;
 using Assets.Scripts.Types;
 using AnalyticsService;
 using MetaServer;
@@ -71,6 +75,14 @@ public static class PlayerStart
         EngineLoop.Boot(typeof(PreloaderFlow).Assembly);
     }
 
+    // Whether a frame's time is the real time since the last one (at most a third of a second, Unity's maximumDeltaTime),
+    // as in the Unity player, so that processes that play together (a dedicated server and its players) share one clock.
+    // Off, every frame takes EngineLoop.DeltaTime (the tests' fixed pace).
+    public static bool RealTime { get; set; }
+
+    private static readonly Stopwatch Clock = Stopwatch.StartNew();
+    private static double _lastFrame;
+
     // Runs frames until the condition holds (true) or maxFrames have run (false).
     public static bool RunUntil(Func<bool> done, int maxFrames)
     {
@@ -81,6 +93,13 @@ public static class PlayerStart
                 return done();
             }
 
+            var now = Clock.Elapsed.TotalSeconds;
+            if (RealTime)
+            {
+                EngineLoop.DeltaTime = (float)Math.Min(Math.Max(now - _lastFrame, 0.001), 1.0 / 3);
+            }
+
+            _lastFrame = now;
             EngineLoop.Frame();
             Thread.Sleep(FrameMilliseconds);
         }
@@ -97,5 +116,22 @@ public static class PlayerStart
     public static bool IsLobbyUp()
     {
         return SceneManager.GetActiveScene().buildIndex == Scenes.Lobby && !IsLoaded(Scenes.Preloader);
+    }
+
+    // A player's taps for a round: Battle in the lobby, then a unit with its equipped items in the round's unit selection
+    // (the armory's pick).
+    public static void PressBattle()
+    {
+        PlayerScenes.Get<UnityEngine.UI.Button>(UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.LobbyUI>(), "_playButton").onClick.Invoke();
+    }
+
+    public static bool IsChoosingUnit()
+    {
+        return PlayerControllerClient.Me != null && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection;
+    }
+
+    public static void PickUnit(UnitType type)
+    {
+        PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(type, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(type));
     }
 }

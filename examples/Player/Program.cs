@@ -6,6 +6,10 @@
 // setting is on; the Player turns it off unless given --tutorial, so the run goes from the login to the lobby.
 // With -t <Server|Host|Local|Remote> (and -g <port>) the game itself reads its arguments and starts the Game scene
 // in that role instead (a dedicated server: -t Server -g <port>); the Player then runs frames until --frames have run.
+// With --meta <url> the Player uses the meta server stand-in running at that address (another Player's) instead of
+// starting its own, so players of several processes meet on one meta server; --device <name> makes the process another
+// phone of this machine (its own device id: another player). With --battle the player, once in the
+// lobby, presses Battle and picks the Soldier in the round's unit selection, then plays on until --frames have run.
 using System;
 using AnalyticsService;
 using MetaServer;
@@ -18,8 +22,10 @@ public static class Program
     {
         var frames = 3000;
         var tutorial = false;
+        string meta = null;
         var role = Array.IndexOf(args, "-t") >= 0;
-        if (role)
+        var battle = Array.IndexOf(args, "--battle") >= 0;
+        if (role || battle)
             frames = int.MaxValue;
         for (var i = 0; i < args.Length; i++)
         {
@@ -27,13 +33,18 @@ public static class Program
                 frames = int.Parse(args[++i]);
             else if (args[i] == "--tutorial")
                 tutorial = true;
+            else if (args[i] == "--meta" && i + 1 < args.Length)
+                meta = args[++i];
+            else if (args[i] == "--device" && i + 1 < args.Length)
+                SystemInfo.SetDevice(args[++i]);
         }
 
-        using (var metaServer = new MetaServerStandIn().Start())
+        using (var metaServer = meta != null ? new MetaServerStandIn().At(new Uri(meta).Port) : new MetaServerStandIn().Start())
         using (var analytics = new AnalyticsStandIn().Start())
         using (var sqs = new SqsStandIn().Start())
         {
             Debug.Log("Meta server stand-in at " + metaServer.Url);
+            PlayerStart.RealTime = true;
             PlayerStart.Configure(metaServer, tutorial);
             PlayerStart.ConfigureServices(analytics, sqs);
             PlayerStart.Boot();
@@ -47,6 +58,13 @@ public static class Program
             Debug.Log(lobbyUp
                 ? $"Lobby is up after {Time.frameCount} frames; player {string.Join(", ", metaServer.PlayerIds)} on the meta server"
                 : $"Player stopped after {Time.frameCount} frames");
+            if (battle && lobbyUp)
+            {
+                PlayerStart.PressBattle();
+                if (PlayerStart.RunUntil(PlayerStart.IsChoosingUnit, frames))
+                    PlayerStart.PickUnit(Assets.Scripts.Units.UnitType.Soldier);
+                PlayerStart.RunUntil(() => false, frames);
+            }
         }
 
         return 0;

@@ -44,6 +44,13 @@ namespace HttpStandIns
             return (TSelf)this;
         }
 
+        // Names a stand-in that already runs at that port (in another process) without starting one here.
+        public TSelf At(int port)
+        {
+            Port = port;
+            return (TSelf)this;
+        }
+
         public void Stop()
         {
             var listener = _listener;

@@ -3,7 +3,8 @@
 // register a delegate per command/RPC/SyncList hash; CallCmd*/CallRpc*/CallTarget* write a message into a
 // NetworkWriter and hand it to Send*Internal, which carries the bytes to the other side, where the delegate
 // registered for that hash reads them back on the right copy of the object. SetSyncVar marks dirty bits that
-// the server sends through OnSerialize; a SyncList's changes go to clients as SyncList messages.
+// the server sends through OnSerialize (SyncVars that the weaver's output lacks: SyncVarFields.cs); a SyncList's
+// changes go to clients as SyncList messages.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -13,6 +14,7 @@ namespace UnityEngine.Networking
     public class NetworkBehaviour : MonoBehaviour
     {
         uint m_SyncVarDirtyBits;
+        object[] m_SentSyncVars; // the values of the SyncVars the weaver left to the stand-in, as last sent
         float m_LastSendTime = float.NegativeInfinity;
         NetworkIdentity m_MyView;
 
@@ -111,17 +113,27 @@ namespace UnityEngine.Networking
             fieldValue = value;
         }
 
-        internal void ClearAllDirtyBits() => m_SyncVarDirtyBits = 0;
-        internal bool DueToSend() => m_SyncVarDirtyBits != 0 && Time.time - m_LastSendTime >= GetNetworkSendInterval();
+        internal void ClearAllDirtyBits()
+        {
+            m_SyncVarDirtyBits = 0;
+            m_SentSyncVars = SyncVarFields.Values(this);
+        }
+
+        bool IsDirty => m_SyncVarDirtyBits != 0 || SyncVarFields.Changed(this, m_SentSyncVars);
+        internal bool DueToSend() => IsDirty && Time.time - m_LastSendTime >= GetNetworkSendInterval();
         internal void MarkSent()
         {
-            if (m_SyncVarDirtyBits == 0) return;
-            m_SyncVarDirtyBits = 0;
+            if (!IsDirty) return;
+            ClearAllDirtyBits();
             m_LastSendTime = Time.time;
         }
 
         public virtual bool OnSerialize(NetworkWriter writer, bool initialState) => false;
         public virtual void OnDeserialize(NetworkReader reader, bool initialState) { }
+
+        // What the weaver would have added to OnSerialize/OnDeserialize for the SyncVars it left out.
+        internal bool SerializeUnwoven(NetworkWriter writer, bool initialState) => SyncVarFields.Serialize(this, writer, initialState, m_SentSyncVars);
+        internal void DeserializeUnwoven(NetworkReader reader, bool initialState) => SyncVarFields.Deserialize(this, reader, initialState);
 
         public virtual int GetNetworkChannel() => GetType().GetCustomAttribute<NetworkSettingsAttribute>(true)?.channel ?? Channels.DefaultReliable;
         public virtual float GetNetworkSendInterval() => GetType().GetCustomAttribute<NetworkSettingsAttribute>(true)?.sendInterval ?? 0.1f;

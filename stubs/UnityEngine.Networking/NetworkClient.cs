@@ -1,7 +1,8 @@
 // Stand-in for UNet's NetworkClient and ClientScene. A client connects to a server of this process that is
-// listening on the port (a loopback address), or fails as an unreachable host would (a Disconnect with a
-// Timeout error). Each client keeps its own view of the spawned objects: a remote client builds copies from
-// the registered prefabs by asset id (scene objects: from the server's scene object) and applies their
+// listening on the port (a loopback address), else over loopback TCP to a server of another process (NetSocket.cs),
+// or fails as an unreachable host would (a Disconnect with a Timeout error). Each client keeps its own view of the
+// spawned objects: a remote client builds copies from the registered prefabs by asset id (scene objects: from the
+// server's scene object in this process, else its own loaded scene's object with that scene id) and applies their
 // OnSerialize state; the host's local client uses the server's objects themselves. ClientScene answers for
 // the client whose message is being handled, else for the host's local client, else the latest client.
 using System;
@@ -50,7 +51,11 @@ namespace UnityEngine.Networking
             var conn = m_Connection;
             string host = (serverIp ?? "").Trim().ToLowerInvariant();
             bool loopback = host == "localhost" || host == "::1" || host.StartsWith("127.") || host == Environment.MachineName.ToLowerInvariant();
-            if (loopback) NetTransport.Post(() => NetworkServer.Accept(conn, serverPort, false));
+            if (loopback) NetTransport.Post(() =>
+            {
+                if (NetworkServer.ListensOn(serverPort)) NetworkServer.Accept(conn, serverPort, false);
+                else NetSocket.Connect(conn, host, serverPort);
+            });
             else NetTransport.Post(() => { conn.lastError = NetworkError.Timeout; OnDisconnected(conn); });
         }
 
@@ -97,6 +102,7 @@ namespace UnityEngine.Networking
         {
             var r = msg.reader;
             var netId = r.ReadNetworkId();
+            var sceneId = scene ? new NetworkSceneId(r.ReadPackedUInt32()) : default;
             var assetId = scene ? default : r.ReadNetworkHash128();
             var position = r.ReadVector3();
             var rotation = r.ReadQuaternion();
@@ -111,12 +117,17 @@ namespace UnityEngine.Networking
             else
             {
                 GameObject go;
-                if (scene)
+                var source = scene ? NetworkServer.FindLocalObject(netId) : null;
+                if (source != null)
                 {
-                    var source = NetworkServer.FindLocalObject(netId);
-                    if (source == null) { Debug.LogError("Spawn scene object not found for " + netId); return; }
                     go = Object.Instantiate(source, position, rotation);
                     go.name = source.name;
+                }
+                else if (scene)
+                {
+                    var own = Object.FindObjectsOfType<NetworkIdentity>().FirstOrDefault(i => !i.isClient && NetworkSceneId.Of(i).Equals(sceneId));
+                    if (own == null) { Debug.LogError("Spawn scene object not found for " + netId); return; }
+                    go = own.gameObject;
                 }
                 else if (ClientScene.s_Prefabs.TryGetValue(assetId, out var prefab) && prefab != null)
                     go = Object.Instantiate(prefab, position, rotation);

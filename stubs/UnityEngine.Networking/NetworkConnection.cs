@@ -1,6 +1,6 @@
-// Stand-in for UNet's NetworkConnection and PlayerController. There are no sockets: a connection is one end
-// of an in-process pair (client end <-> server end); what one end sends is queued as bytes and handed to the
-// other end's message handlers by the transport pump (NetworkServer.cs). As in UNet, a server connection's
+// Stand-in for UNet's NetworkConnection and PlayerController. A connection is one end of an in-process pair
+// (client end <-> server end), or of a loopback TCP socket to another process (NetSocket.cs); what one end sends
+// goes as bytes to the other end's message handlers, handed over by the transport pump (NetworkServer.cs). As in UNet, a server connection's
 // RegisterHandler goes to the server's handler table and a client connection's to its client's table.
 using System.Collections.Generic;
 
@@ -24,6 +24,7 @@ namespace UnityEngine.Networking
 
         internal bool m_Connected;
         internal NetworkConnection m_Peer;
+        internal NetSocket m_Socket;
         internal Dictionary<short, NetworkMessageDelegate> m_Handlers;
         internal NetworkClient m_Client;
         internal bool m_IsLocal;
@@ -46,7 +47,9 @@ namespace UnityEngine.Networking
 
         public bool SendWriter(NetworkWriter writer, int channelId)
         {
-            if (!m_Connected || m_Peer == null) return false;
+            if (!m_Connected) return false;
+            if (m_Socket != null) { m_Socket.Send(writer.ToArray()); return true; }
+            if (m_Peer == null) return false;
             NetTransport.Post(m_Peer, writer.ToArray());
             return true;
         }
@@ -65,9 +68,18 @@ namespace UnityEngine.Networking
             m_Connected = false;
             isReady = false;
             if (notifySelf) NetTransport.Post(() => Disconnected());
+            m_Socket?.Close();
             var peer = m_Peer;
-            if (peer != null && peer.m_Connected)
-                NetTransport.Post(() => { if (!peer.m_Connected) return; peer.m_Connected = false; peer.isReady = false; peer.Disconnected(); });
+            if (peer != null && peer.m_Connected) NetTransport.Post(peer.Closed);
+        }
+
+        // The other end went away.
+        internal void Closed()
+        {
+            if (!m_Connected) return;
+            m_Connected = false;
+            isReady = false;
+            Disconnected();
         }
 
         void Disconnected()

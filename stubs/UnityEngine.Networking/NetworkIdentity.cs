@@ -131,7 +131,8 @@ namespace UnityEngine.Networking
             var writer = new NetworkWriter();
             writer.StartMessage(scene ? MsgType.ObjectSpawnScene : MsgType.ObjectSpawn);
             writer.Write(r.netId);
-            if (!scene) writer.Write(m_AssetId);
+            if (scene) writer.WritePackedUInt32(m_SceneId.Value);
+            else writer.Write(m_AssetId);
             writer.Write(transform.position);
             writer.Write(transform.rotation);
             writer.WriteBytesFull(conn.m_IsLocal ? null : Serialize(true, out _));
@@ -161,7 +162,7 @@ namespace UnityEngine.Networking
         {
             var writer = new NetworkWriter();
             wrote = false;
-            foreach (var b in Behaviours) wrote |= b.OnSerialize(writer, initialState);
+            foreach (var b in Behaviours) wrote |= b.OnSerialize(writer, initialState) | b.SerializeUnwoven(writer, initialState);
             return writer.ToArray();
         }
 
@@ -169,7 +170,11 @@ namespace UnityEngine.Networking
         {
             if (state == null) return;
             var reader = new NetworkReader(state);
-            foreach (var b in Behaviours) b.OnDeserialize(reader, initialState);
+            foreach (var b in Behaviours)
+            {
+                b.OnDeserialize(reader, initialState);
+                b.DeserializeUnwoven(reader, initialState);
+            }
         }
 
         internal void SendDirtyState()

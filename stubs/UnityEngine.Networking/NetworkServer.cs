@@ -1,5 +1,6 @@
 // Stand-in for UNet's NetworkServer, with the in-process transport under it. Listen marks the server active
-// on a port (no socket); clients of this process connect to it through NetTransport. Spawn gives a netId,
+// on a port; clients of this process connect to it through NetTransport, clients of other processes over loopback
+// TCP (NetSocket.cs, not while dontListen). Spawn gives a netId,
 // runs OnStartServer and shows the object to its observers (ready connections): a remote client gets a spawn
 // message with the object's initial OnSerialize state and builds its own copy, the host's local client
 // shares the server's object. Commands arriving as bytes are handed to the delegate registered for their hash
@@ -17,7 +18,7 @@ namespace UnityEngine.Networking
         static bool s_Active;
         internal static bool s_LocalClientActive;
         static int s_ListenPort = -1;
-        static uint s_NextNetId = 1, s_NextSceneId = 1;
+        static uint s_NextNetId = 1;
         static readonly List<NetworkConnection> s_Connections = new List<NetworkConnection>();
         static readonly ReadOnlyCollection<NetworkConnection> s_ConnectionsRO = s_Connections.AsReadOnly();
         static readonly Dictionary<short, NetworkMessageDelegate> s_Handlers = new Dictionary<short, NetworkMessageDelegate>();
@@ -38,6 +39,7 @@ namespace UnityEngine.Networking
             s_Handlers.TryAdd(MsgType.Command, OnCommandMessage);
             s_ListenPort = serverPort;
             s_Active = true;
+            if (!dontListen) NetSocket.Listen(serverPort);
             NetTransport.EnsurePump();
             return true;
         }
@@ -45,6 +47,8 @@ namespace UnityEngine.Networking
         public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) => s_Handlers[msgType] = handler;
 
         // ---- connections ----
+        internal static bool ListensOn(int port) => s_Active && port == s_ListenPort;
+
         internal static void Accept(NetworkConnection clientEnd, int port, bool local)
         {
             var client = clientEnd.m_Client;
@@ -55,20 +59,33 @@ namespace UnityEngine.Networking
                 client.OnDisconnected(clientEnd);
                 return;
             }
-            int id = local ? 0 : 1;
-            while (!local && id < s_Connections.Count && s_Connections[id] != null) id++;
-            while (s_Connections.Count <= id) s_Connections.Add(null);
-            var serverEnd = new NetworkConnection
-            {
-                connectionId = id, m_Connected = true, m_Peer = clientEnd, m_Handlers = s_Handlers, m_IsLocal = local
-            };
-            s_Connections[id] = serverEnd;
-            if (local) { s_LocalConnection = serverEnd; s_LocalClientActive = true; }
+            var serverEnd = AddConnection(local);
+            serverEnd.m_Peer = clientEnd;
             clientEnd.m_Peer = serverEnd;
-            clientEnd.connectionId = id;
+            clientEnd.connectionId = serverEnd.connectionId;
             clientEnd.m_Connected = true;
             NetTransport.Post(() => client.OnConnected(clientEnd));
             if (s_Handlers.ContainsKey(MsgType.Connect)) serverEnd.InvokeHandler(MsgType.Connect, null);
+        }
+
+        // A client of another process connected to the listening port.
+        internal static void AcceptRemote(NetSocket socket, int port)
+        {
+            if (!s_Active || dontListen || port != s_ListenPort) { socket.Close(); return; }
+            var serverEnd = AddConnection(false);
+            socket.Attach(serverEnd);
+            if (s_Handlers.ContainsKey(MsgType.Connect)) serverEnd.InvokeHandler(MsgType.Connect, null);
+        }
+
+        static NetworkConnection AddConnection(bool local)
+        {
+            int id = local ? 0 : 1;
+            while (!local && id < s_Connections.Count && s_Connections[id] != null) id++;
+            while (s_Connections.Count <= id) s_Connections.Add(null);
+            var serverEnd = new NetworkConnection { connectionId = id, m_Connected = true, m_Handlers = s_Handlers, m_IsLocal = local };
+            s_Connections[id] = serverEnd;
+            if (local) { s_LocalConnection = serverEnd; s_LocalClientActive = true; }
+            return serverEnd;
         }
 
         internal static void OnDisconnected(NetworkConnection conn)
@@ -124,7 +141,7 @@ namespace UnityEngine.Networking
             foreach (var id in Object.FindObjectsOfType<NetworkIdentity>())
             {
                 if (!id.netId.IsEmpty()) continue;
-                if (id.m_SceneId.IsEmpty()) id.m_SceneId = new NetworkSceneId(s_NextSceneId++);
+                if (id.m_SceneId.IsEmpty()) id.m_SceneId = NetworkSceneId.Of(id);
                 Spawn(id.gameObject);
             }
         }
@@ -218,13 +235,14 @@ namespace UnityEngine.Networking
         internal static void Shutdown()
         {
             foreach (var conn in s_Connections.ToArray())
-                if (conn != null) { conn.m_Connected = false; conn.m_Peer?.Close(true); RemoveObservers(conn); }
+                if (conn != null) { conn.m_Connected = false; conn.m_Peer?.Close(true); conn.m_Socket?.Close(); RemoveObservers(conn); }
             s_Connections.Clear();
             foreach (var id in s_Objects.Values.ToArray()) if (id) id.ForgetServer();
             s_Objects.Clear();
             s_LocalConnection = null;
             s_Active = s_LocalClientActive = false;
             s_ListenPort = -1;
+            NetSocket.StopListening();
             dontListen = false;
         }
 
@@ -259,7 +277,8 @@ namespace UnityEngine.Networking
         }
     }
 
-    // The wire: one queue for the whole process, so messages arrive in the order they were sent. The pump runs
+    // The wire: one queue for the whole process, so messages arrive in the order they were sent (what came over a
+    // socket joins it when the pump runs). The pump runs
     // once a frame after the scripts' LateUpdate, hooked into the engine loop (the hook outlives EngineLoop.Reset).
     internal static class NetTransport
     {
@@ -282,6 +301,7 @@ namespace UnityEngine.Networking
             NetContext.s_Client = null;
             NetContext.s_Server = false;
             Clear();
+            NetSocket.Reset();
         }
 
         internal static void Post(NetworkConnection to, byte[] data) => s_Queue.Enqueue(new Packet { to = to, data = data });
@@ -301,21 +321,26 @@ namespace UnityEngine.Networking
         // a host's local client its messages on its next update).
         static void Deliver()
         {
+            while (NetSocket.TryTake(out var action)) s_Queue.Enqueue(new Packet { action = action });
             for (int count = s_Queue.Count; count > 0; count--)
             {
                 var p = s_Queue.Dequeue();
                 try
                 {
                     if (p.action != null) p.action();
-                    else if (p.to.m_Connected)
-                    {
-                        var reader = new NetworkReader(p.data);
-                        reader.ReadInt16();
-                        p.to.InvokeHandler(reader.ReadInt16(), reader);
-                    }
+                    else Receive(p.to, p.data);
                 }
                 catch (Exception e) { Debug.LogException(e); }
             }
+        }
+
+        // Hands a message's bytes to the handler of its id on the receiving end.
+        internal static void Receive(NetworkConnection to, byte[] data)
+        {
+            if (!to.m_Connected) return;
+            var reader = new NetworkReader(data);
+            reader.ReadInt16();
+            to.InvokeHandler(reader.ReadInt16(), reader);
         }
 
         internal static void Clear() => s_Queue.Clear();

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 
 namespace UnityEngine.Networking
 {
@@ -51,6 +52,18 @@ namespace UnityEngine.Networking
         public override bool Equals(object obj) => obj is NetworkSceneId other && Equals(other);
         public override int GetHashCode() => (int)m_Value;
         public override string ToString() => m_Value.ToString();
+
+        // A scene object's id, the same in every process that loads the scene (the editor would have stored one): from
+        // its scene and its path in the scene's hierarchy (names, and the place among same-named siblings).
+        internal static NetworkSceneId Of(NetworkIdentity id)
+        {
+            var path = id.gameObject.scene.buildIndex + ":";
+            for (var t = id.transform; t != null; t = t.parent)
+                path += "/" + t.name + "#" + t.Siblings().TakeWhile(s => s != t).Count(s => s.name == t.name);
+            uint hash = 2166136261;
+            foreach (char c in path) hash = (hash ^ c) * 16777619;
+            return new NetworkSceneId(hash == 0 ? 1 : hash);
+        }
     }
 
     public class NetworkCRC

@@ -104,13 +104,21 @@ namespace UnityEngine
 
     public class SystemInfo
     {
-        static string s_id;
+        static string s_id, s_device;
+
+        // Names another phone of this machine (a second player's process): its own device id. Not in Unity.
+        public static void SetDevice(string name)
+        {
+            s_device = name;
+            s_id = null;
+        }
+
         public static string deviceUniqueIdentifier
         {
             get
             {
                 if (s_id != null) return s_id;
-                string seed = Environment.MachineName;
+                string seed = Environment.MachineName + s_device;
                 try { if (File.Exists("/etc/machine-id")) seed += File.ReadAllText("/etc/machine-id").Trim(); } catch (IOException) { }
                 using (var sha = SHA1.Create())
                     return s_id = BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(seed))).Replace("-", "").ToLowerInvariant();

@@ -155,7 +155,8 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex() => m_parent != null ? m_parent.m_children.IndexOf(this) : RootSiblings().IndexOf(this);
+        public int GetSiblingIndex() => Siblings().IndexOf(this);
+        internal List<Transform> Siblings() => m_parent != null ? m_parent.m_children : RootSiblings();
         public void SetSiblingIndex(int index)
         {
             if (m_parent == null) return;

@@ -178,6 +178,9 @@ namespace UnityEngine
             {
                 var prefab = Prefab(jo, name, null);
                 prefab.m_activeSelf = (bool?)jo["Active"] ?? true;
+                // the asset id the editor stores in a networked prefab, which its copies carry
+                var identity = prefab.GetComponent<Networking.NetworkIdentity>();
+                if (identity != null) identity.SetAssetId(Networking.NetworkHash128.FromName(name));
                 return type == typeof(Object) || type == typeof(GameObject) ? prefab : (Object)prefab.GetComponent(type);
             }
 
