@@ -113,6 +113,13 @@ public static class PlayerScenes
         NewButton(lobbyUi.gameObject, "FriendsButton", lobbyUi.OnClickedFriends);
         NewButton(lobbyUi.gameObject, "SettingsButton", lobbyUi.OnClickedSettings);
         lobbyUi.gameObject.SetActive(true);
+        // The login's promotional popups (the manager hides itself until one shows; its close button is on its close
+        // image) and the blocker it shows while their images load.
+        var promo = Add<PromotionalPopupManager>(Inactive("PromotionalPopup", canvas.transform));
+        Get<Button>(promo, "_confirmButton").onClick.AddListener(promo.ConfirmClicked);
+        Get<Image>(promo, "_closeButtonImage").gameObject.AddComponent<Button>().onClick.AddListener(promo.CloseClicked);
+        promo.gameObject.SetActive(true);
+        Add<RequestLoadingBlocker>(Inactive("RequestLoadingBlocker", canvas.transform)).gameObject.SetActive(true);
         BuildLobbyScreens(canvas);
         canvas.SetActive(true);
 

@@ -57,6 +57,13 @@ namespace HttpStandIns
         // The HTTP status, content type and body answering a request.
         protected abstract (int status, string contentType, string body) Answer(string path, string body);
 
+        // The answer's bytes: the text answer in UTF-8, unless the derived server answers bytes (an image).
+        protected virtual (int status, string contentType, byte[] body) AnswerBytes(string path, string body)
+        {
+            var answer = Answer(path, body);
+            return (answer.status, answer.contentType, Encoding.UTF8.GetBytes(answer.body));
+        }
+
         private async Task Serve(HttpListener listener)
         {
             while (listener.IsListening)
@@ -71,22 +78,22 @@ namespace HttpStandIns
         // Reads, answers and writes without holding a thread while waiting (many requests may come at once).
         private async Task Reply(HttpListenerContext context)
         {
-            (int status, string contentType, string body) answer;
+            (int status, string contentType, byte[] body) answer;
             try
             {
                 string path = context.Request.Url.AbsolutePath.Trim('/'), body;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) body = await reader.ReadToEndAsync().ConfigureAwait(false);
                 lock (_received) _received.Add(new KeyValuePair<string, string>(path, body));
-                answer = Answer(path, body);
+                answer = AnswerBytes(path, body);
             }
             catch (Exception exception)
             {
-                answer = (500, "text/plain", exception.Message);
+                answer = (500, "text/plain", Encoding.UTF8.GetBytes(exception.Message));
             }
 
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(answer.body);
+                byte[] bytes = answer.body;
                 context.Response.StatusCode = answer.status;
                 context.Response.ContentType = answer.contentType;
                 context.Response.ContentLength64 = bytes.Length;

@@ -57,7 +57,9 @@ namespace MetaServer
             player.LastSeen = DateTime.UtcNow;
             player.GameSessionId = null;
 
+            var popups = PromotionalPopups(player);
             var answer = LoginData(player);
+            answer["PromotionalPopups"] = popups;
             player.IsFirstLogin = false;
             player.PendingArena = 0;
             return answer;

@@ -187,6 +187,7 @@ namespace MetaServer
             public readonly List<string> Friends = new List<string>(), FriendRequests = new List<string>(), SquadInvites = new List<string>();
             public readonly Dictionary<string, Offer> Offers = new Dictionary<string, Offer>();
             public DateTime OffersUntil;
+            public List<JObject> PromotionalPopups = new List<JObject>();
 
             public int Arena => Math.Min(MaxArena, 1 + Rank / ArenaRankStep);
             public Item Item(string id) => Items.FirstOrDefault(item => item.Id == id);
@@ -398,6 +399,35 @@ namespace MetaServer
             data["FutureNotifications"] = new JArray(FutureNotifications.Select(n => JObject.FromObject(n)));
             return data;
         }
+
+        // The promotional popups a login carries, once: their images at this server's address, a DirectIap one's IAP
+        // package (its IapData names the package), and a reward's coins and gems credited now, answered as the balances
+        // before and after it.
+        private JArray PromotionalPopups(Player p)
+        {
+            foreach (var popup in p.PromotionalPopups)
+            {
+                string images = "promo/" + (string)popup["Id"] + "/";
+                _promotionImages[images + "background.png"] = (640, 960);
+                _promotionImages[images + "button.png"] = (320, 96);
+                popup["BackgroundImageUrl"] = Url + images + "background.png";
+                popup["ButtonImageUrl"] = Url + images + "button.png";
+                if (popup["IapData"] is JValue package) popup["IapData"] = Store(IapStore.Where(x => x.Id == (string)package)).First;
+                if (popup["Reward"] is JObject reward)
+                {
+                    reward["PrevCoins"] = p.Cash;
+                    reward["PrevGems"] = p.Gems;
+                    reward["Coins"] = p.Cash += (int?)reward["Coins"] ?? 0;
+                    reward["Gems"] = p.Gems += (int?)reward["Gems"] ?? 0;
+                }
+            }
+            var popups = new JArray(p.PromotionalPopups);
+            p.PromotionalPopups.Clear();
+            return popups;
+        }
+
+        // The popups' images this server serves (path -> width and height).
+        private readonly Dictionary<string, (int width, int height)> _promotionImages = new Dictionary<string, (int width, int height)>();
 
         // What reaching an arena unlocked: its units (with their abilities) and map.
         private JObject ArenaUnlock(Player p, int arena)

@@ -4,6 +4,7 @@
 // enums as numbers, ability ids as names) to "<Url><endpoint>/"; the answer is HTTP 200 with the JSON of the response
 // class: BaseResponse's "StatusCode" (StatusCodeType as a number, 0 = Ok) and "Error", plus the response's members.
 // An unknown endpoint answers 404 and a body that is not JSON answers 400 (the client sees those as failed requests).
+// It also serves the images of the promotional popups its logins answered (PNGs, at its own address).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -114,6 +115,15 @@ namespace MetaServer
             return (status, "application/json", answer);
         }
 
+        // A promotional popup's image (a PNG of its size) at the address a login gave it; anything else as text.
+        protected override (int status, string contentType, byte[] body) AnswerBytes(string path, string body)
+        {
+            lock (_sync)
+                if (_promotionImages.TryGetValue(path, out var size))
+                    return (200, "image/png", new UnityEngine.Texture2D(size.width, size.height).EncodeToPNG());
+            return base.AnswerBytes(path, body);
+        }
+
         // Answers one request: the endpoint path without slashes and the request's JSON text.
         private string Handle(string path, string text, out int httpStatus)
         {
@@ -200,6 +210,13 @@ namespace MetaServer
         public void SetClientMessage(string player, string message)
         {
             lock (_sync) (FindPlayer(player) ?? throw new ArgumentException("No player " + player)).ClientMessage = message;
+        }
+
+        // The promotional popups the player's next login carries: PromotionalPopupData's members (enums as numbers), with
+        // IapData the id of an IAP store package and a Reward's Coins and Gems the amounts it grants.
+        public void SetPromotionalPopups(string player, params object[] popups)
+        {
+            lock (_sync) (FindPlayer(player) ?? throw new ArgumentException("No player " + player)).PromotionalPopups = popups.Select(JObject.FromObject).ToList();
         }
 
         // A player who logged in on another device and is in the lobby; its player id.

@@ -11,6 +11,7 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI.MetaTopBar;
+using Assets.Scripts.UI.PromotionalPopup;
 using Cobra.Scripts.UI.Leaderboards;
 using Cobra.Scripts.UI.Store;
 using Newtonsoft.Json.Linq;
@@ -430,6 +431,30 @@ namespace Cobra.Tests
             RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/reprocess_chests"), "the timer's end asking the meta server again");
             RunUntil(() => free.interactable, "the free chest back");
             Assert.True((int)Player["FreeChest"]["Amount"] >= 1);
+        }
+
+        // Job C18: the login's promotional popup shows over the lobby with its images and button text; its confirm
+        // takes the player to the store at the gems.
+        [Fact]
+        public void PromotionalPopupShowsInTheLobbyAndItsConfirmOpensTheStoreAtTheGems()
+        {
+            MetaServer.AddPlayer(SystemInfo.deviceUniqueIdentifier, "Promo Fan");
+            MetaServer.SetPromotionalPopups(SystemInfo.deviceUniqueIdentifier, new { Id = "gem_sale", Type = PromotionalPopupType.InGameRedirect,
+                RedirectionType = InGameRedirectionType.GemsStore, ButtonText = "Get gems" });
+            EnterLobby();
+            var popup = MonoSingleton<PromotionalPopupManager>.instance;
+            RunUntil(() => popup.gameObject.activeSelf && Field<CanvasGroup>(popup, "_contentCanvasGroup").alpha == 1f, "the promotional popup");
+            Assert.NotNull(Field<Image>(popup, "_backgroundImage").sprite);
+            Assert.NotNull(Field<Image>(popup, "_buttonImage").sprite);
+            Assert.Equal("Get gems", Field<TMPro.TextMeshProUGUI>(popup, "_buttonText").text);
+
+            ScreenNavigationData navigation = null;
+            MonoSingleton<MetaTopBarUIManager>.instance.ChangeInMetaScreen += (screen, by, data) => navigation = data;
+            Field<Button>(popup, "_confirmButton").onClick.Invoke();
+            RunUntil(() => !popup.gameObject.activeSelf, "the popup closed");
+            Assert.Equal(MetaScreenType.Store, MonoSingleton<MetaTopBarUIManager>.instance.CurrentMetaScreenType);
+            Assert.Equal(InGameRedirectionType.GemsStore, ((PromoPopupNavigationData)navigation).TargetRedirection);
+            Assert.True(Object.FindObjectOfType<StoreScreenView>().IsVisible);
         }
     }
 }

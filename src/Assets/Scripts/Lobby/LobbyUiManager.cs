@@ -46,6 +46,7 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
 
     DisplayLobby();
     TryShowUpgradePopup();
+    Array.ForEach(MetaServerWrapper.LoginResponse.PromotionalPopups ?? new Assets.Scripts.UI.PromotionalPopup.PromotionalPopupData[0], MonoSingleton<PromotionalPopupManager>.instance.ShowPopup);
     // the friends panel hides itself on its first frame; the popups are up before the tutorial's steps listen to them
     SceneUtil.EnsureScenesLoadAdditive(Scenes.LobbyScreenExtras, SceneDependency.MetaUi);
   }
