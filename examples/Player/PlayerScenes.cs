@@ -201,10 +201,13 @@ public static class PlayerScenes
 
     // The score screen's pages: the leaderboards (2 s, or a tap) hold until the rewards are applied and their delay
     // has passed (or a swipe), then the rewards (1 s) hold; a swipe back returns to the leaderboards, the reset to none.
+    // Their clips' events: the leaderboards fade the statistics in (0.5 s) and run their texts (1 s), the rewards
+    // display the rewarded items (0.5 s).
     private static RuntimeAnimatorController ScoreScreenPages()
     {
         var controller = ScriptableObject.CreateInstance<RuntimeAnimatorController>();
         var layer = new RuntimeAnimatorController.Layer { defaultState = "none" };
+        AnimationEvent Event(float time, string function) => new AnimationEvent { time = time, functionName = function };
         RuntimeAnimatorController.State Page(string name, float length, params RuntimeAnimatorController.Transition[] transitions)
         {
             var onEnter = ScriptableObject.CreateInstance<Assets.Scripts.AnimatorScripts.OnEnterStateMachineBehaviour>();
@@ -222,9 +225,10 @@ public static class PlayerScenes
         };
 
         Page("none", 0f);
-        Page("leaderboards", 2f, To("leaderboards_hold"), To("leaderboards_hold", "FromLeaderboardsToHold"));
+        Page("leaderboards", 2f, To("leaderboards_hold"), To("leaderboards_hold", "FromLeaderboardsToHold"))
+            .events.AddRange(new[] { Event(0.5f, "FadeStatisticsIn"), Event(1f, "RunLeaderboardsStatisticTexts") });
         Page("leaderboards_hold", 0f, To("rewards", "RewardsModelApplied", "RewardsDelayPassed"), To("rewards", "FromLeaderboardsHoldToRewards"));
-        Page("rewards", 1f, To("rewards_hold"));
+        Page("rewards", 1f, To("rewards_hold")).events.Add(Event(0.5f, "DisplayRewardItems"));
         Page("rewards_hold", 0f, To("leaderboards", "FromRewardsHoldToLeaderboards"));
         layer.anyStateTransitions.Add(To("leaderboards", "ShowLeaderboards"));
         layer.anyStateTransitions.Add(To("none", "ResetScoreScreenState"));
@@ -232,10 +236,11 @@ public static class PlayerScenes
         return controller;
     }
 
-    // Scene 9 (SceneLayer.MenuPopup): the popup that closes the tutorial.
+    // Scene 9 (SceneLayer.MenuPopup): the popup that closes the tutorial, on its canvas (its hand pointer's sorting order).
     private static void BuildTutorialCompletionPopup(Scene scene)
     {
         var popup = Add<TutorialCompletionPopup>(Inactive("TutorialCompletionPopup", null));
+        popup.gameObject.AddComponent<Canvas>();
         NewButton(popup.gameObject, "CloseButton", popup.Close);
         Pointable(popup.transform.Find("CloseButton").gameObject, HandpointerPositionType.TutorialCompletion);
         popup.gameObject.SetActive(true);

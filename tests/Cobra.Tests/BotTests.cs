@@ -40,7 +40,7 @@ namespace Cobra.Tests
 
         // The soldier bot's tree finds the monsters (MonsterDetectorAction), and once the nearest is in its main weapon's
         // range (IsEnemyInRange) aims the weapon by moving at it (FireAction) and fires, feeding that to its unit as
-        // input (InputAction): it turns to the monster, walks toward it and its shots take the monster's life.
+        // input (InputAction): it turns to the monster, walks toward it and its shots take the monster's life, 7 m off too.
         [Fact]
         public void SoldierBotTurnsToTheNearestMonsterInRangeWalksTowardItAndShootsIt()
         {
@@ -58,6 +58,7 @@ namespace Cobra.Tests
             Assert.InRange(soldier.transform.eulerAngles.y, heading - 3f, heading + 3f);
             Assert.True(Vector3.Distance(soldier.transform.position, monster.transform.position) < distance - 0.2f);
             RunUntil(() => monster.Damageable.CurrentLife < life, "the bot's shot hitting the monster");
+            RunUntilTheBotHitsTheMonsterAhead(soldier, 7f, "the bot's shot hitting the monster 7 m away");
         }
 
         // Job G43: the soldier bot's tree walks it to its post at the round's defence point (GoToDefensePoint, the point
@@ -196,7 +197,7 @@ namespace Cobra.Tests
 
         // Job G42 for an army bot other than the soldier: with GameDirector's bots randomized (its scene field) and seven
         // bots, each army bot picks the type fewest players play (BotSelectionController), so the round holds one bot of
-        // each supported type, each running its unit's tree. The helicopter bot beside a monster finds it
+        // each supported type, each running its unit's tree. The helicopter bot 7 m from a monster finds it
         // (MonsterDetectorAction, HelicopterFireAction), turns to it and fires its minigun at it (FireAction, InputAction).
         [Fact]
         public void RandomizedBotsPlayEveryBotTypeAndTheHelicopterBotShootsTheMonsterBesideIt()
@@ -206,7 +207,7 @@ namespace Cobra.Tests
                 armyBots.Select(u => u.Type).OrderBy(type => type.ToString()));
 
             var helicopter = armyBots.Single(u => u.Type == UnitType.Helicopter);
-            RunUntilTheBotHitsTheMonsterAhead(helicopter, 4f, "the helicopter's shot hitting the monster");
+            RunUntilTheBotHitsTheMonsterAhead(helicopter, 7f, "the helicopter's shot hitting the monster");
             Assert.Equal(90f, helicopter.transform.eulerAngles.y, 0);
         }
 
@@ -235,7 +236,7 @@ namespace Cobra.Tests
                     other.transform.position = new Vector3(100f, 0f, -100f);
                 bot.transform.position = new Vector3(20.5f, 0f, 0.5f);
                 monster.transform.position = new Vector3(20.5f + distance, 0f, 0.5f);
-                return monster.Damageable.CurrentLife < life;
+                return monster.Damageable.CurrentLife < life && monster.Damageable.IsAlive; // not the round's end destroying it
             }, what);
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for Unity's animation types (Animator, AnimatorStateInfo, AnimatorCullingMode, RuntimeAnimatorController,
-// StateMachineBehaviour, Animation): nothing is animated, but the Animator runs its controller's state machine.
-// The controller is plain data standing for what Unity's editor bakes into the asset: layers of named states (a
-// length in seconds, 0 = instant; StateMachineBehaviours; transitions), any-state transitions and a default state.
+// StateMachineBehaviour, AnimationEvent, Animation): nothing is animated, but the Animator runs its controller's state
+// machine. The controller is plain data standing for what Unity's editor bakes into the asset: layers of named states (a
+// length in seconds, 0 = instant; StateMachineBehaviours; transitions; the animation events of the state's clip), any-
+// state transitions and a default state.
 // A transition names its destination state, has conditions on parameters (AnimatorConditionMode, as Unity's) and/or
 // an exit time (normalized); transitions are instant (no blending). It is built in code or loaded by Resources from
 // JSON, e.g. {"$type":"RuntimeAnimatorController","layers":[{"defaultState":"Idle","states":[{"name":"Idle",
@@ -10,12 +11,16 @@
 // Each enabled Animator on an active object steps once a frame between Update and LateUpdate (time scaled by
 // speed), per layer: it enters the default state (OnStateEnter) or calls OnStateUpdate on the current state, then
 // takes the first transition that holds (any-state ones first; a trigger is used up by the transition it fires):
-// OnStateExit, then OnStateEnter on the new state. Each Animator has its own copies of the controller's behaviours.
+// OnStateExit, then OnStateEnter on the new state. As the state's time passes an animation event's time (0 included, on
+// entry), the event calls its function on every script of the Animator's GameObject that has it, as Unity's
+// AnimationEvent does (no parameter, or the event's string, float, int or the event itself; none: Unity's error).
+// Each Animator has its own copies of the controller's behaviours.
 // Disabling it resets it to the default state; Rebind also clears the parameters. StringToHash is a stable CRC-32
 // of the name. The legacy Animation has no clips and never plays.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 
 namespace UnityEngine
@@ -44,6 +49,7 @@ namespace UnityEngine
             public float length;
             public List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
             public List<Transition> transitions = new List<Transition>();
+            public List<AnimationEvent> events = new List<AnimationEvent>();
         }
 
         [Serializable]
@@ -63,6 +69,15 @@ namespace UnityEngine
             public string parameter = "";
             public float threshold;
         }
+    }
+
+    public class AnimationEvent
+    {
+        public float time;
+        public string functionName = "";
+        public string stringParameter = "";
+        public float floatParameter;
+        public int intParameter;
     }
 
     public struct AnimatorStateInfo
@@ -268,8 +283,10 @@ namespace UnityEngine
                 else if (l.current == null) { if (l.defaultState != null) Switch(r, l, l.defaultState, 0f); }
                 else
                 {
+                    var from = l.time;
                     l.time = Math.Max(0f, l.time + dt);
                     Call(r, l, l.current, Callback.Update);
+                    if (r.epoch == epoch && isActiveAndEnabled) Events(l.current, from, l.time);
                 }
                 if (r.epoch != epoch || !isActiveAndEnabled) return;
                 if (l.current == null) continue;
@@ -290,6 +307,40 @@ namespace UnityEngine
             l.current = to;
             l.time = Math.Max(0f, normalizedTime) * to.def.length;
             Call(r, l, to, Callback.Enter);
+            if (r.epoch == epoch && isActiveAndEnabled) Events(to, -1f, l.time);
+        }
+
+        // The state's clip events whose time lies in (from, to], each to the scripts of this object that have its function.
+        void Events(StateRun s, float from, float to)
+        {
+            foreach (var e in Each(s.def.events).Where(e => e.time > from && e.time <= to).ToArray())
+            {
+                var received = false;
+                foreach (var mb in gameObject.GetComponents<MonoBehaviour>())
+                {
+                    var method = Receiver(mb.GetType(), e.functionName);
+                    if (method == null) continue;
+                    received = true;
+                    var parameter = method.GetParameters().Select(p => p.ParameterType).FirstOrDefault();
+                    object arg = parameter == null ? null : parameter == typeof(string) ? e.stringParameter
+                        : parameter == typeof(float) ? e.floatParameter : parameter == typeof(int) ? (object)e.intParameter : e;
+                    try { method.Invoke(mb, parameter == null ? null : new[] { arg }); }
+                    catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex, mb); }
+                }
+                if (!received)
+                    Debug.LogError("AnimationEvent '" + e.functionName + "' on animation '" + s.def.name + "' has no receiver! Are you missing a component?");
+            }
+        }
+
+        static MethodInfo Receiver(Type type, string name)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                var method = t.GetMethods(flags).FirstOrDefault(m => m.Name == name && m.GetParameters().Length <= 1);
+                if (method != null) return method;
+            }
+            return null;
         }
 
         void Call(Run r, LayerRun l, StateRun s, Callback callback)

@@ -10,7 +10,10 @@ namespace Assets.Scripts.Units
 
         public void SetSeed(uint seed)
         {
-            // mix the seed so that neighbouring frames start far apart; xorshift needs a non-zero state
+            // mix the seed so that neighbouring frames start far apart; xorshift needs a non-zero state. The mix keeps 0 at 0,
+            // whose fallback state 1 draws the range's very bottom first (a bot's inputs all carry frame 0: its every shot
+            // scattered to the cone's edge), so the seed is offset first, as SplitMix does
+            seed += 0x9e3779b9;
             seed ^= seed >> 16;
             seed *= 0x7feb352d;
             seed ^= seed >> 15;
