@@ -57,7 +57,7 @@ namespace Cobra.Tests
             MetaServer.GameServerPort = port;
             StartServer(port);
             EnterLobby();
-            RunUntil(() => ServerLogged("Server started, listening to connections."), "the dedicated server's start");
+            Assert.True(PlayerStart.RunUntil(() => ServerLogged("Server started, listening to connections."), 4000), "the dedicated server's start");
             Assert.Contains("v1/server_start", MetaServer.ReceivedPaths);
 
             PlayerStart.PressBattle();
