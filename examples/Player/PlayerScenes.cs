@@ -407,6 +407,10 @@ public static class PlayerScenes
         Get<InGameSquadInvitePopup>(gameUi, "_inGameSquadInvitePopup").gameObject.SetActive(false); // hidden until an invite comes
         gameUi.gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
+        // The player's profile and its squad mate's, shown while the squad mate is in the round (its unit from the server).
+        var profiles = Add<ProfileUIManager>(Inactive("ProfileUIManager", canvas.transform));
+        Get<ProfileUI>(profiles, "_squadMateProfile").gameObject.SetActive(false);
+        profiles.gameObject.SetActive(true);
         Add<ScoreIndicationView>(Inactive("ScoreIndication", canvas.transform)).gameObject.SetActive(true);
         // The score popups: each score the local player's unit gains flies from where it was gained (an icon per score
         // type) to the unit, and the coins they add up to (as a reward's do) fly to it.

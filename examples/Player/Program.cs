@@ -10,6 +10,10 @@
 // starting its own, so players of several processes meet on one meta server; --device <name> makes the process another
 // phone of this machine (its own device id: another player). With --battle the player, once in the
 // lobby, presses Battle and picks the Soldier in the round's unit selection, then plays on until --frames have run.
+// In the lobby the Player saves the name the game offers a new player and prints the player's invite link; with
+// --invite <link> it follows another player's invite link (the two become friends on the meta server). From the friends
+// panel, --join presses Join on a friend in a game, and --squad invites a friend to a squad and, once the friend
+// accepts, presses Battle; in a round, --accept-squad accepts a friend's squad invite.
 using System;
 using AnalyticsService;
 using MetaServer;
@@ -22,10 +26,13 @@ public static class Program
     {
         var frames = 3000;
         var tutorial = false;
-        string meta = null;
+        string meta = null, invite = null;
         var role = Array.IndexOf(args, "-t") >= 0;
         var battle = Array.IndexOf(args, "--battle") >= 0;
-        if (role || battle)
+        var join = Array.IndexOf(args, "--join") >= 0;
+        var squad = Array.IndexOf(args, "--squad") >= 0;
+        var acceptSquad = Array.IndexOf(args, "--accept-squad") >= 0;
+        if (role || battle || join || squad)
             frames = int.MaxValue;
         for (var i = 0; i < args.Length; i++)
         {
@@ -37,6 +44,8 @@ public static class Program
                 meta = args[++i];
             else if (args[i] == "--device" && i + 1 < args.Length)
                 SystemInfo.SetDevice(args[++i]);
+            else if (args[i] == "--invite" && i + 1 < args.Length)
+                invite = args[++i];
         }
 
         using (var metaServer = meta != null ? new MetaServerStandIn().At(new Uri(meta).Port) : new MetaServerStandIn().Start())
@@ -45,6 +54,8 @@ public static class Program
         {
             Debug.Log("Meta server stand-in at " + metaServer.Url);
             PlayerStart.RealTime = true;
+            if (meta != null)
+                Realtime.Ortc.Api.UnityOrtcClient.Service = metaServer.RealtimeServiceUrl;
             PlayerStart.Configure(metaServer, tutorial);
             PlayerStart.ConfigureServices(analytics, sqs);
             PlayerStart.Boot();
@@ -58,13 +69,21 @@ public static class Program
             Debug.Log(lobbyUp
                 ? $"Lobby is up after {Time.frameCount} frames; player {string.Join(", ", metaServer.PlayerIds)} on the meta server"
                 : $"Player stopped after {Time.frameCount} frames");
-            if (battle && lobbyUp)
-            {
+            if (!lobbyUp)
+                return 0;
+            PlayerSocial.SaveOfferedName();
+            PlayerStart.RunUntil(() => false, 10);
+            Debug.Log("Invite link: " + Assets.Scripts.Networking.Meta.MetaServerWrapper.LoginResponse.Social.InviteFriendUrl);
+            if (invite != null)
+                PlayerSocial.FollowInvite(invite);
+            if (join)
+                PlayerSocial.JoinFriendInGame(frames);
+            else if (squad && PlayerSocial.InviteFriendToSquad(frames))
+                battle = true;
+            if (battle)
                 PlayerStart.PressBattle();
-                if (PlayerStart.RunUntil(PlayerStart.IsChoosingUnit, frames))
-                    PlayerStart.PickUnit(Assets.Scripts.Units.UnitType.Soldier);
-                PlayerStart.RunUntil(() => false, frames);
-            }
+            if (battle || join)
+                PlayerSocial.PlayOn(frames, acceptSquad);
         }
 
         return 0;

@@ -163,7 +163,8 @@ namespace MetaServer
             return With(Answer(Status.Ok), ("Leaderboard", leaderboard), ("PlayerPosition", index + 1));
         });
 
-        private JObject Matchmake(JObject request) => ForPlayer(request, p => With(Answer(Status.Ok), MatchmakeData(p, null)));
+        // A player in a squad goes to its squad mate's game session.
+        private JObject Matchmake(JObject request) => ForPlayer(request, p => With(Answer(Status.Ok), MatchmakeData(p, FindPlayer(p.SquadWith)?.GameSessionId)));
 
         // Puts the player in a game session (the given one, else the open one) on the configured game server.
         private JObject MatchmakeData(Player p, string gameSessionId)
@@ -394,6 +395,21 @@ namespace MetaServer
             return With(Answer(Status.Ok), ("FriendData", FriendData(from, true)));
         });
 
+        // A player's invite link (InviteFriendUrl) followed by the player of the session: the two become friends.
+        private JObject FollowInvite(string publicId, JObject request) => ForPlayer(request, p =>
+        {
+            var inviter = FindPlayer(publicId);
+            if (inviter == null || inviter == p) return Answer(Status.PlayerNotFound, "No such invite");
+            Befriend(p, inviter);
+            return With(Answer(Status.Ok), ("FriendData", FriendData(inviter, true)));
+        });
+
+        private static void Befriend(Player a, Player b)
+        {
+            if (!a.Friends.Contains(b.PlayerId)) a.Friends.Add(b.PlayerId);
+            if (!b.Friends.Contains(a.PlayerId)) b.Friends.Add(a.PlayerId);
+        }
+
         private Player Friend(Player p, JObject request)
         {
             var friend = FindPlayer((string)request["PublicId"]);
@@ -430,6 +446,7 @@ namespace MetaServer
                     if (!p.SquadInvites.Remove(other.PlayerId)) return Answer(Status.FriendCanceled, "The invitation was canceled");
                     p.SquadWith = other.PlayerId;
                     other.SquadWith = p.PlayerId;
+                    p.SquadSince = other.SquadSince = DateTime.UtcNow;
                     PushSquadMessage(other, p, reason);
                     return With(Answer(Status.Ok), ("Matchmake", MatchmakeData(p, other.GameSessionId)));
                 default:
@@ -469,6 +486,7 @@ namespace MetaServer
             var p = BySession(request);
             if (p == null) return Answer(Status.InvalidSession, "Unknown session token");
             p.GameSessionId = (string)request["GameSessionId"] ?? p.GameSessionId;
+            p.InGameSince = DateTime.UtcNow;
             var friendsInSession = p.Friends.Select(FindPlayer).Where(f => f != null && f.GameSessionId != null && f.GameSessionId == p.GameSessionId);
             var social = new JObject
             {
@@ -565,7 +583,8 @@ namespace MetaServer
         private JObject ServerStart(JObject request) =>
             With(Answer(Status.Ok), ("ServerParams", ServerParams()), ("Timestamp", DateTimeOffset.UtcNow.ToUnixTimeSeconds()), ("Version", (string)request["Version"]));
 
-        // Leaving a round that is still on costs 10 rank points.
+        // Leaving a round that is still on costs 10 rank points. Leaving ends the player's squad, but not when the game
+        // left is the one the player left for its squad's (entered before the squad formed).
         private JObject PlayerLeave(JObject request)
         {
             var p = FindPlayer((string)request["PlayerId"]);
@@ -573,10 +592,13 @@ namespace MetaServer
             _rounds.TryGetValue((string)request["GameSessionId"] ?? p.GameSessionId ?? string.Empty, out var round);
             int rankPoints = round != null && !round.Over && (round.Army.Contains(p.PlayerId) || round.Monsters.Contains(p.PlayerId)) ? -Math.Min(10, p.Rank) : 0;
             p.Rank += rankPoints;
-            p.GameSessionId = null;
-            var squadMate = FindPlayer(p.SquadWith);
-            if (squadMate != null) squadMate.SquadWith = null;
-            p.SquadWith = null;
+            if (p.SquadWith == null || p.InGameSince > p.SquadSince)
+            {
+                p.GameSessionId = null;
+                var squadMate = FindPlayer(p.SquadWith);
+                if (squadMate != null) squadMate.SquadWith = null;
+                p.SquadWith = null;
+            }
             return With(Answer(Status.Ok), ("RankPoints", rankPoints), ("TotalRankPoints", p.Rank), ("PlayerId", p.PlayerId));
         }
 

@@ -179,6 +179,7 @@ namespace MetaServer
             public DateTime FreeChestNext, LastLootGoblin, LastSeen;
             public bool HasLootGoblinChest, MissedLootGoblin, IsFirstLogin = true;
             public string GameSessionId, SquadWith;
+            public DateTime InGameSince, SquadSince; // the player's last internal login; when its squad formed
             public readonly List<Item> Items = new List<Item>();
             public readonly Dictionary<string, string[]> Equipped = new Dictionary<string, string[]>();
             public readonly List<string> Units = new List<string>();

@@ -60,6 +60,7 @@ namespace MetaServer
                 ["v1/player_leave"] = PlayerLeave,
                 ["v1/game_session_terminate"] = GameSessionTerminate,
                 ["config/preloader.json"] = PreloaderData,
+                ["realtime"] = RealtimeMessages,
             };
         }
 
@@ -82,10 +83,12 @@ namespace MetaServer
         public string RealtimeApplicationKey => "meta-stand-in";
 
         // Sends a RealtimeMessage to the player's channel, delivered on the engine's frame loop as the ORTC SDK delivers
-        // on the main thread.
+        // on the main thread, and kept for the realtime clients of other processes (RealtimeMessages).
         private void PushRealtime(Player to, JObject message)
         {
             string channel = "c_" + to.PlayerId, text = message.ToString(Formatting.None);
+            if (!_realtimeSent.TryGetValue(channel, out var sent)) _realtimeSent[channel] = sent = new List<string>();
+            sent.Add(text);
             UnityEngine.EngineLoop.Post(() =>
             {
                 if (_realtime == null)
@@ -98,6 +101,22 @@ namespace MetaServer
         }
 
         private Realtime.Ortc.Api.UnityOrtcClient _realtime;
+        private readonly Dictionary<string, List<string>> _realtimeSent = new Dictionary<string, List<string>>();
+
+        // The realtime service's address for the ORTC clients of other processes (UnityOrtcClient.Service): given the
+        // application key, a channel and how many of its messages the client has had ("After"; -1 at first, which counts
+        // them only), it answers the channel's messages after those and the new count ("Next").
+        public string RealtimeServiceUrl => Url + "realtime";
+
+        private JObject RealtimeMessages(JObject request)
+        {
+            if ((string)request["Key"] != RealtimeApplicationKey) return Answer(Status.GeneralError, "Unknown application key");
+            _realtimeSent.TryGetValue((string)request["Channel"] ?? string.Empty, out var sent);
+            sent = sent ?? new List<string>();
+            long after = (long?)request["After"] ?? -1;
+            var messages = after < 0 ? new List<string>() : sent.Skip((int)after).ToList();
+            return With(Answer(Status.Ok), ("Messages", new JArray(messages)), ("Next", sent.Count));
+        }
 
         // While set, the preloader data says the game is under maintenance.
         public bool MaintenanceMode { get; set; }
@@ -130,7 +149,9 @@ namespace MetaServer
             httpStatus = 200;
             lock (_sync)
             {
-                if (!_endpoints.TryGetValue(path, out var endpoint))
+                if (!_endpoints.TryGetValue(path, out var endpoint) && path.StartsWith("invite/"))
+                    endpoint = r => FollowInvite(path.Substring("invite/".Length), r);
+                if (endpoint == null)
                 {
                     httpStatus = 404;
                     return "{\"error\":\"unknown endpoint " + path + "\"}";
@@ -238,8 +259,7 @@ namespace MetaServer
             {
                 var a = FindPlayer(player) ?? throw new ArgumentException("No player " + player);
                 var b = FindPlayer(other) ?? throw new ArgumentException("No player " + other);
-                if (!a.Friends.Contains(b.PlayerId)) a.Friends.Add(b.PlayerId);
-                if (!b.Friends.Contains(a.PlayerId)) b.Friends.Add(a.PlayerId);
+                Befriend(a, b);
             }
         }
 

@@ -2,9 +2,17 @@
 // not reachable here): a messaging service inside this process. Every client shares one in-process bus: Connect
 // raises OnConnected, Subscribe registers a handler on a channel, and Send delivers the message to every handler
 // subscribed to that channel under the same application key, in this process. Unsubscribe and Disconnect remove them.
+// While Service names the realtime service of another process (the meta server stand-in's "realtime" address, where
+// the meta server's messages are kept), a subscription asks it for the channel's new messages every 200 ms instead and
+// hands each on to its handler on the engine's main thread, as the SDK's dispatcher does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 
 namespace Realtime.Ortc
 {
@@ -51,6 +59,10 @@ namespace Realtime.Ortc.Api
             new Dictionary<string, List<KeyValuePair<UnityOrtcClient, OnMessageDelegate>>>();
 
         private string _applicationKey;
+        private readonly Dictionary<string, CancellationTokenSource> _polls = new Dictionary<string, CancellationTokenSource>();
+
+        // The address of the realtime service of another process; null: the bus of this process.
+        public static string Service { get; set; }
 
         public string ClusterUrl { get; set; }
         public string ConnectionMetadata { get; set; }
@@ -75,6 +87,7 @@ namespace Realtime.Ortc.Api
             if (!IsConnected) { Fail("Not connected"); return; }
             lock (Bus)
                 foreach (var list in Subscribers.Values) list.RemoveAll(s => s.Key == this);
+            foreach (var channel in _polls.Keys.ToList()) StopPolling(channel);
             IsConnected = false;
             OnDisconnected?.Invoke();
         }
@@ -82,6 +95,7 @@ namespace Realtime.Ortc.Api
         public void Subscribe(string channel, bool subscribeOnReconnected, OnMessageDelegate onMessage)
         {
             if (!CanUse(channel)) return;
+            if (Service != null) { StopPolling(channel); Poll(channel, onMessage); return; }
             lock (Bus)
             {
                 if (!Subscribers.TryGetValue(Key(channel), out var list)) Subscribers[Key(channel)] = list = new List<KeyValuePair<UnityOrtcClient, OnMessageDelegate>>();
@@ -93,8 +107,39 @@ namespace Realtime.Ortc.Api
         public void Unsubscribe(string channel)
         {
             if (!CanUse(channel)) return;
+            StopPolling(channel);
             lock (Bus)
                 if (Subscribers.TryGetValue(Key(channel), out var list)) list.RemoveAll(s => s.Key == this);
+        }
+
+        // Asks the service for the messages sent on the channel since the last answer (the first answer only counts them).
+        private void Poll(string channel, OnMessageDelegate onMessage)
+        {
+            var poll = _polls[channel] = new CancellationTokenSource();
+            string service = Service, key = _applicationKey;
+            Task.Run(async () =>
+            {
+                using (var http = new HttpClient())
+                    for (long next = -1; !poll.IsCancellationRequested; await Task.Delay(200))
+                    {
+                        try
+                        {
+                            var request = new JObject { ["Key"] = key, ["Channel"] = channel, ["After"] = next };
+                            var answer = await http.PostAsync(service, new StringContent(request.ToString(), Encoding.UTF8, "application/json"));
+                            var messages = JObject.Parse(await answer.Content.ReadAsStringAsync());
+                            next = (long)messages["Next"];
+                            foreach (string message in messages["Messages"])
+                                UnityEngine.EngineLoop.Post(() => { if (!poll.IsCancellationRequested) onMessage?.Invoke(channel, message); });
+                        }
+                        catch (Exception) { } // the service not (yet) answering: asked again
+                    }
+            });
+        }
+
+        private void StopPolling(string channel)
+        {
+            if (_polls.TryGetValue(channel, out var poll)) poll.Cancel();
+            _polls.Remove(channel);
         }
 
         public void Send(string channel, string message)

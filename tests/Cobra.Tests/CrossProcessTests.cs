@@ -47,8 +47,8 @@ namespace Cobra.Tests
 
         private bool ServerLogged(string text) => _serverLog.Any(line => line.Contains(text));
 
-        [Fact]
-        public void PlayerMatchmadeToADedicatedServerInAnotherProcessJoinsItsRoundAndSpawnsItsUnit()
+        // The lobby, then Battle into the round of a dedicated server started on a free port.
+        private void EnterServersRound()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -63,11 +63,38 @@ namespace Cobra.Tests
             PlayerStart.PressBattle();
             RunUntil(PlayerStart.IsChoosingUnit, "the unit selection on the server's round");
             Assert.Contains("v1/internal_login", MetaServer.ReceivedPaths);
+        }
+
+        [Fact]
+        public void PlayerMatchmadeToADedicatedServerInAnotherProcessJoinsItsRoundAndSpawnsItsUnit()
+        {
+            EnterServersRound();
 
             PlayerStart.PickUnit(UnitType.Soldier);
             RunUntil(() => PlayerControllerClient.Me.Unit != null, "the player's unit");
             Assert.Equal(UnitType.Soldier, PlayerControllerClient.Me.Unit.Type);
             Assert.False(NetworkServer.active); // the unit is this client's copy of the one the other process spawned
+        }
+
+        // D22 on a dedicated server: a friend's squad invite reaches the player in the server's round; accepting it leaves
+        // the round through the server's squad handshake (refused on a host) and joins the squad's game, where the
+        // player logs in again as the friend's squad mate: the old round's leave doesn't end the squad.
+        [Fact]
+        public void SquadInviteAcceptedInADedicatedServersRoundLeavesItForTheSquadsGame()
+        {
+            EnterServersRound();
+            var me = SystemInfo.deviceUniqueIdentifier;
+            var friend = MetaServer.AddPlayer("friend-device", "Buddy");
+            MetaServer.MakeFriends(friend, me);
+
+            AsPlayer(friend, "v1/squad_invite", new Newtonsoft.Json.Linq.JObject { ["PublicId"] = (string)MetaServer.GetPlayer(me)["PublicId"] });
+            var popup = Field<InGameSquadInvitePopup>(MonoSingleton<GameUIManager>.instance, "_inGameSquadInvitePopup");
+            RunUntil(() => Field<bool>(popup, "_isActive"), "the squad invite popup");
+            popup.RespondToSquadInvite(true);
+
+            RunUntil(() => MetaServer.ReceivedPaths.Count(p => p == "v1/internal_login") == 2 && MetaServer.ReceivedPaths.Contains("v1/player_leave"), "the login to the squad's game");
+            Assert.True(ServerLogged("Received request from player to leave for squad"));
+            Assert.Equal(1, (int)AsPlayer(friend, "v1/get_friends", new Newtonsoft.Json.Linq.JObject())["Friends"].Single()["Status"]); // in a squad
         }
     }
 }

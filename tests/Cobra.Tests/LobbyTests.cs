@@ -38,6 +38,15 @@ namespace Cobra.Tests
 
         protected static PlayerMetaStateManager State => PlayerMetaStateClientManager.ClientInstance;
 
+        // What another player's own client sends to the meta server.
+        protected JObject AsPlayer(string player, string endpoint, JObject request)
+        {
+            request["SessionToken"] = (string)MetaServer.GetPlayer(player)["SessionToken"];
+            using var client = new System.Net.Http.HttpClient();
+            var answer = client.PostAsync(MetaServer.Url + endpoint + "/", new System.Net.Http.StringContent(request.ToString(), System.Text.Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+            return JObject.Parse(answer.Content.ReadAsStringAsync().Result);
+        }
+
         protected void EnterLobby()
         {
             EngineLoop.LogToConsole = System.Environment.GetEnvironmentVariable("COBRA_LOG") == "1";

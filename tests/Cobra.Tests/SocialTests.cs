@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using Assets.Scripts.Facebook;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.UI;
@@ -44,14 +42,7 @@ namespace Cobra.Tests
 
         private static FriendRowElement Row(string name) => Rows.Single(r => Field<TextAdapter>(r, "_name").text == name);
 
-        // What the friend's own client sends to the meta server.
-        private JObject AsFriend(string endpoint, JObject request)
-        {
-            request["SessionToken"] = (string)MetaServer.GetPlayer(_friend)["SessionToken"];
-            using var client = new HttpClient();
-            var answer = client.PostAsync(MetaServer.Url + endpoint + "/", new StringContent(request.ToString(), Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
-            return JObject.Parse(answer.Content.ReadAsStringAsync().Result);
-        }
+        private JObject AsFriend(string endpoint, JObject request) => AsPlayer(_friend, endpoint, request);
 
         [Fact]
         public void FriendsPanelListsFriendsAndAcceptsARequest()
