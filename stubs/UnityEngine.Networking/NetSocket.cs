@@ -37,6 +37,7 @@ namespace UnityEngine.Networking
         {
             if (s_Listener != null && s_ListenerPort == port) return;
             StopListening();
+            RpcMethods.Patch();
             var listener = new TcpListener(IPAddress.Loopback, port);
             try { listener.Start(); }
             catch (SocketException e) { Debug.LogError("Server could not listen on port " + port + ": " + e.Message); return; }
@@ -65,6 +66,7 @@ namespace UnityEngine.Networking
         // ---- client side ----
         internal static void Connect(NetworkConnection conn, string host, int port)
         {
+            RpcMethods.Patch();
             new Thread(() =>
             {
                 var tcp = new TcpClient();

@@ -37,7 +37,7 @@ namespace UnityEngine.Networking
         sealed class Invoker { public DelegateKind kind; public Type invokeClass; public CmdDelegate func; }
         static readonly Dictionary<int, List<Invoker>> s_Invokers = new Dictionary<int, List<Invoker>>();
 
-        static void Register(DelegateKind kind, Type invokeClass, int hash, CmdDelegate func)
+        internal static void Register(DelegateKind kind, Type invokeClass, int hash, CmdDelegate func)
         {
             lock (s_Invokers)
             {

@@ -74,6 +74,7 @@ namespace Cobra.Tests
             RunUntil(() => PlayerControllerClient.Me.Unit != null, "the player's unit");
             Assert.Equal(UnitType.Soldier, PlayerControllerClient.Me.Unit.Type);
             Assert.False(NetworkServer.active); // the unit is this client's copy of the one the other process spawned
+            Assert.True(Assets.Scripts.Managers.SegmentManager.IsSegmentSpawned); // the city the server's RPC named
         }
 
         // D22 on a dedicated server: a friend's squad invite reaches the player in the server's round; accepting it leaves
