@@ -1,7 +1,8 @@
 // The scenes of the build, as the player's scene files would hold them (scenes are engine data, not code): each
 // build callback creates the scene's objects with their serialized fields set before Awake. A field the scene sets
-// to one of its objects gets a plain object made for it; the few inspector wirings the flow uses (button clicks to
-// their handlers) are set as the scene file sets them.
+// to one of its objects gets a plain object made for it; the inspector's wirings (each button's click and each
+// toggle's change to the handler the game's code names) are set as the scene file sets them, a prefab's as persistent
+// calls, which its copies carry to their own components.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,6 +31,7 @@ using Assets.Scripts.UI.ScoreIndication;
 using Assets.Scripts.Utils;
 using Cobra.Scripts.UI.Leaderboards;
 using Cobra.Scripts.UI.Store;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
@@ -84,6 +86,8 @@ public static class PlayerScenes
         {
             NewButton(topBar, screen + "Button", () => topBarManager.OnClickedMetaScreenButton((int)screen));
         }
+        foreach (var currency in new[] { StoreItemType.Coins, StoreItemType.Gems })
+            NewButton(topBar, currency + "Button", () => topBarManager.OnClickedCurrencyButton((int)currency));
         Pointable(topBar.transform.Find(MetaScreenType.Armory + "Button").gameObject, HandpointerPositionType.MetaArmoryButton);
         Pointable(topBar.transform.Find(MetaScreenType.Lobby + "Button").gameObject, HandpointerPositionType.MetaLobbyButton);
 
@@ -106,6 +110,7 @@ public static class PlayerScenes
         var lobbyUiManager = Add<LobbyUiManager>(Inactive("LobbyUiManager", canvas.transform));
         Get<Button>(lobbyUiManager.EnterNameCanvas, "_confirmButton").onClick.AddListener(lobbyUiManager.EnterNameCanvas.OnClickedSaveName);
         lobbyUiManager.EnterNameCanvas.gameObject.SetActive(false); // shown by the lobby when the player has no name
+        NewButton(lobbyUiManager.gameObject, "DebugButton", lobbyUiManager.ShowDebugPanel);
         lobbyUiManager.gameObject.SetActive(true);
         var lobbyUi = Add<LobbyUI>(Inactive("LobbyUI", canvas.transform));
         Get<Button>(lobbyUi, "_playButton").onClick.AddListener(lobbyUi.OnClickedBattle);
@@ -122,12 +127,6 @@ public static class PlayerScenes
         Add<RequestLoadingBlocker>(Inactive("RequestLoadingBlocker", canvas.transform)).gameObject.SetActive(true);
         BuildLobbyScreens(canvas);
         canvas.SetActive(true);
-
-        // The chest slots the row made from its prefab: each one's button clicks its own handler.
-        foreach (var chest in MonoSingleton<ArmyChestButtonRow>.instance.Buttons)
-        {
-            Get<Button>(chest, "_chestButton").onClick.AddListener(chest.Clicked);
-        }
     }
 
     // Scene 3: what the lobby and the game share, here the popups: the manager over its container, whose shared
@@ -169,7 +168,9 @@ public static class PlayerScenes
         var canvas = Inactive("TutorialCanvas", null);
         canvas.AddComponent<Canvas>();
         Add<TutorialUiPointers>(Inactive("TutorialUiPointers", canvas.transform)).gameObject.SetActive(true);
-        Add<TutorialPopups>(Inactive("TutorialPopups", canvas.transform)).gameObject.SetActive(true);
+        var popups = Add<TutorialPopups>(Inactive("TutorialPopups", canvas.transform));
+        Get<Button>(popups, "_backgroundBlockerButton").onClick.AddListener(popups.BackgroundBlockerClicked);
+        popups.gameObject.SetActive(true);
         canvas.SetActive(true);
     }
 
@@ -189,8 +190,9 @@ public static class PlayerScenes
         var rewards = Inactive("Rewards", screen.transform);
         var dna = Inactive("DnaChain", rewards.transform);
         dna.AddComponent<Cobra.Scripts.Dna.Views.GameObjectsChain>();
-        Add<Assets.Scripts.UI.ScoreScreen.ScoreScreenRewardsView>(rewards, ("_dnaChainView", Add<Cobra.Scripts.Dna.Views.DnaChainView>(dna)),
+        var rewardsView = Add<Assets.Scripts.UI.ScoreScreen.ScoreScreenRewardsView>(rewards, ("_dnaChainView", Add<Cobra.Scripts.Dna.Views.DnaChainView>(dna)),
             ("_mutationSoldierRenderer", Inactive("MutationSoldier", rewards.transform).AddComponent<MeshRenderer>()));
+        NewButton(rewards, "ShowStatisticsButton", rewardsView.OnShowStatisticsButtonClick);
         Add<Assets.Scripts.UI.ScoreScreen.ScoreScreenView>(screen, ("_rootCanvasGameObject", Inactive("Canvas", screen.transform)),
             ("_leaderboardsView", leaderboards.GetComponent<Assets.Scripts.UI.ScoreScreen.ScoreScreenLeaderboardsView>()),
             ("_rewardsView", rewards.GetComponent<Assets.Scripts.UI.ScoreScreen.ScoreScreenRewardsView>()), ("_screenAnimator", pages));
@@ -404,7 +406,10 @@ public static class PlayerScenes
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<CanvasGroup>();
         var gameUi = Add<GameUIManager>(Inactive("GameUIManager", canvas.transform));
-        Get<InGameSquadInvitePopup>(gameUi, "_inGameSquadInvitePopup").gameObject.SetActive(false); // hidden until an invite comes
+        var squadInvite = Get<InGameSquadInvitePopup>(gameUi, "_inGameSquadInvitePopup");
+        SetField(squadInvite, "_buttons", new[] { NewButton(squadInvite.gameObject, "AcceptButton", () => squadInvite.RespondToSquadInvite(true)),
+            NewButton(squadInvite.gameObject, "DeclineButton", () => squadInvite.RespondToSquadInvite(false)) });
+        squadInvite.gameObject.SetActive(false); // hidden until an invite comes
         gameUi.gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
         // The player's profile and its squad mate's, shown while the squad mate is in the round (its unit from the server).
@@ -511,8 +516,9 @@ public static class PlayerScenes
         upgradePopup.gameObject.SetActive(true);
 
         // The chests: the army chest slots (buttons made from a prefab) and the daily chest buttons, each clicking its handler.
-        var chestRow = Add<ArmyChestButtonRow>(Inactive("ArmyChestButtonRow", canvas.transform),
-            ("_armyChestButtonPrefab", Prefab<ArmyChestButton>(prefabs)));
+        var chestSlot = Prefab<ArmyChestButton>(prefabs);
+        OnClick(Get<Button>(chestSlot, "_chestButton"), chestSlot.Clicked);
+        var chestRow = Add<ArmyChestButtonRow>(Inactive("ArmyChestButtonRow", canvas.transform), ("_armyChestButtonPrefab", chestSlot));
         chestRow.gameObject.SetActive(true);
 
         DailyChest<FreeChestButton>(canvas, b => b.Clicked);
@@ -530,6 +536,7 @@ public static class PlayerScenes
         Add<GlobalLeaderboards>(Inactive("GlobalLeaderboards", canvas.transform)).gameObject.SetActive(true);
         var leaderboards = Inactive("LeaderboardsScreen", canvas.transform);
         var tab = Add<LeaderboardsTableTab>(Inactive("LocalTab", leaderboards.transform));
+        tab.gameObject.AddComponent<Button>().onClick.AddListener(tab.TabClick);
         tab.gameObject.SetActive(true);
         var view = Add<LeaderboardsScreenView>(leaderboards, ("_leaderboardsTabs", new[] { tab }),
             ("_rowPrefab", Prefab<LeaderboardsTableRow>(prefabs).gameObject), ("_localPlayerRowPrefab", Prefab<LeaderboardsTableRow>(prefabs).gameObject));
@@ -537,6 +544,9 @@ public static class PlayerScenes
         {
             SetFieldValue(row, "_firstPlacesTextures", new[] { Blank(), Blank(), Blank() });
         }
+
+        foreach (var frozenRow in new[] { "_topFrozenRowContainer", "_bottomFrozenRowContainer" })
+            Wire(view, frozenRow, view.OnStickedRowClicked);
 
         leaderboards.SetActive(true);
     }
@@ -566,6 +576,7 @@ public static class PlayerScenes
         var cards = Get<Animator>(ui, "_focusCardAnimator");
         cards.runtimeAnimatorController = ExitEvents(("In", "CloseCycle OpenExit"), ("SummaryIn", "SummaryInExit"), ("SummaryOut", "SummaryOutExit"));
         Refill(ui, "_summaryAnimator", cards);
+        Wire(ui, "_fullscreenButton", ui.OnClick);
         ui.gameObject.SetActive(true);
     }
 
@@ -610,19 +621,46 @@ public static class PlayerScenes
     {
         var canvas = Inactive("LobbyExtrasCanvas", null);
         canvas.AddComponent<Canvas>();
-        Add<WaitingCanvas>(Inactive("WaitingCanvas", canvas.transform)).gameObject.SetActive(true);
+        var waiting = Add<WaitingCanvas>(Inactive("WaitingCanvas", canvas.transform));
+        Get<Button>(waiting, "_cancelSquadInviteButton").onClick.AddListener(waiting.OnClickedCancelSquadInvite);
+        waiting.gameObject.SetActive(true);
         var settings = Inactive("SettingsPanel", canvas.transform);
-        Add<SettingsPanelUI>(settings, ("_nameText", Text(settings, "Name")), ("_socialNetworkNameText", Text(settings, "SocialNetworkName")),
-            ("_socialNetworkButtonText", Text(settings, "SocialNetworkButton"))).gameObject.SetActive(true);
-        Add<global::UI.DebugPanelUI>(Inactive("DebugPanel", canvas.transform)).gameObject.SetActive(true);
+        var settingsPanel = Add<SettingsPanelUI>(settings, ("_nameText", Text(settings, "Name")), ("_socialNetworkNameText", Text(settings, "SocialNetworkName")),
+            ("_socialNetworkButtonText", Text(settings, "SocialNetworkButton")));
+        Get<Toggle>(settingsPanel, "_musicToggleButton").onValueChanged.AddListener(on => settingsPanel.ToggleMusic());
+        Get<Toggle>(settingsPanel, "_soundToggleButton").onValueChanged.AddListener(on => settingsPanel.ToggleSound());
+        Get<Button>(settingsPanel, "_socialConnectButton").onClick.AddListener(settingsPanel.SocialConnectClicked);
+        Get<Button>(settingsPanel, "_facebookConnectButton").onClick.AddListener(settingsPanel.OnClickedFacebookButton);
+        NewButton(settings, "ChangeNameButton", settingsPanel.OnClickedChangeName);
+        NewButton(settings, "SupportButton", settingsPanel.OnClickedSupport);
+        NewButton(settings, "TermsOfServiceButton", settingsPanel.OnClickedTermsOfService);
+        NewButton(settings, "PrivacyPolicyButton", settingsPanel.OnClickedPrivacyPolicy);
+        settings.SetActive(true);
+        var debugPanel = Add<global::UI.DebugPanelUI>(Inactive("DebugPanel", canvas.transform));
+        foreach (var (toggle, handler) in new (string, UnityAction)[] { ("_qaServerToggle", debugPanel.ToggleQaServer), ("_devServerToggle", debugPanel.ToggleDevServer),
+            ("_debugArmoryToggle", debugPanel.ToggleArmoryDebug), ("_connectLocalToggle", debugPanel.ToggleConnectLocal),
+            ("_monitorPerformanceToggle", debugPanel.ToggleMonitorPerformance), ("_monsterOverrideToggle", debugPanel.ToggleMonsterOverride), ("_tutorialToggle", debugPanel.ToggleTutorial) })
+            Get<Toggle>(debugPanel, toggle).onValueChanged.AddListener(on => handler());
+        NewButton(debugPanel.gameObject, "CloseButton", debugPanel.CloseDebugPanel);
+        debugPanel.gameObject.SetActive(true);
         var prefabs = Inactive("Prefabs", canvas.transform);
         var row = Prefab<FriendRowElement>(prefabs, typeof(RectTransform));
         row.RectTransform.sizeDelta = new Vector2(800, 100);
+        OnClick(Get<Button>(row, "_joinGameButton"), row.JoinGame);
+        OnClick(Get<Button>(row, "_inviteSquadButton"), row.SendSquadInvite);
+        OnClick(Get<Button>(row, "_deleteFriendButton"), row.OnClickRemove);
+        var request = Get<GameObject>(row, "_friendRequestContainer");
+        OnClick(NewButton(request, "AcceptButton", null), row.AcceptFriendRequest);
+        OnClick(NewButton(request, "RejectButton", null), row.RejectFriendRequest);
+        OnClick(NewButton(request, "BlockButton", null), row.BlockFriendRequest);
         var list = Inactive("FriendList", canvas.transform).AddComponent<RectTransform>();
         list.sizeDelta = new Vector2(800, 500);
         var friends = Add<FriendsPanel>(Inactive("FriendsPanel", canvas.transform), ("_rowPrefab", row), ("_friendList", Add<FriendsDynamicScrollList>(list.gameObject)));
         list.gameObject.SetActive(true);
         Get<Button>(friends, "_deleteFriendsButton").gameObject.AddComponent<Image>();
+        Get<Button>(friends, "_deleteFriendsButton").onClick.AddListener(friends.OnClickedTrash);
+        Get<Button>(friends, "_facebookButton").onClick.AddListener(friends.OnClickedFacebookButton);
+        NewButton(friends.gameObject, "InviteButton", friends.OnInviteClicked);
         friends.gameObject.SetActive(true);
         var lootGoblinPopup = Add<LootGoblinPopup>(Inactive("LootGoblinPopup", canvas.transform));
         NewButton(lootGoblinPopup.gameObject, "OpenButton", lootGoblinPopup.OnButtonClicked);
@@ -662,8 +700,19 @@ public static class PlayerScenes
         canvas.AddComponent<Canvas>();
         var prefabs = Inactive("Prefabs", canvas.transform);
         var armory = Add<ArmoryUiManager>(Inactive("Armory", canvas.transform));
-        Refill(Get<Component>(armory, "_armoryUnitButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryUnitButton>(prefabs, typeof(LayoutElement)));
-        Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", Prefab<ArmoryAbilityButton>(prefabs));
+        var unitButton = Prefab<ArmoryUnitButton>(prefabs, typeof(LayoutElement));
+        OnClick(unitButton.GetComponent<Button>(), unitButton.OnClicked);
+        Refill(Get<Component>(armory, "_armoryUnitButtonRow"), "_armoryUnitButtonPrefab", unitButton);
+        var abilityButton = Prefab<ArmoryAbilityButton>(prefabs, typeof(Button));
+        OnClick(abilityButton.GetComponent<Button>(), abilityButton.OnClicked);
+        OnClick(Get<Button>(abilityButton, "_upgradeButton"), abilityButton.OnUpgradeClicked);
+        OnClick(Get<Button>(abilityButton, "_previewButton"), abilityButton.OnPreviewClicked);
+        Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", abilityButton);
+        var abilityDisplay = Get<ArmoryAbilityDisplay>(armory, "_abilityDisplayPrefab");
+        OnClick(abilityDisplay.gameObject.AddComponent<Button>(), abilityDisplay.OnClickedChange);
+        var upgraded = Get<UpgradedScreen>(armory, "_upgradedScreen");
+        upgraded.gameObject.AddComponent<Button>().onClick.AddListener(upgraded.OnClick);
+        Get<Toggle>(armory, "_monsterOverrideToggle").onValueChanged.AddListener(on => armory.OnSelectedUnitTypeChangedClicked());
         SetFieldValue(Get<Component>(armory, "_armoryUnitDisplay"), "_displayData", Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Select(unit => new UnitDisplayData { UnitType = unit }).ToArray());
         Get<Button>(armory, "_bigButton").onClick.AddListener(armory.OnSelectOrPreviewButtonClicked);
         Pointable(Get<Button>(armory, "_bigButton").gameObject, HandpointerPositionType.ArmorySelectButton);
@@ -727,13 +776,21 @@ public static class PlayerScenes
         var prefab = Add<T>(go);
         if (prefab is BaseStoreItemsGroupView)
         {
-            Refill(prefab, "_chestItemPrefab", Prefab<StoreChestItemView>(holder, typeof(RectTransform)));
-            Refill(prefab, "_abilityItemPrefab", Prefab<StoreAbilityItemView>(holder, typeof(RectTransform)));
-            Refill(prefab, "_coinsItemPrefab", Prefab<StoreCoinsItemView>(holder, typeof(RectTransform)));
-            Refill(prefab, "_gemsItemPrefab", Prefab<StoreGemsItemView>(holder, typeof(RectTransform)));
+            Refill(prefab, "_chestItemPrefab", StoreItem<StoreChestItemView>(holder, item => item.ItemViewClick));
+            Refill(prefab, "_abilityItemPrefab", StoreItem<StoreAbilityItemView>(holder, item => item.ItemViewClick));
+            Refill(prefab, "_coinsItemPrefab", StoreItem<StoreCoinsItemView>(holder, item => item.ItemViewClick));
+            Refill(prefab, "_gemsItemPrefab", StoreItem<StoreGemsItemView>(holder, item => item.ItemViewClick));
         }
 
         return prefab;
+    }
+
+    // A store item's prefab: the item view, a tap on which buys it.
+    private static T StoreItem<T>(GameObject holder, Func<T, UnityAction> onClick) where T : BaseStoreItemView
+    {
+        var item = Prefab<T>(holder, typeof(RectTransform), typeof(Button));
+        OnClick(item.GetComponent<Button>(), onClick(item));
+        return item;
     }
 
     // Sets a field that Add filled with an object made for it, which goes away.
@@ -765,11 +822,19 @@ public static class PlayerScenes
         return adapter;
     }
 
-    private static void NewButton(GameObject parent, string name, UnityAction onClick)
+    private static Button NewButton(GameObject parent, string name, UnityAction onClick)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);
-        go.AddComponent<Button>().onClick.AddListener(onClick);
+        var button = go.AddComponent<Button>();
+        button.onClick.AddListener(onClick);
+        return button;
+    }
+
+    // A prefab's button wired in the inspector to a handler of the prefab's own component: each copy's button calls its copy's.
+    private static void OnClick(Button button, UnityAction handler)
+    {
+        UnityEventTools.AddPersistentListener(button.onClick, handler);
     }
 
     // The tutorial's hand pointer target on a UI element (added while the element is still asleep).

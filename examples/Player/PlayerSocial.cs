@@ -25,7 +25,7 @@ public static class PlayerSocial
     {
         var enterName = Object.FindObjectOfType<EnterNameCanvas>();
         if (enterName != null && enterName.gameObject.activeSelf)
-            enterName.OnClickedSaveName();
+            PlayerScenes.Get<Button>(enterName, "_confirmButton").onClick.Invoke();
     }
 
     // The player opens a friend's invite link (the link its friends panel shares) while logged in.
@@ -56,7 +56,8 @@ public static class PlayerSocial
     {
         var row = OpenFriends(frames).FirstOrDefault(r => StatusOf(r) == FriendConnectivityStatusType.InGame);
         Debug.Log(row == null ? "No friend in a game to join" : "Joining " + PlayerScenes.Get<BaseFriendData>(row, "_friendData").Name);
-        row?.JoinGame();
+        if (row != null)
+            PlayerScenes.Get<Button>(row, "_joinGameButton").onClick.Invoke();
     }
 
     // Invites the first friend online or in a game to a squad; true once the friend accepted ("Squad created").
@@ -69,7 +70,7 @@ public static class PlayerSocial
             return false;
         }
 
-        row.SendSquadInvite();
+        PlayerScenes.Get<Button>(row, "_inviteSquadButton").onClick.Invoke();
         return PlayerStart.RunUntil(() => MonoSingleton<WaitingCanvas>.instance != null && MonoSingleton<WaitingCanvas>.instance.gameObject.activeSelf
             && PlayerScenes.Get<TextAdapter>(MonoSingleton<WaitingCanvas>.instance, "_waitingText").text == PlayerScenes.Get<string>(MonoSingleton<WaitingCanvas>.instance, "_squadCreatedMessage"), frames);
     }
@@ -96,7 +97,7 @@ public static class PlayerSocial
 
             var popup = MonoSingleton<GameUIManager>.instance == null ? null : PlayerScenes.Get<InGameSquadInvitePopup>(MonoSingleton<GameUIManager>.instance, "_inGameSquadInvitePopup");
             if (acceptSquad && popup != null && popup.gameObject.activeSelf)
-                popup.RespondToSquadInvite(true);
+                PlayerScenes.Get<Button[]>(popup, "_buttons")[0].onClick.Invoke(); // accept
             return false;
         }, frames);
     }

@@ -127,11 +127,15 @@ public static class PlayerStart
 
     public static bool IsChoosingUnit()
     {
-        return PlayerControllerClient.Me != null && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection;
+        var armory = Assets.Scripts.Lobby.Armory.ArmoryUiManager.instance; // which shows the selection a frame later
+        return PlayerControllerClient.Me != null && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection
+            && armory != null && armory.IsVisible && !armory.IsInArmory;
     }
 
     public static void PickUnit(UnitType type)
     {
-        PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(type, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(type));
+        var armory = Assets.Scripts.Lobby.Armory.ArmoryUiManager.instance;
+        armory.ArmoryUnitButtonRow.GetBaseArmoryButton(type).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        PlayerScenes.Get<UnityEngine.UI.Button>(armory, "_bigButton").onClick.Invoke();
     }
 }

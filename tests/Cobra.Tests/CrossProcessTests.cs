@@ -91,7 +91,7 @@ namespace Cobra.Tests
             AsPlayer(friend, "v1/squad_invite", new Newtonsoft.Json.Linq.JObject { ["PublicId"] = (string)MetaServer.GetPlayer(me)["PublicId"] });
             var popup = Field<InGameSquadInvitePopup>(MonoSingleton<GameUIManager>.instance, "_inGameSquadInvitePopup");
             RunUntil(() => Field<bool>(popup, "_isActive"), "the squad invite popup");
-            popup.RespondToSquadInvite(true);
+            Field<UnityEngine.UI.Button[]>(popup, "_buttons")[0].onClick.Invoke(); // accept
 
             RunUntil(() => MetaServer.ReceivedPaths.Count(p => p == "v1/internal_login") == 2 && MetaServer.ReceivedPaths.Contains("v1/player_leave"), "the login to the squad's game");
             Assert.True(ServerLogged("Received request from player to leave for squad"));

@@ -79,7 +79,7 @@ namespace Cobra.Tests
             PressTopBar(MetaScreenType.Armory);
             var armory = MonoSingleton<ArmoryUiManager>.instance;
             Assert.Equal(Assets.Scripts.Units.UnitType.Soldier, armory.CurrentDisplayedUnitType);
-            armory.MainAbilityDisplay.OnClickedChange();
+            armory.MainAbilityDisplay.GetComponent<Button>().onClick.Invoke();
             return armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().Where(b => b.name.EndsWith("(Clone)")).ToArray();
         }
 
@@ -168,7 +168,7 @@ namespace Cobra.Tests
             var button = OpenPrimaryAbilityRow()[0];
             Assert.True(Field<Button>(button, "_upgradeButton").interactable);
 
-            button.OnUpgradeClicked();
+            Field<Button>(button, "_upgradeButton").onClick.Invoke();
             Assert.True(UpgradeAbilityPopup.Instance.gameObject.activeSelf);
             UpgradeAbilityPopup.Instance.Upgrade();
             RunUntil(() => State.GetArmoryItemDataById(AbilityType.M16).Level == 2, "the upgrade");
@@ -186,7 +186,7 @@ namespace Cobra.Tests
             var button = OpenPrimaryAbilityRow()[0];
             Assert.False(Field<Button>(button, "_upgradeButton").interactable);
 
-            button.OnUpgradeClicked(); // pressed anyway: the meta server refuses it
+            Field<Button>(button, "_upgradeButton").onClick.Invoke(); // pressed anyway: the meta server refuses it
             UpgradeAbilityPopup.Instance.Upgrade();
             RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/upgrade_item"), "the upgrade request");
             EngineLoop.RunFrames(10);
@@ -268,7 +268,7 @@ namespace Cobra.Tests
             var opening = MonoSingleton<ChestUnlockUi>.instance;
             for (int tap = 0; tap < 40 && !MonoSingleton<Assets.Scripts.UI.LobbyUI>.instance.gameObject.activeSelf; tap++)
             {
-                opening.OnClick();
+                Field<GameObject>(opening, "_fullscreenButton").GetComponent<Button>().onClick.Invoke();
                 EngineLoop.RunFrames(3);
             }
 
@@ -335,7 +335,7 @@ namespace Cobra.Tests
             MetaServer.StartingSpareItems = new[] { "RailGun" };
             EnterLobby();
 
-            OpenPrimaryAbilityRow()[1].OnClicked();
+            OpenPrimaryAbilityRow()[1].GetComponent<Button>().onClick.Invoke();
             RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/set_equipped_items"), "the equipment sent");
             EngineLoop.RunFrames(5);
 
@@ -349,7 +349,7 @@ namespace Cobra.Tests
         {
             EnterLobby();
 
-            OpenPrimaryAbilityRow()[1].OnClicked();
+            OpenPrimaryAbilityRow()[1].GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrames(5);
 
             Assert.DoesNotContain("v1/set_equipped_items", MetaServer.ReceivedPaths);
@@ -402,8 +402,7 @@ namespace Cobra.Tests
         {
             EnterLobby();
             PressTopBar(MetaScreenType.Armory);
-            Object.FindObjectsOfType<ArmoryUnitButton>()
-                .Single(button => Field<Assets.Scripts.Units.UnitType>(button, "<Type>k__BackingField") == Assets.Scripts.Units.UnitType.Helicopter).OnClicked();
+            MonoSingleton<ArmoryUiManager>.instance.ArmoryUnitButtonRow.GetBaseArmoryButton(Assets.Scripts.Units.UnitType.Helicopter).GetComponent<Button>().onClick.Invoke();
             Field<Button>(MonoSingleton<ArmoryUiManager>.instance, "_bigButton").onClick.Invoke();
             RunUntil(() => CobraStateMachine.Instance != null && CobraStateMachine.Instance.GameState == GameStateType.Running, "the preview round");
             var player = PlayerControllerClient.Me.ServerController;

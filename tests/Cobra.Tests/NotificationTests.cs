@@ -95,7 +95,7 @@ namespace Cobra.Tests
             Assert.All(all, badge => Assert.False(Badge(badges, badge).gameObject.activeSelf));
 
             var upgrade = OpenPrimaryAbilityRow()[0];
-            upgrade.OnUpgradeClicked();
+            Field<UnityEngine.UI.Button>(upgrade, "_upgradeButton").onClick.Invoke();
             UpgradeAbilityPopup.Instance.Upgrade();
             RunUntil(() => Badge(badges, "_armyUprgadesNotification").gameObject.activeSelf, "the upgrade badge");
 

@@ -30,7 +30,7 @@ namespace Cobra.Tests
             var opened = new List<string>();
             Application.LogCallback openedUrl = (message, stack, type) => { if (message.StartsWith("Application.OpenURL: ")) opened.Add(WebUtility.UrlDecode(message)); };
             Application.logMessageReceived += openedUrl;
-            MonoSingleton<SettingsPanelUI>.instance.OnClickedSupport();
+            MonoSingleton<SettingsPanelUI>.instance.transform.Find("SupportButton").GetComponent<Button>().onClick.Invoke();
             Application.logMessageReceived -= openedUrl;
 
             Assert.Equal("Ranger", Field<TextAdapter>(MonoSingleton<SettingsPanelUI>.instance, "_nameText").text);
@@ -46,7 +46,7 @@ namespace Cobra.Tests
         {
             Launch();
             RunUntil(PlayerStart.IsLobbyUp, "the lobby");
-            MonoSingleton<LobbyUiManager>.instance.ShowDebugPanel();
+            DebugButton.onClick.Invoke();
             RunUntil(() => MonoSingleton<global::UI.DebugPanelUI>.instance != null, "the lobby's extra panels");
             EngineLoop.RunFrames(2);
             Assert.False(MonoSingleton<global::UI.DebugPanelUI>.instance.gameObject.activeSelf);
@@ -57,10 +57,9 @@ namespace Cobra.Tests
             {
                 shared.DebugMode = true;
                 var panel = MonoSingleton<global::UI.DebugPanelUI>.instance;
-                panel.OpenDebugPanel();
+                DebugButton.onClick.Invoke();
                 Assert.True(panel.gameObject.activeSelf);
                 Field<Toggle>(panel, "_devServerToggle").isOn = true;
-                panel.ToggleDevServer();
                 Assert.True(client.UseDevServer);
             }
             finally
@@ -69,6 +68,8 @@ namespace Cobra.Tests
                 client.UseDevServer = false;
             }
         }
+
+        private static Button DebugButton => MonoSingleton<LobbyUiManager>.instance.transform.Find("DebugButton").GetComponent<Button>();
 
         private static T Field<T>(object target, string field) =>
             (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);

@@ -54,7 +54,7 @@ namespace Cobra.Tests
             Assert.Equal(new[] { "Ally", "Buddy" }, Rows.Select(r => Field<TextAdapter>(r, "_name").text).OrderBy(n => n));
             Assert.True(Field<GameObject>(Row("Ally"), "_friendRequestContainer").activeSelf);
 
-            Row("Ally").AcceptFriendRequest();
+            Field<GameObject>(Row("Ally"), "_friendRequestContainer").transform.Find("AcceptButton").GetComponent<Button>().onClick.Invoke();
             RunUntil(() => MetaServer.GetPlayer(ally)["Social"] != null && MetaServer.ReceivedPaths.Count(p => p == "v1/get_friends") == 2, "the list refreshed");
             EngineLoop.RunFrames(2);
 
@@ -67,8 +67,8 @@ namespace Cobra.Tests
         {
             EnterLobbyWithAFriend();
             var panel = OpenFriends();
-            panel.OnClickedTrash();
-            Row("Buddy").OnClickRemove();
+            Field<Button>(panel, "_deleteFriendsButton").onClick.Invoke();
+            Field<Button>(Row("Buddy"), "_deleteFriendButton").onClick.Invoke();
             RunUntil(() => ShownPopup == "RemoveFriend", "the remove friend popup");
 
             MonoSingleton<PopupManager>.instance.OnYesClicked();
@@ -86,7 +86,7 @@ namespace Cobra.Tests
             MetaServer.SendToGame(_friend);
             OpenFriends();
 
-            Row("Buddy").JoinGame();
+            Field<Button>(Row("Buddy"), "_joinGameButton").onClick.Invoke();
             RunUntil(() => WelrenexNetworkManager.GameSessionId != null, "the friend's game session");
 
             Assert.Equal(WelrenexNetworkManager.GameSessionId, (string)MetaServer.GetPlayer(_friend)["GameSessionId"] ?? WelrenexNetworkManager.GameSessionId);
@@ -100,7 +100,7 @@ namespace Cobra.Tests
             EnterLobbyWithAFriend();
             OpenFriends();
 
-            Row("Buddy").JoinGame();
+            Field<Button>(Row("Buddy"), "_joinGameButton").onClick.Invoke();
             RunUntil(() => ShownPopup == "JoinFriendInLobby", "the invite to squad popup");
             MonoSingleton<PopupManager>.instance.OnYesClicked();
             RunUntil(() => MonoSingleton<WaitingCanvas>.instance != null && MonoSingleton<WaitingCanvas>.instance.gameObject.activeSelf, "waiting for the friend");
@@ -129,7 +129,7 @@ namespace Cobra.Tests
         {
             var popup = InviteArrivingInAGame();
 
-            popup.RespondToSquadInvite(false);
+            Field<Button[]>(popup, "_buttons")[1].onClick.Invoke(); // decline
             RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/squad_message") && !popup.gameObject.activeSelf, "the refusal");
 
             Assert.Equal(3, (int)AsFriend("v1/get_friends", new JObject())["Friends"].Single()["Status"]); // online, in no squad
@@ -154,7 +154,7 @@ namespace Cobra.Tests
             {
                 EnterLobby();
 
-                OpenSettings().OnClickedFacebookButton();
+                Field<Button>(OpenSettings(), "_facebookConnectButton").onClick.Invoke();
                 RunUntil(() => MetaServer.ReceivedPaths.Count(p => p == "v2/login") == 2, "the second login");
                 RunUntil(PlayerStart.IsLobbyUp, "the lobby again");
 
@@ -177,7 +177,7 @@ namespace Cobra.Tests
             PlayerPrefUtil.SetWasLoggedInToFacebook(false);
             EnterLobby();
 
-            OpenSettings().OnClickedFacebookButton();
+            Field<Button>(OpenSettings(), "_facebookConnectButton").onClick.Invoke();
             EngineLoop.RunFrames(10);
 
             Assert.False(FacebookWrapper.IsLoggedInToFacebook);
@@ -188,7 +188,7 @@ namespace Cobra.Tests
         public void GameServicesSignInFailureShowsItsPopup()
         {
             EnterLobby();
-            OpenSettings().SocialConnectClicked();
+            Field<Button>(OpenSettings(), "_socialConnectButton").onClick.Invoke();
             RunUntil(() => ShownPopup == "SocialLoginFail", "the failed to connect popup");
 
             Assert.True(Field<Button>(MonoSingleton<SettingsPanelUI>.instance, "_socialConnectButton").interactable);
@@ -203,14 +203,14 @@ namespace Cobra.Tests
             try
             {
                 EnterLobby();
-                OpenSettings().SocialConnectClicked();
+                Field<Button>(OpenSettings(), "_socialConnectButton").onClick.Invoke();
                 RunUntil(() => MetaServer.ReceivedPaths.Count(p => p == "v2/login") == 2, "the second login");
                 RunUntil(PlayerStart.IsLobbyUp, "the lobby again");
 
                 Assert.Equal("g-2002", Assets.Scripts.Managers.CobraSocialGameServicesManager.LocalUser.Id);
                 Assert.Equal("g-2002", MetaServer.GameServicesIdOf(SystemInfo.deviceUniqueIdentifier));
 
-                OpenSettings().SocialConnectClicked(); // now its disconnect button
+                Field<Button>(OpenSettings(), "_socialConnectButton").onClick.Invoke(); // now its disconnect button
                 RunUntil(() => MetaServer.ReceivedPaths.Count(p => p == "v2/login") == 3, "the login after disconnecting");
                 RunUntil(PlayerStart.IsLobbyUp, "the lobby again");
 
@@ -233,7 +233,7 @@ namespace Cobra.Tests
             string shared = null;
             panel.InviteFriendClicked += url => shared = url;
 
-            panel.OnInviteClicked();
+            panel.transform.Find("InviteButton").GetComponent<Button>().onClick.Invoke();
 
             var link = MetaServer.Url + "invite/" + (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["PublicId"];
             Assert.Equal(link, shared);

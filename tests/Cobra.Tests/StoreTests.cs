@@ -46,7 +46,7 @@ namespace Cobra.Tests
         public void CoinsBoughtWithGemsAfterTheConfirmPopup()
         {
             var store = OpenStore();
-            store.GetComponentsInChildren<StoreCoinsItemView>()[0].ItemViewClicked(null);
+            store.GetComponentsInChildren<StoreCoinsItemView>()[0].GetComponent<Button>().onClick.Invoke();
             Assert.True(store.ConfirmCoinsPurchasePopup.gameObject.activeSelf);
 
             store.ConfirmCoinsPurchasePopup.OnConfirmButtonClicked();
@@ -62,7 +62,7 @@ namespace Cobra.Tests
         {
             MetaServer.StartingGems = 10;
             var store = OpenStore();
-            store.GetComponentsInChildren<StoreCoinsItemView>()[0].ItemViewClicked(null);
+            store.GetComponentsInChildren<StoreCoinsItemView>()[0].GetComponent<Button>().onClick.Invoke();
 
             Assert.True(store.NotEnoughResourcePopup.gameObject.activeSelf);
             Assert.False(store.ConfirmCoinsPurchasePopup.gameObject.activeSelf);
@@ -76,7 +76,7 @@ namespace Cobra.Tests
         {
             MetaServer.StartingGems = 100;
             var store = OpenStore();
-            store.GetComponentsInChildren<StoreChestItemView>()[0].ItemViewClicked(null);
+            store.GetComponentsInChildren<StoreChestItemView>()[0].GetComponent<Button>().onClick.Invoke();
             Assert.True(store.GetChestPopup.gameObject.activeSelf);
             RunUntil(() => Field<bool>(store.GetChestPopup, "<IsInputEnabled>k__BackingField"), "the chest's details");
 
@@ -96,7 +96,7 @@ namespace Cobra.Tests
             var ability = Field<BaseStoreItemModel>(offer, "<Model>k__BackingField").Id.Substring("offer_".Length);
             int cards = (int)Player["Items"].Single(i => (string)i["Id"] == ability)["Amount"];
 
-            offer.ItemViewClicked(null);
+            offer.GetComponent<Button>().onClick.Invoke();
             RunUntil(() => Balance.Cash == 800, "the offer bought");
 
             Assert.Equal(cards + 10, (int)Player["Items"].Single(i => (string)i["Id"] == ability)["Amount"]);
@@ -127,7 +127,7 @@ namespace Cobra.Tests
         public void UnpaidGemPackShowsTheErrorAndGrantsNothing()
         {
             var store = OpenStore();
-            store.GetComponentsInChildren<StoreGemsItemView>()[0].ItemViewClicked(null);
+            store.GetComponentsInChildren<StoreGemsItemView>()[0].GetComponent<Button>().onClick.Invoke();
             RunUntil(() => ShownPopup == "RedeemPackageError", "the redeem error popup");
             EngineLoop.RunFrames(5);
 
@@ -144,7 +144,7 @@ namespace Cobra.Tests
         {
             UnityPurchasing.TestSetStorePays(true);
             var store = OpenStore();
-            store.GetComponentsInChildren<StoreGemsItemView>()[0].ItemViewClicked(null);
+            store.GetComponentsInChildren<StoreGemsItemView>()[0].GetComponent<Button>().onClick.Invoke();
             RunUntil(() => Balance.Gems == 130, "the gems");
             EngineLoop.RunFrames(10);
 
@@ -167,7 +167,7 @@ namespace Cobra.Tests
             UnityPurchasing.TestSetStorePays(true);
             var store = OpenStore();
             MetaServer.Unavailable.UnionWith(new[] { "v1/process_transaction", "v1/cancel_transaction" }); // in trouble once the store took payment
-            store.GetComponentsInChildren<StoreGemsItemView>()[0].ItemViewClicked(null);
+            store.GetComponentsInChildren<StoreGemsItemView>()[0].GetComponent<Button>().onClick.Invoke();
             RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/cancel_transaction") && !StoreManager.IsIapTransactionInProgress, "the purchase given up");
             Assert.Equal(50, (int)Player["PlayerData"]["Gems"]);
 

@@ -81,9 +81,9 @@ namespace Cobra.Tests
 
             RunUntil(InStep<GamePhaseDefendCitySelectEpicAbilityDisplay>, "the epic ability display step");
             var armory = MonoSingleton<ArmoryUiManager>.instance;
-            armory.MainAbilityDisplay.OnClickedChange();
+            armory.MainAbilityDisplay.GetComponent<Button>().onClick.Invoke();
             RunUntil(InStep<GamePhaseDefendCitySelectEpicAbility>, "the select epic ability step");
-            armory.ArmoryAbilityButtonRow.GetBaseArmoryButton(AbilityType.RailGun).OnClicked();
+            armory.ArmoryAbilityButtonRow.GetBaseArmoryButton(AbilityType.RailGun).GetComponent<Button>().onClick.Invoke();
             RunUntil(() => (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)["EquippedItems"]
                 .Single(u => (string)u["UnitType"] == "Soldier")["Abilities"][0] == "RailGun", "the saved equipment");
             PlayTheDefendTheCityPhase();
@@ -215,16 +215,17 @@ namespace Cobra.Tests
             PressConfirm();
             RunUntil(InStep<LobbyPhaseTutorialChestUnlockingStep>, "the chest opening step");
             var opening = MonoSingleton<ChestUnlockUi>.instance;
-            RunUntil(() => { opening.OnClick(); return InStep<LobbyPhaseMetaArmoryPointerStep>(); }, "the armory pointer step");
+            RunUntil(() => { Field<GameObject>(opening, "_fullscreenButton").GetComponent<Button>().onClick.Invoke(); return InStep<LobbyPhaseMetaArmoryPointerStep>(); }, "the armory pointer step");
             Assert.Equal("1", Saved("TutorialLobbyPhase"));
             Assert.False(PlayButton.interactable);
 
             MonoSingleton<MetaTopBarUIManager>.instance.transform.Find(MetaScreenType.Armory + "Button").GetComponent<Button>().onClick.Invoke();
             RunUntil(InStep<LobbyPhaseSelectUpgradeableAbilityPointerStep>, "the select ability step");
             var armory = MonoSingleton<ArmoryUiManager>.instance;
-            armory.MainAbilityDisplay.OnClickedChange();
+            armory.MainAbilityDisplay.GetComponent<Button>().onClick.Invoke();
             RunUntil(InStep<LobbyPhasePerformUpgradeAbilityPointerStep>, "the perform upgrade step");
-            armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().First(b => b.name.EndsWith("(Clone)")).OnUpgradeClicked();
+            var upgrade = armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().First(b => b.name.EndsWith("(Clone)"));
+            Field<Button>(upgrade, "_upgradeButton").onClick.Invoke();
             RunUntil(InStep<Tutorial.Phases.Lobby_Phase_1.LobbyPhaseUpgradeAbilityPopupStep>, "the upgrade popup step");
             UpgradeAbilityPopup.Instance.Upgrade();
             RunUntil(() => Saved("TutorialLobbyPhase") == "2", "the saved upgrade phase");
@@ -234,7 +235,7 @@ namespace Cobra.Tests
         // name set, then Battle (on again), which saves the phase and starts the next tutorial round.
         private void PlayTheSecondLobbyPhase()
         {
-            RunUntil(() => { UpgradedScreen.instance.OnClick(); return InStep<LobbyPhaseReturnToLobbyScreen>(); }, "the return to the lobby step");
+            RunUntil(() => { UpgradedScreen.instance.GetComponent<Button>().onClick.Invoke(); return InStep<LobbyPhaseReturnToLobbyScreen>(); }, "the return to the lobby step");
             MonoSingleton<MetaTopBarUIManager>.instance.transform.Find(MetaScreenType.Lobby + "Button").GetComponent<Button>().onClick.Invoke();
             RunUntil(InStep<LobbyPhaseSetName>, "the set name step");
             Assert.True(PlayButton.interactable);
