@@ -18,13 +18,14 @@ namespace Cobra.Tests
     // the game's api.txt override. The lobby's Battle matchmakes the player to it over loopback TCP.
     public class CrossProcessTests : LobbyTest, IDisposable
     {
-        private Process _server;
+        private Process _server, _otherPlayer;
         private readonly ConcurrentQueue<string> _serverLog = new ConcurrentQueue<string>();
         private readonly string _apiOverride = Path.Combine(Application.dataPath, "api.txt");
 
         public new void Dispose()
         {
             if (_server != null && !_server.HasExited) _server.Kill(true);
+            if (_otherPlayer != null && !_otherPlayer.HasExited) _otherPlayer.Kill(true);
             File.Delete(_apiOverride);
             base.Dispose();
         }
@@ -33,22 +34,29 @@ namespace Cobra.Tests
         {
             Directory.CreateDirectory(Application.dataPath);
             File.WriteAllText(_apiOverride, MetaServer.Url);
+            _server = StartPlayer($"-t Server -g {port}", _serverLog);
+        }
+
+        private static Process StartPlayer(string arguments, ConcurrentQueue<string> log)
+        {
             var player = Path.Combine(AppContext.BaseDirectory, "Player.dll");
-            var start = new ProcessStartInfo("dotnet", $"exec \"{player}\" -t Server -g {port}")
+            var start = new ProcessStartInfo("dotnet", $"exec \"{player}\" {arguments}")
             {
                 RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
             };
-            _server = Process.Start(start);
-            _server.OutputDataReceived += (_, e) => { if (e.Data != null) _serverLog.Enqueue(e.Data); };
-            _server.ErrorDataReceived += (_, e) => { if (e.Data != null) _serverLog.Enqueue(e.Data); };
-            _server.BeginOutputReadLine();
-            _server.BeginErrorReadLine();
+            var process = Process.Start(start);
+            process.OutputDataReceived += (_, e) => { if (e.Data != null) log.Enqueue(e.Data); };
+            process.ErrorDataReceived += (_, e) => { if (e.Data != null) log.Enqueue(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
         }
 
         private bool ServerLogged(string text) => _serverLog.Any(line => line.Contains(text));
 
-        // The lobby, then Battle into the round of a dedicated server started on a free port.
-        private void EnterServersRound()
+        // The lobby, then Battle into the round of a dedicated server started on a free port (once another player, a
+        // process of its own, has started its round and the server has reached the given state).
+        private void EnterServersRound(string otherPlayersState = null)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -59,6 +67,11 @@ namespace Cobra.Tests
             EnterLobby();
             Assert.True(PlayerStart.RunUntil(() => ServerLogged("Server started, listening to connections."), 4000), "the dedicated server's start");
             Assert.Contains("v1/server_start", MetaServer.ReceivedPaths);
+            if (otherPlayersState != null)
+            {
+                _otherPlayer = StartPlayer($"--meta {MetaServer.Url} --device other-phone --battle", new ConcurrentQueue<string>());
+                Assert.True(PlayerStart.RunUntil(() => ServerLogged("Game State Changed to :" + otherPlayersState), 6000), "the other player's round in " + otherPlayersState);
+            }
 
             PlayerStart.PressBattle();
             RunUntil(PlayerStart.IsChoosingUnit, "the unit selection on the server's round");
@@ -75,6 +88,17 @@ namespace Cobra.Tests
             Assert.Equal(UnitType.Soldier, PlayerControllerClient.Me.Unit.Type);
             Assert.False(NetworkServer.active); // the unit is this client's copy of the one the other process spawned
             Assert.True(Assets.Scripts.Managers.SegmentManager.IsSegmentSpawned); // the city the server's RPC named
+        }
+
+        // A player who logs in while another's round picks its units (the friend who joins, the squad mate who presses
+        // Battle later) gets the city from the server's login message.
+        [Fact]
+        public void PlayerLoggingInDuringAnotherPlayersUnitSelectionSpawnsTheRoundsCity()
+        {
+            EnterServersRound("UnitSelection");
+            Assert.Equal(Assets.Scripts.Types.GameStateType.UnitSelection, Assets.Scripts.StateMachine.CobraStateMachine.Instance.GameState);
+
+            RunUntil(() => Assets.Scripts.Managers.SegmentManager.IsSegmentSpawned, "the city of the round");
         }
 
         // D22 on a dedicated server: a friend's squad invite reaches the player in the server's round; accepting it leaves

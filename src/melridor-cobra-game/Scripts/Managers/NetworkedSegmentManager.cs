@@ -494,7 +494,7 @@ namespace Assets.Scripts.Managers
         [Client]
         private bool TryCheckIfClientIsJoiningOngoingSession()
         {
-            return CobraStateMachine.Instance.GameState.IsRunningState();
+            return CobraStateMachine.Instance.GameState != GameStateType.IdleGameServer && CobraStateMachine.Instance.GameState != GameStateType.RestartRound;
         }
 
         #endregion
