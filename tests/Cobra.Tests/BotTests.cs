@@ -211,6 +211,43 @@ namespace Cobra.Tests
             Assert.Equal(90f, helicopter.transform.eulerAngles.y, 0);
         }
 
+        // The helicopter bot closes in on the monster only down to its GoToNearestEnemy's MinDistance (8 m): from 10 m it
+        // stops near 8 m, turned to the monster, and its minigun takes the monster's life; from 6 m it doesn't close in.
+        [Fact]
+        public void HelicopterBotHoldsItsDistanceFromTheMonsterItShoots()
+        {
+            var helicopter = RandomizedArmyBots().Single(u => u.Type == UnitType.Helicopter);
+            var monster = UnitManager.MonsterUnits[0];
+            foreach (var start in new[] { 10f, 6f })
+            {
+                var life = monster.Damageable.CurrentLife;
+                helicopter.transform.position = new Vector3(20.5f, 0f, 0.5f);
+                var distance = HeldMonsterDistance(helicopter, monster, new Vector3(20.5f + start, 0f, 0.5f), 3f);
+                if (start > 8f)
+                {
+                    Assert.InRange(distance, 7f, 9f);
+                    Assert.True(monster.Damageable.CurrentLife < life, "the helicopter's shots hitting the monster");
+                }
+                else
+                    Assert.True(distance > 5.5f, $"the helicopter closing in to {distance} m");
+            }
+        }
+
+        // Holds the monster where given and every other unit but the bot far off for the seconds given; the bot's distance
+        // from the monster then.
+        private static float HeldMonsterDistance(BaseUnit bot, BaseUnit monster, Vector3 at, float seconds)
+        {
+            for (var end = Time.time + seconds; Time.time < end;)
+            {
+                foreach (var other in UnitManager.AllUnits.Where(unit => unit != bot && unit != monster))
+                    other.transform.position = new Vector3(100f, 0f, -100f);
+                monster.transform.position = at;
+                EngineLoop.Frame();
+            }
+
+            return Vector3.Distance(bot.transform.position, at);
+        }
+
         // Job G42 for the artillery bot: an artillery is always in artillery mode (BaseUnitArtilleryController.SetArtilleryMode),
         // so its stick moves its cannon's crosshair and not the unit. Its tree leads the nearest monster along the
         // monster's path (PredictTarget), walks the crosshair there (GoToTargetSimple) and fires once the crosshair is in

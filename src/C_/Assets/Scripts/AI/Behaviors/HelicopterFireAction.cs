@@ -8,7 +8,7 @@ using BehaviorDesigner.Runtime;
 public class HelicopterFireAction : Action {
     public SharedUnitData Data;
     public SharedBool IsFiring;
-    public SharedInt Rotation;
+    public SharedShort Rotation;
     public SharedFloat VelocityMultiplier;
     public BehaviorDesigner.Runtime.SharedBool ShouldCounterVelocity;
     public BehaviorDesigner.Runtime.SharedVector2 MovementDirection;
