@@ -396,6 +396,9 @@ public static class PlayerScenes
             .Select(type => new EffectManager.EffectContainer { Type = type, Prefab = EffectPrefab(prefabs, type) }).ToList());
         foreach (var material in new[] { "_remoteBulletMaterial", "_localBulletMaterial", "_remoteRailBulletMaterial", "_localRailBulletMaterial" })
             SetField(effects, material, new Material((Shader)null));
+        // The mechanical units' explosion scales: the manager's default (5) for each mechanical unit the armory offers.
+        SetField(effects, "_mechanicalUnitExplosionScales", new[] { UnitType.Artillery, UnitType.Helicopter, UnitType.Humvee, UnitType.JetFighter, UnitType.Mech }
+            .Select(type => new Assets.Scripts.Utils.UnitTypeScale { UnitType = type, Scale = 5f }).ToList());
         effects.gameObject.SetActive(true);
 
         // The game's canvas (GameUIManager fades it through the root's CanvasGroup); the top bar's badge counter, which

@@ -57,6 +57,8 @@ public static class Program
             if (meta != null)
                 Realtime.Ortc.Api.UnityOrtcClient.Service = metaServer.RealtimeServiceUrl;
             PlayerStart.Configure(metaServer, tutorial);
+            foreach (var product in MetaServerStandIn.IapPrices) // the app store console's prices of the game's IAP products
+                UnityEngine.Purchasing.UnityPurchasing.SetProductPrice(product.Key, product.Value, "USD");
             PlayerStart.ConfigureServices(analytics, sqs);
             PlayerStart.Boot();
             if (role)
@@ -67,7 +69,7 @@ public static class Program
 
             var lobbyUp = PlayerStart.RunUntil(PlayerStart.IsLobbyUp, frames);
             Debug.Log(lobbyUp
-                ? $"Lobby is up after {Time.frameCount} frames; player {string.Join(", ", metaServer.PlayerIds)} on the meta server"
+                ? $"Lobby is up after {Time.frameCount} frames; player {Assets.Scripts.Networking.Meta.MetaServerWrapper.LoginResponse.PlayerId} on the meta server"
                 : $"Player stopped after {Time.frameCount} frames");
             if (!lobbyUp)
                 return 0;

@@ -79,6 +79,9 @@ namespace MetaServer
             new StorePackage { Id = "chest_legendary", Name = "Legendary Chest", Content = "Chest", ChestType = "Legendary", Amount = 1, Price = 700 },
         };
 
+        // The app store product of each IAP package (its ExternalCode) and its price in US dollars.
+        public static IReadOnlyDictionary<string, decimal> IapPrices => IapStore.ToDictionary(x => x.ExternalCode, x => (decimal)x.IapPrice);
+
         private static readonly StorePackage[] IapStore =
         {
             new StorePackage { Id = "gems_1", Name = "Handful of Gems", Content = "Gems", Amount = 80, IapPrice = 0.99f, ExternalCode = "gems_80" },
@@ -401,7 +404,8 @@ namespace MetaServer
             return data;
         }
 
-        // The promotional popups a login carries, once: their images at this server's address, a DirectIap one's IAP
+        // The promotional popups a login carries, once: their images at the addresses they were given, else at this
+        // server's address (a blank image there), a DirectIap one's IAP
         // package (its IapData names the package), and a reward's coins and gems credited now, answered as the balances
         // before and after it.
         private JArray PromotionalPopups(Player p)
@@ -409,10 +413,13 @@ namespace MetaServer
             foreach (var popup in p.PromotionalPopups)
             {
                 string images = "promo/" + (string)popup["Id"] + "/";
-                _promotionImages[images + "background.png"] = (640, 960);
-                _promotionImages[images + "button.png"] = (320, 96);
-                popup["BackgroundImageUrl"] = Url + images + "background.png";
-                popup["ButtonImageUrl"] = Url + images + "button.png";
+                foreach (var (field, file, size) in new[] { ("BackgroundImageUrl", "background.png", (640, 960)), ("ButtonImageUrl", "button.png", (320, 96)) })
+                {
+                    if (popup[field] != null)
+                        continue; // the popup's own address, kept
+                    _promotionImages[images + file] = size;
+                    popup[field] = Url + images + file;
+                }
                 if (popup["IapData"] is JValue package) popup["IapData"] = Store(IapStore.Where(x => x.Id == (string)package)).First;
                 if (popup["Reward"] is JObject reward)
                 {

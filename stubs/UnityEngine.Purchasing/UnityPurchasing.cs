@@ -3,7 +3,8 @@
 // paid. Only a test's own call UnityPurchasing.TestSetStorePays(true) makes the store take payment; the purchase then
 // carries an UNSIGNED receipt (empty signature), so the game's own verification still decides. Paid purchases stay
 // pending (hasReceipt, delivered again on the next Initialize) until ConfirmPendingPurchase or a Complete answer.
-// Store prices/titles are empty unless a test sets them (TestSetProductMetadata).
+// Store prices are those the store console was given (SetProductPrice: the Player gives the meta server stand-in's IAP
+// packages' prices), else empty; titles are empty unless a test sets them (TestSetProductMetadata).
 // The store keeps the orders it took payment for: the meta server stand-in's receipt check asks it (IsPaidOrder).
 using System;
 using System.Collections.Generic;
@@ -144,6 +145,14 @@ namespace UnityEngine.Purchasing
         public static void TestSetProductMetadata(string productId, decimal price, string isoCurrencyCode, string priceString, string title, string description)
         {
             Metadata[productId] = new ProductMetadata(priceString, title, description, isoCurrencyCode, price);
+        }
+
+        // A product's price as the store console holds it: the price, its currency code and the price localized for it.
+        public static void SetProductPrice(string productId, decimal price, string isoCurrencyCode)
+        {
+            var culture = System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures)
+                .FirstOrDefault(c => new System.Globalization.RegionInfo(c.Name).ISOCurrencySymbol == isoCurrencyCode) ?? System.Globalization.CultureInfo.InvariantCulture;
+            Metadata[productId] = new ProductMetadata(price.ToString("C", culture), "", "", isoCurrencyCode, price);
         }
 
         public static void TestReset()
