@@ -532,6 +532,18 @@ public static class PlayerScenes
         var store = Add<StoreScreenView>(Inactive("StoreScreen", canvas.transform));
         Refill(store, "_storeGroup3or5ItemsPrefab", StoreGroup<StoreItems3Or5GroupView>(prefabs));
         Refill(store, "_storeGroup6ItemsPrefab", StoreGroup<StoreItems6GroupView>(prefabs));
+        // Its scroll list: a viewport 1000 high whose content, top-aligned, stacks the groups (each 400 high) one under
+        // another, fitted to them; the scroll-to point 100 under the viewport's top.
+        var viewport = Get<ScrollRect>(store, "_storeScrollRect").gameObject.AddComponent<RectTransform>();
+        viewport.pivot = new Vector2(0.5f, 1f);
+        viewport.sizeDelta = new Vector2(800, 1000);
+        var content = Get<RectTransform>(store, "_storeScrollListContent");
+        content.SetParent(viewport, false);
+        content.pivot = new Vector2(0.5f, 1f);
+        content.gameObject.AddComponent<VerticalLayoutGroup>();
+        content.gameObject.AddComponent<ContentSizeFitter>();
+        viewport.GetComponent<ScrollRect>().content = content;
+        Get<Transform>(store, "_itemsScrollToPoint").localPosition = new Vector3(0, -100, 0);
         store.NotEnoughResourcePopup.gameObject.SetActive(false);
         store.ConfirmCoinsPurchasePopup.gameObject.SetActive(false);
         store.GetChestPopup.gameObject.SetActive(false);
@@ -557,7 +569,9 @@ public static class PlayerScenes
     // A store group prefab whose item prefabs are the store's item views.
     private static GameObject StoreGroup<T>(GameObject prefabs) where T : BaseStoreItemsGroupView
     {
-        return Prefab<T>(prefabs, typeof(RectTransform)).gameObject;
+        var group = Prefab<T>(prefabs, typeof(RectTransform));
+        ((RectTransform)group.transform).sizeDelta = new Vector2(800, 400);
+        return group.gameObject;
     }
 
     private static void DailyChest<T>(GameObject canvas, Func<T, UnityAction> onClick) where T : Component

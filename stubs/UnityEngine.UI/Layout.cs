@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.UI ScrollRect, CanvasScaler, LayoutElement, VerticalLayoutGroup,
 // ContentSizeFitter and LayoutRebuilder (the engine is not rebuilt): values kept as set; a vertical layout
 // stacks its active children from the top by their rect heights, a size fitter takes that stack's height,
-// and a rebuild runs both over a subtree, deepest first. The scroll position is kept as set.
+// and a rebuild runs both over a subtree, deepest first; a vertical layout also runs at the end of each frame, as
+// the canvas's layout pass does. A scroll rect's vertical position moves its content.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -9,9 +10,24 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour
     {
+        [SerializeField] RectTransform m_Content;
         float m_VerticalNormalizedPosition = 1f;
 
-        public float verticalNormalizedPosition { get => m_VerticalNormalizedPosition; set => m_VerticalNormalizedPosition = value; }
+        public RectTransform content { get => m_Content; set => m_Content = value; }
+
+        // Moves the content (a child of this viewport, both top-aligned): its top at the viewport's top at 1, its bottom
+        // at the viewport's bottom at 0.
+        public float verticalNormalizedPosition
+        {
+            get => m_VerticalNormalizedPosition;
+            set
+            {
+                m_VerticalNormalizedPosition = value;
+                if (m_Content == null || !(transform is RectTransform viewport)) return;
+                var p = m_Content.localPosition;
+                m_Content.localPosition = new Vector3(p.x, (1f - value) * Mathf.Max(0f, m_Content.rect.height - viewport.rect.height), p.z);
+            }
+        }
     }
 
     [RequireComponent(typeof(Canvas))]
@@ -38,6 +54,14 @@ namespace UnityEngine.UI
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
         internal float StackHeight { get; private set; }
+
+        // The canvas's layout pass at the end of each frame (a content size fitter on the object fits it first).
+        void LateUpdate()
+        {
+            var fitter = GetComponent<ContentSizeFitter>();
+            if (fitter != null) fitter.SetLayoutVertical();
+            else SetLayoutVertical();
+        }
 
         public void SetLayoutVertical()
         {
