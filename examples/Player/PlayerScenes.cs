@@ -534,7 +534,7 @@ public static class PlayerScenes
         Refill(store, "_storeGroup6ItemsPrefab", StoreGroup<StoreItems6GroupView>(prefabs));
         // Its scroll list: a viewport 1000 high whose content, top-aligned, stacks the groups (each 400 high) one under
         // another, fitted to them; the scroll-to point 100 under the viewport's top.
-        var viewport = Get<ScrollRect>(store, "_storeScrollRect").gameObject.AddComponent<RectTransform>();
+        var viewport = (RectTransform)Get<ScrollRect>(store, "_storeScrollRect").transform;
         viewport.pivot = new Vector2(0.5f, 1f);
         viewport.sizeDelta = new Vector2(800, 1000);
         var content = Get<RectTransform>(store, "_storeScrollListContent");
