@@ -34,6 +34,7 @@ using Cobra.Scripts.UI.Store;
 using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -170,6 +171,8 @@ public static class PlayerScenes
         Add<TutorialUiPointers>(Inactive("TutorialUiPointers", canvas.transform)).gameObject.SetActive(true);
         var popups = Add<TutorialPopups>(Inactive("TutorialPopups", canvas.transform));
         Get<Button>(popups, "_backgroundBlockerButton").onClick.AddListener(popups.BackgroundBlockerClicked);
+        var narrator = Get<NarratorPopupController>(popups, "_narratorPopupController");
+        OnPointer(narrator.gameObject, EventTriggerType.PointerDown, narrator.PopupAreaClicked);
         popups.gameObject.SetActive(true);
         canvas.SetActive(true);
     }
@@ -399,7 +402,7 @@ public static class PlayerScenes
         foreach (var material in new[] { "_remoteBulletMaterial", "_localBulletMaterial", "_remoteRailBulletMaterial", "_localRailBulletMaterial" })
             SetField(effects, material, new Material((Shader)null));
         // The mechanical units' explosion scales: the manager's default (5) for each mechanical unit the armory offers.
-        SetField(effects, "_mechanicalUnitExplosionScales", new[] { UnitType.Artillery, UnitType.Helicopter, UnitType.Humvee, UnitType.JetFighter, UnitType.Mech }
+        SetField(effects, "_mechanicalUnitExplosionScales", new[] { UnitType.Artillery, UnitType.Helicopter, UnitType.Humvee, UnitType.JetFighter, UnitType.Mech, UnitType.DummyHelicopter }
             .Select(type => new Assets.Scripts.Utils.UnitTypeScale { UnitType = type, Scale = 5f }).ToList());
         effects.gameObject.SetActive(true);
 
@@ -413,6 +416,7 @@ public static class PlayerScenes
         SetField(squadInvite, "_buttons", new[] { NewButton(squadInvite.gameObject, "AcceptButton", () => squadInvite.RespondToSquadInvite(true)),
             NewButton(squadInvite.gameObject, "DeclineButton", () => squadInvite.RespondToSquadInvite(false)) });
         squadInvite.gameObject.SetActive(false); // hidden until an invite comes
+        NewButton(Get<GameObject>(gameUi, "_returnToLobbyButtonContainer"), "ReturnToLobbyButton", gameUi.ReturnToLobby);
         gameUi.gameObject.SetActive(true);
         Add<MetaTopBarNotificationManager>(Inactive("MetaTopBarNotifications", canvas.transform)).gameObject.SetActive(true);
         // The player's profile and its squad mate's, shown while the squad mate is in the round (its unit from the server).
@@ -430,6 +434,7 @@ public static class PlayerScenes
         // The acid over the army player's screen (a crawler's AcidCoverCloud shows it through a target RPC).
         Add<AcidCover>(Inactive("AcidCover", canvas.transform)).gameObject.SetActive(true);
         var mountButton = Add<MountableUnitButton>(Inactive("MountableUnitButton", canvas.transform));
+        Wire(mountButton, "_buttonGameobject", mountButton.Clicked);
         Get<GameObject>(mountButton, "_buttonGameobject").SetActive(false); // shown when a mountable unit is near
         mountButton.gameObject.SetActive(true);
 
@@ -442,7 +447,12 @@ public static class PlayerScenes
         // The three ability buttons of the controls (each shows its ability's cooldown and a spawn ability's count).
         SetField(controls, "_abilityButtons", Enumerable.Range(0, 3)
             .Select(i => Add<AbilityCooldownButton>(Inactive("AbilityButton" + i, controls.transform), ("_buttonIndex", i))).ToArray());
-        Get<AbilityCooldownButton[]>(controls, "_abilityButtons").ToList().ForEach(button => button.gameObject.SetActive(true));
+        Get<AbilityCooldownButton[]>(controls, "_abilityButtons").ToList().ForEach(button =>
+        {
+            OnPointer(button.gameObject, EventTriggerType.PointerDown, button.Clicked); // held: pressed while the pointer is down
+            OnPointer(button.gameObject, EventTriggerType.PointerUp, button.Released);
+            button.gameObject.SetActive(true);
+        });
         Pointable(controls.MovementJoystick.gameObject, HandpointerPositionType.Joystick);
         Pointable(controls.AbilityButtons[0].gameObject, HandpointerPositionType.MainAbilityButton);
         Pointable(controls.AbilityButtons[1].gameObject, HandpointerPositionType.SecondaryAbilityButton);
@@ -864,6 +874,14 @@ public static class PlayerScenes
     private static void Wire(Component component, string field, UnityAction onClick)
     {
         Get<GameObject>(component, field).AddComponent<Button>().onClick.AddListener(onClick);
+    }
+
+    // The scene's EventTrigger on the object calls the handler on the pointer's event (down or up).
+    private static void OnPointer(GameObject go, EventTriggerType type, UnityAction handler)
+    {
+        var entry = new EventTrigger.Entry { eventID = type };
+        entry.callback.AddListener(_ => handler());
+        (go.GetComponent<EventTrigger>() ?? go.AddComponent<EventTrigger>()).triggers.Add(entry);
     }
 
     internal static T Get<T>(Component component, string field) where T : class

@@ -5,7 +5,8 @@
 // Every run is a new player (the stand-in starts empty), whom the game sends to the tutorial round while the tutorial
 // setting is on; the Player turns it off unless given --tutorial, so the run goes from the login to the lobby.
 // With -t <Server|Host|Local|Remote> (and -g <port>) the game itself reads its arguments and starts the Game scene
-// in that role instead (a dedicated server: -t Server -g <port>); the Player then runs frames until --frames have run.
+// in that role instead (a dedicated server: -t Server -g <port>, whose port the Player's own meta server stand-in
+// matchmakes players to); the Player then runs frames until --frames have run.
 // With --meta <url> the Player uses the meta server stand-in running at that address (another Player's) instead of
 // starting its own, so players of several processes meet on one meta server; --device <name> makes the process another
 // phone of this machine (its own device id: another player). With --battle the player, once in the
@@ -53,6 +54,9 @@ public static class Program
         using (var sqs = new SqsStandIn().Start())
         {
             Debug.Log("Meta server stand-in at " + metaServer.Url);
+            var port = Array.IndexOf(args, "-g");
+            if (meta == null && port >= 0 && port + 1 < args.Length)
+                metaServer.GameServerPort = int.Parse(args[port + 1]); // its matchmaking names this dedicated server
             PlayerStart.RealTime = true;
             if (meta != null)
                 Realtime.Ortc.Api.UnityOrtcClient.Service = metaServer.RealtimeServiceUrl;

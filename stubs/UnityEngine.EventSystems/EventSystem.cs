@@ -41,7 +41,11 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public class PointerEventData
+    public class BaseEventData
+    {
+    }
+
+    public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) { }
 

@@ -93,11 +93,10 @@ namespace Cobra.Tests
             PlayTheSoldierWith("M16", "RocketBarrage", "StimPack");
             _monster.transform.position = new Vector3(0f, 0f, 6f);
             var life = _monster.Damageable.CurrentLife;
-            var button = ControlManager.instance.AbilityButtons[1];
 
-            button.Clicked();
+            Hold(1, true);
             EngineLoop.RunFrames(1);
-            button.Released();
+            Hold(1, false);
             var rockets = new HashSet<RocketBarrageProjectile>();
             for (var frame = 0; frame < 12; frame++)
             {
@@ -119,14 +118,13 @@ namespace Cobra.Tests
             var crosshair = artillery.ArtilleryController.Crosshair;
             monster.transform.position = new Vector3(crosshair.transform.position.x, 0f, crosshair.transform.position.z);
             var life = monster.Damageable.CurrentLife;
-            var button = ControlManager.instance.AbilityButtons[0];
 
             Assert.Equal(new[] { AbilityType.Cannon, AbilityType.ArtilleryTurrets, AbilityType.MissileStrike }, artillery.Abilities.Abilities.Select(ability => ability.Type));
             Assert.All(ControlManager.instance.AbilityButtons.Take(3), abilityButton => Assert.True(abilityButton.gameObject.activeSelf));
             Assert.True(artillery.ArtilleryController.IsArtilleryMode && crosshair.gameObject.activeSelf);
-            button.Clicked();
+            Hold(0, true);
             EngineLoop.RunFrames(1);
-            button.Released();
+            Hold(0, false);
             var shell = Object.FindObjectOfType<ArtilleryProjectile>();
             Assert.NotNull(shell);
             RunUntil(() => shell == null, "the shell's blast");

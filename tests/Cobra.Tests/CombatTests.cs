@@ -96,11 +96,10 @@ namespace Cobra.Tests
             Isolate(soldier, soldier.transform.position);
             EngineLoop.RunFrames(4); // the camera comes up to the soldier
             var ground = soldier.transform.position + new Vector3(2f, -1f, 5f); // the ground's top, where the units' colliders end
-            var button = MonoSingleton<ControlManager>.instance.GetComponentsInChildren<AbilityCooldownButton>()[1];
 
-            button.Clicked();
+            Hold(1, true);
             EngineLoop.Frame();
-            button.Released();
+            Hold(1, false);
             Input.SetMousePosition(Camera.main.WorldToScreenPoint(ground));
             Input.SetMouseButton(0, true);
             GrenadeProjectile grenade = null;

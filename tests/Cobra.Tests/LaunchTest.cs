@@ -136,6 +136,17 @@ namespace Cobra.Tests
                 ((UnityEngine.EventSystems.IBeginDragHandler)stick).OnBeginDrag(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = (Vector2)stick.transform.position + direction });
         }
 
+        // A pointer's down (pressed) or up on the controls' ability button of the index given: the button is held between.
+        protected static void Hold(int button, bool pressed)
+        {
+            var trigger = MonoSingleton<ControlManager>.instance.AbilityButtons[button].GetComponent<UnityEngine.EventSystems.EventTrigger>();
+            var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+            if (pressed)
+                trigger.OnPointerDown(pointer);
+            else
+                trigger.OnPointerUp(pointer);
+        }
+
         // Presses the popups' shared OK button.
         protected static void PressConfirm()
         {

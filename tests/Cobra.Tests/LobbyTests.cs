@@ -389,7 +389,7 @@ namespace Cobra.Tests
             Assert.Equal(ClientStateType.UnitPreview, Assets.Scripts.Managers.GameManager.ClientState);
             Assert.False(MonoSingleton<ArmoryUiManager>.instance.IsVisible);
 
-            MonoSingleton<GameUIManager>.instance.ReturnToLobby(); // back to the armory, without the popup a round asks with
+            Field<GameObject>(MonoSingleton<GameUIManager>.instance, "_returnToLobbyButtonContainer").GetComponentInChildren<Button>().onClick.Invoke(); // back to the armory, without the popup a round asks with
             RunUntil(() => MonoSingleton<ArmoryUiManager>.instance.IsVisible && !PlayerStart.IsLoaded(Scenes.Game), "the armory again");
             Assert.Equal(ClientStateType.Regular, Assets.Scripts.Managers.GameManager.ClientState);
             Assert.Null(ShownPopup);

@@ -188,9 +188,9 @@ namespace Cobra.Tests
             StartHost();
             var soldier = StartRoundWithThePlayersSoldier();
             var turret = Object.FindObjectOfType<GatlingTurret>();
-            ComeUpToTheMountButton(soldier, turret.transform);
+            var button = ComeUpToTheMountButton(soldier, turret.transform).GetComponent<Button>();
 
-            MountableUnitButton.instance.Clicked();
+            button.onClick.Invoke();
             RunUntil(() => PlayerControllerClient.Me.Unit is GatlingTurretGunner, "the player's gunner");
             var gunner = PlayerControllerClient.Me.Unit;
             Assert.False(turret.NetworkedMountableUnit.IsFree);
@@ -202,7 +202,7 @@ namespace Cobra.Tests
             Assert.NotEqual(Quaternion.identity, gunner.transform.rotation);
             Assert.Equal(gunner.transform.rotation, turretBase.rotation);
 
-            MountableUnitButton.instance.Clicked();
+            button.onClick.Invoke();
             RunUntil(() => PlayerControllerClient.Me.Unit is Soldier && PlayerControllerClient.Me.Unit.Abilities.GetAbilityByType(AbilityType.M16) != null, "the player's armed soldier again");
             Assert.True(turret.NetworkedMountableUnit.IsFree);
         }
@@ -225,7 +225,7 @@ namespace Cobra.Tests
             var seat = ((Humvee)humvee).NetworkedMountableUnit;
             var button = ComeUpToTheMountButton(soldier, humvee.transform);
 
-            MountableUnitButton.instance.Clicked();
+            button.GetComponent<Button>().onClick.Invoke();
             RunUntil(() => PlayerControllerClient.Me.Unit is HumveeGunner, "the player's gunner");
             Assert.False(seat.IsFree);
             Assert.Same(PlayerControllerClient.Me.Unit, seat.AttachedGunner);
@@ -237,16 +237,16 @@ namespace Cobra.Tests
             monster.transform.position = humvee.transform.position + humvee.transform.forward * 6f;
             var life = monster.Damageable.CurrentLife;
 
-            ControlManager.instance.AbilityButtons[0].Clicked(); // the laser, held
+            Hold(0, true); // the laser, held
             RunUntil(() => monster.Damageable.CurrentLife < life, "the laser's hit");
-            ControlManager.instance.AbilityButtons[0].Released();
+            Hold(0, false);
             life = monster.Damageable.CurrentLife;
-            ControlManager.instance.AbilityButtons[1].Clicked(); // the cannon's rocket barrage
+            Hold(1, true); // the cannon's rocket barrage
             EngineLoop.RunFrames(1);
-            ControlManager.instance.AbilityButtons[1].Released();
+            Hold(1, false);
             RunUntil(() => monster.Damageable.CurrentLife < life, "the rockets' blasts");
 
-            MountableUnitButton.instance.Clicked();
+            button.GetComponent<Button>().onClick.Invoke();
             RunUntil(() => PlayerControllerClient.Me.Unit is Soldier, "the player's soldier again");
             Assert.True(seat.IsFree);
             Assert.Null(seat.AttachedGunner);

@@ -302,16 +302,6 @@ namespace Cobra.Tests
             return true;
         }
 
-        // Presses (or lets go of) the controls' ability button of the index given.
-        private static void Hold(int button, bool pressed)
-        {
-            var abilityButton = MonoSingleton<ControlManager>.instance.AbilityButtons[button];
-            if (pressed)
-                abilityButton.Clicked();
-            else
-                abilityButton.Released();
-        }
-
         // A tap on the screen (what the narrator's popups wait for).
         private static bool Tap()
         {
