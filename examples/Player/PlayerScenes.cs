@@ -516,6 +516,7 @@ public static class PlayerScenes
         var upgradePopup = Add<UpgradeAbilityPopup>(Inactive("UpgradeAbilityPopup", canvas.transform));
         NewButton(upgradePopup.gameObject, "UpgradeButton", upgradePopup.Upgrade);
         Pointable(upgradePopup.transform.Find("UpgradeButton").gameObject, HandpointerPositionType.UpgradePopupConfirmButton);
+        NewButton(upgradePopup.gameObject, "CloseButton", upgradePopup.Close);
         upgradePopup.gameObject.SetActive(true);
 
         // The chests: the army chest slots (buttons made from a prefab) and the daily chest buttons, each clicking its handler.
@@ -534,19 +535,15 @@ public static class PlayerScenes
         Refill(store, "_storeGroup6ItemsPrefab", StoreGroup<StoreItems6GroupView>(prefabs));
         // Its scroll list: a viewport 1000 high whose content, top-aligned, stacks the groups (each 400 high) one under
         // another, fitted to them; the scroll-to point 100 under the viewport's top.
-        var viewport = (RectTransform)Get<ScrollRect>(store, "_storeScrollRect").transform;
-        viewport.pivot = new Vector2(0.5f, 1f);
-        viewport.sizeDelta = new Vector2(800, 1000);
-        var content = Get<RectTransform>(store, "_storeScrollListContent");
-        content.SetParent(viewport, false);
-        content.pivot = new Vector2(0.5f, 1f);
-        content.gameObject.AddComponent<VerticalLayoutGroup>();
-        content.gameObject.AddComponent<ContentSizeFitter>();
-        viewport.GetComponent<ScrollRect>().content = content;
+        ScrollList(Get<ScrollRect>(store, "_storeScrollRect"), Get<RectTransform>(store, "_storeScrollListContent"));
         Get<Transform>(store, "_itemsScrollToPoint").localPosition = new Vector3(0, -100, 0);
-        store.NotEnoughResourcePopup.gameObject.SetActive(false);
-        store.ConfirmCoinsPurchasePopup.gameObject.SetActive(false);
-        store.GetChestPopup.gameObject.SetActive(false);
+        // Its popups (hidden until an item's tap shows one), each with its confirm and close buttons.
+        foreach (var popup in new BaseStorePopupView[] { store.NotEnoughResourcePopup, store.ConfirmCoinsPurchasePopup, store.GetChestPopup })
+        {
+            NewButton(popup.gameObject, "ConfirmButton", popup.OnConfirmButtonClicked);
+            NewButton(popup.gameObject, "CloseButton", popup.OnPopupCloseButtonClick);
+            popup.gameObject.SetActive(false);
+        }
         store.gameObject.SetActive(true);
         Add<GlobalLeaderboards>(Inactive("GlobalLeaderboards", canvas.transform)).gameObject.SetActive(true);
         var leaderboards = Inactive("LeaderboardsScreen", canvas.transform);
@@ -554,16 +551,42 @@ public static class PlayerScenes
         tab.gameObject.AddComponent<Button>().onClick.AddListener(tab.TabClick);
         tab.gameObject.SetActive(true);
         var view = Add<LeaderboardsScreenView>(leaderboards, ("_leaderboardsTabs", new[] { tab }),
-            ("_rowPrefab", Prefab<LeaderboardsTableRow>(prefabs).gameObject), ("_localPlayerRowPrefab", Prefab<LeaderboardsTableRow>(prefabs).gameObject));
+            ("_rowPrefab", Prefab<LeaderboardsTableRow>(prefabs, typeof(RectTransform)).gameObject), ("_localPlayerRowPrefab", Prefab<LeaderboardsTableRow>(prefabs, typeof(RectTransform)).gameObject));
+        // Each row (100 high) has its top and bottom points on its edges, its centre point at its centre.
         foreach (var row in prefabs.GetComponentsInChildren<LeaderboardsTableRow>(true).Concat(new[] { Get<LeaderboardsTableRow>(view, "_topFrozenRow"), Get<LeaderboardsTableRow>(view, "_bottomFrozenRow") }))
         {
             SetFieldValue(row, "_firstPlacesTextures", new[] { Blank(), Blank(), Blank() });
+            row.TopPointTransform.localPosition = new Vector3(0, 50, 0);
+            row.BottomPointTransform.localPosition = new Vector3(0, -50, 0);
+        }
+
+        // Its table is a scroll list of the rows, the detection points at its viewport's top, centre and bottom.
+        var table = ScrollList(Get<ScrollRect>(view, "_leaderboardsTableScrollRect"), Get<RectTransform>(view, "_listItemsContentParent"));
+        foreach (var (point, y) in new[] { ("_topTableDetectionPointTransform", 0f), ("_centerTableDetectionPointTransform", -500f), ("_bottomTableDetectionPointTransform", -1000f) })
+        {
+            Get<Transform>(view, point).SetParent(table, false);
+            Get<Transform>(view, point).localPosition = new Vector3(0, y, 0);
         }
 
         foreach (var frozenRow in new[] { "_topFrozenRowContainer", "_bottomFrozenRowContainer" })
             Wire(view, frozenRow, view.OnStickedRowClicked);
 
         leaderboards.SetActive(true);
+    }
+
+    // A scroll list: the scroll rect's own RectTransform is its viewport, 1000 high, whose content, top-aligned, stacks
+    // its children one under another, fitted to them. Returns the viewport.
+    private static RectTransform ScrollList(ScrollRect scrollRect, RectTransform content)
+    {
+        var viewport = (RectTransform)scrollRect.transform;
+        viewport.pivot = new Vector2(0.5f, 1f);
+        viewport.sizeDelta = new Vector2(800, 1000);
+        content.SetParent(viewport, false);
+        content.pivot = new Vector2(0.5f, 1f);
+        content.gameObject.AddComponent<VerticalLayoutGroup>();
+        content.gameObject.AddComponent<ContentSizeFitter>();
+        scrollRect.content = content;
+        return viewport;
     }
 
     // A store group prefab whose item prefabs are the store's item views.
@@ -627,6 +650,29 @@ public static class PlayerScenes
         return controller;
     }
 
+    // A controller of one clip with its events (each a function at its time, in seconds): played on entry, or, given
+    // triggers, from an idle state each time the first is set, back to idle on the second.
+    private static RuntimeAnimatorController Clip(float length, (float time, string function)[] events, string play = null, string stop = null)
+    {
+        var controller = ScriptableObject.CreateInstance<RuntimeAnimatorController>();
+        var layer = new RuntimeAnimatorController.Layer { defaultState = play == null ? "Clip" : "Idle" };
+        var clip = new RuntimeAnimatorController.State { name = "Clip", length = length };
+        clip.events.AddRange(events.Select(e => new AnimationEvent { time = e.time, functionName = e.function }));
+        layer.states.Add(clip);
+        if (play != null)
+        {
+            layer.states.Add(new RuntimeAnimatorController.State { name = "Idle" });
+            foreach (var (trigger, destination) in new[] { (play, "Clip"), (stop, "Idle") })
+                layer.anyStateTransitions.Add(new RuntimeAnimatorController.Transition
+                {
+                    destination = destination, conditions = { new RuntimeAnimatorController.Condition { parameter = trigger } },
+                });
+        }
+
+        controller.layers.Add(layer);
+        return controller;
+    }
+
     private static void SetFieldValue(object target, string field, object value)
     {
         FieldOf(target.GetType(), field).SetValue(target, value);
@@ -652,6 +698,7 @@ public static class PlayerScenes
         NewButton(settings, "SupportButton", settingsPanel.OnClickedSupport);
         NewButton(settings, "TermsOfServiceButton", settingsPanel.OnClickedTermsOfService);
         NewButton(settings, "PrivacyPolicyButton", settingsPanel.OnClickedPrivacyPolicy);
+        NewButton(settings, "CloseButton", settingsPanel.CloseSettingsPanel);
         settings.SetActive(true);
         var debugPanel = Add<global::UI.DebugPanelUI>(Inactive("DebugPanel", canvas.transform));
         foreach (var (toggle, handler) in new (string, UnityAction)[] { ("_qaServerToggle", debugPanel.ToggleQaServer), ("_devServerToggle", debugPanel.ToggleDevServer),
@@ -729,7 +776,18 @@ public static class PlayerScenes
         OnClick(abilityDisplay.gameObject.AddComponent<Button>(), abilityDisplay.OnClickedChange);
         var upgraded = Get<UpgradedScreen>(armory, "_upgradedScreen");
         upgraded.gameObject.AddComponent<Button>().onClick.AddListener(upgraded.OnClick);
-        Get<Toggle>(armory, "_monsterOverrideToggle").onValueChanged.AddListener(on => armory.OnSelectedUnitTypeChangedClicked());
+        // Its show clip runs the bar to the cards left (0.5 s), then shows the attributes (1 s), whose places (hidden
+        // until it shows them) each run their value up from zero as their own clip starts.
+        upgraded.GetComponent<Animator>().runtimeAnimatorController = Clip(1f, new[] { (0.5f, "RunProgressBarUpdatedNumber"), (1f, "ShowAttributes") }, "ShowUpgradedScreen", "HideUpgradedScreen");
+        SetFieldValue(upgraded, "_armoryAbilityAttributesPlaceHolder", Enumerable.Range(0, 4).Select(i =>
+        {
+            var attribute = Add<ArmoryAbilityAttribute>(Inactive("Attribute" + i, upgraded.transform));
+            attribute.GetComponent<Animator>().runtimeAnimatorController = Clip(0.5f, new[] { (0f, "RunAttributeValueFromZero") });
+            return attribute;
+        }).ToArray());
+        // The side tab closes the ability row back to the units; the monster toggle shows in the round's unit selection only.
+        Get<RectTransform>(armory, "_sideTabRect").gameObject.AddComponent<Button>().onClick.AddListener(armory.OnSelectedUnitTypeChangedClicked);
+        Get<Toggle>(armory, "_monsterOverrideToggle").gameObject.SetActive(false);
         SetFieldValue(Get<Component>(armory, "_armoryUnitDisplay"), "_displayData", Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Select(unit => new UnitDisplayData { UnitType = unit }).ToArray());
         Get<Button>(armory, "_bigButton").onClick.AddListener(armory.OnSelectOrPreviewButtonClicked);
         Pointable(Get<Button>(armory, "_bigButton").gameObject, HandpointerPositionType.ArmorySelectButton);
