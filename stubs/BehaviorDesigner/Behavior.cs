@@ -184,22 +184,19 @@ namespace BehaviorDesigner.Runtime
             foreach (var t in State.tasks) t.Visit(x => x.OnAwake());
         }
 
+        // The copy is read afresh from the asset, the tasks under it too: each is bound to this object and its variables.
         Task CopyTask(Task template)
         {
-            var task = template.CloneTask();
-            task.m_active = false;
-            task.Bind(this);
-            if (task is ParentTask parent)
+            var copy = template.CloneTask();
+            copy.Visit(task =>
             {
-                var children = new List<Task>();
-                foreach (var child in parent.Children) if (child != null) children.Add(CopyTask(child));
-                parent.Children = children;
-            }
-            for (var type = task.GetType(); type != typeof(Task); type = type.BaseType)
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (typeof(SharedVariable).IsAssignableFrom(field.FieldType))
-                        field.SetValue(task, BindVariable(field, (SharedVariable)field.GetValue(task)));
-            return task;
+                task.Bind(this);
+                for (var type = task.GetType(); type != typeof(Task); type = type.BaseType)
+                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (typeof(SharedVariable).IsAssignableFrom(field.FieldType))
+                            field.SetValue(task, BindVariable(field, (SharedVariable)field.GetValue(task)));
+            });
+            return copy;
         }
 
         SharedVariable BindVariable(FieldInfo field, SharedVariable v)

@@ -1,7 +1,7 @@
 // Stand-in for Behavior Designer's tasks (BehaviorDesigner.Runtime.Tasks; the asset is not rebuilt): the task
 // base with its owner, gameObject/transform and lifecycle (OnAwake once, OnStart when it becomes active, OnUpdate
 // each tick, OnEnd when it finishes, OnPause), the Action/Conditional kinds, decorators over one child, and the
-// task attributes. Behavior (Behavior.cs) drives them.
+// task attributes. Behavior (Behavior.cs) drives them, each tree its own copies of its asset's tasks.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -15,6 +15,7 @@ namespace BehaviorDesigner.Runtime.Tasks
         protected GameObject gameObject;
         protected Transform transform;
         [NonSerialized] internal bool m_active;
+        [NonSerialized] internal Newtonsoft.Json.Linq.JObject m_fields; // its serialized fields in the tree's asset
         public Behavior Owner { get; internal set; }
 
         public virtual void OnAwake() { }
@@ -35,7 +36,8 @@ namespace BehaviorDesigner.Runtime.Tasks
             transform = owner.transform;
         }
 
-        internal Task CloneTask() => (Task)MemberwiseClone();
+        // A tree's own copy: a new task (its constructor and field initialisers run) given the asset's serialized fields.
+        internal Task CloneTask() => TaskJson.Read(GetType(), m_fields);
 
         // Runs one tick of this task: activates it (OnStart) if needed, updates it and ends it (OnEnd) once it is done.
         internal TaskStatus Tick()

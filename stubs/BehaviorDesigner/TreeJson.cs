@@ -2,7 +2,8 @@
 // the Resources loader fills an ExternalBehaviorTree from JSON, where each task is an object whose "$type" is the
 // task class (full or short name) and whose other members are its serialized fields, and a shared variable is
 // written as the name of the tree's variable it is bound to ("Units"), as a plain value (unnamed), or as
-// {"$type": ..., "Name": ..., "Value": ...} (the form the asset's Variables list uses).
+// {"$type": ..., "Name": ..., "Value": ...} (the form the asset's Variables list uses). A task keeps its serialized
+// fields, from which each tree reads its own copy (Task.CloneTask).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,9 +41,16 @@ namespace BehaviorDesigner.Runtime
             if (reader.TokenType == JsonToken.Null) return null;
             var jo = JObject.Load(reader);
             var type = FindType((string)jo["$type"], typeof(Task)) ?? throw new JsonSerializationException("No task type " + jo["$type"]);
-            var task = (Task)Activator.CreateInstance(type, true);
             jo.Remove("$type");
-            using (var data = jo.CreateReader()) serializer.Populate(data, task);
+            return Read(type, jo, serializer);
+        }
+
+        // A new task of the type given filled with its serialized fields, which it keeps for the copies trees make of it.
+        internal static Task Read(Type type, JObject fields, JsonSerializer serializer = null)
+        {
+            var task = (Task)Activator.CreateInstance(type, true);
+            using (var data = fields.CreateReader()) (serializer ?? JsonSerializer.Create(UnityEngine.UnityJson.ForResources)).Populate(data, task);
+            task.m_fields = fields;
             return task;
         }
     }

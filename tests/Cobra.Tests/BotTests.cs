@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
+using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
@@ -40,25 +41,30 @@ namespace Cobra.Tests
 
         // The soldier bot's tree finds the monsters (MonsterDetectorAction), and once the nearest is in its main weapon's
         // range (IsEnemyInRange) aims the weapon by moving at it (FireAction) and fires, feeding that to its unit as
-        // input (InputAction): it turns to the monster, walks toward it and its shots take the monster's life, 7 m off too.
+        // input (InputAction): it turns to the monster, walks toward it and its shots take the monster's life, 8 m off on
+        // any side. The host's player plays the Bruiser (the monster-override option), so both army bots are soldiers,
+        // each with its own copy of the soldier's tree: the other stands apart.
         [Fact]
         public void SoldierBotTurnsToTheNearestMonsterInRangeWalksTowardItAndShootsIt()
         {
-            var (soldier, monster) = SoldierBotFacingMonster(Vector3.zero, new Vector3(2.4f, 0f, 3.2f));
-            var distance = Vector3.Distance(soldier.transform.position, monster.transform.position);
-            var life = monster.Damageable.CurrentLife;
-
-            for (var frame = 0; frame < 4; frame++) // the monster held where it stands
+            StartHost();
+            RunUntil(() => PlayerControllerClient.Me != null && PlayerControllerClient.Me.OwningProxy != null, "the local player");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SetMonsterOverride();
+            var bruiser = PlayAs(UnitType.Bruiser);
+            RunUntil(() => ServerPlayerManager.AllBotPlayers.Count(p => p.Unit is Soldier) == 2, "the two soldier bots");
+            var soldier = ServerPlayerManager.AllBotPlayers.First(p => p.Unit is Soldier).Unit;
+            foreach (var side in new[] { Vector3.forward, Vector3.left, Vector3.back, Vector3.right })
             {
-                monster.transform.position = new Vector3(2.4f, 0f, 3.2f);
-                EngineLoop.Frame();
-            }
+                var life = bruiser.Damageable.CurrentLife;
+                var at = new Vector3(20.5f, 0f, 0.5f) + side * 8f;
+                soldier.transform.position = new Vector3(20.5f, 0f, 0.5f);
+                var distance = HeldMonsterDistance(soldier, bruiser, at, 2f);
 
-            var heading = Vector3.Angle(Vector3.forward, monster.transform.position - soldier.transform.position);
-            Assert.InRange(soldier.transform.eulerAngles.y, heading - 3f, heading + 3f);
-            Assert.True(Vector3.Distance(soldier.transform.position, monster.transform.position) < distance - 0.2f);
-            RunUntil(() => monster.Damageable.CurrentLife < life, "the bot's shot hitting the monster");
-            RunUntilTheBotHitsTheMonsterAhead(soldier, 7f, "the bot's shot hitting the monster 7 m away");
+                var heading = Quaternion.LookRotation(at - soldier.transform.position).eulerAngles.y;
+                Assert.InRange(Mathf.DeltaAngle(soldier.transform.eulerAngles.y, heading), -3f, 3f);
+                Assert.True(distance < 7.8f, $"the soldier {distance} m from the monster");
+                RunUntil(() => HeldMonsterDistance(soldier, bruiser, at, 0.25f) > 0f && bruiser.Damageable.CurrentLife < life, "the bot's shot hitting the monster");
+            }
         }
 
         // Job G43: the soldier bot's tree walks it to its post at the round's defence point (GoToDefensePoint, the point
@@ -239,8 +245,8 @@ namespace Cobra.Tests
         {
             for (var end = Time.time + seconds; Time.time < end;)
             {
-                foreach (var other in UnitManager.AllUnits.Where(unit => unit != bot && unit != monster))
-                    other.transform.position = new Vector3(100f, 0f, -100f);
+                foreach (var other in UnitManager.AllUnits.Where(unit => unit != bot && unit != monster)) // monsters apart from the army
+                    other.transform.position = other.Type.IsMonsterUnitType() ? new Vector3(-100f, 0f, 100f) : new Vector3(100f, 0f, -100f);
                 monster.transform.position = at;
                 EngineLoop.Frame();
             }
