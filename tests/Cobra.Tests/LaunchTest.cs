@@ -147,6 +147,12 @@ namespace Cobra.Tests
                 trigger.OnPointerUp(pointer);
         }
 
+        // Taps the button of the name given under the object.
+        protected static void PressButton(Component parent, string name)
+        {
+            parent.transform.Find(name).GetComponent<Button>().onClick.Invoke();
+        }
+
         // Presses the popups' shared OK button.
         protected static void PressConfirm()
         {

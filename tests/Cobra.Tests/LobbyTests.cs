@@ -170,8 +170,10 @@ namespace Cobra.Tests
 
             Field<Button>(button, "_upgradeButton").onClick.Invoke();
             Assert.True(UpgradeAbilityPopup.Instance.gameObject.activeSelf);
-            UpgradeAbilityPopup.Instance.Upgrade();
+            PressButton(UpgradeAbilityPopup.Instance, "UpgradeButton");
             RunUntil(() => State.GetArmoryItemDataById(AbilityType.M16).Level == 2, "the upgrade");
+            var damage = Field<ArmoryAbilityAttribute[]>(UpgradedScreen.instance, "_armoryAbilityAttributesPlaceHolder")[0];
+            RunUntil(() => damage.gameObject.activeInHierarchy && Field<TMPro.TextMeshProUGUI>(damage, "_valueText").text == "1050", "the upgraded screen's damage (10 at level 2, shown x100)");
 
             Assert.Equal(900, State.PlayerData.Cash);
             Assert.Equal(900, (int)Player["PlayerData"]["Cash"]);
@@ -187,7 +189,7 @@ namespace Cobra.Tests
             Assert.False(Field<Button>(button, "_upgradeButton").interactable);
 
             Field<Button>(button, "_upgradeButton").onClick.Invoke(); // pressed anyway: the meta server refuses it
-            UpgradeAbilityPopup.Instance.Upgrade();
+            PressButton(UpgradeAbilityPopup.Instance, "UpgradeButton");
             RunUntil(() => MetaServer.ReceivedPaths.Contains("v1/upgrade_item"), "the upgrade request");
             EngineLoop.RunFrames(10);
 

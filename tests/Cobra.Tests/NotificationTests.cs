@@ -96,7 +96,7 @@ namespace Cobra.Tests
 
             var upgrade = OpenPrimaryAbilityRow()[0];
             Field<UnityEngine.UI.Button>(upgrade, "_upgradeButton").onClick.Invoke();
-            UpgradeAbilityPopup.Instance.Upgrade();
+            PressButton(UpgradeAbilityPopup.Instance, "UpgradeButton");
             RunUntil(() => Badge(badges, "_armyUprgadesNotification").gameObject.activeSelf, "the upgrade badge");
 
             Assert.True(Field<GameObject>(Badge(badges, "_chestsNotification"), "_notificationIcon").activeSelf);

@@ -22,10 +22,10 @@ namespace Cobra.Tests
             RunUntil(PlayerStart.IsLobbyUp, "the lobby");
             var nameCanvas = MonoSingleton<LobbyUiManager>.instance.EnterNameCanvas;
             Field<InputField>(nameCanvas, "_nameInputField").text = "Ranger";
-            nameCanvas.OnClickedSaveName();
+            Field<Button>(nameCanvas, "_confirmButton").onClick.Invoke();
             RunUntil(() => MetaServerWrapper.LoginResponse.Name == "Ranger", "the name");
 
-            SettingsPanelUI.Show();
+            PressButton(Object.FindObjectOfType<Assets.Scripts.UI.LobbyUI>(), "SettingsButton");
             RunUntil(() => MonoSingleton<SettingsPanelUI>.instance != null && MonoSingleton<SettingsPanelUI>.instance.gameObject.activeSelf, "the settings panel");
             var opened = new List<string>();
             Application.LogCallback openedUrl = (message, stack, type) => { if (message.StartsWith("Application.OpenURL: ")) opened.Add(WebUtility.UrlDecode(message)); };

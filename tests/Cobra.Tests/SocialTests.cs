@@ -71,7 +71,7 @@ namespace Cobra.Tests
             Field<Button>(Row("Buddy"), "_deleteFriendButton").onClick.Invoke();
             RunUntil(() => ShownPopup == "RemoveFriend", "the remove friend popup");
 
-            MonoSingleton<PopupManager>.instance.OnYesClicked();
+            PressButton(Field<GameObject>(MonoSingleton<PopupManager>.instance, "_yesNoButtonContainer").transform, "Yes");
             RunUntil(() => MetaServer.ReceivedPaths.Count(p => p == "v1/get_friends") == 2, "the list refreshed");
             EngineLoop.RunFrames(2);
 
@@ -102,7 +102,7 @@ namespace Cobra.Tests
 
             Field<Button>(Row("Buddy"), "_joinGameButton").onClick.Invoke();
             RunUntil(() => ShownPopup == "JoinFriendInLobby", "the invite to squad popup");
-            MonoSingleton<PopupManager>.instance.OnYesClicked();
+            PressButton(Field<GameObject>(MonoSingleton<PopupManager>.instance, "_yesNoButtonContainer").transform, "Yes");
             RunUntil(() => MonoSingleton<WaitingCanvas>.instance != null && MonoSingleton<WaitingCanvas>.instance.gameObject.activeSelf, "waiting for the friend");
             Assert.False(MonoSingleton<FriendsPanel>.instance.gameObject.activeSelf);
 

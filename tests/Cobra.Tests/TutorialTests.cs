@@ -143,7 +143,7 @@ namespace Cobra.Tests
             RunUntil(() => MonoSingleton<TutorialCompletionPopup>.instance != null, "the completion popup");
             var pointer = Field<RectTransform>(MonoSingleton<TutorialUiPointers>.instance, "_handpointerContainer");
             RunUntil(() => pointer.parent == MonoSingleton<TutorialCompletionPopup>.instance.transform.Find("CloseButton"), "the hand pointer on the popup's button");
-            MonoSingleton<TutorialCompletionPopup>.instance.Close();
+            PressButton(MonoSingleton<TutorialCompletionPopup>.instance, "CloseButton");
             RunUntil(() => GameManager.ClientState == ClientStateType.Regular, "the end of the tutorial");
             EngineLoop.RunFrames(3);
 
@@ -227,7 +227,7 @@ namespace Cobra.Tests
             var upgrade = armory.ArmoryAbilityButtonRow.GetComponentsInChildren<ArmoryAbilityButton>().First(b => b.name.EndsWith("(Clone)"));
             Field<Button>(upgrade, "_upgradeButton").onClick.Invoke();
             RunUntil(InStep<Tutorial.Phases.Lobby_Phase_1.LobbyPhaseUpgradeAbilityPopupStep>, "the upgrade popup step");
-            UpgradeAbilityPopup.Instance.Upgrade();
+            PressButton(UpgradeAbilityPopup.Instance, "UpgradeButton");
             RunUntil(() => Saved("TutorialLobbyPhase") == "2", "the saved upgrade phase");
         }
 
@@ -241,7 +241,7 @@ namespace Cobra.Tests
             Assert.True(PlayButton.interactable);
             var nameCanvas = MonoSingleton<LobbyUiManager>.instance.EnterNameCanvas;
             Field<InputField>(nameCanvas, "_nameInputField").text = "Ranger";
-            nameCanvas.OnClickedSaveName();
+            Field<Button>(nameCanvas, "_confirmButton").onClick.Invoke();
             RunUntil(InStep<LobbyPhaseClickBattle>, "the click Battle step");
             PlayButton.onClick.Invoke();
             RunUntil(() => Saved("TutorialLobbyPhase") == "998" && PlayerStart.IsLoaded(Scenes.Game) && !PlayerStart.IsLoaded(Scenes.Lobby), "the saved phase and the round");

@@ -220,12 +220,15 @@ namespace UnityEngine
 
         [ThreadStatic] static Transform s_prefabRoot;
 
-        // An engine-object field's value: an asset path, or "./A/B" for an object of the prefab being built.
+        // An engine-object field's value: an asset path, or "./A/B" for an object of the prefab being built ("./A/B#Type":
+        // that object's component of the type named, where the field's type would pick another of its components).
         internal static Object Reference(string path, Type type)
         {
             if (!path.StartsWith("./")) return Load(path, type);
-            var t = s_prefabRoot != null ? s_prefabRoot.Find(path.Substring(2)) : null;
+            var parts = path.Substring(2).Split('#');
+            var t = s_prefabRoot != null ? s_prefabRoot.Find(parts[0]) : null;
             if (t == null) return null;
+            if (parts.Length > 1) type = FindType(parts[1]);
             return type == typeof(GameObject) ? t.gameObject : typeof(Transform).IsAssignableFrom(type) ? t : (Object)t.GetComponent(type);
         }
 
