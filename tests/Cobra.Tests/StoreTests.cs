@@ -49,7 +49,7 @@ namespace Cobra.Tests
             store.GetComponentsInChildren<StoreCoinsItemView>()[0].GetComponent<Button>().onClick.Invoke();
             Assert.True(store.ConfirmCoinsPurchasePopup.gameObject.activeSelf);
 
-            store.ConfirmCoinsPurchasePopup.transform.Find("ConfirmButton").GetComponent<Button>().onClick.Invoke();
+            PressButton(store.ConfirmCoinsPurchasePopup, "ConfirmButton");
             RunUntil(() => Balance.Cash == 1400, "the coins");
 
             Assert.Equal(30, Balance.Gems);
@@ -80,7 +80,7 @@ namespace Cobra.Tests
             Assert.True(store.GetChestPopup.gameObject.activeSelf);
             RunUntil(() => Field<bool>(store.GetChestPopup, "<IsInputEnabled>k__BackingField"), "the chest's details");
 
-            store.GetChestPopup.transform.Find("ConfirmButton").GetComponent<Button>().onClick.Invoke();
+            PressButton(store.GetChestPopup, "ConfirmButton");
             RunUntil(() => Balance.Cash > 1000, "the chest bought and opened: its coins");
 
             Assert.Equal((int)Player["PlayerData"]["Gems"], Balance.Gems);
