@@ -97,7 +97,8 @@ public static class PlayerScenes
         foreach (var dot in new[] { "_monsterUprgadesNotification", "_monsterNewNotification", "_armyUprgadesNotification", "_armyNewNotification", "_chestsNotification" })
             Get<NotificationUI>(dots, dot).gameObject.SetActive(false);
         Add<DisplayNameManager>(topBar);
-        Art(Add<SpriteManager>(topBar));
+        // Its rank images are keyed by arena: one for each of the meta server's arenas (1-10).
+        SetFieldValue(Art(Add<SpriteManager>(topBar)), "_rankImageData", Enumerable.Range(1, 10).Select(arena => new RankImageData { Rank = arena, RankImage = Blank() }).ToArray());
         Add<UISoundManager>(topBar);
         topBar.SetActive(true);
         overlay.SetActive(true);
@@ -173,6 +174,7 @@ public static class PlayerScenes
         Get<Button>(popups, "_backgroundBlockerButton").onClick.AddListener(popups.BackgroundBlockerClicked);
         var narrator = Get<NarratorPopupController>(popups, "_narratorPopupController");
         OnPointer(narrator.gameObject, EventTriggerType.PointerDown, narrator.PopupAreaClicked);
+        Get<Animator>(narrator, "_popupAnimator").runtimeAnimatorController = TriggeredStates(("ShowNarratorPopup", "show_popup"), ("CloseNarratorPopup", "close_popup"));
         popups.gameObject.SetActive(true);
         canvas.SetActive(true);
     }
@@ -423,7 +425,7 @@ public static class PlayerScenes
         var profiles = Add<ProfileUIManager>(Inactive("ProfileUIManager", canvas.transform));
         Get<ProfileUI>(profiles, "_squadMateProfile").gameObject.SetActive(false);
         profiles.gameObject.SetActive(true);
-        Add<ScoreIndicationView>(Inactive("ScoreIndication", canvas.transform)).gameObject.SetActive(true);
+        Add<ScoreIndicationView>(Inactive("ScoreIndication", canvas.transform), ("_comboLevelUpAudioClip", new AudioClip { name = "ComboLevelUp" })).gameObject.SetActive(true); // a blank placeholder clip
         // The score popups: each score the local player's unit gains flies from where it was gained (an icon per score
         // type) to the unit, and the coins they add up to (as a reward's do) fly to it.
         var scorePopup = Prefab<Assets.Scripts.UI.ScoreAnimations.ScoreAnimationObject>(prefabs);
@@ -660,6 +662,28 @@ public static class PlayerScenes
         return controller;
     }
 
+    // A controller that waits idle until a trigger sends it to that trigger's state, a quarter-second clip, and back.
+    private static RuntimeAnimatorController TriggeredStates(params (string trigger, string state)[] states)
+    {
+        var controller = ScriptableObject.CreateInstance<RuntimeAnimatorController>();
+        var layer = new RuntimeAnimatorController.Layer { defaultState = "Idle" };
+        layer.states.Add(new RuntimeAnimatorController.State { name = "Idle" });
+        foreach (var (trigger, state) in states)
+        {
+            layer.states.Add(new RuntimeAnimatorController.State
+            {
+                name = state, length = 0.25f, transitions = { new RuntimeAnimatorController.Transition { destination = "Idle", hasExitTime = true } },
+            });
+            layer.anyStateTransitions.Add(new RuntimeAnimatorController.Transition
+            {
+                destination = state, conditions = { new RuntimeAnimatorController.Condition { parameter = trigger } },
+            });
+        }
+
+        controller.layers.Add(layer);
+        return controller;
+    }
+
     // A controller of one clip with its events (each a function at its time, in seconds): played on entry, or, given
     // triggers, from an idle state each time the first is set, back to idle on the second.
     private static RuntimeAnimatorController Clip(float length, (float time, string function)[] events, string play = null, string stop = null)
@@ -781,6 +805,7 @@ public static class PlayerScenes
         OnClick(abilityButton.GetComponent<Button>(), abilityButton.OnClicked);
         OnClick(Get<Button>(abilityButton, "_upgradeButton"), abilityButton.OnUpgradeClicked);
         OnClick(Get<Button>(abilityButton, "_previewButton"), abilityButton.OnPreviewClicked);
+        SetFieldValue(abilityButton, "_armoryAbilityAttributesPlaceHolder", AttributePlaces(abilityButton, false));
         Refill(Get<Component>(armory, "_armoryAbilityButtonRow"), "_armoryUnitButtonPrefab", abilityButton);
         var abilityDisplay = Get<ArmoryAbilityDisplay>(armory, "_abilityDisplayPrefab");
         OnClick(abilityDisplay.gameObject.AddComponent<Button>(), abilityDisplay.OnClickedChange);
@@ -789,12 +814,7 @@ public static class PlayerScenes
         // Its show clip runs the bar to the cards left (0.5 s), then shows the attributes (1 s), whose places (hidden
         // until it shows them) each run their value up from zero as their own clip starts.
         upgraded.GetComponent<Animator>().runtimeAnimatorController = Clip(1f, new[] { (0.5f, "RunProgressBarUpdatedNumber"), (1f, "ShowAttributes") }, "ShowUpgradedScreen", "HideUpgradedScreen");
-        SetFieldValue(upgraded, "_armoryAbilityAttributesPlaceHolder", Enumerable.Range(0, 4).Select(i =>
-        {
-            var attribute = Add<ArmoryAbilityAttribute>(Inactive("Attribute" + i, upgraded.transform));
-            attribute.GetComponent<Animator>().runtimeAnimatorController = Clip(0.5f, new[] { (0f, "RunAttributeValueFromZero") });
-            return attribute;
-        }).ToArray());
+        SetFieldValue(upgraded, "_armoryAbilityAttributesPlaceHolder", AttributePlaces(upgraded, true));
         // The side tab closes the ability row back to the units; the monster toggle shows in the round's unit selection only.
         Get<RectTransform>(armory, "_sideTabRect").gameObject.AddComponent<Button>().onClick.AddListener(armory.OnSelectedUnitTypeChangedClicked);
         Get<Toggle>(armory, "_monsterOverrideToggle").gameObject.SetActive(false);
@@ -803,6 +823,19 @@ public static class PlayerScenes
         Pointable(Get<Button>(armory, "_bigButton").gameObject, HandpointerPositionType.ArmorySelectButton);
         armory.gameObject.SetActive(true);
         canvas.SetActive(true);
+    }
+
+    // An ability's four attribute places under the holder given, hidden until it shows them; on the upgraded screen each
+    // runs its value up from zero as its clip starts.
+    private static ArmoryAbilityAttribute[] AttributePlaces(Component holder, bool runFromZero)
+    {
+        return Enumerable.Range(0, 4).Select(i =>
+        {
+            var attribute = Add<ArmoryAbilityAttribute>(Inactive("Attribute" + i, holder.transform));
+            if (runFromZero)
+                attribute.GetComponent<Animator>().runtimeAnimatorController = Clip(0.5f, new[] { (0f, "RunAttributeValueFromZero") });
+            return attribute;
+        }).ToArray();
     }
 
     // The art a sprite manager holds: each array of image entries gets one entry per value of the entry's enum field

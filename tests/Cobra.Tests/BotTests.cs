@@ -254,6 +254,21 @@ namespace Cobra.Tests
             return Vector3.Distance(bot.transform.position, at);
         }
 
+        // The jet fighter bot turns to the monster (RotateTowardsEnemy) until it faces it to the game's 0.001 degrees, and
+        // only then fires its rocket (FireAction): facing 20 degrees north of the monster 10 m west of it, it turns to it
+        // and hits it within 4 s.
+        [Fact]
+        public void JetFighterBotTurnsToTheMonsterWestOfItAndShootsIt()
+        {
+            var jet = RandomizedArmyBots().Single(u => u.Type == UnitType.JetFighter);
+            var monster = UnitManager.MonsterUnits[0];
+            var life = monster.Damageable.CurrentLife;
+            jet.transform.position = new Vector3(20.5f, 0f, 0.5f);
+            jet.transform.rotation = Quaternion.Euler(0f, 290f, 0f);
+            HeldMonsterDistance(jet, monster, new Vector3(10.5f, 0f, 0.5f), 4f);
+            Assert.True(monster.Damageable.CurrentLife < life, "the jet fighter's rocket hitting the monster");
+        }
+
         // Job G42 for the artillery bot: an artillery is always in artillery mode (BaseUnitArtilleryController.SetArtilleryMode),
         // so its stick moves its cannon's crosshair and not the unit. Its tree leads the nearest monster along the
         // monster's path (PredictTarget), walks the crosshair there (GoToTargetSimple) and fires once the crosshair is in

@@ -167,6 +167,7 @@ namespace Cobra.Tests
             EnterLobby();
             var button = OpenPrimaryAbilityRow()[0];
             Assert.True(Field<Button>(button, "_upgradeButton").interactable);
+            Assert.Equal(new[] { "1000", "20" }, RowAttributes(button)); // M16's damage (shown x100) and range at level 1
 
             Field<Button>(button, "_upgradeButton").onClick.Invoke();
             Assert.True(UpgradeAbilityPopup.Instance.gameObject.activeSelf);
@@ -178,6 +179,14 @@ namespace Cobra.Tests
             Assert.Equal(900, State.PlayerData.Cash);
             Assert.Equal(900, (int)Player["PlayerData"]["Cash"]);
             Assert.Equal(2, (int)Player["Items"].Single(i => (string)i["Id"] == "M16")["Level"]);
+            Assert.Equal(new[] { "1050", "21" }, RowAttributes(button));
+        }
+
+        // The values an ability's row shows in its attribute places.
+        private static string[] RowAttributes(ArmoryAbilityButton button)
+        {
+            return Field<ArmoryAbilityAttribute[]>(button, "_armoryAbilityAttributesPlaceHolder").Where(place => place.gameObject.activeSelf)
+                .Select(place => Field<TMPro.TextMeshProUGUI>(place, "_valueText").text).ToArray();
         }
 
         [Fact]
@@ -427,6 +436,7 @@ namespace Cobra.Tests
 
             Assert.Equal(2, PlayerMetaStateClientManager.Arena);
             Assert.True(Field<GameObject>(MonoSingleton<LeveledUpPopup>.instance, "SecondNewUnitContainer").activeSelf); // the units of arena 2
+            Assert.NotNull(Field<Image>(MonoSingleton<LeveledUpPopup>.instance, "Rank").sprite); // arena 2's rank image
         }
 
         [Fact]

@@ -163,7 +163,12 @@ namespace Cobra.Tests
             Launch(tutorialEnabled: true);
             RunUntil(InStep<GamePhaseWelcomeToGamePopupStep>, "the welcome popup");
             EngineLoop.DeltaTime = 0.25f; // the round's frames a quarter second, as the round tests run them
+            var popups = MonoSingleton<TutorialPopups>.instance;
+            var narrator = Field<NarratorPopupController>(popups, "_narratorPopupController");
+            RunUntil(() => narrator.IsPopupVisible, "the welcome popup shown");
             RunUntil(() => Tap() && InStep<GamePhaseSpawnSoldierAndMonster>(), "the soldier and the monster");
+            Assert.False(Field<Image>(popups, "_backgroundBlockerImage").enabled); // the touch the last popup's step waits for closed it
+            RunUntil(() => !narrator.IsPopupVisible, "the narrator popup closed");
             RunUntil(InStep<GamePhaseIntroduceJoystickAndMoveToWaypointStep>, "the joystick step");
             // The idle state's client enter hid the fire controls and the return to the lobby (later steps show them);
             // the step's hand pointer is on the joystick.

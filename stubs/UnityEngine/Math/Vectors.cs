@@ -99,20 +99,19 @@ namespace UnityEngine
             if (mc < 1e-6f || mt < 1e-6f) return MoveTowards(current, target, maxMagnitudeDelta);
             Vector3 nc = current / mc, nt = target / mt;
             float angle = (float)Math.Acos(Mathf.Clamp(Dot(nc, nt), -1f, 1f));
-            float step = Math.Min(angle, maxRadiansDelta);
-            Vector3 dir = RotateDirection(nc, nt, step);
+            Vector3 dir = angle <= maxRadiansDelta ? nt : RotateDirection(nc, nt, maxRadiansDelta); // within the step it lands on the target
             float mag = mt > mc ? Math.Min(mc + maxMagnitudeDelta, mt) : Math.Max(mc - maxMagnitudeDelta, mt);
             return dir * mag;
         }
 
-        // Unit vector from unit a rotated by 'radians' toward unit b.
+        // Unit vector from unit a rotated by 'radians' toward unit b; toward its opposite, a turn about the up axis where a isn't upright.
         static Vector3 RotateDirection(Vector3 a, Vector3 b, float radians)
         {
             Vector3 perp = b - a * Dot(a, b);
             if (perp.sqrMagnitude < 1e-12f)
             {
                 if (Dot(a, b) > 0f) return a;
-                perp = Cross(a, Math.Abs(a.x) < 0.9f ? right : up);
+                perp = Cross(a, Math.Abs(a.y) < 0.9f ? up : right);
             }
             perp = Normalize(perp);
             return a * (float)Math.Cos(radians) + perp * (float)Math.Sin(radians);
