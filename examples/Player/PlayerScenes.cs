@@ -144,6 +144,7 @@ public static class PlayerScenes
         Add<ConnectionLostPopup>(Inactive("ConnectionLostPopup", container.transform));
         var leveledUp = Add<LeveledUpPopup>(Inactive("LeveledUpPopup", root.transform));
         Refill(leveledUp, "PopupContainer", Inactive("PopupContainer", leveledUp.transform).AddComponent<RectTransform>().gameObject);
+        NewButton(Get<GameObject>(leveledUp, "PopupContainer"), "ConfirmButton", () => leveledUp.Hide(true));
         Get<GameObject>(leveledUp, "PopupContainer").SetActive(true);
         leveledUp.gameObject.SetActive(true);
         var popupManager = Add<PopupManager>(root, ("_popupContainer", container),

@@ -74,8 +74,8 @@ namespace MetaServer
         private JObject SetName(JObject request) => ForPlayer(request, p =>
         {
             string name = ((string)request["Name"] ?? string.Empty).Trim();
-            if (name.Length < 3 || name.Length > 16 || !name.All(c => char.IsLetterOrDigit(c) || c == ' ' || c == '_'))
-                return Answer(Status.InvalidName, "A name has 3 to 16 letters, digits, spaces or underscores");
+            if (name.Length < 3 || name.Length > 20 || !name.All(c => char.IsLetterOrDigit(c) || c == ' ' || c == '_'))
+                return Answer(Status.InvalidName, "A name has 3 to 20 letters, digits, spaces or underscores");
             p.Name = name;
             return Answer(Status.Ok);
         });
@@ -616,10 +616,12 @@ namespace MetaServer
         #region Configuration repository
 
         // The preloader data file (GET <ConfigurationRepositoryUrl>/preloader.json): the maintenance flag, no blacklisted
-        // log messages; the client keeps its own notification texts and combo settings.
+        // log messages and the seconds each combo (score, kills, destroys) lasts without a gain; the client keeps its
+        // own notification texts and combo levels.
         private JObject PreloaderData(JObject request) => new JObject
         {
             ["IsMaintaneceMode"] = MaintenanceMode, ["LogBlacklist"] = new JArray(),
+            ["ComboSlidingWindows"] = new JObject { ["Score"] = 3, ["Kills"] = 5, ["Destroys"] = 5 },
         };
 
         #endregion

@@ -130,12 +130,12 @@ namespace Cobra.Tests
             Assert.True(canvas.gameObject.activeInHierarchy);
             Assert.NotEmpty(input.text); // a generated name to start from
 
-            input.text = "Blaster One";
+            input.text = "MagneticChameleon737"; // as long as a generated name gets: its longest adjective, noun and number
             Field<Button>(canvas, "_confirmButton").onClick.Invoke();
             RunUntil(() => !canvas.gameObject.activeSelf, "the name saved");
 
-            Assert.Equal("Blaster One", (string)Player["Name"]);
-            Assert.Equal("Blaster One", MetaServerWrapper.LoginResponse.Name);
+            Assert.Equal("MagneticChameleon737", (string)Player["Name"]);
+            Assert.Equal("MagneticChameleon737", MetaServerWrapper.LoginResponse.Name);
         }
 
         [Fact]
@@ -437,6 +437,11 @@ namespace Cobra.Tests
             Assert.Equal(2, PlayerMetaStateClientManager.Arena);
             Assert.True(Field<GameObject>(MonoSingleton<LeveledUpPopup>.instance, "SecondNewUnitContainer").activeSelf); // the units of arena 2
             Assert.NotNull(Field<Image>(MonoSingleton<LeveledUpPopup>.instance, "Rank").sprite); // arena 2's rank image
+            var blocker = Field<GameObject>(MonoSingleton<LeveledUpPopup>.instance, "BackgroundBlocker");
+            Assert.True(blocker.activeSelf);
+
+            PressButton(Field<GameObject>(MonoSingleton<LeveledUpPopup>.instance, "PopupContainer").transform, "ConfirmButton");
+            Assert.False(blocker.activeSelf);
         }
 
         [Fact]

@@ -146,7 +146,8 @@ namespace Cobra.Tests
         }
 
         // Job H49 on the client: the score the player's soldier gains on the server (for contesting a capture point) is
-        // gathered by the player's score accumulator, sent to its client and shown as the combo score popup.
+        // gathered by the player's score accumulator, sent to its client and shown as the combo score popup; while the
+        // gains keep coming within the combo's window (the meta server's preloader data) the combo climbs past level 1.
         [Fact]
         public void ScoreThePlayersUnitGainsReachesItsClientAsAScorePopup()
         {
@@ -155,16 +156,14 @@ namespace Cobra.Tests
             float gained = 0;
             PlayerScoreAccumulator.ScoreGained += (source, type, amount) => gained += amount;
             var point = Object.FindObjectOfType<CapturePoint>();
+            var popup = (Text)Field(Field(Object.FindObjectOfType<ScoreIndicationView>(), "_scoreIndicationTypeComponent"), "_currentComboScoreText");
 
-            for (var frame = 0; frame < 8; frame++)
+            RunUntil(() =>
             {
                 Stand(point, UnitManager.MonsterUnits[0], soldier);
-                EngineLoop.Frame();
-            }
-
-            Assert.True(gained > 0);
-            var popup = Field(Field(Object.FindObjectOfType<ScoreIndicationView>(), "_scoreIndicationTypeComponent"), "_currentComboScoreText");
-            Assert.True(int.Parse(((Text)popup).text) > 0);
+                return int.TryParse(popup.text, out var combo) && combo > 50; // combo level 2 of the default levels
+            }, "the combo past its first level");
+            Assert.True(gained > 50);
         }
 
         // The player's soldier walks up beside the mountable until its mount detector shows the mount button.
