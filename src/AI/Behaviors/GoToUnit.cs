@@ -11,7 +11,7 @@ namespace Assets.Scripts.AI.Behaviors
     
         public override BehaviorDesigner.Runtime.Tasks.TaskStatus OnUpdate()
         {
-            if (Unit != null && PathSeeker.IsDone())
+            if (Unit != null && Unit.Value != null && PathSeeker.IsDone())
             {
                 SeekTarget(Unit.Value.transform.position);
             }
