@@ -28,7 +28,7 @@ public class ActivateAbilityWhenOutOfRange : Action
 
     public override TaskStatus OnUpdate()
     {
-        if (!_unit.Abilities.GetAbilityByIndex(1).Cooldown.IsReady)
+        if (!_unit.Abilities.GetAbilityByIndex(AbilityIndex.Value).Cooldown.IsReady)
         {
             return TaskStatus.Failure;
         }
