@@ -47,7 +47,7 @@ namespace Assets {
 					}
 				}
 			}
-			return fields.Concat(nestedFields).Concat(GetAllFields(t.BaseType, typeToStop));
+			return fields.Concat(nestedFields).Concat(GetAllFields(t.BaseType, typeToStop, getFirstLevelNestedClassesFields));
 		}
 	}
 }
