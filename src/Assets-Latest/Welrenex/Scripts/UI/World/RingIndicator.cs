@@ -41,6 +41,15 @@ namespace UI.World
             }
         }
 
+        protected virtual void OnEnable()
+        {
+            if (_flashCoroutine != null)
+            {
+                _flashCoroutine = InternalFlash();
+                StartCoroutine(_flashCoroutine);
+            }
+        }
+
         /// <summary>
         /// Flash the animation according to all the settings specified by the inspector
         /// </summary>
