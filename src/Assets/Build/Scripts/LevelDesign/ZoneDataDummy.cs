@@ -376,6 +376,11 @@ namespace Assets.Scripts.LevelDesign
         {
             var cellSize = GetCellSize(startPosition, stripLength, outlineDepth, outlineWidth);
 
+            if (cellSize.x <= 0)
+            {
+                return true;
+            }
+
             if (startPosition == Vector3.zero)
             {
                 _firstCellBufferZ = cellSize.z;
