@@ -60,7 +60,7 @@ namespace Assets.Scripts.Managers
                     targetPosition.y = 0;
                     var distanceNormalized = 1f - Mathf.Clamp01((blastRadius - Vector3.Distance(targetPosition, blastCenterPosition)) / blastRadius);
                     var falloffAmount = Mathf.Clamp01(damageFalloffCurve.Evaluate(distanceNormalized));
-                    damage = explosionDamage * CRITICAL_HIT_DAMAGE_MULTIPLIER * falloffAmount;
+                    damage = explosionDamage * falloffAmount;
 
                     if (damage <= 0)
                     {
