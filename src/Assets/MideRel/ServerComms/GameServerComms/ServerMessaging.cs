@@ -96,7 +96,7 @@ namespace MideRel.ServerComms.GameServerComms
 
 			if (!listenersList.IsNullOrEmpty())
 			{
-				foreach (CallerInfo listenerCallerInfo in listenersList)
+				foreach (CallerInfo listenerCallerInfo in new List<CallerInfo>(listenersList))
 				{
 					listenerCallerInfo.MethodInfo.Invoke(listenerCallerInfo.Target, new object[] { response });
 				}
