@@ -35,13 +35,14 @@ namespace Assets.Scripts.AI.Behaviors.Bug_Minion
             if (Target == target && DidReachTarget == false)
                 return;
             
-            Target = target;
-
             if(Minion.Seeker.IsDone())
+            {
+                Target = target;
                 Minion.Seeker.StartPath(transform.position, target, path =>
                 {
                     _path = path;
                 });
+            }
 
             DidReachTarget = false;
         }
