@@ -51,6 +51,8 @@ namespace Assets.Scripts.AI.Behaviors
                 return TaskStatus.Failure;
             
             var predictionPack = PredictionManager.instance.GetPredictionPack(nearestUnit.Unit.BaseUnit);
+            if (predictionPack == null)
+                return TaskStatus.Failure;
             float speed = predictionPack.Speedometer.GetCurrentSpeed();
 
             var time = _artillery.ArtilleryController.Crosshair.CurrentProjectileTravelTime();
