@@ -14,7 +14,7 @@ namespace Assets.Scripts.AI.Behaviors
 
 	    public override TaskStatus OnUpdate()
 		{
-            if (Damageable == null || Damageable.Value.LifeRatio > MinLifePercentage.Value)
+            if (Damageable == null || (Damageable.Value != null && Damageable.Value.LifeRatio > MinLifePercentage.Value))
             {
                 return TaskStatus.Failure;
             }
