@@ -187,6 +187,7 @@ namespace Assets.Scripts.Abilities.Base
             }
 
             StopAllCoroutines();
+            _autoStopCoroutine = null;
             InternalPlayOneShot(_startClip);
             TryPlayLoopedSound();
 
