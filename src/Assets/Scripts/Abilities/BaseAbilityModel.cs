@@ -111,7 +111,7 @@ namespace Assets.Scripts.Abilities
 				StartCoroutine(DeactivateAnimationDelayed(triggerOrBoolName, duration));
 			}
 
-			if (physicsCastData != null)
+			if (_shouldEmitEffects && physicsCastData != null)
 			{
 				StartEmitEffectsInArea(physicsCastData);
 			}
@@ -197,7 +197,7 @@ namespace Assets.Scripts.Abilities
 		{
 			if (MirrorAbilityModel != null)
 			{
-				MirrorAbilityModel.ActivateWhileActiveParticleSystems(duration);
+				MirrorAbilityModel.StartCoroutine(MirrorAbilityModel.ActivateWhileActiveParticleSystems(duration));
 			}
 
 			PlayParticleSystems(_whileActiveParticleSystems);
