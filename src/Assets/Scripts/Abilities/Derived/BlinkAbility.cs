@@ -107,7 +107,7 @@ namespace Assets.Scripts.Abilities
 		protected override void ActivateClientEffects(PlayerInputCommandInput input)
 		{
 			BlinkFx();
-			MideRel.Utils.JBMonoHelper.HelperGameObject.StartCoroutine(EndBlink(_showUpDelay));
+			MideRel.Utils.JBMonoHelper.HelperGameObject.StartCoroutine(EndBlink(_blinkDelay + _showUpDelay));
 		}
 	}
 }
