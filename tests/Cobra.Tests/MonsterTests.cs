@@ -172,10 +172,13 @@ namespace Cobra.Tests
             Tick(_monster, 4 * 50); // in for 1 s, under for 3 s
             Assert.True(crawler.IsBurrowed);
             minion.transform.position = new Vector3(20f, 0f, 0f);
+            var life = soldier.Damageable.CurrentLife;
+            Random.InitState(7); // the hit's roll fixed, as in the smash
             EngineLoop.RunFrames(5); // the 1 s tell, then out
+            Random.InitState(System.Environment.TickCount);
             Assert.False(crawler.IsBurrowed);
             Assert.Equal(8, _monster.gameObject.layer);
-            Assert.True(soldier.Damageable.LifeRatio < 1f);
+            Assert.InRange(life - soldier.Damageable.CurrentLife, 10f, 11f); // the exit damage (Burrow.json), once on the host
             Assert.Equal(_monster.transform.position, minion.transform.position);
             Assert.Equal(24, minion.gameObject.layer);
         }

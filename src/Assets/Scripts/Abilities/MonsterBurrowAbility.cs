@@ -318,7 +318,10 @@ namespace Assets.Scripts.Abilities
 				TryPlayExitEffect();
 			}
 			StopAllCoroutines();
-			ApplyDamage();
+			if (!isServer)
+			{
+				ApplyDamage();
+			}
 		}
 
 		private void TryPlayEnterEffect()
