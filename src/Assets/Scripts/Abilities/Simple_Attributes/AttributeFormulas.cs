@@ -145,7 +145,7 @@ namespace Assets.Scripts.Abilities.Simple_Attributes
 
         private string GetHash()
         {
-            return Component.name + Type + FieldName;
+            return Component.GetType().AssemblyQualifiedName + Component.name + Type + FieldName;
         }
 
         private FieldInfo GetField()
