@@ -19,8 +19,11 @@ public class BulletTrail : Assets.Scripts.BaseBulletTrail
     [SerializeField]
     private float _sizeDifference = 0.3f;
 
+    private Vector3 _baseScale;
+
     private void Awake()
     {
+        _baseScale = transform.localScale;
         _bulletRenderer = GetComponentInChildren<MeshRenderer>();
         if (!_bulletRenderer)
         {
@@ -50,6 +53,7 @@ public class BulletTrail : Assets.Scripts.BaseBulletTrail
 	public IEnumerator FireInternal(Vector3 start, Vector3 target, bool isRemoteProjectile)
 	{
 	    _bulletRenderer.enabled = true;
+	    transform.localScale = _baseScale;
 
 	    Material material;
 	    if (isRemoteProjectile)
