@@ -98,6 +98,7 @@ namespace Cobra.Scripts.UI.Leaderboards
             if (!globalLeaderboardsResponse.IsOk)
             {
                 Debug.LogError("Can't fetch leaderboards");
+                View.SetLoader(false);
                 return;
             }
 
