@@ -317,6 +317,10 @@ namespace Cobra.Scripts.UI.Leaderboards
                 return;
             }
 
+            if (_scrollCoroutine != null)
+            {
+                StopCoroutine (_scrollCoroutine);
+            }
 
             if (_rowToFollow.CenterPointTransform.position.y < _centerTableDetectionPointTransform.position.y)
             {
@@ -340,7 +344,7 @@ namespace Cobra.Scripts.UI.Leaderboards
 
         private IEnumerator ScrollToRowUp()
         {
-            while (_leaderboardsTableScrollRect.verticalNormalizedPosition <= 1f && _rowToFollow.CenterPointTransform.position.y > _centerTableDetectionPointTransform.position.y)
+            while (_leaderboardsTableScrollRect.verticalNormalizedPosition < 1f && _rowToFollow.CenterPointTransform.position.y > _centerTableDetectionPointTransform.position.y)
             {
                 _leaderboardsTableScrollRect.verticalNormalizedPosition += _scrollToRowSpeed;
                 yield return null;
