@@ -69,7 +69,7 @@ namespace Cobra.Scripts.UI.Leaderboards
             var sortedBottom = bottomRelativePlayers.OrderByDescending (p => p.Rank).ToArray ();
 
             int currentTakenPlace = lastTakenPosition + 1;
-            for (int playerIndex = 0; playerIndex < localPlayerPositionInTableFromBottomOfTable && playerIndex < sortedBottom.Length; playerIndex++) 
+            for (int playerIndex = sortedBottom.Length - localPlayerPositionInTableFromBottomOfTable; playerIndex < sortedBottom.Length; playerIndex++) 
             {
                 PublicPlayerData playerData = sortedBottom [playerIndex];
                 var rowData = new LeaderboardsRowData (currentTakenPlace, playerData.Name, playerData.Arena, playerData.Rank);
@@ -95,7 +95,7 @@ namespace Cobra.Scripts.UI.Leaderboards
 
             for (int playerIndex = 0; playerIndex < localPlayerPositionInTableFromTopOfTable; playerIndex++) 
             {
-                PublicPlayerData playerData = sortedTop [playerIndex];
+                PublicPlayerData playerData = sortedTop [sortedTop.Length - localPlayerPositionInTableFromTopOfTable + playerIndex];
 					
                 var rowData = new LeaderboardsRowData(currentTakenPlaceInLeaderboards, playerData.Name, playerData.Arena, playerData.Rank);
                 Table.Add(rowData);
