@@ -29,6 +29,7 @@ public sealed class Damageable : MonoBehaviour
 
     private float _startingLife;
     private bool _isInvulnerable;
+    private bool _isKilling;
 
     private BaseHealthBar _healthBar;
 
@@ -319,7 +320,7 @@ public sealed class Damageable : MonoBehaviour
 
         Shield shield = GetComponent<Shield>();
 
-        if (shield != null)
+        if (shield != null && !_isKilling)
         {
             damageAmount = shield.Damage(damageAmount);
 
@@ -376,7 +377,15 @@ public sealed class Damageable : MonoBehaviour
         }
 
         SetInvulnerability(false);
-        return DamageRelative(1);
+        _isKilling = true;
+        try
+        {
+            return DamageRelative(1);
+        }
+        finally
+        {
+            _isKilling = false;
+        }
     }
 
     private void OnDestroy()
