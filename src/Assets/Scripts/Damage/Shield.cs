@@ -30,6 +30,7 @@ public class Shield : MonoBehaviour
             float modifiedAmount = damageAmount - Amount;
             
             Amount = 0f;
+            UpdateShieldMaterial();
             return modifiedAmount;
         }
 
