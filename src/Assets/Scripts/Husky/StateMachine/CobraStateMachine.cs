@@ -81,6 +81,8 @@ namespace Assets.Scripts.StateMachine
 
 		private void OnDestroy()
 		{
+			if (Instance != this)
+				return;
 			GameStateChanged = null;
 		}
 
