@@ -204,12 +204,15 @@ namespace Assets.Scripts.Lobby.Armory
         {
             var numberTime = !_animationSpeedUp ? RUNNING_NUMBER_TIME : SPEED_UP_RUNNING_NUMBER_TIME;
 
-            StartCoroutine(FastTween.Tween(0, _currentValue, numberTime, SetAttribteText, TweenEases.EaseType.linear, SetAttribteTextFinal, false));
+            var targetValue = AttributeType == SimpleAttributeType.Cooldown ? _currentValue / 100 : _currentValue;
+
+            StartCoroutine(FastTween.Tween(0, targetValue, numberTime, SetAttribteText, TweenEases.EaseType.linear, SetAttribteTextFinal, false));
         }
 
         private void SetAttribteTextFinal()
         {
-            _valueText.text = string.Format("{0:N2}", _currentValue.ToString("0.##"));
+            var finalValue = AttributeType == SimpleAttributeType.Cooldown ? _currentValue / 100 : _currentValue;
+            _valueText.text = string.Format("{0:N2}", finalValue.ToString("0.##"));
         }
 
         private void SetAttribteText(float value)
