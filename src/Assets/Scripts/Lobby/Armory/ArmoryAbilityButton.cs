@@ -417,6 +417,7 @@ namespace Assets.Scripts.Lobby.Armory
 
             _armoryItemData = armoryItemData;
             DisplayAbility();
+            RefreshProgressbar();
         }
 
         private void SetAttributes(AbilityType abilityType)
