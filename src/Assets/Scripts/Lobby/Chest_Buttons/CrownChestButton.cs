@@ -92,10 +92,8 @@ namespace Assets.Scripts.Lobby.Chest_Buttons
 
             if (!PlayerPrefUtil.GetBoolean(RECEIVED_CROWN_CHEST_AT_LEAST_ONCE))
             {
-                if (_animatedHandPointer == null)
-                    return;
-
                 PlayerPrefUtil.SetBoolean(RECEIVED_CROWN_CHEST_AT_LEAST_ONCE, true);
+                if (_animatedHandPointer != null)
                 _animatedHandPointer.gameObject.SetActive(false);                
             }
 
@@ -132,6 +130,7 @@ namespace Assets.Scripts.Lobby.Chest_Buttons
             }
             else
             {
+                _progressBarContainer.SetActive(true);
                 for (int i = 0; i < ProgressionBars.Length; i++)
                 {
                     var progressActive = _pointAmount > i;
