@@ -235,7 +235,7 @@ namespace Assets.Scripts.Lobby.Popups
 
             foreach (var popup in _popups)
             {
-                if (!popup.TryShow(popupRequest, out promise))
+                if (foundPopup || !popup.TryShow(popupRequest, out promise))
                 {
                     popup.Hide(false, isForceClose: false);
                 }
@@ -243,7 +243,6 @@ namespace Assets.Scripts.Lobby.Popups
                 {
                     openPopup = popup;
                     foundPopup = true;
-                    break;
                 }
             }
 
