@@ -64,6 +64,12 @@ namespace Assets.Scripts.Managers
 				return;
 			}
 
+			if (GameManager.ClientState != ClientStateType.UnitPreview)
+			{
+				Debug.LogWarning("Close unit preview called when not in unit preview!");
+				return;
+			}
+
 			_closeUnitPreviewCoroutine = JBMonoHelper.HelperGameObject.StartCoroutine(CloseInternal());
 		}
 
