@@ -157,7 +157,7 @@ namespace Assets.Scripts.Game.Objectives
 
         private void OnDestroy()
         {
-            Instance = null;
+            if (Instance == this) Instance = null;
             OnObjectivesProgressUpdatedClient = null;
             GameObjectiveManager.ObjectiveProgressedServer -= OnObjectiveProgressedServer;
             GameObjectiveManager.ObjectiveStepProgressedServer -= OnObjectiveStepProgressedServer;
