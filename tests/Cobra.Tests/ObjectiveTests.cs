@@ -71,7 +71,15 @@ namespace Cobra.Tests
             var prop = Object.FindObjectOfType<CityProp>();
             var monsters = UnitManager.MonsterUnits.ToList();
 
-            PlayerControllerClient.Me.OwningProxy.CallCmdKillAllBuildings();
+            StaticConfigurationManager.SharedConfiguration.DebugMode = true; // the command is a debug one
+            try
+            {
+                PlayerControllerClient.Me.OwningProxy.CallCmdKillAllBuildings();
+            }
+            finally
+            {
+                StaticConfigurationManager.SharedConfiguration.DebugMode = false;
+            }
             RunUntil(() => gains != null, "the round over gains");
 
             Assert.Equal(UnitMetaType.Monster, GameObjectiveManager.LastSideWon);

@@ -212,16 +212,18 @@ namespace Cobra.Tests
         }
 
         [Fact]
-        public void DebugKillCommandIsRefusedOutsideDebugMode()
+        public void DebugKillCommandsAreRefusedOutsideDebugMode()
         {
             StartHost();
             RunUntil(() => State == GameStateType.Running && UnitManager.MonsterUnits.Count == 2, "the monsters in the running round");
 
             PlayerControllerClient.Me.OwningProxy.CallCmdForceKillMonsters();
+            PlayerControllerClient.Me.OwningProxy.CallCmdKillAllBuildings();
             EngineLoop.RunFrames(5);
 
             Assert.Equal(GameStateType.Running, State);
             Assert.All(UnitManager.MonsterUnits, monster => Assert.True(monster.Damageable.IsAlive));
+            Assert.All(Object.FindObjectsOfType<Building>(), building => Assert.True(building.Damageable.IsAlive));
         }
     
         // Jobs F34 and H49: the soldier's fire input reaches its main weapon, whose hitscan shot hits the monster in front

@@ -363,6 +363,9 @@ namespace Assets.Scripts.Player.Controller
         [Command]
         public void CmdKillAllBuildings()
         {
+            if (StaticConfigurationManager.SharedConfiguration.DebugMode == false)
+                return;
+
             var cityObjective = GameObjectiveManager.MonsterObjective as DestroyCityGameObjective;
             if (cityObjective != null)
             {
