@@ -36,6 +36,7 @@ namespace Assets.Scripts.Networking
                 return;
             }
 
+            UnregisterPlayer(sessionToken);
             PlayerControllers[sessionToken] = newPlayerController;
             if (!newPlayerController.IsBot)
             {
