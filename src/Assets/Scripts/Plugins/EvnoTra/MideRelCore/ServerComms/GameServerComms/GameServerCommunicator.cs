@@ -114,7 +114,7 @@ namespace MideRel.ServerComms.GameServerComms
 			var url = BuildUrl(endPoint, urlParameters);
 			var serializedRequest = SerializeRequest(request);
 
-			requestParameters = requestParameters ?? RequestParameters.DefaultParameters;
+			requestParameters = requestParameters ?? DefaultRequestParameters ?? RequestParameters.DefaultParameters;
 
 			var serverRequest = CreateServerRequest(url, _headers, serializedRequest, requestParameters);
 			RequestsMarshal.SendRequest(serverRequest, gameServerRequest =>
