@@ -72,9 +72,9 @@ namespace Assets.Scripts.Serialization
                     var prefab = _resourceManager.GetPrefab(kv.Key);
                     ApplyAbilityJson(prefab.gameObject, kv.Value);
                 }
-
-                promise.Resolve();
             }
+
+            promise.Resolve();
 
             yield break;
         }
