@@ -9,7 +9,7 @@ namespace Assets.Scripts.UI
     /// <summary>
     /// A pop up showing a chest image and a text.
     /// </summary>
-    public class ChestPopupUi
+    public class ChestPopupUi : MonoBehaviour
     {
         /// <summary>
         /// The image the pop up is showing
