@@ -117,6 +117,9 @@ namespace UnityEngine
             s_ignoredLayers[layer1, layer2] = s_ignoredLayers[layer2, layer1] = ignore;
         public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_ignoredLayers[layer1, layer2];
 
+        // The colliders' shapes follow their transforms at once here, so there is nothing to sync.
+        public static void SyncTransforms() { }
+
         static IEnumerable<Collider> Candidates(int layerMask) =>
             Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0);
 

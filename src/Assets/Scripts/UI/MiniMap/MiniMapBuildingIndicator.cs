@@ -30,13 +30,21 @@ namespace Assets.Scripts.UI.MiniMap {
                 return;
             }
 
+            var yaw = building.transform.eulerAngles.y;
+            var rotation = building.transform.rotation;
+            building.transform.rotation = Quaternion.Inverse(Quaternion.Euler(0f, yaw, 0f)) * rotation;
+            Physics.SyncTransforms();
+
             var bounds = colliders[0].bounds;
             for (int index = 1; index < colliders.Length; index++) {
                 bounds.Encapsulate(colliders[index].bounds);
             }
 
+            building.transform.rotation = rotation;
+            Physics.SyncTransforms();
+
             this.RectTransform.sizeDelta = this.ConvertWorldSizeToMiniMapSize(bounds.size.x, bounds.size.z);
-            this.RectTransform.localEulerAngles = new Vector3(0f, 0f, -building.transform.eulerAngles.y);
+            this.RectTransform.localEulerAngles = new Vector3(0f, 0f, -yaw);
         }
 
         private Vector2 ConvertWorldSizeToMiniMapSize(float worldWidth, float worldDepth) {
