@@ -220,7 +220,7 @@ namespace Assets.Scripts.UI
 
       private Vector3 ClampIndicatorPositionToScreen(Vector3 targetScreenPosition)
       {
-         var screenHeightOffset = Screen.height * _offsetRatio;
+         var screenHeightOffset = Screen.height * _offsetRatio / 100f;
          targetScreenPosition.x = Mathf.Clamp(targetScreenPosition.x, screenHeightOffset, Screen.width - screenHeightOffset);
          targetScreenPosition.y = Mathf.Clamp(targetScreenPosition.y, screenHeightOffset, Screen.height - screenHeightOffset);
          transform.position = targetScreenPosition;
@@ -230,7 +230,7 @@ namespace Assets.Scripts.UI
 
       private bool IsInScreen(Vector3 targetScreenPosition)
       {
-         var screenHeightOffset = Screen.height * _offsetRatio;
+         var screenHeightOffset = Screen.height * _offsetRatio / 100f;
 
          return targetScreenPosition.x >= screenHeightOffset && targetScreenPosition.x <= Screen.width - screenHeightOffset && 
                 targetScreenPosition.y >= screenHeightOffset && targetScreenPosition.y <= Screen.height - screenHeightOffset;
