@@ -242,6 +242,7 @@ public class PromotionalPopupManager : MonoSingleton<PromotionalPopupManager>
         _closeButtonImage.rectTransform.anchoredPosition = _displayedPopupData.CloseButtonPosition;
 
         SetupPopupButtonText();
+        if (_displayedPopupData == null) { yield break; }
         PromotionalPopupOpened.SafeInvoke(_displayedPopupData);
         yield return Fade(0f, 1f, _fadeTime, _contentCanvasGroup);
     }
@@ -522,6 +523,8 @@ public class PromotionalPopupManager : MonoSingleton<PromotionalPopupManager>
         if (queueItem.IsChestAnimation)
         {
             ChestUnlockUi.Show(queueItem.ChestData);
+            PlayerMetaStateClientManager.ClientInstance.UpdatePlayerData(_newPlayerData);
+            MonoSingleton<StoreAnimationsManager>.instance.AnimationEnd -= OnStoreAnimationEnd;
             StartCoroutine(Close(shouldProceedWithQueue: false));
         }
         else
