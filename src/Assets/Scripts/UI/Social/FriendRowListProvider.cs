@@ -16,7 +16,7 @@ namespace Assets.Scripts.UI.Social
         public FriendRowListProvider(FriendRowElement prefab, ConnectedFriendData[] connectedFriendsData, FriendRequestData[] friendRequestsData)
         {
             _prefab = prefab;
-            _connectedFriendsData = connectedFriendsData.OrderByDescending(data => data.Status).ThenByDescending(data => data.Rank).ToArray();
+            _connectedFriendsData = connectedFriendsData == null ? null : connectedFriendsData.OrderByDescending(data => data.Status).ThenByDescending(data => data.Rank).ToArray();
             _friendRequestsData = friendRequestsData;
             _rowPool = ObjectPool<FriendRowElement>.GetOrCreatePool(prefab);
         }
