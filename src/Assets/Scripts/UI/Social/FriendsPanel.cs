@@ -90,6 +90,8 @@ namespace Assets.Scripts.UI.Social
         {
             if (!response.IsOk || !response.ResponseData.IsOk)
             {
+                Debug.LogError("Failed to receive friends list");
+                SetLoading(false);
                 return;
             }
 
