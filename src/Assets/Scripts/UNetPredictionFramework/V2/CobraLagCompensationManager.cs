@@ -32,7 +32,6 @@ public static class CobraLagCompensationManager
             interpAmount--;
             frame++;
         }
-        interpAmount += addedDelay;
         
         List<LagCompensationToken> reverts = new List<LagCompensationToken>();
         foreach (BaseUnit unit in UnitManager.AllUnits)
