@@ -206,6 +206,7 @@ namespace Assets.Scripts.Utils
                 return;
             }
 
+            UnsubscribeFromEventListeners();
             _ability = ability;
             _cooldown = ability.Cooldown;
 
@@ -273,6 +274,7 @@ namespace Assets.Scripts.Utils
         public void Clear()
         {
             SetActive(false);
+            UnsubscribeFromEventListeners();
             _ability = null;
             if (_cooldown != null)
             {
