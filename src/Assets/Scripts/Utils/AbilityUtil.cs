@@ -120,7 +120,7 @@ namespace Assets.Scripts.Utils
 				}
 				if (timedProjectileWeapon.MaximumProjectileDistance > 0)
 				{
-					range = Mathf.Min(range, timedProjectileWeapon.MaximumProjectileDistance);
+					range = range > 0 ? Mathf.Min(range, timedProjectileWeapon.MaximumProjectileDistance) : timedProjectileWeapon.MaximumProjectileDistance;
 				}
 
 				return range;
