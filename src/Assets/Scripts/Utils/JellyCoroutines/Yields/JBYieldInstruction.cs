@@ -103,6 +103,8 @@ namespace MideRel.Coroutines.Yields {
                 return false;
             }
 
+            StoreResult();
+
             State = YieldStateType.Finished;
 
             if (Completed != null)
@@ -111,6 +113,10 @@ namespace MideRel.Coroutines.Yields {
             }
 
             return false;
+        }
+
+        protected virtual void StoreResult()
+        {
         }
 
         public void Reset()
@@ -200,6 +206,11 @@ namespace MideRel.Coroutines.Yields {
                 return true;
             }
 
+            return false;
+        }
+
+        protected override void StoreResult()
+        {
             if (Coroutine.Current != null && Coroutine.Current.GetType()
                                      .Equals (_returnType)) {
                 _value = ( T )Coroutine.Current;
@@ -207,8 +218,6 @@ namespace MideRel.Coroutines.Yields {
                     GotValue( _value );
                 }
             }
-
-            return false;
         }
     }
 }
