@@ -74,8 +74,10 @@ namespace UnityEngine.Networking
 
     public class NetworkTransport
     {
-        static readonly Stopwatch s_Clock = Stopwatch.StartNew();
-        public static int GetNetworkTimestamp() => (int)s_Clock.ElapsedMilliseconds;
+        // The machine's monotonic clock in milliseconds, one clock for all the processes of this machine (the
+        // stand-in's transport is loopback), so a remote timestamp's delay is the time since it was stamped.
+        public static int GetNetworkTimestamp() => (int)(Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000));
+        public static int GetRemoteDelayTimeMS(int hostId, int connectionId, int remoteTime, out byte error) { error = (byte)NetworkError.Ok; return GetNetworkTimestamp() - remoteTime; }
         // In one process nothing is in flight: no round trip time and no lost packets.
         public static int GetCurrentRTT(int hostId, int connectionId, out byte error) { error = (byte)NetworkError.Ok; return 0; }
         public static int GetOutgoingPacketNetworkLossPercent(int hostId, int connectionId, out byte error) { error = (byte)NetworkError.Ok; return 0; }

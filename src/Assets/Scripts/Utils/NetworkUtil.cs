@@ -31,7 +31,13 @@ public static class NetworkUtil
 
     public static float GetDelay(NetworkConnection connection, int remoteTimestamp)
     {
-        return Mathf.Max(0, NetworkTransport.GetNetworkTimestamp() - remoteTimestamp) / 1000f;
+        if (connection == null)
+        {
+            return 0f;
+        }
+
+        byte error;
+        return Mathf.Max(0, NetworkTransport.GetRemoteDelayTimeMS(connection.hostId, connection.connectionId, remoteTimestamp, out error)) / 1000f;
     }
 
     public static float GetDelayForLocalPlayer(int remoteTimestamp)
