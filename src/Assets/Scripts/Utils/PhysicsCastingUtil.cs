@@ -145,7 +145,7 @@ public static class PhysicsCastingUtil
             return null;
         }
 
-        float minimumCos = 1f - angle / 90f;
+        float minimumCos = Mathf.Cos(angle * Mathf.Deg2Rad);
         Vector3 forward = rotation * Vector3.forward;
 
         List<Collider> colliders = new List<Collider>();
