@@ -131,7 +131,7 @@ namespace Assets.Scripts.Weapons
         {
             hitDamageable = null;
 
-            if (_emulateServerScatter)
+            if (_emulateServerScatter || isServer)
             {
                 ScatterLogic();
             }
@@ -231,7 +231,7 @@ namespace Assets.Scripts.Weapons
             
             var bulletEndPoint = position == Vector3.zero ? FirePosition + FireForwardDirection * _firingRange : position;
 
-            var bulletTrail = _bulletObjectPool.Get();
+            var bulletTrail = _bulletObjectPool != null ? _bulletObjectPool.Get() : null;
             Vector3 bulletStartPoint;
 
             if (_isRandomOffset)
@@ -244,7 +244,10 @@ namespace Assets.Scripts.Weapons
             }
             
             var isAmbient = !isMine && OwningBaseUnit && OwningBaseUnit.Type.IsArmyUnitType();
-            bulletTrail.Fire(bulletStartPoint, bulletEndPoint, isAmbient);
+            if (bulletTrail != null)
+            {
+                bulletTrail.Fire(bulletStartPoint, bulletEndPoint, isAmbient);
+            }
 
             if (isMine && hitDamageable != null && _ricochetObjectPool != null && hitDamageable.BaseUnit == null)
             {
