@@ -175,7 +175,7 @@ public class TimedBomb : PlayerOwnedServerObject
     {
         if (EffectManager.Instance != null)
         {
-            EffectManager.Instance.PlayEffectOnClients(this._explosionEffectType, this.transform.position, this._physicsCastData.ActualRange, 0, this.Owner.netId);
+            EffectManager.Instance.PlayEffectOnClients(this._explosionEffectType, this.transform.position, this._physicsCastData.ActualRange, 0, this.Owner ? this.Owner.netId : new NetworkInstanceId());
         }
 
         DamageManager.ApplyExplosiveDamage(this._activatedTapArtilleryProjectileWeapon, this.transform.position, this._physicsCastData.ActualRange, this._dynamicDamageAmount.CalculatedDamage, (int)this._damageMask, this.Owner);
