@@ -78,7 +78,7 @@ public class AstarInfluenceMask
     public void AddValueToTileValue(int x, int y, float value)
     {
         var index = x + y * _width;
-        this[index] = value;
+        this[index] = (ContainsIndex(index, false) ? _values.GetWriteValue(index) : 0) + value;
     }
 
     public float CheapGet(int tileIndex, bool isRead = true)
