@@ -33,7 +33,7 @@ public class LobbyMusic : MonoBehaviour
 
     private void OnClientStateChanged(ClientStateType clientStateType)
     {
-        _audioSource.enabled = clientStateType != ClientStateType.UnitPreview;
+        _audioSource.enabled = SoundManager.IsMusicOn.Value && clientStateType != ClientStateType.UnitPreview;
     }
 
     private void OnDestroy()
