@@ -74,12 +74,12 @@ namespace Assets.Scripts.FX
                 AverageSpeedMagnitude += _currentSpeed.magnitude;
 
                 if (i == 0) { continue; }
-                AverageAcceleration += (LastSpeeds[i] - LastSpeeds[i - 1]) / (LastSpeeds.Length - 1);
+                AverageAcceleration += (LastSpeeds[i] - LastSpeeds[i - 1]);
             }
 
             AverageSpeed /= LastSpeeds.Length;
             AverageSpeedMagnitude /= LastSpeeds.Length;
-            AverageAcceleration /= LastSpeeds.Length;
+            AverageAcceleration /= (LastSpeeds.Length - 1);
 
             AccelerationLocal = targetTransform.rotation * AverageAcceleration;
             SpeedLocal = targetTransform.rotation * AverageSpeed / baseUnit.MovementController.CalculatedMovementSpeed;
