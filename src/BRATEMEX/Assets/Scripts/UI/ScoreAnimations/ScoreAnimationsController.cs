@@ -61,6 +61,11 @@ namespace Assets.Scripts.UI.ScoreAnimations
                 return;
             }
 
+            if (PlayerControllerClient.Me == null || PlayerControllerClient.Me.Unit == null)
+            {
+                return;
+            }
+
             int particlesAmountToSpawn = (int) (_accumelatedScoreForEmittion / _view.ScoreAmountToEmitParticle);
             _accumelatedScoreForEmittion -= particlesAmountToSpawn * _view.ScoreAmountToEmitParticle;
 
