@@ -55,8 +55,8 @@ namespace Assets.Scripts.UI.ScoreIndication
         private readonly ScoreIndicationTypeManager _killIndicationTypeManager;
         private readonly ScoreIndicationTypeManager _destroyIndicationTypeManager;
 
-        private Dictionary<string, int[]> _comboLevelsData;
-        private Dictionary<string, string[]> _comboTextsData;
+        private Dictionary<string, int[]> _comboLevelsData = new Dictionary<string, int[]>();
+        private Dictionary<string, string[]> _comboTextsData = new Dictionary<string, string[]>();
 
         /// <summary>
         /// The time in seconds afterwhich to throw an exception if the player controller doesn't exist
