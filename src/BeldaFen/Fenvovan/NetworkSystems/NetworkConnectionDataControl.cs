@@ -77,9 +77,14 @@ public class NetworkConnectionDataControl : NetworkBehaviour, IObserverChecker
 
     public List<NetworkConnection> GetAllObserversWhoCanSeeMe()
     {
+        if(_isPureServer)
+        {
+            return new List<NetworkConnection>();
+        }
+
         if(_connections == null)
         {
-            return NetworkServer.connections.ToList();
+            return NetworkServer.connections.Where(x => x != null).ToList();
         }
 
         return !_isExclude ? _connections : NetworkServer.connections.Where(x => x != null && !_connections.Contains(x)).ToList();
