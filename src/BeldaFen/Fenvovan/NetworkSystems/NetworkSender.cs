@@ -61,7 +61,7 @@ public abstract class NetworkSender : MonoBehaviour
 
     void TrySetupTimeIntervalSending()
     {
-        if(1f / _sendInterval > Application.targetFrameRate)
+        if(Application.targetFrameRate > 0 && 1f / _sendInterval > Application.targetFrameRate)
         {
             Debug.LogErrorFormat("Attempted to start IntervalNetworkSender in {0}hz while game is running on {1}hz!", 1f / _sendInterval, Application.targetFrameRate);
             Destroy(this);
