@@ -39,7 +39,7 @@ public class HelicopterFireAction : Action {
         IsFiring.SetValue(true);
         if(ShouldCounterVelocity.Value)
         {
-            MovementDirection = -_helicopter.MovementController.Velocity;
+            MovementDirection.Value = -_helicopter.MovementController.Velocity;
         }
 
         var dir = (monster.transform.position - transform.position).normalized;
