@@ -138,7 +138,7 @@ namespace Cobra.Script.UI.Animation
 
         public float GetFlyingAnimationDurationForAmount(int amount, float delayBetweenInstances)
         {
-            return _animationDuration + (_animationDuration * delayBetweenInstances);
+            return _animationDuration + (Mathf.Max(0, amount - 1) * delayBetweenInstances);
         }
     }
 }
