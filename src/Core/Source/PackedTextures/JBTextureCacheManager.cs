@@ -122,7 +122,8 @@ namespace MideRel.Textures
 			if (loadTextureCoroutine.Exception != null)
 			{
 				JellyLog.Log("Load texture coroutine failed for '{0}'.", LogLevelType.Trace, textureURL);
-				throw loadTextureCoroutine.Exception;
+				yield return new TextureLoadData(false, fallbackTexture);
+				yield break;
 			}
 
 			var texture = loadTextureCoroutine.Value.Texture;
