@@ -79,7 +79,7 @@ namespace Assets.Scripts.AI.Behaviors
                         distance = Vector3.Distance(position, monster.Minions[m].transform.position);
                         if ((nearest == null || distance < nearestDistance))
                         {
-                            nearest = monster;
+                            nearest = monster.Minions[m];
                             nearestDistance = distance;
                         }
                     }
