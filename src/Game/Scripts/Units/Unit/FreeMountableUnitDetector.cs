@@ -55,8 +55,18 @@ public class FreeMountableUnitDetector : MonoBehaviour
     private void OnTriggerStay(Collider other)
     {
         BaseNetworkedMountableUnit mountableUnit = FindMountableUnit(other);
-        if (mountableUnit == null || !mountableUnit.Damageable.IsAlive || !mountableUnit.IsFree)
+        if (mountableUnit == null)
         {
+            return;
+        }
+
+        if (!mountableUnit.Damageable.IsAlive || !mountableUnit.IsFree)
+        {
+            if (mountableUnit != _currentMountableUnit)
+            {
+                return;
+            }
+
             _currentMountableUnit = null;
             if (MonoSingleton<MountableUnitButton>.instance && !_baseUnit.IsBotPlayer)
             {
