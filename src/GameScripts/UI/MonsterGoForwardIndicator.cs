@@ -59,6 +59,8 @@ public class MonsterGoForwardIndicator : MonoBehaviour
 		if (PlayerControllerClient.Me == null || PlayerControllerClient.Me.Unit == null || PlayerControllerClient.Me.Unit.Type.IsArmyUnitType())
 		{
 			_isActive = false;
+			_isTweening = false;
+			_image.enabled = false;
 			gameObject.SetActive(false);
 		}
 		else
