@@ -442,7 +442,7 @@ namespace Assets.Scripts.Networking.Meta.Data
 		{
 			PlayerRank = newRank;
 			MaxRankPoints = maxRank;
-			PrevMaxRankPoints = PrevMaxRankPoints;
+			PrevMaxRankPoints = prevMaxRank;
 			Arena = arena;
 		}
 
