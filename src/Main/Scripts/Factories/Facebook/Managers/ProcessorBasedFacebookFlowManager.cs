@@ -279,6 +279,8 @@ namespace MideRel.FacebookFlow.Managers
 
 		private void CachePlayers()
 		{
+			_playingFriends.Clear();
+
 			bool haveFriendsFailFriend = UserData == null || UserData.PlayingFriends == null ||
 			                             UserData.PlayingFriends.Friends.IsNullOrEmpty();
 
