@@ -42,7 +42,10 @@ namespace Assets.Scripts.Managers
 		private void OnDestroy()
 		{
 			PlayerControllerServer.PlayerLoggedIn -= OnPlayerLoggedIn;
-			Instance = null;
+			if (Instance == this)
+			{
+				Instance = null;
+			}
 			FriendStatusChangedClient = null;
 		}
 
@@ -266,11 +269,11 @@ namespace Assets.Scripts.Managers
 					string text = response.SocialInfo.SessionFriends[i];
 					if (!(text == response.FriendId))
 					{
-						playerControllerByPlayerId = ServerPlayerManager.GetPlayerControllerByPlayerId(text);
-						if (!(playerControllerByPlayerId == null))
+						PlayerControllerServer sessionFriend = ServerPlayerManager.GetPlayerControllerByPlayerId(text);
+						if (!(sessionFriend == null))
 						{
-							SendFriendStatusMessage(playerControllerByPlayerId, playerThatJoined.GameServerId, playerThatJoined.PlayerName, InSessionFriendType.Friend, InSessionFriendStatusType.Joined);
-							SendFriendStatusMessage(playerThatJoined, playerControllerByPlayerId.GameServerId, playerControllerByPlayerId.PlayerName, InSessionFriendType.Friend, InSessionFriendStatusType.Joined);
+							SendFriendStatusMessage(sessionFriend, playerThatJoined.GameServerId, playerThatJoined.PlayerName, InSessionFriendType.Friend, InSessionFriendStatusType.Joined);
+							SendFriendStatusMessage(playerThatJoined, sessionFriend.GameServerId, sessionFriend.PlayerName, InSessionFriendType.Friend, InSessionFriendStatusType.Joined);
 						}
 					}
 				}
