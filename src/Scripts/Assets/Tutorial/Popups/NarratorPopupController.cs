@@ -131,6 +131,13 @@ namespace Assets.Scripts.Tutorial.Popups
             {
                 _popupAnimator.TrySetTrigger(AnimatorConsts.AnimatorParameterHashes[AnimatorConsts.AnimatorParameterName.ShowNarratorPopup]);
             }
+            else if (!runText)
+            {
+                var promise = _showPopupPromise;
+                _showPopupPromise = null;
+                promise.Resolve();
+                return promise;
+            }
 
             return _showPopupPromise;
         }
