@@ -232,7 +232,7 @@ namespace Assets.Scripts.Networking.Meta.Data
             AbilityType[] newAbilities = null;
             if (arenaUnlockData.EquippedItems != null)
             {
-                _equippedItems = _equippedItems.Concat(arenaUnlockData.EquippedItems).ToArray();
+                _equippedItems = _equippedItems.Where(items => !arenaUnlockData.EquippedItems.Any(newItems => newItems.UnitType == items.UnitType)).Concat(arenaUnlockData.EquippedItems).ToArray();
                 newAbilities = arenaUnlockData.EquippedItems.SelectMany(x => x.Abilities).ToArray();
             }
 
