@@ -138,7 +138,14 @@ public class GraphBake : MonoBehaviour
     private IEnumerator LoadSegmentForImport()
     {
         yield return LoadSegment();
-        var graphPosition = new Vector3(((GridGraph)AstarPath.active.data.graphs[0]).center.x - (SegmentManager.GetLastSegmentLength() / 2f), 0f, 0f);
+        var graphs = AstarPath.active.data.graphs;
+        var firstGrid = graphs != null && graphs.Length > 0 ? graphs[0] as GridGraph : null;
+        if (firstGrid == null)
+        {
+            Debug.LogWarning("No grid graph loaded to position the segment");
+            yield break;
+        }
+        var graphPosition = new Vector3(firstGrid.center.x - (SegmentManager.GetLastSegmentLength() / 2f), 0f, 0f);
         SegmentManager.BuildingContainer.transform.position = graphPosition;
     }
 
