@@ -167,7 +167,7 @@ namespace Assets.Scripts.Game.Objectives
 				CallObjectiveProgress(progress);
 			}
 
-			if (_currentStep < _targetDestructionValues.Length && _targetDestructionValues[_currentStep] <= _currentDestruction)
+			while (_currentStep < _targetDestructionValues.Length && _targetDestructionValues[_currentStep] <= _currentDestruction)
 			{
 				_currentStep++;
 				CallObjectiveComplete(_currentStep, _targetDestructionValues.Length);
