@@ -46,6 +46,11 @@ public class WelrenexNetworkManager : NetworkManager
 
     private void OnDestroy()
     {
+        if (_instance != null && _instance != this)
+        {
+            return;
+        }
+
         IsClient = false;
         IsServer = false;
         StopClient();
@@ -838,6 +843,11 @@ public class WelrenexNetworkManager : NetworkManager
 
         action = (Response<PlayerLeftResponse> playerLeftResponse) =>
         {
+            if (playerLeftResponse.IsOk && playerLeftResponse.ResponseData.IsOk && playerLeftResponse.ResponseData.PlayerId != playerId)
+            {
+                return;
+            }
+
             InternalPlayerLeft -= action;
 
             if (!playerLeftResponse.IsOk || !playerLeftResponse.ResponseData.IsOk)
