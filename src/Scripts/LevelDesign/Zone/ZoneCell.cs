@@ -79,7 +79,7 @@ namespace Assets.Scripts.LevelDesign
 
             if (cellLogicBoxCollider)
             {
-                var isRotated = zoneElement.Rotation != 0;
+                var isRotated = zoneElement.Rotation % 180 != 0;
                 var xScale = isRotated ? scale.z : scale.x;
                 var zScale = isRotated ? scale.x : scale.z;
                  
