@@ -823,7 +823,7 @@ namespace Assets.Scripts.Managers
 
         private void HardSetCameraDistance(float distance)
         {
-            _distancePivot.position = Vector3.back * distance;
+            _distancePivot.localPosition = Vector3.back * distance;
         }
 
         private void StartAnimatorOverride()
