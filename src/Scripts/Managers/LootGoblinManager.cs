@@ -241,7 +241,7 @@ namespace Assets.Scripts.Managers
             }
 
             OnLootGoblinKilled(lootGoblin);
-            lootGoblin.EventHandler.DestructionCaused -= EventHandlerOnDestructionCaused;
+            lootGoblin.OwningUnit.EventHandler.DestructionCaused -= EventHandlerOnDestructionCaused;
         }
 
         private Vector3? GetGoblinSpawnPosition(PlayerProxy owner, LootGoblin goblin)
@@ -321,7 +321,7 @@ namespace Assets.Scripts.Managers
                 }
 
                 owner.ServerController.LoginResponse.IsMissedLG = false;
-                owner.ServerController.LoginResponse.TimeSinceLastLG = 0;
+                owner.ServerController.LoginResponse.TimeSinceLastLG = -(long) owner.ServerController.LoginResponse.TimeSinceLogin.TotalSeconds;
 
                 TargetLootGoblinDied(owner.connectionToClient);
             });
