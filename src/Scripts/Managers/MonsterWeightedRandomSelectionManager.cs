@@ -30,6 +30,7 @@ public class MonsterWeightedRandomSelectionManager : IMonsterSelectionManager
         {
             UnityEngine.Debug.LogErrorFormat("Not enough players to choose {0} monsters. Choosing only {1}",
                 monsterAmount, generator.CountChances());
+            monsterAmount = generator.CountChances();
         }
         UnityEngine.Debug.LogFormat("Completed to {0} players", generator.CountChances());
         
