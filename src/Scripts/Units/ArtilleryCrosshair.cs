@@ -170,7 +170,7 @@ public class ArtilleryCrosshair : MonoBehaviour
 		var directionFromOwnerToMonster = monsterOffsetOutThus - _owner.transform.position;
 
         // Clamp the crosshair to the max weapon projectile distance 
-        transform.position = _weapon != null && directionFromOwnerToMonster.magnitude > _weapon.MaxDistance ?
+        transform.position = _weapon != null && _weapon.MaxDistance > 0f && directionFromOwnerToMonster.magnitude > _weapon.MaxDistance ?
             _owner.transform.position + directionFromOwnerToMonster.normalized * _weapon.MaxDistance :
             _owner.transform.position + directionFromOwnerToMonster;
     }
