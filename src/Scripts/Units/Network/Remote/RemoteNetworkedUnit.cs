@@ -256,6 +256,7 @@ namespace Assets.Scripts.Units.Network.Remote
         {
             base.OnConnectionBeganObservingInternal(networkConnection);
 
+            BaseUnit.StatesHandler.UnitStateChanged -= OnUnitStateChanged;
             BaseUnit.StatesHandler.UnitStateChanged += OnUnitStateChanged;
         }
 
