@@ -70,7 +70,10 @@ namespace Assets.Scripts.Units.State
 
         private void OnOwnerDied(Damageable damageable)
         {
-            Owner.VisualController.BaseUnitModel.SetShieldVisual(false, true);
+            if (Owner.VisualController.BaseUnitModel != null)
+            {
+                Owner.VisualController.BaseUnitModel.SetShieldVisual(false, true);
+            }
         }
 
         private void HandleShieldVisibility(bool didAdd)
@@ -82,7 +85,10 @@ namespace Assets.Scripts.Units.State
 
             IsStateActive = didAdd;
             //Show Shield VFX
-            Owner.VisualController.BaseUnitModel.SetShieldVisual(didAdd, false);
+            if (Owner.VisualController.BaseUnitModel != null)
+            {
+                Owner.VisualController.BaseUnitModel.SetShieldVisual(didAdd, false);
+            }
         }
 
         protected override void OnUnitStateChangedServer(bool didAdd, UnitState state)
