@@ -68,7 +68,7 @@ public class DebrisEffect : Assets.Scripts.FX.BaseEffect
                 continue;
             }
 
-            collider.enabled = false;
+            collider.enabled = true;
         }
 
         for (int i = 0; i < _debris.Length; i++)
@@ -93,6 +93,7 @@ public class DebrisEffect : Assets.Scripts.FX.BaseEffect
             _isInit = true;
             Init();
             Play();
+            return;
         }
 
         base.Play();
