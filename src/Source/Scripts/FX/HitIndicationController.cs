@@ -34,6 +34,12 @@ public class HitIndicationController : MonoBehaviour
         _materialController = GetComponent<MaterialController>();
     }
 
+    private void OnDisable()
+    {
+        _animationTime = 0;
+        _animationCoroutine = null;
+    }
+
     #region Public Methods
 
     public void PlayIndicationOnce(float delay, bool didDie)
