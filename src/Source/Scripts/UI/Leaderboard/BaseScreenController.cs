@@ -18,6 +18,8 @@ namespace Cobra.Scripts.UI.Leaderboards
 			_baseScreenView.Awoke += OnViewAwoke;
 			_baseScreenView.Started -= OnViewStarted;
 			_baseScreenView.Started += OnViewStarted;
+			_baseScreenView.Enabled -= OnViewEnabled;
+			_baseScreenView.Enabled += OnViewEnabled;
 			_baseScreenView.Disabled -= OnViewDisabled;
 			_baseScreenView.Disabled += OnViewDisabled;
 			_baseScreenView.Destroyed -= OnViewDestroyed;
@@ -50,6 +52,7 @@ namespace Cobra.Scripts.UI.Leaderboards
 			{
 				_baseScreenView.Awoke -= OnViewAwoke;
 				_baseScreenView.Started -= OnViewStarted;
+				_baseScreenView.Enabled -= OnViewEnabled;
 				_baseScreenView.Disabled -= OnViewDisabled;
 				_baseScreenView.Destroyed -= OnViewDestroyed;
 			}
