@@ -755,6 +755,7 @@ namespace Assets.Scripts.Units
                     }, TweenEases.EaseType.easeInOutCirc, () => 
                     {
                         _isBuffedEffectFullyVisible = true;
+                        _buffEffectScaleCoroutine = null;
                     }));
             }
             else
@@ -772,6 +773,7 @@ namespace Assets.Scripts.Units
                     }, TweenEases.EaseType.easeInOutCirc, () => 
                     {
                         _isBuffedEffectFullyVisible = false;
+                        _buffEffectScaleCoroutine = null;
                         _buffEffectGameObject.SetActive(false);
                     }));
             }
