@@ -198,6 +198,10 @@ public class ChestUnlockUi : MonoSingleton<ChestUnlockUi>
             _currentChestData.Items = _currentChestData.Items.OrderBy(keyPairValue => DynamicAbilityMetadataManager.GetDynamicAbilityMetadataById(keyPairValue.Key).Rarity)
                 .ToDictionary(x => x.Key, x => x.Value);
         }
+        else
+        {
+            _currentChestData.Items = new Dictionary<AbilityType, int>();
+        }
 
         _currentItemIndex = 0;
 
@@ -336,7 +340,16 @@ public class ChestUnlockUi : MonoSingleton<ChestUnlockUi>
 
         SetFocusCard();
 
-        TryShowNextFocusCard();
+        // The first item card is already set up, play it directly
+        if (_currentFocusCardType == CardType.Item && !_currentChestData.Items.IsNullOrEmpty())
+        {
+            PlayFocusCard();
+            ActivateChestAnimation();
+        }
+        else
+        {
+            TryShowNextFocusCard();
+        }
     }
 
     /// <summary>
@@ -673,7 +686,7 @@ public class ChestUnlockUi : MonoSingleton<ChestUnlockUi>
             return CardType.Item;
         }
 
-        _currentFocusCardRarity = _currentItemIndex != 0 ? (_currentItemIndex + 1 >= _currentChestData.Items.Count ? AbilityRarityType.Epic : nextDynamicAbilityMetadata.Rarity) : dynamicAbilityMetadata.Rarity;
+        _currentFocusCardRarity = _currentItemIndex != 1 ? (_currentItemIndex >= _currentChestData.Items.Count ? AbilityRarityType.Epic : nextDynamicAbilityMetadata.Rarity) : dynamicAbilityMetadata.Rarity;
         cardType = dynamicAbilityMetadata.UnitType.IsArmyUnitType() ? CardType.Army : CardType.Monster;
 
         // Set card visuals
