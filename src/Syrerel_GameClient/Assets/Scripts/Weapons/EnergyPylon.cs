@@ -66,6 +66,11 @@ namespace Assets.Scripts.Weapons
             }
 
             PlayerControllerClient.LocalUnitSpawned += PlayerControllerClientOnLocalUnitSpawned;
+
+            if (PlayerControllerClient.Me != null && PlayerControllerClient.Me.Unit != null)
+            {
+                PlayerControllerClientOnLocalUnitSpawned();
+            }
         }
 
         private void Startup()
