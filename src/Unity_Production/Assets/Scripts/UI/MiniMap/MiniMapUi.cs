@@ -261,6 +261,7 @@ namespace Assets.Scripts.UI.MiniMap
             CreateDefensePointIndicator();
             CreateObjectiveIndicators();
 
+            MonoSingleton<ObjectivePointsManager>.instance.ObjectivePointRegistered -= OnObjectivePointRegistered;
             MonoSingleton<ObjectivePointsManager>.instance.ObjectivePointRegistered += OnObjectivePointRegistered;
 
             // Beyond this point, all indicators and minimap data is created
