@@ -432,9 +432,12 @@ public class CapturePoint : NetworkBehaviour
 	[ClientRpc(channel = 4)]
 	private void RpcPointCaptured()
 	{
-		UnityEngine.Object.Destroy(_monsterCollider.gameObject);
-		base.enabled = false;
-		this.Captured.SafeInvoke(this);
+		if (!base.isServer)
+		{
+			UnityEngine.Object.Destroy(_monsterCollider.gameObject);
+			base.enabled = false;
+			this.Captured.SafeInvoke(this);
+		}
 		SetBarrierDestroyed();
 		SetIdleVisuals();
 		SetProgressBarVisiblity(false);
