@@ -45,7 +45,12 @@ namespace Assets.Scripts.Managers
           .OrderByDescending(pair => pair.Key)
           .Take(1)
           .Select(pair => pair.Value)
-          .First();
+          .FirstOrDefault();
+        if (randomMapId == null)
+        {
+          Debug.LogErrorFormat("Min player arena is {0}, failed to find any suitable maps!", lowestPlayerArena);
+          return GetRandomMap(GameModeType.Arcade);
+        }
         var newRandomMap = GetMapByIdOrFallbackToRandom(randomMapId);
         CurrentMapId = randomMapId;
         return newRandomMap;
