@@ -92,9 +92,9 @@ namespace Assets.Scripts.FX
 
         public void SetMaterial(Material material)
         {
-            _sharedMaterial = material;
-
             if (_renderers == null) { TryGetRenderers(); }
+
+            _sharedMaterial = material;
 
             UpdateMaterials();
         }
@@ -163,7 +163,7 @@ namespace Assets.Scripts.FX
                 return;
             }
 
-            if (materialProperty == MaterialProperty.AdditiveMagnitude)
+            if (materialProperty != MaterialProperty.TintColor)
             {
                 _sharedMaterial.SetFloat(GetPropertyHash(materialProperty), value);
             }
