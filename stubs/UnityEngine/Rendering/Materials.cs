@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Shader and Material (nothing is drawn): Shader.PropertyToID gives a stable id
-// per name; a Material keeps every property set on it by id, so Get* and HasProperty answer what was set.
+// per name; a Material keeps every property set on it by id, so Get* and HasProperty answer what was set; a
+// MaterialPropertyBlock keeps a renderer's own property values by id, leaving its material as it is.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -77,5 +78,19 @@ namespace UnityEngine
         public void SetTextureOffset(string name, Vector2 value) => Set(Shader.PropertyToID(name + "_ST.offset"), value);
         Vector2 GetTextureOffset(string name) => Get<Vector2>(Shader.PropertyToID(name + "_ST.offset"));
         public void SetTextureScale(string name, Vector2 value) => Set(Shader.PropertyToID(name + "_ST.scale"), value);
+    }
+
+    public sealed class MaterialPropertyBlock
+    {
+        internal readonly Dictionary<int, object> m_props = new Dictionary<int, object>();
+
+        public void Clear() => m_props.Clear();
+        public void SetColor(string name, Color value) => m_props[Shader.PropertyToID(name)] = value;
+
+        internal void CopyTo(MaterialPropertyBlock dest)
+        {
+            dest.Clear();
+            foreach (var p in m_props) dest.m_props[p.Key] = p.Value;
+        }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's renderers (Renderer, MeshRenderer, SpriteRenderer, LineRenderer) and MeshFilter (nothing is
 // drawn): they keep what is set; Renderer.material gives the renderer its own copy of the shared material as the
-// engine does; bounds come from the mesh or sprite and the transform.
+// engine does, SetPropertyBlock keeps a copy of the block's values; bounds come from the mesh or sprite and the transform.
 using System;
 using System.Collections.Generic;
 
@@ -9,6 +9,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] m_materials = new Material[0];
+        readonly MaterialPropertyBlock m_propertyBlock = new MaterialPropertyBlock();
 
         public bool enabled { get; set; } = true;
 
@@ -41,6 +42,9 @@ namespace UnityEngine
                 m_materials[i] = m = new Material(m) { name = m.name + " (Instance)", m_instanceOwner = this };
             return m;
         }
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyTo(m_propertyBlock);
+        public void GetPropertyBlock(MaterialPropertyBlock dest) => m_propertyBlock.CopyTo(dest);
 
         public Bounds bounds
         {

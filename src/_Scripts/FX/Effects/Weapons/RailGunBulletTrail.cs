@@ -11,6 +11,8 @@ namespace Assets.Scripts.FX
         #region Fields And Properties
 
         private LineRenderer _lineRenderer;
+        private MaterialPropertyBlock _propertyBlock;
+        private Vector3 _originalScale;
 
         [SerializeField]
         private float _fadeDelayTime = 1f;
@@ -24,6 +26,8 @@ namespace Assets.Scripts.FX
         private void Awake()
         {
             _lineRenderer = GetComponent<LineRenderer>();
+            _propertyBlock = new MaterialPropertyBlock();
+            _originalScale = transform.localScale;
         }
 
 
@@ -45,10 +49,14 @@ namespace Assets.Scripts.FX
 
         private IEnumerator FadeTrail(bool isRemoteProjectile)
         {
+            transform.localScale = _originalScale;
+            _propertyBlock.Clear();
+            _lineRenderer.SetPropertyBlock(_propertyBlock);
+
             // Change material based on who owns the trail
             if (isRemoteProjectile)
             {
-                transform.localScale *= EffectManager.Instance.RemoteEffectScaleMultiplier;
+                transform.localScale = _originalScale * EffectManager.Instance.RemoteEffectScaleMultiplier;
                 _lineRenderer.sharedMaterial = EffectManager.Instance.RemoteBulletMaterial;
             }
             else
@@ -65,9 +73,11 @@ namespace Assets.Scripts.FX
 
         private void FadeOut(float alpha)
         {
-            Color lineTrailTintColor = _lineRenderer.material.GetColor("_TintColor");
+            Color lineTrailTintColor = _lineRenderer.sharedMaterial.GetColor("_TintColor");
             lineTrailTintColor.a = alpha;
-            _lineRenderer.material.SetColor("_TintColor", lineTrailTintColor);
+            _lineRenderer.GetPropertyBlock(_propertyBlock);
+            _propertyBlock.SetColor("_TintColor", lineTrailTintColor);
+            _lineRenderer.SetPropertyBlock(_propertyBlock);
         }
 
         protected override void ResetObject()
