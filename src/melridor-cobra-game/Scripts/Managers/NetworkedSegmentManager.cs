@@ -337,11 +337,11 @@ namespace Assets.Scripts.Managers
                 NetworkedBuildingManager.Instance.DestroyClientBuildingsOnLogin(deadBuildingIndexArray);
             }
 
-            TryCheckIfShouldSpawnAnotherSegment();
-
             UpdateBounds();
 
             PostSegmentSpawnClient?.Invoke(_currentSyncedSegmentName, ActiveGameBounds.center, ActiveGameBounds.extents);
+
+            TryCheckIfShouldSpawnAnotherSegment();
         }
 
         [Client]
@@ -355,11 +355,11 @@ namespace Assets.Scripts.Managers
 
             NetworkedBuildingManager.Instance.TryDestroyBuildingsAwaitingDestruction();
 
-            TryCheckIfShouldSpawnAnotherSegment();
-
             UpdateBounds();
 
             PostSegmentSpawnClient?.Invoke(_currentSyncedSegmentName, ActiveGameBounds.center, ActiveGameBounds.extents);
+
+            TryCheckIfShouldSpawnAnotherSegment();
         }
 
         [Client, ClientRpc(channel = 4)]
@@ -503,15 +503,18 @@ namespace Assets.Scripts.Managers
         
         private void OnDestroy()
         {
-            PostSegmentSpawnServer = null;
+            if (Instance == this)
+            {
+                PostSegmentSpawnServer = null;
 
-            PostSegmentSpawnClient = null;
+                PostSegmentSpawnClient = null;
 
-            ClientJoinedActiveRound = null;
+                ClientJoinedActiveRound = null;
 
-            ClientReconnectedDuringSameRound = null;
+                ClientReconnectedDuringSameRound = null;
 
-            GameBoundsChanged = null;
+                GameBoundsChanged = null;
+            }
 
             PlayerControllerServer.PlayerLoggedIn -= OnPlayerLoggedIn;
             PlayerControllerServer.PlayerReconnected -= OnPlayerReconnected;
