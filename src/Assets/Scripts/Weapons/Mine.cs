@@ -50,7 +50,7 @@ namespace Assets.Scripts.Weapons
             {
                 //Instantiate on clients
                 Vector3 pos = GetExplosionPosition();
-                EffectManager.Instance.PlayEffectOnClients(EffectType.Explosion, pos, _blastRadius, 0, Owner.netId);
+                EffectManager.Instance.PlayEffectOnClients(EffectType.Explosion, pos, _blastRadius, 0, Owner ? Owner.netId : new NetworkInstanceId());
             }
 
             DestroyTrap();
