@@ -16,7 +16,7 @@ namespace AI.Behaviors
       
       private void TrySeekTarget()
       {
-         if (Damageable == null || !PathSeeker.IsDone())
+         if (Damageable == null || Damageable.Value == null || !PathSeeker.IsDone())
             return;
          
          SeekTarget(Damageable.Value.transform.position);
