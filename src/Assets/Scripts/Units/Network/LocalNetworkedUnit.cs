@@ -15,6 +15,7 @@ namespace Assets.Scripts.Units.Network {
 
 		protected override void OnConnectionBeganObservingInternal(NetworkConnection networkConnection) {
 			base.OnConnectionBeganObservingInternal(networkConnection);
+			BaseUnit.StatesHandler.UnitStateChanged -= OnUnitStateChanged;
 			BaseUnit.StatesHandler.UnitStateChanged += OnUnitStateChanged;
 		}
 
