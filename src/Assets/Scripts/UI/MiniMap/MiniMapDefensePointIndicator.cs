@@ -87,6 +87,7 @@ namespace Assets.Scripts.UI.MiniMap {
             this.gameObject.SetActive(true);
 
             this.StopAllCoroutines();
+            this._flickerCoroutine = null;
             this.StartCoroutine(this.FadeIn());
         }
 
@@ -96,6 +97,7 @@ namespace Assets.Scripts.UI.MiniMap {
             }
             
             this.StopAllCoroutines();
+            this._flickerCoroutine = null;
             this.StartCoroutine(this.FadeOut(callback, targetAlpha));
         }
 
