@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs F35, F36 and F37: the soldier's abilities in a host round, each equipped in the meta server's player data and
+    // The soldier's abilities in a host round, each equipped in the meta server's player data and
     // fired through the unit's input (UnitAbilityManager.TryActivateAbility → BaseAbility.TryActivate), on the
     // server's monsters. Input ticks are 0.02 s; frames are a quarter second.
     public class AbilityTests : LaunchTest
@@ -84,7 +84,7 @@ namespace Cobra.Tests
 
         private float SoldierStat(TemporalStatModifierType stat) => _soldier.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(stat);
 
-        // Job F35, RocketBarrageProjectileWeapon (the helicopter's rockets, equipped on the soldier here): the ability button
+        // RocketBarrageProjectileWeapon (the helicopter's rockets, equipped on the soldier here): the ability button
         // fires a barrage of five rockets one after another, spread over its firing cone; those that
         // reach the monster ahead blow up on it.
         [Fact]
@@ -108,7 +108,7 @@ namespace Cobra.Tests
             Assert.True(_monster.Damageable.CurrentLife < life);
         }
 
-        // Job F35 on a unit of its own: the artillery picked in a host round gets its three abilities on its buttons and
+        // On a unit of its own: the artillery picked in a host round gets its three abilities on its buttons and
         // stands in artillery mode (its crosshair shown); the cannon's button lobs a shell at the crosshair, which blows up
         // on the monster standing there.
         [Fact]
@@ -270,7 +270,7 @@ namespace Cobra.Tests
             Assert.Empty(UnitManager.Spawnables.OfType<Mine>());
         }
 
-        // Job F35 with the dual sticks: the RpgSoldier's attack stick, pushed toward the monster, turns it there and fires
+        // With the dual sticks: the RpgSoldier's attack stick, pushed toward the monster, turns it there and fires
         // its abilities together (MobilePlayerInputController: every fire input while the stick is held). Its
         // HighExplosiveMissile extension strengthens both launchers' own projectiles: the missile and the heavy
         // launcher's shell, lobbed at its crosshair, blow up on the monster.

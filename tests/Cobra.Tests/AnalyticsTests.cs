@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs J55-J56: the client's and the game server's analytics events, sent to the analytics service stand-in.
+    // The client's and the game server's analytics events, sent to the analytics service stand-in.
     public class AnalyticsTests : LaunchTest
     {
         [Fact]
@@ -29,7 +29,7 @@ namespace Cobra.Tests
             Assert.Equal("cobra", (string)lobbyEnter["token"]);
         }
 
-        // J59: the login asks AppsFlyer for the install's conversion data; when it comes, the player's attribution is
+        // The login asks AppsFlyer for the install's conversion data; when it comes, the player's attribution is
         // kept and sent to analytics.
         [Fact]
         public void TheLoginRequestsAttributionAndSendsTheConversionToAnalytics()
@@ -64,7 +64,7 @@ namespace Cobra.Tests
             Assert.DoesNotContain("Player_Attribution", Analytics.EventNamesAt("track"));
         }
 
-        // J56 (what runs without a round): the game server's analytics start as its idle state starts them; the round's
+        // What runs without a round: the game server's analytics start as its idle state starts them; the round's
         // heatmap goes out as one event when the round ends (winner, deaths with their places) and starts over empty.
         [Fact]
         public void TheServersHeatmapSendsTheRoundsDeathsOnceAtTheRoundsEnd()
@@ -88,7 +88,7 @@ namespace Cobra.Tests
             Assert.Equal(new[] { 3f, 4f }, death["Position"].Select(v => (float)v));
         }
 
-        // J56 in a round: the host's idle state starts the game server's analytics; the round's start and, when the army
+        // In a round: the host's idle state starts the game server's analytics; the round's start and, when the army
         // has killed every monster (the debug panel's kill), its end with the winner go to the analytics service,
         // followed by the round's heatmap, which follows the logged-in player's unit under its public id and no bot's.
         [Fact]

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs G41, G42, G43, G44 and G45: a bot's unit runs the behaviour tree that BotController loads for its unit type
+    // A bot's unit runs the behaviour tree that BotController loads for its unit type
     // (Resources/Behaviors/<UnitType>.json, its tasks the game's own), in a round hosted as `-t Host` hosts it.
     public class BotTests : LaunchTest
     {
@@ -67,7 +67,7 @@ namespace Cobra.Tests
             }
         }
 
-        // Job G43: the soldier bot's tree walks it to its post at the round's defence point (GoToDefensePoint, the point
+        // The soldier bot's tree walks it to its post at the round's defence point (GoToDefensePoint, the point
         // NetworkedBuildingManager registers): along its A* path to the spot 15 units off the point on its own side,
         // where it stops, while its other branch shoots any monster that comes in range.
         [Fact]
@@ -111,7 +111,7 @@ namespace Cobra.Tests
             Assert.True(monster.transform.position.z > -9.3f);
         }
 
-        // Job G43 on the monster side: the monster bot's influence map (InfluenceMapDirectives, scanned by the round's
+        // On the monster side: the monster bot's influence map (InfluenceMapDirectives, scanned by the round's
         // InfluenceMapManager) peaks at the open capture point (its CapturePointPosition mask). With that peak in range
         // (IsHighestInfluenceInRange) the tree leaves the army units be and walks it there (GoToHighestInfluenceAction),
         // and once it is in the point (IsInCapturePoint) it stands there until the point is captured.
@@ -129,7 +129,7 @@ namespace Cobra.Tests
             Assert.True(Vector3.Distance(standing, monster.transform.position) < 0.05f);
         }
 
-        // Job G45 on the monster side: the monster bot's tree finds the army units (ArmyDetectorAction), and with one
+        // On the monster side: the monster bot's tree finds the army units (ArmyDetectorAction), and with one
         // there (AreThereEnemiesConditional) in its first ability's reach (IsEnemyInRange) uses that ability on it
         // (FireAction, through InputAction): the swipe or bite hits the soldier beside it.
         [Fact]
@@ -145,7 +145,7 @@ namespace Cobra.Tests
             RunUntil(() => soldier.Damageable.CurrentLife < life, "the attack's hit on the soldier");
         }
 
-        // Job G44: in a block with no defence point to guard (GoToDefensePoint finds no path), the soldier bot's tree
+        // In a block with no defence point to guard (GoToDefensePoint finds no path), the soldier bot's tree
         // wanders (SoldierWanderAction): it keeps walking, its heading drifting a little each step.
         [Fact]
         public void SoldierBotWandersWhereThereIsNoDefencePointToGuard()
@@ -170,7 +170,7 @@ namespace Cobra.Tests
             Assert.True(headings.Max() - headings.Min() > 1f);
         }
 
-        // Job G44: the soldier bot beside the free Humvee the host's player drives (its mount detector finds the seat,
+        // The soldier bot beside the free Humvee the host's player drives (its mount detector finds the seat,
         // CanMount) mounts it (MountAction through its controller's mountable unit controls): it becomes the Humvee's
         // gunner and runs the gunner's tree: it fires the seat's laser at the monster ahead (IsEnemyInRange, FireAction),
         // and leaves the seat once the gunner's life falls below its escape share (IsLifeBelowConditional,
@@ -201,7 +201,7 @@ namespace Cobra.Tests
             RunUntil(() => bot.Unit is Soldier && bot.Unit.Abilities.Abilities.Any(ability => ability.Type == AbilityType.M16), "the bot out of the seat, armed");
         }
 
-        // Job G42 for an army bot other than the soldier: with GameDirector's bots randomized (its scene field) and seven
+        // For an army bot other than the soldier: with GameDirector's bots randomized (its scene field) and seven
         // bots, each army bot picks the type fewest players play (BotSelectionController), so the round holds one bot of
         // each supported type, each running its unit's tree. The helicopter bot 7 m from a monster finds it
         // (MonsterDetectorAction, HelicopterFireAction), turns to it and fires its minigun at it (FireAction, InputAction).
@@ -269,7 +269,7 @@ namespace Cobra.Tests
             Assert.True(monster.Damageable.CurrentLife < life, "the jet fighter's rocket hitting the monster");
         }
 
-        // Job G42 for the artillery bot: an artillery is always in artillery mode (BaseUnitArtilleryController.SetArtilleryMode),
+        // For the artillery bot: an artillery is always in artillery mode (BaseUnitArtilleryController.SetArtilleryMode),
         // so its stick moves its cannon's crosshair and not the unit. Its tree leads the nearest monster along the
         // monster's path (PredictTarget), walks the crosshair there (GoToTargetSimple) and fires once the crosshair is in
         // the shell's blast reach of it (CanFireConditional): a shell lands on the monster 14 m away.
@@ -313,7 +313,7 @@ namespace Cobra.Tests
             return armyBots;
         }
 
-        // Job G42 for a monster bot: a crawler bot whose life fell below its escape share (IsLifeBelowConditional) uses
+        // For a monster bot: a crawler bot whose life fell below its escape share (IsLifeBelowConditional) uses
         // its burrow (SimpleFireAction on its second ability) rather than biting the soldier in its reach, and bites
         // nothing while it is burrowed (IsBurrowedConditional).
         [Fact]

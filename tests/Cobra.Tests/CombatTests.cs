@@ -22,7 +22,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs F35, F39 and F40 in a host round (frames of a quarter second): the player's soldier, the bots and the
+    // In a host round (frames of a quarter second): the player's soldier, the bots and the
     // round's monsters.
     public class CombatTests : LaunchTest
     {
@@ -59,7 +59,7 @@ namespace Cobra.Tests
                 other.transform.position = new Vector3(100f, 0f, -100f);
         }
 
-        // Job F35, on the server: a soldier bot's grenade button starts listening for a tap, and its tap on a monster
+        // On the server: a soldier bot's grenade button starts listening for a tap, and its tap on a monster
         // throws the grenade there; the server spawns it, it flies to the tapped place and explodes, damaging the monster
         // but not the player's soldier beside it (the grenade's damage layers are the monsters').
         [Fact]
@@ -85,7 +85,7 @@ namespace Cobra.Tests
             Assert.Equal(ally.Damageable.StartingLife, ally.Damageable.CurrentLife);
         }
 
-        // Job F35, the tap aim on the client: the player presses the grenade's button, then taps the ground where no unit
+        // The tap aim on the client: the player presses the grenade's button, then taps the ground where no unit
         // stands. The tap is a ray from the Game scene's main camera (which follows the soldier) onto the segment's
         // ground (layer 31); the grenade is thrown at that point and explodes there.
         [Fact]
@@ -112,7 +112,7 @@ namespace Cobra.Tests
             RunUntil(() => grenade == null, "the grenade's explosion");
         }
 
-        // Job F39: the player's soldier, brought to zero health by a monster, dies; the server shows the player the
+        // The player's soldier, brought to zero health by a monster, dies; the server shows the player the
         // respawn countdown, the client spectates a monster (the dead soldier's view area on the server follows it) and,
         // when the respawn time has passed, the server takes the dead soldier away and spawns a new one with the same
         // equipment, which ends the spectating and hides the countdown.
@@ -145,7 +145,7 @@ namespace Cobra.Tests
             Assert.True(soldier == null);
         }
 
-        // Job F40: a power crate the server has spawned (as a spawn ability places it) can be picked up once its
+        // A power crate the server has spawned (as a spawn ability places it) can be picked up once its
         // opening has played, and only by the army: a monster walking into it gets nothing; the soldier walking into it
         // gets the crate's buff and the crate goes away.
         [Fact]
@@ -172,7 +172,7 @@ namespace Cobra.Tests
             RunUntil(() => crate == null, "the picked crate's removal");
         }
 
-        // Job F40: a building of the block that carries bonuses (health and score) gives them to the unit that destroys
+        // A building of the block that carries bonuses (health and score) gives them to the unit that destroys
         // it, not before it falls: the monster that brings it down heals by the bonus's share of its life and scores.
         [Fact]
         public void MonsterDestroyingABonusBuildingGetsItsHealthAndScore()
@@ -197,7 +197,7 @@ namespace Cobra.Tests
             Assert.Equal(0.4f, other.Damageable.CurrentLife / other.Damageable.StartingLife, 3);
         }
 
-        // Job F40: a player who has not met a loot goblin for days gets one in the round, near the soldier; the player is
+        // A player who has not met a loot goblin for days gets one in the round, near the soldier; the player is
         // told, and when the player's soldier kills it the server reports the kill to the meta server, which gives the
         // player the loot goblin's chest.
         [Fact]
@@ -216,7 +216,7 @@ namespace Cobra.Tests
             Assert.Contains("v1/update_lg", MetaServer.ReceivedPaths);
         }
 
-        // Job G44: the loot goblin's tree (in its prefab) runs from the unit of the player it came for: CalculateEscapeTarget
+        // The loot goblin's tree (in its prefab) runs from the unit of the player it came for: CalculateEscapeTarget
         // sets a spot a set distance straight away from that unit and GoToSetTarget walks the goblin there by A* path.
         [Fact]
         public void LootGoblinRunsAwayFromThePlayersSoldier()

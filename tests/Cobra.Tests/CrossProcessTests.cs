@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Job E25-E26 across processes: this process is a player's client; the dedicated game server is the Player started
+    // Across processes: this process is a player's client; the dedicated game server is the Player started
     // as a second process with -t Server -g <port>, its internal meta endpoint pointed at this test's meta stand-in by
     // the game's api.txt override. The lobby's Battle matchmakes the player to it over loopback TCP.
     public class CrossProcessTests : LobbyTest, IDisposable
@@ -101,7 +101,7 @@ namespace Cobra.Tests
             RunUntil(() => Assets.Scripts.Managers.SegmentManager.IsSegmentSpawned, "the city of the round");
         }
 
-        // D22 on a dedicated server: a friend's squad invite reaches the player in the server's round; accepting it leaves
+        // On a dedicated server: a friend's squad invite reaches the player in the server's round; accepting it leaves
         // the round through the server's squad handshake (refused on a host) and joins the squad's game, where the
         // player logs in again as the friend's squad mate: the old round's leave doesn't end the squad.
         [Fact]

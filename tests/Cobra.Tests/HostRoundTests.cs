@@ -10,12 +10,12 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Issue #11, a -t Host round: the segment's spawn points place each side's units (SegmentUnitSpawnManager).
+    // A -t Host round: the segment's spawn points place each side's units (SegmentUnitSpawnManager).
     public class HostRoundTests : LaunchTest
     {
-        // Issue #18: with the game's spawn locks the army bot's soldier is shielded after its spawn delay, a state change
+        // With the game's spawn locks the army bot's soldier is shielded after its spawn delay, a state change
         // the server sends to the host's client, which observes that unit; the shield ends and the round goes on to its end.
-        // Issue #28: the restart destroys the units without an exception from the round's objectives.
+        // The restart destroys the units without an exception from the round's objectives.
         [Fact]
         public void ArmyBotsSpawnShieldReachesTheHostsClientAndTheRoundGoesOnToItsEnd()
         {

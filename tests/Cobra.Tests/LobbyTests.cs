@@ -92,7 +92,7 @@ namespace Cobra.Tests
         }
     }
 
-    // Jobs B6-B13: the lobby's meta screens, from the buttons the player presses to the meta server stand-in.
+    // The lobby's meta screens, from the buttons the player presses to the meta server stand-in.
     public class LobbyTests : LobbyTest
     {
 
@@ -406,7 +406,7 @@ namespace Cobra.Tests
             Assert.Null(ShownPopup);
         }
 
-        // Job B10 with another unit the player owns: the helicopter picked in the armory is previewed; it stands at the
+        // With another unit the player owns: the helicopter picked in the armory is previewed; it stands at the
         // testing facility's army spawn point and its training targets at the block's monster spawn point.
         [Fact]
         public void HelicopterPreviewedStandsAtTheTestingFacilitysSpawnPoint()
@@ -458,7 +458,7 @@ namespace Cobra.Tests
             Assert.True((int)Player["FreeChest"]["Amount"] >= 1);
         }
 
-        // Job C18: the login's promotional popup shows over the lobby with its images and button text; its confirm
+        // The login's promotional popup shows over the lobby with its images and button text; its confirm
         // takes the player to the store at the gems.
         [Fact]
         public void PromotionalPopupShowsInTheLobbyAndItsConfirmOpensTheStoreAtTheGems()

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs J57-J58: the client's error reports and the game server's log dump, sent to the SQS stand-in.
+    // The client's error reports and the game server's log dump, sent to the SQS stand-in.
     public class LoggingTests : LaunchTest
     {
         private static JObject[] Reports(string start) => Sqs.MessagesIn("client-logs").Select(m => JObject.Parse(m.Body))
@@ -48,7 +48,7 @@ namespace Cobra.Tests
             Assert.Equal(1000, ((string)Reports("xxx").Single()["ErrorName"]).Length);
         }
 
-        // J58: in a -t Host round the log dumper starts the server's log sender when the server starts; the round's
+        // In a -t Host round the log dumper starts the server's log sender when the server starts; the round's
         // warnings and errors (not its plain logs) go to the SQS server-logs queue when the dump interval has passed.
         [Fact]
         public void HostRoundSendsItsWarningsAndErrorsToSqsAfterTheDumpInterval()

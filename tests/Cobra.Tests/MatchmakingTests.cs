@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Job E25 from the lobby, and the client's side of E32.
+    // Matchmaking from the lobby's Battle button.
     public class MatchmakingTests : LobbyTest
     {
         // The Battle button asks the meta server for a game server (v1/matchmake); the client loads the Game scene and

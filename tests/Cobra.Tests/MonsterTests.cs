@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs F36, F37 and G45 on the monster side: a host round where the human plays a monster (the monster-override
+    // On the monster side: a host round where the human plays a monster (the monster-override
     // option the armory sends before the round), its abilities fired through the unit's input on the server's army
     // units. Input ticks are 0.02 s; frames are a quarter second.
     public class MonsterTests : LaunchTest
@@ -126,7 +126,7 @@ namespace Cobra.Tests
             }
         }
 
-        // MonsterPassiveSpawnBugMinionAbility → BugMinion (G45): the crawler hatches a bug minion at its side every few
+        // MonsterPassiveSpawnBugMinionAbility → BugMinion: the crawler hatches a bug minion at its side every few
         // seconds; the minion's tree (BugMinionFollowParentAction) keeps it near its parent: when the crawler moves away
         // it picks a spot beside the crawler (within its leash) and walks there; left far behind, it jumps back to it.
         [Fact]

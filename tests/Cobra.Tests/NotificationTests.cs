@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs K60-K61: push registration, the local reminders scheduled when the app goes to the background, notification
+    // Push registration, the local reminders scheduled when the app goes to the background, notification
     // clicks, and the top bar's badges.
     public class NotificationTests : LobbyTest
     {
@@ -21,7 +21,7 @@ namespace Cobra.Tests
         private static object Reminder(int secondsFromNow, string text, int number) =>
             new { SecondsFromNow = secondsFromNow, Title = "Come back!", Text = text, EventType = DailyReminder, Number = number };
 
-        // K60: on pause the server's reminders from the login are scheduled with the game's own daily reminders (come
+        // On pause the server's reminders from the login are scheduled with the game's own daily reminders (come
         // back in 1, 2, 3 and 7 days); a click on one is sent to analytics.
         [Fact]
         public void PausingSchedulesTheLoginsAndTheDailyRemindersAndAClickIsSentToAnalytics()
@@ -65,7 +65,7 @@ namespace Cobra.Tests
             Assert.Equal(2 + 4, Scheduled.Length); // with the four daily reminders
         }
     
-        // K60: a chest whose unlock started gets its chest-ready reminder, due when the meta server said it unlocks.
+        // A chest whose unlock started gets its chest-ready reminder, due when the meta server said it unlocks.
         [Fact]
         public void UnlockingAnArmyChestSchedulesItsReadyReminder()
         {
@@ -83,7 +83,7 @@ namespace Cobra.Tests
             Assert.InRange((ready.Key - DateTime.Now).TotalSeconds, 8 * 3600 - 60, 8 * 3600);
         }
 
-        // K61: the top bar's badges start hidden at lobby entry; once the lobby counts (here after an upgrade in the
+        // The top bar's badges start hidden at lobby entry; once the lobby counts (here after an upgrade in the
         // armory) the waiting free chest lights the chest badge (an icon), and each side's upgrade badge counts that
         // side's abilities with the cards and coins for an upgrade.
         [Fact]

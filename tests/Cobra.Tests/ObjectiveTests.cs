@@ -23,7 +23,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs H46-H49: the round's objectives as the map's data sets them (District_13: the monsters destroy the city, the
+    // The round's objectives as the map's data sets them (District_13: the monsters destroy the city, the
     // army kills the monsters), the city's buildings spawned from the block's cells, capture points and the score they
     // give, in a host round.
     public class ObjectiveTests : LaunchTest
@@ -52,7 +52,7 @@ namespace Cobra.Tests
                 unit.transform.position = onPoint.Contains(unit) ? point.transform.position : new Vector3(100f, 0f, -100f);
         }
 
-        // Jobs H46, H48 and H49: the segment's buildings fall (the player's command that kills them all), each adds its
+        // The segment's buildings fall (the player's command that kills them all), each adds its
         // destruction value to the city objective and knocks over the props beside it, and the monsters score for the
         // defence point among them; both of the objective's steps complete, the monsters win before the time is up and
         // the meta server hears it: the army's players get the stars the monsters did not take.
@@ -92,7 +92,7 @@ namespace Cobra.Tests
             Assert.All(monsters, monster => Assert.True(monster.GetComponent<UnitScoreManager>().RoundScore >= 300)); // the defence point's fall
         }
 
-        // Job H47 and its rule: a capture point (a cell of the block) fills only while monsters stand in it alone. With a
+        // The capture point's rule: a capture point (a cell of the block) fills only while monsters stand in it alone. With a
         // soldier in it too it is contested: it does not fill and the soldier scores for holding it; once the monster is
         // alone it is captured within its capture time, leaves the manager's open points and the monster scores.
         [Fact]
@@ -123,7 +123,7 @@ namespace Cobra.Tests
             Assert.True(monster.GetComponent<UnitScoreManager>().RoundScore > 0);
         }
 
-        // Job H47 in play: the capture point stands on the monsters' way from their spawn (District_13). The player's
+        // In play: the capture point stands on the monsters' way from their spawn (District_13). The player's
         // monster walks onto it by the stick, the monster bots come to it (their influence maps), and with no soldier in
         // it the point is captured within its capture time, the player's capture score reaching its client (its score popups).
         [Fact]
@@ -153,7 +153,7 @@ namespace Cobra.Tests
             Assert.True(captureScore > 0);
         }
 
-        // Job H49 on the client: the score the player's soldier gains on the server (for contesting a capture point) is
+        // On the client: the score the player's soldier gains on the server (for contesting a capture point) is
         // gathered by the player's score accumulator, sent to its client and shown as the combo score popup; while the
         // gains keep coming within the combo's window (the meta server's preloader data) the combo climbs past level 1.
         [Fact]
@@ -186,7 +186,7 @@ namespace Cobra.Tests
             return button;
         }
 
-        // Job F38: the player's soldier comes up to the gatling turret (a cell of the block); its mount detector finds the
+        // The player's soldier comes up to the gatling turret (a cell of the block); its mount detector finds the
         // free turret and shows the mount button. Pressing it asks the server, which swaps the soldier for the turret's
         // gunner: the turret is taken and turns with the gunner. Pressing it again leaves: the soldier is back, the turret free.
         [Fact]
@@ -214,7 +214,7 @@ namespace Cobra.Tests
             Assert.True(turret.NetworkedMountableUnit.IsFree);
         }
 
-        // Job F38 with the Humvee: a bot drives a Humvee (a unit a player owns; its gunner seat is mountable). The player's
+        // With the Humvee: a bot drives a Humvee (a unit a player owns; its gunner seat is mountable). The player's
         // soldier comes up to it and the mount button shows; pressing it makes the player the Humvee's gunner and takes
         // the seat, whose two weapons (the gunner's built-in abilities) are on its buttons: the laser and the cannon's
         // rockets, fired from the Humvee's cannon, hit the monster ahead. Pressing the mount button again leaves: the

@@ -26,7 +26,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs E26-E33 and 0b: a round in one process, started as `-t Host` starts it: the preloader loads the Game scene
+    // A round in one process, started as `-t Host` starts it: the preloader loads the Game scene
     // and WelrenexNetworkManager hosts (server and local client); the server starts against the meta stand-in, the
     // local player logs in to the meta server and then to the game server, bots fill the round and the state machine
     // runs its states. Frames are a quarter second, so a round's minute passes in a few seconds.
@@ -87,7 +87,7 @@ namespace Cobra.Tests
         private static T Field<T>(object target, string name) =>
             (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
-        // Job B14 through the round's end (E31): the round runs out of time and the army wins; the winner goes to the
+        // Through the round's end: the round runs out of time and the army wins; the winner goes to the
         // meta server, the rewards it grants reach the player; the score screen shows the round's leaderboards (the
         // players and bots with their round scores, the player's own line), then the rewards, and the top bar the new
         // balance and rank; the army's win sequence starts.
@@ -187,7 +187,7 @@ namespace Cobra.Tests
             Assert.Null(MetaServer.GetPlayer(playerId)["GameSessionId"]);
         }
     
-        // Jobs H46, F39 and E31: the player's debug command to kill the monsters goes through its proxy to the server,
+        // The player's debug command to kill the monsters goes through its proxy to the server,
         // the monsters die, the army's objective (kill all monsters) completes and the round is over before its time.
         [Fact]
         public void KillingAllMonstersCompletesTheArmysObjectiveAndEndsTheRoundEarly()
@@ -226,7 +226,7 @@ namespace Cobra.Tests
             Assert.All(Object.FindObjectsOfType<Building>(), building => Assert.True(building.Damageable.IsAlive));
         }
     
-        // Jobs F34 and H49: the soldier's fire input reaches its main weapon, whose hitscan shot hits the monster in front
+        // The soldier's fire input reaches its main weapon, whose hitscan shot hits the monster in front
         // of it, and the damage it inflicted scores for the player.
         [Fact]
         public void HitscanShotFromThePlayersSoldierDamagesTheMonsterInFrontAndScores()

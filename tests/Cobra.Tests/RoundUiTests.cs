@@ -22,7 +22,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Issue #11 (rounds), on the player's client in a host round: the unit selection screen (E29) and the mini-map (H47).
+    // On the player's client in a host round: the unit selection screen and the mini-map.
     public class RoundUiTests : LaunchTest
     {
         private PlayerControllerServer HumanPlayer => ServerPlayerManager.AllHumanPlayers.SingleOrDefault();
@@ -47,7 +47,7 @@ namespace Cobra.Tests
         private static T Field<T>(object target, string name) =>
             (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
-        // Job E29: the server's unit selection phase shows the player the armory in its selection mode, the first army
+        // The server's unit selection phase shows the player the armory in its selection mode, the first army
         // unit (the soldier) shown; the player presses SELECT, the armory hides, the server spawns the soldier with its
         // equipped weapons for the player and the client counts down to the start as the soldier.
         [Fact]
@@ -75,7 +75,7 @@ namespace Cobra.Tests
 
         private static Vector2 MapPosition(Component indicator) => indicator.GetComponent<RectTransform>().anchoredPosition;
 
-        // Job H47 on the client's mini-map: once the segment is up the map marks the capture point, the city's buildings
+        // On the client's mini-map: once the segment is up the map marks the capture point, the city's buildings
         // (the bonus building as a health building) and the defence point, and the units as they show; the marker of the
         // player's unit follows it (on the capture point it stands on the point's marker), and a fallen building leaves.
         [Fact]

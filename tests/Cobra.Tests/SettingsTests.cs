@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Job L62: the settings and debug panels the lobby opens (scene 10), and the settings they read and change.
+    // The settings and debug panels the lobby opens (scene 10), and the settings they read and change.
     public class SettingsTests : LaunchTest
     {
         // After the player names themselves, the settings button opens the panel with that name; its support button

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs D19-D24: friends, joining a friend, squad invites over the realtime stand-in, Facebook and game services.
+    // Friends, joining a friend, squad invites over the realtime stand-in, Facebook and game services.
     public class SocialTests : LobbyTest
     {
         private const string FriendDevice = "friend-device";
@@ -194,7 +194,7 @@ namespace Cobra.Tests
             Assert.True(Field<Button>(MonoSingleton<SettingsPanelUI>.instance, "_socialConnectButton").interactable);
         }
 
-        // D24: a player signed in to Play Games connects from the settings: the game keeps the user, reloads, and its
+        // A player signed in to Play Games connects from the settings: the game keeps the user, reloads, and its
         // next login names it; disconnecting forgets it.
         [Fact]
         public void GameServicesConnectLogsInWithTheUserAndDisconnectForgetsIt()
@@ -223,7 +223,7 @@ namespace Cobra.Tests
             }
         }
 
-        // D23: inviting friends shares the login's invite link: the Android share intent (text/plain with the link),
+        // Inviting friends shares the login's invite link: the Android share intent (text/plain with the link),
         // through a chooser, started from the game's activity.
         [Fact]
         public void InvitingFriendsSharesTheLoginsInviteLink()

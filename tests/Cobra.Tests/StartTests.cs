@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs A1-A5: the client's start, from the preloader through the login to the lobby (or the tutorial).
+    // The client's start, from the preloader through the login to the lobby (or the tutorial).
     public class StartTests : LaunchTest
     {
         private static string DeviceId => SystemInfo.deviceUniqueIdentifier;

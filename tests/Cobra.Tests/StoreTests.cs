@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs C15-C17: billing after the login, real-money gem packs through the IAP stand-in, and coins, chests and
+    // Billing after the login, real-money gem packs through the IAP stand-in, and coins, chests and
     // special offers bought with gems or coins from the store screen.
     public class StoreTests : LobbyTest
     {

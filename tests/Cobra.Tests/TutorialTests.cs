@@ -28,13 +28,13 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Jobs I50-I54: the tutorial's flow from the login, its lobby phases (run by the tutorial controller's state
+    // The tutorial's flow from the login, its lobby phases (run by the tutorial controller's state
     // machine) and the progress it saves on the meta server. The game phases run in a tutorial round.
     public class TutorialTests : LaunchTest
     {
         private const int Completed = 999;
 
-        // Issue #28: the steps' hand pointers that found no element (TutorialUiPointers warns of each).
+        // The steps' hand pointers that found no element (TutorialUiPointers warns of each).
         private readonly System.Collections.Generic.List<string> _pointersWithoutElement = new System.Collections.Generic.List<string>();
 
         public TutorialTests()
@@ -48,9 +48,9 @@ namespace Cobra.Tests
 
         private string Saved(string phase) => (string)MetaServer.GetPlayer(SystemInfo.deviceUniqueIdentifier)[phase];
 
-        // I51, the first game phase: a new player's login goes to the tutorial round, whose host runs the tutorial
+        // The first game phase: a new player's login goes to the tutorial round, whose host runs the tutorial
         // states on the tutorial's segment (PlayTheFirstGamePhase); the closing popup saves the phase on the meta server.
-        // I50 and I53: the login after it resumes the tutorial in the lobby, where the tutorial chest the phase's save
+        // The login after it resumes the tutorial in the lobby, where the tutorial chest the phase's save
         // gave is opened and an ability upgraded (PlayTheFirstLobbyPhase): the chest gone, the upgrade saved.
         [Fact]
         public void TheFirstGamePhaseTrainsTheSoldierThenTheFirstLobbyPhaseOpensItsChestAndUpgrades()
@@ -62,9 +62,9 @@ namespace Cobra.Tests
             Assert.Equal(2, (int)player["Items"].Single(i => (string)i["Id"] == "M16")["Level"]);
         }
 
-        // I54: after the upgrade phase, the next lobby phase asks for a name, points at Battle and saves itself when
+        // After the upgrade phase, the next lobby phase asks for a name, points at Battle and saves itself when
         // Battle is pressed, which starts the next tutorial round.
-        // I52, the third game phase (defend the city), as a new player with a rare soldier ability (the stand-in's new
+        // The third game phase (defend the city), as a new player with a rare soldier ability (the stand-in's new
         // player holds a spare RailGun): the tutorial round of the third segment spawns the dummy monster and shows the
         // unit selection, where the steps point at the soldier, its main ability display and the epic ability, whose
         // equipping is saved on the meta server, then at SELECT, which spawns the soldier with it (PlayTheDefendTheCityPhase).
@@ -89,7 +89,7 @@ namespace Cobra.Tests
             PlayTheDefendTheCityPhase();
         }
 
-        // I52, the fourth game phase (play the monster), and the end of the tutorial, as a brand-new player plays it all:
+        // The fourth game phase (play the monster), and the end of the tutorial, as a brand-new player plays it all:
         // after the city's defence (without an epic ability) the next tutorial round (the fourth segment) makes the
         // player a Bruiser, whose first step waits out its spawn lock. The monster walks right past the waypoint, swipes
         // down the buildings there, burns the army the next step spawns with its flame breath (the step's ability),

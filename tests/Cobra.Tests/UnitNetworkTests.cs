@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Cobra.Tests
 {
-    // Job E30: units in a round hosted as `-t Host` hosts it, their networked parts (the local and remote networked
+    // Units in a round hosted as `-t Host` hosts it, their networked parts (the local and remote networked
     // units that UnitNetworkController spawns from the unit prefab) and the player's input from its joystick.
     public class UnitNetworkTests : LaunchTest
     {
