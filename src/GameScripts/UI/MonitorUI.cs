@@ -86,7 +86,7 @@ public class MonitorUI : MonoBehaviour
 
 	private void UpdatePingText ()
 	{
-		_pingValue = (float)ClientNetworkStatsCalculator.AveragePingRecently;
+		_pingValue = ClientNetworkStatsCalculator.AveragePingRecently;
 		_pingTextValue.text = _pingValue.ToString("N0");
 
 		_pingTextValue.color = GetPingColor(_pingValue);
