@@ -1,109 +1,414 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta.Data;
-using Assets.Scripts.Networking.Meta.Objects;
-using Assets.Scripts.UI.RoundEnd.New;
+using Assets.Scripts.Networking.Meta.Types;
+using Assets.Scripts.Utils;
+using Cobra.Scripts.Dna.Views;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
 
 namespace Assets.Scripts.UI.ScoreScreen
 {
-	using UnityEngine;
+    /// <summary>
+    /// Score screen rewards view.
+    /// </summary>
+    public class ScoreScreenRewardsView : MonoBehaviour
+    {
+        private class RewardedItemEffectParamters
+        {
+            public Animator ItemAnimator { get; set; }
+            public ParticleSystem ParticleSystem { get; set; }
+            public int RewardedAmount { get; set; }
+            public bool PlayIfNegative { get; set; }
+        }
 
-	public class ScoreScreenRewardsModel
-	{
-		private ScoreScreenRewardsModel(RoundOverPlayerResult roundOverPlayerResult, int mutationPoints, int currentPrevArenaMax, int newPrevArenaMax, RoundStatsData roundStats, bool localPlayerWasMonster)
-		{
-			if(string.IsNullOrEmpty(roundOverPlayerResult.Id))
-			{
-				roundOverPlayerResult = GetDefaultRoundOverPlayerResult();
-			}
+        private const float MAX_NUMBER_OF_DNA_PAIRS_TO_COLOR = 8f;
+        private const float MAX_NUMBER_OF_MUTATION_POINTS = 6f;
+        private const string MUTATION_LEVEL_PROPERTY_NAME = "_Mutation_Level";
+        private const float STAR_CHEST_UNAVAILABLE_ALPHA = 0.5f;
+        
+        [SerializeField, Tooltip("Text displays rank amount")]
+        private TextMeshProUGUI _rankText;
+        [SerializeField, Tooltip("Text displays coins amount")]
+        private TextMeshProUGUI _coinsText;
+        [SerializeField, Tooltip("Text displays star points amount")]
+        private TextMeshProUGUI _starPoints;
+        [SerializeField, Tooltip("Text displays army box type text")]
+        private TextMeshProUGUI _armyBoxTypeText;
 
-			MutationPoints = mutationPoints;
-			GainedRank = roundOverPlayerResult.RankPoints;
-			NewRank = roundOverPlayerResult.TotalRankPoints;
-			Arena = roundOverPlayerResult.Arena;
-			NewArenaMax = roundOverPlayerResult.MaxRankPoints;
-			Cash = roundOverPlayerResult.Cash;
-			GainedCoins = Cash - PlayerMetaStateClientManager.ClientInstance.PlayerData.Cash;
-			Gems = roundOverPlayerResult.Gems;
-			CurrentPrevArenaMax = currentPrevArenaMax;
-			NewPrevArenaMax = newPrevArenaMax;
-			IsMonsterChestReceived = roundOverPlayerResult.ReceivedMonsterChest;
-			IsStarChestReceived = roundOverPlayerResult.ReceivedCrownChest;
-			ReceivedArmyChestType = roundOverPlayerResult.ChestType;
-			RoundStats = roundStats;
-			GainedStars = roundOverPlayerResult.StarPoints;
-			IsLocalPlayerWasMonster = localPlayerWasMonster;
+        // Rewarded chests containers and animators
 
-			Debug.Log(this);
-		}
+        [SerializeField, Tooltip("Star box container")]
+        private GameObject _starBoxContainer;
+        [SerializeField, Tooltip("Star box rewarded item animator")]
+        private Animator _starBoxAnimator;
+        [SerializeField, Tooltip("Monster box container")]
+        private GameObject _monsterBoxContainer;
+        [SerializeField, Tooltip("Monster box rewarded item animator")]
+        private Animator _monsterBoxAnimator;
+        [SerializeField, Tooltip("Army box container")]
+        private GameObject _armyBoxContainer;
+        [SerializeField, Tooltip("Army box rewarded item animator")]
+        private Animator _armyBoxAnimator;
+        [SerializeField, Tooltip("Army box image")]
+        private Image _armyBoxImage;
+        [SerializeField, Tooltip("Cash container")]
+        private GameObject _cashContainer;
+        [SerializeField, Tooltip("Cash rewarded item animator")]
+        private Animator _cashAnimator;
+        [SerializeField, Tooltip("Rank container")]
+        private GameObject _rankContainer;
+        [SerializeField, Tooltip("Rank rewarded item animator")]
+        private Animator _rankAnimator;
 
-		private RoundOverPlayerResult GetDefaultRoundOverPlayerResult()
-		{
-			RoundOverPlayerResult defaultRoundResult = new RoundOverPlayerResult
-			{
-				Id = PlayerMetaStateClientManager.PlayerId,
-				Arena = PlayerMetaStateClientManager.Arena,
-				Cash = PlayerMetaStateClientManager.ClientInstance.PlayerData.Cash,
-				ChestType = Assets.Scripts.Networking.Meta.Types.ChestType.None,
-				CrownPoints = 0,
-				Gems = PlayerMetaStateClientManager.ClientInstance.PlayerData.Gems,
-				MaxRankPoints = PlayerMetaStateClientManager.MaxRankPoints,
-				TotalRankPoints = PlayerMetaStateClientManager.PlayerRank,
-				RankPoints = 0,
-				ReceivedCrownChest = false,
-				ReceivedMonsterChest = false,
-			};
+        // Rewarded chests particle systems and cameras
 
-			return defaultRoundResult;
-		}
+        [SerializeField, Tooltip("Star box effect particle syste")]
+        private ParticleSystem _starBoxParticleSystem;
+        [SerializeField, Tooltip("Camera rendering star box effect")]
+        private GameObject _startBoxEffectCamera;
+        [SerializeField, Tooltip("Monster box effect particle syste")]
+        private ParticleSystem _monsterBoxParticleSystem;
+        [SerializeField, Tooltip("Camera rendering monster box effect")]
+        private GameObject _monsterBoxEffectCamera;
+        [SerializeField, Tooltip("Army box effect particle syste")]
+        private ParticleSystem _armyBoxParticleSystem;
+        [SerializeField, Tooltip("Camera rendering army box effect")]
+        private GameObject _armyBoxEffectCamera;
+        [SerializeField, Tooltip("Cash effect particle system")]
+        private ParticleSystem _cashParticleSystem;
+        [SerializeField, Tooltip("Cash effect camera")]
+        private GameObject _cashEffectCamera;
+        [SerializeField, Tooltip("Rank effect particle system")]
+        private ParticleSystem _rankParticleSystem;
+        [SerializeField, Tooltip("Rank effect camera")]
+        private GameObject _rankEffectCamera;
 
-		public static ScoreScreenRewardsModel FromRoundOverPlayerResult(RoundOverPlayerResult roundOverPlayerResult, int mutationPoints, int currentPrevArenaMax, int newPrevArenaMax, RoundStatsData roundStats, bool localPlayerWasMonster)
-		{
-			return new ScoreScreenRewardsModel(roundOverPlayerResult, mutationPoints, currentPrevArenaMax ,newPrevArenaMax, roundStats, localPlayerWasMonster);
-		}
+        [Tooltip("DNA view")]
+        [SerializeField]
+        private DnaChainView _dnaChainView;
 
-		public override string ToString()
-		{
-			return string.Format("Round Rewards Received: Mutation={0}, Cash={1}, Gems={2}",
-				MutationPoints, Cash, Gems);
-		}
+        [SerializeField, Tooltip("Reference to stats popup")]
+        private ScoreScreenStatsPopup _statsPopup;
+        [SerializeField, Tooltip("Camera rendering mutation level")]
+        private GameObject _mutaitonLevelCameraObject;
+        [SerializeField, Tooltip("Mutation soldier's renderer")]
+        private Renderer _mutationSoldierRenderer;
+        
+        [Tooltip("Color to use when rank amount is positive")]
+        [SerializeField]
+        private Color _positiveRankColor;
 
 
-		public bool IsLocalPlayerWasMonster { get; private set; }
+        [Tooltip("Canvas groups to zero alphas")]
+        [SerializeField]
+        private CanvasGroup[] _canvasGroupToCloseOnExit;
 
-		public int GainedStars { get; private set; }
 
-		public RoundStatsData RoundStats { get; private set; }
+        [SerializeField, Tooltip("Container containing elements present current stars amount")]
+        private GameObject _startChestInProgressContainer;
+        [Tooltip("Container containing elements that indicate star chest availability")]
+        [SerializeField]
+        private GameObject _starChestAvailableContainer;
+        [Tooltip("Star chest icon image")]
+        [SerializeField]
+        private Image _starChestImage;
 
-		public int Cash { get; private set; }
+        private RewardedItemEffectParamters _starBoxEffectParameters;
+        private RewardedItemEffectParamters _monsterBoxEffectParameters;
+        private RewardedItemEffectParamters _armyBoxEffectParameters;
+        private RewardedItemEffectParamters _cashEffectParameters;
+        private RewardedItemEffectParamters _rankEffectParameters;
 
-		public int Gems { get; private set; }
+        private Coroutine _displayRewardedItemsCoroutine;
 
-		public int GainedRank { get; private set; }
+        private IDictionary<GameObject, RewardedItemEffectParamters> _itemToEffectParameters
+            = new Dictionary<GameObject, RewardedItemEffectParamters>();
 
-		public int GainedCoins { get; private set; }
+        /// <summary>
+        /// Gets a value indicating whether this instance is stats popup visible.
+        /// </summary>
+        /// <value><c>true</c> if this instance is stats popup visible; otherwise, <c>false</c>.</value>
+        public bool IsStatsPopupVisible
+        {
+            get
+            {
+                return this._statsPopup.IsVisible;
+            }
+        }
 
-		public int NewRank { get; private set; }
+        /// <summary>
+        /// Toggles the statistics popup visibility.
+        /// </summary>
+        public void OnShowStatisticsButtonClick()
+        {
+            this.SetStatisticsPopupVisibility(!this._statsPopup.IsVisible);
+        }
 
-		public int Arena { get; private set; }
+        /// <summary>
+        /// Sets the statistics popup visibility.
+        /// </summary>
+        /// <param name="isVisible">If set to <c>true</c> is visible.</param>
+        public void SetStatisticsPopupVisibility(bool isVisible)
+        {
+            this._statsPopup.gameObject.SetActive(isVisible);
+        }
 
-		public int NewArenaMax { get; private set; }
+        /// <summary>
+        /// Close.
+        /// </summary>
+        public void Close()
+        {
+            this._mutaitonLevelCameraObject.SetActive(false);
+            
+            if (this._dnaChainView.IsChainCreated)
+            {
+                this._dnaChainView.gameObject.SetActive(false);
+            }
+        }
 
-		public int CurrentPrevArenaMax { get; private set; }
+        /// <summary>
+        /// Initialize.
+        /// </summary>
+        public void Initialize()
+        {
+            this._starBoxEffectParameters = new RewardedItemEffectParamters()
+            {
+                ItemAnimator = this._starBoxAnimator,
+                ParticleSystem = this._starBoxParticleSystem,
+                PlayIfNegative = true,
+                RewardedAmount = 1
+            };
+            
+            this._itemToEffectParameters.Add(this._starBoxContainer, this._starBoxEffectParameters);
+            
+            this._monsterBoxEffectParameters = new RewardedItemEffectParamters()
+            {
+                ItemAnimator = this._monsterBoxAnimator,
+                ParticleSystem = this._monsterBoxParticleSystem,
+                PlayIfNegative = true,
+                RewardedAmount = 1
+            };
+            
+            this._itemToEffectParameters.Add(this._monsterBoxContainer, this._monsterBoxEffectParameters);
+            
+            this._armyBoxEffectParameters = new RewardedItemEffectParamters()
+            {
+                ItemAnimator = this._armyBoxAnimator,
+                ParticleSystem = this._armyBoxParticleSystem,
+                PlayIfNegative = true,
+                RewardedAmount = 1
+            };
+            
+            this._itemToEffectParameters.Add(this._armyBoxContainer, this._armyBoxEffectParameters);
 
-		public int NewPrevArenaMax { get; private set; }
+            this._cashEffectParameters = new RewardedItemEffectParamters()
+            {
+                ItemAnimator = this._cashAnimator,
+                ParticleSystem = this._cashParticleSystem,
+                PlayIfNegative = true,
+                RewardedAmount = 0
+            };
+            
+            this._itemToEffectParameters.Add(this._cashContainer, this._cashEffectParameters);
 
-		public float MutationPoints { get; private set; }
+            this._rankEffectParameters = new RewardedItemEffectParamters()
+            {
+                ItemAnimator = this._rankAnimator,
+                ParticleSystem = this._rankParticleSystem,
+                PlayIfNegative = false,
+                RewardedAmount = 0
+            };
 
-		public int CurrentRank { get; private set; }
+            this._itemToEffectParameters.Add(this._rankContainer, this._rankEffectParameters);
+        }
 
-		public int CurrentArenaMax { get; private set; }
+        /// <summary>
+        /// Resets state.
+        /// </summary>
+        public void ResetState()
+        {
+            this.StopRewardedItemsCoroutine();
+            
+            foreach (var effectParameters in this._itemToEffectParameters)
+            {
+                effectParameters.Value.ItemAnimator.TrySetTrigger(AnimatorConsts.AnimatorParameterName.ResetRewardItem);
+            }
 
-		
-		public bool IsMonsterChestReceived { get; private set; }
+            this._statsPopup.gameObject.SetActive(false);
 
-		public bool IsStarChestReceived { get; private set; }
+            this._starBoxContainer.SetActive(false);
+            this._monsterBoxContainer.SetActive(false);
+            this._armyBoxContainer.SetActive(false);
+         
+            this._starPoints.text
+                = this._rankText.text
+                    = this._coinsText.text
+                        = string.Empty;
 
-		public bool IsArmyChestReceived { get { return ReceivedArmyChestType != Assets.Scripts.Networking.Meta.Types.ChestType.None; } }
+            this._startBoxEffectCamera.SetActive(false);
+            this._monsterBoxEffectCamera.SetActive(false);
+            this._armyBoxEffectCamera.SetActive(false);
+            this._mutaitonLevelCameraObject.SetActive(false);
+            foreach (var canvasGroup in this._canvasGroupToCloseOnExit)
+            {
+                canvasGroup.alpha = 0f;
+            }
+        }
 
-		public Assets.Scripts.Networking.Meta.Types.ChestType ReceivedArmyChestType{ get; private set; }
-	}
+        /// <summary>
+        /// Applies the rewards data.
+        /// </summary>
+        /// <param name="model">Model.</param>
+        public void ApplyRewards(ScoreScreenRewardsModel model)
+        {
+            this._rankText.color = this._positiveRankColor;
+            
+            this._rankEffectParameters.RewardedAmount = model.GainedRank;
+            this._rankText.text
+                = model.GainedRank.ToString();
+
+            this._coinsText.text
+                = model.GainedCoins.ToString();
+
+            this._cashEffectParameters.RewardedAmount = model.GainedCoins;
+
+            this._dnaChainView.gameObject.SetActive(true);
+            this._dnaChainView.PlayAnimation(
+                this.NumberOfDnaPairsToColor(model.MutationPoints));
+
+            var normalizedMutationLevel = model.MutationPoints / MAX_NUMBER_OF_MUTATION_POINTS;
+
+            var mutationScreenMaterial = this._mutationSoldierRenderer.material;
+
+            mutationScreenMaterial.SetFloat(
+                Shader.PropertyToID(MUTATION_LEVEL_PROPERTY_NAME),
+                normalizedMutationLevel
+            );
+
+            this._statsPopup.ApplyData(model.RoundStats);
+
+            this.DisplayRewardedChests(
+                model.IsMonsterChestReceived,
+                model.IsStarChestReceived,
+                model.IsArmyChestReceived,
+                model.ReceivedArmyChestType,
+                model.GainedStars
+            );
+        }
+
+        private int NumberOfDnaPairsToColor(float mutationPoints)
+        {
+            var normalized = Mathf.Clamp(mutationPoints, 0f, MAX_NUMBER_OF_MUTATION_POINTS) / MAX_NUMBER_OF_MUTATION_POINTS;
+            return (int)Mathf.Round(normalized * MAX_NUMBER_OF_DNA_PAIRS_TO_COLOR);
+        }
+
+        private void DisplayRewardedChests(bool receivedMonsterChest, bool receivedStarChest, bool armyChestReceived, 
+            ChestType receivedArmyChest, int gainedStars)
+        {
+            this.ConfigMonsterBox(receivedMonsterChest);
+            this.ConfigStarBox(gainedStars, receivedStarChest);
+            this.ConfigArmyBox(armyChestReceived, receivedArmyChest);
+        }
+
+        private void ConfigMonsterBox(bool recivedMonsterChest)
+        {
+            var shouldBeActive = recivedMonsterChest;
+            
+            this._monsterBoxContainer.SetActive(shouldBeActive);
+            this._monsterBoxEffectCamera.SetActive(true);
+        }
+
+        private void ConfigArmyBox(bool armyChestReceived, ChestType receivedArmyChest)
+        {
+            if (!armyChestReceived)
+            {
+                return;
+            }
+
+            this._armyBoxContainer.SetActive(true);
+            this._armyBoxEffectCamera.SetActive(true);
+
+            this._armyBoxTypeText.text = $"{receivedArmyChest.ToString()} Box";
+            this._armyBoxImage.sprite = MonoSingleton<ScoreScreenSpriteManager>.instance.GetChestImage(receivedArmyChest);
+        }
+
+        private void ConfigStarBox(int starPointsAmount, bool receivedStarChest)
+        {
+            var actualStarPoints = PlayerMetaStateClientManager.CrownChestPoints + starPointsAmount;
+
+            var chestReceived = receivedStarChest || actualStarPoints >= PlayerMetaStateClientManager.CrownChestMaxPoints;
+            var shouldBeActive = actualStarPoints > 0 || chestReceived;
+
+            this._starBoxContainer.SetActive(shouldBeActive);
+            this._startBoxEffectCamera.SetActive(true);
+            this._starPoints.text = actualStarPoints.ToString();
+
+            // container with the current stars amount
+            // deactivates when there is enough star points to receive a chest
+            this._startChestInProgressContainer.SetActive(actualStarPoints > 0 && !chestReceived);
+
+            // indicates chest availability
+            this._starChestAvailableContainer.SetActive(chestReceived);
+
+            var starChestAlpha = !chestReceived ? STAR_CHEST_UNAVAILABLE_ALPHA : 1;
+            var starChestColor = this._starChestImage.color;
+            starChestColor.a = starChestAlpha;
+            this._starChestImage.color = starChestColor;
+        }
+
+        /// <summary>
+        /// Displays the rewarded items.
+        /// </summary>
+        /// <param name="delay">Show animation delay.</param>
+        public void DisplayRewardedItems(float delay)
+        {
+            this.StopRewardedItemsCoroutine();
+
+            this._displayRewardedItemsCoroutine = this.StartCoroutine(
+                this.DisplayRewardedItemsInternal(
+                    delay,
+                    () =>
+                    { this._displayRewardedItemsCoroutine = null; }
+                )
+            );
+        }
+
+        private void StopRewardedItemsCoroutine()
+        {
+            if (this._displayRewardedItemsCoroutine == null)
+            {
+                return;
+            }
+
+            this.StopCoroutine(this._displayRewardedItemsCoroutine);
+            this._displayRewardedItemsCoroutine = null;
+        }
+
+        private IEnumerator DisplayRewardedItemsInternal(float delay, Action callback = null)
+        {
+            foreach (var effectParameter in _itemToEffectParameters)
+            {
+                if (!effectParameter.Key.activeInHierarchy)
+                {
+                    continue;
+                }
+
+                var dismissEffect = effectParameter.Value.RewardedAmount <= 0 && !effectParameter.Value.PlayIfNegative;
+
+                if (!dismissEffect)
+                {
+                    effectParameter.Value.ParticleSystem.Play(true);                    
+                }
+                effectParameter.Value.ItemAnimator.TrySetTrigger(AnimatorConsts.AnimatorParameterName.DisplayRewardedItem);
+
+                yield return new WaitForSeconds(delay);
+            }
+
+            callback.SafeInvoke(true);
+        }
+    }
 }
