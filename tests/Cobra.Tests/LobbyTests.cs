@@ -386,6 +386,25 @@ namespace Cobra.Tests
             Assert.False(Field<GameObject>(view, "_dnaLoader").activeSelf);
         }
 
+        // Below the top fifty, the player's own row follows the players just above it, at their places.
+        [Fact]
+        public void LeaderboardsShowThePlayersJustAboveAPlayerBelowTheTopFifty()
+        {
+            EnterLobby();
+            MetaServer.StartingArena = 3;
+            for (var rival = 1; rival <= 52; rival++)
+                MetaServer.AddPlayer("rival-device-" + rival, "Rival" + rival); // all ahead of the new player, in this order
+
+            PressTopBar(MetaScreenType.LeaderBoard);
+            var view = Object.FindObjectOfType<LeaderboardsScreenView>();
+            RunUntil(() => Field<System.Collections.Generic.IList<LeaderboardsTableRow>>(view, "_rows")?.Count == 53, "the leaderboard's rows");
+
+            var rows = Field<System.Collections.Generic.IList<LeaderboardsTableRow>>(view, "_rows");
+            Assert.Equal(new[] { "Rival50", "Rival51", "Rival52" }, rows.Skip(49).Take(3).Select(row => Field<Text>(row, "_playerNicknameText").text));
+            Assert.Equal(new[] { "50", "51", "52", "53" }, rows.Skip(49).Select(row => Field<TMPro.TextMeshProUGUI>(row, "_takenPlaceText").text));
+            Assert.True(rows[52].IsLocalPlayer);
+        }
+
         [Fact]
         public void PreviewFromTheArmoryRunsTheUnitInASandboxRoundOnALocalHost()
         {
