@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Scripts.Data;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Utils;
+using StateMachine.Base;
 using UnityEngine;
 
 namespace Assets.Scripts.UI
@@ -15,6 +16,18 @@ namespace Assets.Scripts.UI
 
       private readonly List<OutOfScreenIndicator> _outOfScreenIndicators = new List<OutOfScreenIndicator>();
       private bool _isActive;
+
+      protected override void InternalInit()
+      {
+         PlayerControllerClient.LocalUnitSpawned += OnLocalUnitSpawned;
+         BaseRoundOverState.RoundOverClient += OnRoundOverClient;
+      }
+
+      protected override void InternalOnDestroy()
+      {
+         PlayerControllerClient.LocalUnitSpawned -= OnLocalUnitSpawned;
+         BaseRoundOverState.RoundOverClient -= OnRoundOverClient;
+      }
 
       private void OnLocalUnitSpawned()
       {
