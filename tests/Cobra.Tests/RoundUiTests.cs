@@ -103,5 +103,24 @@ namespace Cobra.Tests
             DamageManager.ApplyDamage(null, UnitManager.MonsterUnits[0], building.Damageable, building.Damageable.StartingLife);
             RunUntil(() => healthBuildingMarker == null, "the fallen building's marker gone");
         }
+
+        // A monster far out of the player's view is shown by its out-of-screen indicator, held inside the screen's edge
+        // (the indicator's offset, a percentage of the screen's height).
+        [Fact]
+        public void OutOfScreenIndicatorHoldsAFarMonsterInsideTheScreensEdge()
+        {
+            StartHost();
+            RunUntil(() => PlayerControllerClient.Me != null && PlayerControllerClient.Me.UnitSelectionControllerClient.IsShowingUnitSelection, "the unit selection");
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SelectUnit(UnitType.Soldier, PlayerMetaStateClientManager.ClientInstance.GetEquippedItems(UnitType.Soldier));
+            RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && PlayerControllerClient.Me.Unit != null && UnitManager.MonsterUnits.Count == 2, "the player's soldier and the monsters");
+            var monster = UnitManager.MonsterUnits[0];
+
+            monster.transform.position = PlayerControllerClient.Me.Unit.transform.position + new Vector3(300f, 0f, 0f);
+            EngineLoop.RunFrames(2);
+
+            var indicator = Object.FindObjectsOfType<Assets.Scripts.UI.OutOfScreenIndicator>().Single(i => i.TargetMonster == monster);
+            Assert.InRange(indicator.transform.position.x, 0f, Screen.width);
+            Assert.InRange(indicator.transform.position.y, 0f, Screen.height);
+        }
     }
 }
