@@ -102,6 +102,8 @@ namespace Cobra.Tests
             var soldier = StartRoundWithThePlayersSoldier();
             var point = Object.FindObjectOfType<CapturePoint>();
             var monster = UnitManager.MonsterUnits[0];
+            var captured = 0;
+            point.Captured += _ => captured++;
             Assert.Contains(point, CapturePointManager.instance.CapturePoints);
 
             for (var frame = 0; frame < 60; frame++) // 15 seconds, more than the capture time
@@ -117,10 +119,11 @@ namespace Cobra.Tests
                 Stand(point, monster);
                 return point.IsCaptured;
             }, "the captured point");
-            EngineLoop.Frame();
+            EngineLoop.RunFrames(3); // the capture's RPC reaches the host's own client too
 
             Assert.DoesNotContain(point, CapturePointManager.instance.CapturePoints);
             Assert.True(monster.GetComponent<UnitScoreManager>().RoundScore > 0);
+            Assert.Equal(1, captured); // once on the host, server and client in one
         }
 
         // In play: the capture point stands on the monsters' way from their spawn (District_13). The player's
