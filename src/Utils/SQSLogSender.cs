@@ -39,8 +39,8 @@ namespace Assets.Scripts.Utils
             GlobalConfigManager.ConfigUpdated += () => _blacklist = GlobalConfigManager.instance.LogBlacklist;
 
             Application.logMessageReceived += ApplicationOnLogMessageReceived;
-            DalbeNia.HelperGameObject.StartCoroutine(TimeDumper(dumpTimeInterval));
-            DalbeNia.HelperGameObject.ApplicationQuit += TryDumpLogQueue;
+            JBMonoHelper.HelperGameObject.StartCoroutine(TimeDumper(dumpTimeInterval));
+            JBMonoHelper.HelperGameObject.ApplicationQuit += TryDumpLogQueue;
             _isInit = true;
         }
 

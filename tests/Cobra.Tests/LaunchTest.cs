@@ -78,7 +78,7 @@ namespace Cobra.Tests
             Configure();
             // What PreloaderFlow.Awake does before it loads the Game scene under -t.
             GameManager.ClientState = ClientStateType.Regular;
-            DalbeNia.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
+            JBMonoHelper.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
             EngineLoop.DeltaTime = 0.25f;
             PlayerScenes.Register();
             if (withLobbysScreens)

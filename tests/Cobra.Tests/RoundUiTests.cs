@@ -35,7 +35,7 @@ namespace Cobra.Tests
             PlayerScenes.Register();
             SceneManager.LoadScene(Scenes.TouchTrap);
             GameManager.ClientState = ClientStateType.Regular;
-            DalbeNia.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
+            JBMonoHelper.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
             EngineLoop.DeltaTime = 0.25f;
             SceneManager.LoadScene(Scenes.ArmorySprites, LoadSceneMode.Additive); // the armory's scene, which a logged-in client has loaded
             SceneManager.LoadScene(Scenes.Game, LoadSceneMode.Additive);

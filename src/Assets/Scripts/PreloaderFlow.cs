@@ -118,7 +118,7 @@ public class PreloaderFlow : MonoBehaviour
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
         PromiseUtils.ListenToUnhandledPromiseExceptions();
 
-        DalbeNia.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
+        JBMonoHelper.HelperGameObject.StartCoroutine(DynamicAbilityMetadataManager.InitData());
         InfraClientLoggingManager.Initialize();
         NotificationManager.Initialize();
         

@@ -34,7 +34,7 @@ namespace MideRel.InfraClient.SQS
         {
         }
 
-        public IJalsaVioger SqsLogger { get { return InternalLogger; } }
+        public IJellyLogger SqsLogger { get { return InternalLogger; } }
 
         public void SendMessage<TContent>(string endPoint, TContent messageContent, string messageType, RequestParameters requestParameters = null) where TContent : class
         {

@@ -255,7 +255,7 @@ namespace MideRel.Analytics
       
       if (string.IsNullOrEmpty(_distinctId))
       {
-        JalsaVio.Log("No distinct ID provided for event {0} on {1}", LogLevelType.Warn, analyticsEvent.EventName, GetType().Name);
+        JellyLog.Log("No distinct ID provided for event {0} on {1}", LogLevelType.Warn, analyticsEvent.EventName, GetType().Name);
       }
       return _distinctId;
     }
@@ -263,7 +263,7 @@ namespace MideRel.Analytics
     private SerializedEventToSend EncodeEventToSend(string url, string eventToSend)
     {
       OnEventJsonCreated.SafeInvoke(eventToSend);
-      JalsaVio.Log("Json Serialized: " + eventToSend);
+      JellyLog.Log("Json Serialized: " + eventToSend);
       var serializedEvent = new SerializedEventToSend();
       serializedEvent.SendToUrl = url;
       serializedEvent.SerializedEvent = eventToSend.EncodeTo64();

@@ -50,13 +50,13 @@ namespace MideRel.Billing
 
         protected void OnPurchaseSuccessful(PurchaseProgressEventArgs eventArgs)
         {
-            JalsaVio.Log(string.Format("Purchase successful, verifying: {0}", eventArgs));
+            JellyLog.Log(string.Format("Purchase successful, verifying: {0}", eventArgs));
             Verifier.Verify(eventArgs.TransactionProduct, HandleVerificationResult);
         }
 
         private void HandleVerificationResult(VerificationResult verificationResult)
         {
-            JalsaVio.Log(string.Format("Handling verification result: {0}", verificationResult));
+            JellyLog.Log(string.Format("Handling verification result: {0}", verificationResult));
 
             var eventArgs = new PurchaseProgressEventArgs(verificationResult.VerificationState, verificationResult.VerifiedProduct, verificationResult.Error);
             FireProductProgressUpdatedEvent(eventArgs);
@@ -69,7 +69,7 @@ namespace MideRel.Billing
 
         protected virtual void ConsumeProduct(TransactionProduct transactionProduct)
         {
-            JalsaVio.Log(string.Format("Consuming product: {0}", transactionProduct));
+            JellyLog.Log(string.Format("Consuming product: {0}", transactionProduct));
             BillingEngine.ConsumeProduct(transactionProduct);
         }
 
@@ -87,7 +87,7 @@ namespace MideRel.Billing
                 throw new ArgumentNullException("verifier", ValidVerifierErrorMsg);
             }
 
-            JalsaVio.Log("Initializing billing manager");
+            JellyLog.Log("Initializing billing manager");
 
             _initCompleteCallback = initCompleteCallback;
             BillingEngine = billingEngine;
@@ -98,7 +98,7 @@ namespace MideRel.Billing
             {
                 OnInitComplete(args.IsInitializedSuccessfully);
             });
-            DalbeNia.HelperGameObject.StartCoroutine(StartInitializationTimeout(initTimeoutSecs));
+            JBMonoHelper.HelperGameObject.StartCoroutine(StartInitializationTimeout(initTimeoutSecs));
         }
 
         private void OnInitComplete(bool isSuccessful, string errorMsg = "")
@@ -106,7 +106,7 @@ namespace MideRel.Billing
             IsBillingInitialized = isSuccessful;
             _isInitComplete = true;
 
-            JalsaVio.Log(string.Format("Billing manager initialization complete: is successful: {0} \n{1}", isSuccessful, errorMsg));
+            JellyLog.Log(string.Format("Billing manager initialization complete: is successful: {0} \n{1}", isSuccessful, errorMsg));
             var args = new InitializationCompleteEventArgs(isSuccessful, errorMsg);
             _initCompleteCallback.SafeInvoke(args);
             _initCompleteCallback = null;
@@ -158,7 +158,7 @@ namespace MideRel.Billing
                 HandleProductListUpdatedEvent(new ProductListUpdatedEventArgs(false, null, null, BillingInitializationErrorMsg));
                 return;
             }
-            JalsaVio.Log("Updating product list...");
+            JellyLog.Log("Updating product list...");
             BillingEngine.UpdateProductsList(productIds);
         }
 
@@ -171,7 +171,7 @@ namespace MideRel.Billing
             }
             else
             {
-                JalsaVio.Log(string.Format("Failed purchase request: product {0}, error: {1}", purchaseRequest.ProductId, validation.Error));
+                JellyLog.Log(string.Format("Failed purchase request: product {0}, error: {1}", purchaseRequest.ProductId, validation.Error));
                 var transactionProduct = new TransactionProduct(purchaseRequest.ProductId, string.Empty, string.Empty, string.Empty, purchaseRequest.ExtraData);
                 FireProductProgressUpdatedEvent(new PurchaseProgressEventArgs(PurchaseProgressStateType.PurchaseError, transactionProduct, validation.Error));
             }
@@ -221,7 +221,7 @@ namespace MideRel.Billing
             }
             else
             {
-                JalsaVio.Log(string.Format("Starting pre purchasing product {0}", purchaseRequest.ProductId));
+                JellyLog.Log(string.Format("Starting pre purchasing product {0}", purchaseRequest.ProductId));
                 PrePurchaseHandler.StartPrePurchaseFlow((arguments) =>
                 {
                     InternalPurchaseProduct(purchaseRequest, arguments.PrePurchaseData);
@@ -231,7 +231,7 @@ namespace MideRel.Billing
 
         private void InternalPurchaseProduct(PurchaseRequest purchaseRequest, PrePurchase.Data.AbstructPrePurchaseData prePurchaseData)
         {
-            JalsaVio.Log(string.Format("Purchasing product {0}", purchaseRequest.ProductId));
+            JellyLog.Log(string.Format("Purchasing product {0}", purchaseRequest.ProductId));
             var transactionProduct = new TransactionProduct(purchaseRequest.ProductId, null, null, null, purchaseRequest.ExtraData);
             ProductProgressUpdatedEvent.SafeInvoke(new PurchaseProgressEventArgs(PurchaseProgressStateType.PurchaseStart, transactionProduct, string.Empty));
             BillingEngine.PurchaseProduct(purchaseRequest, prePurchaseData);

@@ -1,7 +1,9 @@
 namespace MideRel.Logs
 {
-    // The framework's logger; the same contract as IJalsaVioger, which it stands for in the newer files.
-    public interface IJellyLogger : IJalsaVioger
+    public interface IJellyLogger
     {
+        bool IsEnabled { get; set; }
+
+        void Log(string message, LogLevelType logLevel = LogLevelType.Log, params object[] args);
     }
 }

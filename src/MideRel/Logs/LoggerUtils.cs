@@ -5,7 +5,7 @@ namespace MideRel.Logs
     public static class LoggerUtils
     {
         // Logs through the given logger when there is one and it is enabled; a failing logger never breaks the caller.
-        public static void SafeLog(IJalsaVioger logger, string message, LogLevelType logLevel = LogLevelType.Log, params object[] args)
+        public static void SafeLog(IJellyLogger logger, string message, LogLevelType logLevel = LogLevelType.Log, params object[] args)
         {
             if (logger == null || !logger.IsEnabled)
             {

@@ -154,7 +154,7 @@ namespace UI.HealthBar
 
 			if (gameObject.activeInHierarchy)
 			{
-				DalbeNia.HelperGameObject.StartCoroutine(HandleHealthIndicationFlushAnimation());
+				JBMonoHelper.HelperGameObject.StartCoroutine(HandleHealthIndicationFlushAnimation());
 			}
 			else
 			{

@@ -16,7 +16,7 @@ namespace MideRel.Appsflyer
 
         private const string APPSFLYER_TRACKER_CALLBACKS_COMPONENT_NAME = "AppsFlyerTrackerCallbacks";
 
-        private readonly IJalsaVioger _logger;
+        private readonly IJellyLogger _logger;
         private AppsFlyerTrackerCallbacks _appsflyerTrackerCallbacks;
         private readonly IAppsFlyerProvider _appsflyerProvider;
 
@@ -33,7 +33,7 @@ namespace MideRel.Appsflyer
 
         private List<Action<AppsflyerConversionData>> _conversionDataCallbacks = new List<Action<AppsflyerConversionData>>();
 
-        public AppsflyerManager(IAppsFlyerProvider appsflyerProvider, IJalsaVioger logger)
+        public AppsflyerManager(IAppsFlyerProvider appsflyerProvider, IJellyLogger logger)
         {
             _appsflyerProvider = appsflyerProvider;
             _logger = logger;

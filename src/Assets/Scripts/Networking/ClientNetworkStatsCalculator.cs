@@ -38,7 +38,7 @@ namespace Networking
         {
             if (_calculateAveragePingCoroutine == null) return;
             
-            DalbeNia.HelperGameObject.StopCoroutine(_calculateAveragePingCoroutine);
+            JBMonoHelper.HelperGameObject.StopCoroutine(_calculateAveragePingCoroutine);
             _calculateAveragePingCoroutine = null;
         }
 
@@ -82,14 +82,14 @@ namespace Networking
         {
             if (_calculateAveragePingCoroutine != null)
             {
-                DalbeNia.HelperGameObject.StopCoroutine(_calculateAveragePingCoroutine);
+                JBMonoHelper.HelperGameObject.StopCoroutine(_calculateAveragePingCoroutine);
                 _calculateAveragePingCoroutine = null;
             }
 
             _pingCounter = 0;
             _cumulativePing = 0.0f;
 
-            _calculateAveragePingCoroutine = DalbeNia.HelperGameObject.StartCoroutine(CalculateAveragePing());
+            _calculateAveragePingCoroutine = JBMonoHelper.HelperGameObject.StartCoroutine(CalculateAveragePing());
         }
     }
 }

@@ -62,7 +62,7 @@ public static class NotificationManager
         UTNotifications.Manager.Instance.CancelAllNotifications();
 
         // Local notifications setup
-        DalbeNia.HelperGameObject.ApplicationPause += OnApplicationPause;
+        JBMonoHelper.HelperGameObject.ApplicationPause += OnApplicationPause;
 
         PreloaderData.LoadData().Done(data =>
             {

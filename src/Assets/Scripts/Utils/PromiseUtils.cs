@@ -40,7 +40,7 @@ namespace Assets.Scripts.Utils
                 else
                 {
                     StackTrace stacktraceSnapshot = new StackTrace();
-                    DalbeNia.HelperGameObject.StartCoroutine(InternalWaitForCondition(condition, resolve, reject, timeout, stacktraceSnapshot));
+                    JBMonoHelper.HelperGameObject.StartCoroutine(InternalWaitForCondition(condition, resolve, reject, timeout, stacktraceSnapshot));
                 }
             });
         }
@@ -69,7 +69,7 @@ namespace Assets.Scripts.Utils
             frameAmount = Mathf.Max(1, frameAmount);
             return new Promise(delegate(Action resolve, Action<Exception> reject)
             {
-                DalbeNia.HelperGameObject.StartCoroutine(InternalWaitForEndOfFrameCoroutine(resolve, frameAmount));
+                JBMonoHelper.HelperGameObject.StartCoroutine(InternalWaitForEndOfFrameCoroutine(resolve, frameAmount));
             });
         }
 
@@ -87,7 +87,7 @@ namespace Assets.Scripts.Utils
         {
             return new Promise(delegate(Action resolve, Action<Exception> reject)
             {
-                DalbeNia.HelperGameObject.StartCoroutine(InternalWaitFor(duration, resolve));
+                JBMonoHelper.HelperGameObject.StartCoroutine(InternalWaitFor(duration, resolve));
             });
         }
 

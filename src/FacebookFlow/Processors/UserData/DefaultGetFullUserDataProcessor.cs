@@ -62,7 +62,7 @@ namespace MideRel.FacebookFlow.Processors.UserData
 
                 LastFullUserData = parsedFullUserResponse;
 
-                JalsaVio.Log(string.Format(GET_FULL_USER_SUCCESS_FORMAT, fullUserResponseResult.RawResult));
+                JellyLog.Log(string.Format(GET_FULL_USER_SUCCESS_FORMAT, fullUserResponseResult.RawResult));
 
                 ResolveCurrentProcess();
             }
@@ -77,7 +77,7 @@ namespace MideRel.FacebookFlow.Processors.UserData
             string errorMessage)
         {
             LastFailReason = failReason;
-            JalsaVio.Log(string.Format(GET_FULL_USER_FAILED_FORMAT, failReason, errorMessage), LogLevelType.Error);
+            JellyLog.Log(string.Format(GET_FULL_USER_FAILED_FORMAT, failReason, errorMessage), LogLevelType.Error);
             RejectCurrentProcess();
         }
     }

@@ -83,7 +83,7 @@ namespace MideRel.Appsflyer.ConversionDataProvider
                 }
             }
 
-            JalsaVio.Log(logEntry);
+            JellyLog.Log(logEntry);
         }
 
         //https://support.appsflyer.com/hc/en-us/articles/207032066-In-app-events-Android-#tracking-in-app-events
@@ -93,7 +93,7 @@ namespace MideRel.Appsflyer.ConversionDataProvider
 
             var logEntry = string.Format(eventFormat, eventName, eventValue);
 
-            JalsaVio.Log(logEntry);
+            JellyLog.Log(logEntry);
         }
 
         #endregion Public Methods

@@ -3,7 +3,7 @@ using MideRel.ServerComms.EventArguments;
 using MideRel.ServerComms.Interfaces;
 using MideRel.Utils;
 using MideRel.Extensions;
-using static MideRel.Utils.DalbeNia;
+using static MideRel.Utils.JBMonoHelper;
 
 using System;
 using System.Collections.Generic;

@@ -21,13 +21,13 @@ namespace MideRel.FacebookFlow.Processors.Logout
 
         private void OnLogoutSuccess()
         {
-            JalsaVio.Log(LOGOUT_SUCCESS);
+            JellyLog.Log(LOGOUT_SUCCESS);
             ResolveCurrentProcess();
         }
 
         private void OnLogoutFailed(FacebookSdkCallFailReason failReason, string errorMessage)
         {
-            JalsaVio.Log(string.Format(LOGOUT_FAILED_FORMAT, failReason, errorMessage), LogLevelType.Error);
+            JellyLog.Log(string.Format(LOGOUT_FAILED_FORMAT, failReason, errorMessage), LogLevelType.Error);
             LastFailReason = failReason;
             RejectCurrentProcess();
         }

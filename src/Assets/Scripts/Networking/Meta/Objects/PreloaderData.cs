@@ -37,7 +37,7 @@ namespace Assets.Scripts.Networking.Meta.Objects
         public static IPromise<PreloaderData> LoadData()
         {
             var promise = new Promise<PreloaderData>();
-            DalbeNia.HelperGameObject.StartCoroutine(DownloadData(promise));
+            JBMonoHelper.HelperGameObject.StartCoroutine(DownloadData(promise));
             return promise;
         }
 

@@ -1,9 +1,0 @@
-namespace MideRel.Logs
-{
-    public interface IJalsaVioger
-    {
-        bool IsEnabled { get; set; }
-
-        void Log(string message, LogLevelType logLevel = LogLevelType.Log, params object[] args);
-    }
-}
