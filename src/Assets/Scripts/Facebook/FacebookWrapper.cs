@@ -14,7 +14,7 @@ namespace Assets.Scripts.Facebook
 	public static class FacebookWrapper
 	{
 		private static ProcessorBasedFacebookFlowManager _processorBasedFacebookFlowManager;
-		private static SeldeRia _facebookManager;
+		private static FacebookManager _facebookManager;
 
 		private static Promise _loginPromise;
 
@@ -28,7 +28,7 @@ namespace Assets.Scripts.Facebook
 		/// </summary>
 		public static void Initialize()
 		{
-			_facebookManager = new SeldeRia();
+			_facebookManager = new FacebookManager();
 			_processorBasedFacebookFlowManager = new ProcessorBasedFacebookFlowManager(_facebookManager, null, null);
 		}
 

@@ -11,7 +11,7 @@ namespace MideRel.Facebook
 
 	using HttpMethod = global::Facebook.Unity.HttpMethod;
 
-	public class SeldeRia : IFacebookManager, IFacebookWebInterface
+	public class FacebookManager : IFacebookManager, IFacebookWebInterface
 	{
 		#region Public Events
 		public event Action<bool> UnityVisibilityChanged;

@@ -5,7 +5,7 @@ using MideRel.Utils;
 
 namespace MideRel.Ioc
 {
-    public class GarriTo : IIocContainer
+    public class IocContainer : IIocContainer
     {
         #region Class Fields
 
@@ -22,7 +22,7 @@ namespace MideRel.Ioc
 
         #region Constructors
 
-        public GarriTo()
+        public IocContainer()
         {
         }
 
