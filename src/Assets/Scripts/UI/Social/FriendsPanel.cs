@@ -92,6 +92,7 @@ namespace Assets.Scripts.UI.Social
             {
                 Debug.LogError("Failed to receive friends list");
                 SetLoading(false);
+                _friendList.gameObject.SetActive(false);
                 return;
             }
 
