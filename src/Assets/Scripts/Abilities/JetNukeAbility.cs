@@ -83,11 +83,6 @@ namespace Assets.Scripts.Abilities
 		protected override void InternalTick(bool isFirstExecution)
 		{
 			base.InternalTick(isFirstExecution);
-			
-			if (!isServer && !isMine)
-			{
-				return;
-			}
 
 			if (isFirstExecution && DidActiveTimeJustPassed(_rotationTime))
 			{
