@@ -189,11 +189,11 @@ namespace Assets.Scripts.UI.ScoreScreen
 				case 0:
 					if (_isVictory == true)
 					{
-						_starsAnimator.TrySetTrigger(AnimatorConsts.AnimatorParameterName.ZeroStarDefeated);
+						_starsAnimator.TrySetTrigger(AnimatorConsts.AnimatorParameterName.ZeroStarVictory);
 					}
 					else
 					{
-						_starsAnimator.TrySetTrigger(AnimatorConsts.AnimatorParameterName.ZeroStarVictory);
+						_starsAnimator.TrySetTrigger(AnimatorConsts.AnimatorParameterName.ZeroStarDefeated);
 					}
 					break;
 			}
