@@ -4,6 +4,7 @@ using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.World;
 using MideRel;
 using MideRel.Extensions;
+using StateMachine.Base;
 using UnityEngine.Networking;
 
 namespace Assets.Scripts.Managers
@@ -38,6 +39,21 @@ namespace Assets.Scripts.Managers
 				Destroy(this);
 				return;
 			}
+		}
+
+		public override void OnStartServer()
+		{
+			base.OnStartServer();
+			Portal.ServerPortalSpawned += OnServerPortalSpawned;
+			Portal.ServerPortalDestroyed += OnServerPortalDestroyed;
+			BaseRoundOverState.RoundOverServer += OnRoundOverServer;
+		}
+
+		private void OnDestroy()
+		{
+			Portal.ServerPortalSpawned -= OnServerPortalSpawned;
+			Portal.ServerPortalDestroyed -= OnServerPortalDestroyed;
+			BaseRoundOverState.RoundOverServer -= OnRoundOverServer;
 		}
 
 		private void OnRoundOverServer(bool didMonstersWin, List<RoundEndPlayerData> roundEndPlayersData)
