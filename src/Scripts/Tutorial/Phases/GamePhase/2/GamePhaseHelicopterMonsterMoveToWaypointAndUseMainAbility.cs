@@ -80,7 +80,7 @@ namespace Tutorial.Phases.Game_Phase_2
         protected override void OnStepExitSuccess()
         {
             TutorialUiPointers.instance.StopHandpointerAnimation();
-            int mainAbilityIndex = AbilityUtil.GetSecondaryAbilityIndex(PlayerControllerClient.Me.Unit.Type.IsArmyUnitType());
+            int mainAbilityIndex = AbilityUtil.GetMainAbilityIndex(PlayerControllerClient.Me.Unit.Type.IsArmyUnitType());
             var mainAbility = PlayerControllerClient.Me.Unit.Abilities.GetAbilityByIndex(mainAbilityIndex);
             var distanceFromPlayer = AbilityUtil.GetAbilityRange(mainAbility);
             TutorialUtil.SetUnitFollowTarget(_dummyMonster, PlayerControllerClient.Me.Unit.gameObject, distanceFromPlayer);
