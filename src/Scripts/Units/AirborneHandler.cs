@@ -141,6 +141,7 @@ namespace Assets.Scripts.Units
                 }
                 else
                 {
+                    CancelInvoke();
                     _unit.StatesHandler.RemoveUnitState(UnitStateType.Airborne, null);
 
                 }
