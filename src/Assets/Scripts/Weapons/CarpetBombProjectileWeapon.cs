@@ -67,6 +67,7 @@ public class CarpetBombProjectileWeapon : RocketBarrageProjectileWeapon
     protected override void FireWeapon(bool isFirstExecution, PlayerInputCommandInput input)
     {
         StartCoroutine(HandleColliderDelayed(false, 0));
+        StartCoroutine(HandleColliderDelayed(true, TotalAbilityDuration));
 
         if (!isFirstExecution || OwningBaseUnit == null || (!isServer && OwningBaseUnit != null && !OwningBaseUnit.IsMine))
         {
@@ -77,7 +78,6 @@ public class CarpetBombProjectileWeapon : RocketBarrageProjectileWeapon
         _timer = _ascensionDuration;
         enabled = true;
         OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.AbilityInputLock, TotalAbilityDuration);
-        StartCoroutine(HandleColliderDelayed(true, TotalAbilityDuration));
     }
 
     private IEnumerator HandleSoaring()
