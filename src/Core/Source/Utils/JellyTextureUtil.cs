@@ -79,8 +79,9 @@ namespace MideRel.Textures
                 }
                 //the poor man's text test however in the case of erroneous links we are receieving plain HTML
                 //so we can chef the dimensions
-                if (!string.IsNullOrEmpty(textureGetter.error) ||
-                    (textureGetter.texture.width == 8 && textureGetter.texture.height == 8))
+                var texture = string.IsNullOrEmpty(textureGetter.error) ? textureGetter.texture : null;
+                if (texture == null ||
+                    (texture.width == 8 && texture.height == 8))
                 {
                     JellyLog.Log("Failed to load texture from URL '{0}'.", LogLevelType.Trace, textureUrl);
                     yield return new TextureLoadData(false, fallbackTexture);
@@ -88,7 +89,7 @@ namespace MideRel.Textures
                 }
 
                 JellyLog.Log("Successfully loaded texture from URL '{0}'.", LogLevelType.Trace, textureUrl);
-                yield return new TextureLoadData(true, textureGetter.texture);
+                yield return new TextureLoadData(true, texture);
             }
         }
     }
