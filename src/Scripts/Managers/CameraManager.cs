@@ -513,7 +513,7 @@ namespace Assets.Scripts.Managers
         {
             Vector3 monstersInRangeRotation = _currentCameraData.MonstersInRangeRotation;
 
-            Vector3 targetRotation = MonstersInRange() ? _currentCameraData.MonstersNotInRangeRotation : monstersInRangeRotation;
+            Vector3 targetRotation = MonstersInRange() ? monstersInRangeRotation : _currentCameraData.MonstersNotInRangeRotation;
 
             var interpolatedTargetRotation = Vector3.Lerp(targetRotation, monstersInRangeRotation, _smoothedNormalizedVelocity);
 
